@@ -1,0 +1,13 @@
+namespace Console.Common.ControlLogic
+{
+	using System;
+	using Console.Common.DashUI;
+	using System.Windows.Forms;
+
+	/// <summary>
+	/// Empty placeholder with no members; it is internal to this assembly.
+	/// </summary>
+	internal class ControlLogicSecondary
+	{
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Remoting.Services;
+using System.Security.AccessControl;
+
+namespace EvneNo.Console.Remoting
+{
+	public class IpcClientChannelWrapper : IpcChannelWrapper<IpcClientChannel>
+	{
+		public IpcClientChannelWrapper() :
+			base(() => new IpcClientChannel())
+		{
+		}
+	}
+
+	public class IpcServerChannelWrapper : IpcChannelWrapper<IpcServerChannel>
+	{
+		public IpcServerChannelWrapper(string portName) :
+			base(() => new IpcServerChannel(new Hashtable { { "portName", portName }, { "authorizedGroup", "Everyone" } },
+	        sinkProvider: null, securityDescriptor: null))
+		{
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			try
+			{
+				if (!disposing)
+					return;
+
+				try
+				{
+					Channel?.StopListening(null);
+				}
+				catch (Exception e)
+				{
+					ExceptionHelper.LogException(e);
+				}
+			}
+			finally
+			{
+				base.Dispose(disposing);
+			}
+		}
+	}
+
+}

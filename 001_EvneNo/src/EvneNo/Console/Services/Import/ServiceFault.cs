@@ -1,0 +1,26 @@
+namespace EvneNo.Console.Services.Import
+{
+    using System;
+    using System.Diagnostics.CodeAnalysis;
+    using System.Runtime.Serialization;
+
+#region ServiceFault
+
+    /// <summary>
+    /// Carries no data members; the fault type alone tells the client that an import call failed.
+    /// </summary>
+    [SuppressMessage( "Microsoft.Naming", "CA1724:TypeNamesShouldNotMatchNamespaces" )]
+    [DataContract( Namespace = "http://www.evneno.com/Services/Import" )]
+    public class ServiceFault
+    {
+#region Constructors
+
+        public ServiceFault()
+        {
+        }
+
+#endregion
+    }
+
+#endregion
+}
