@@ -865,7 +865,7 @@ namespace Console.Model
 				if (l.Count == 0) ThrowMessage("has no valid Fields.");
 				if (l.Count > MAX_FIELD_COUNT) ThrowMessage("has over the " + MAX_FIELD_COUNT + " Field limit.");
 
-				if (l.Where(x => x.CntrlType != SpecialCtrlType.None).Count() == 0)
+				if (l.Where(x => x.CntrlType != ControlType.Hidden).Count() == 0)
 					ThrowMessage("has no visible fields.");
 			}
 
