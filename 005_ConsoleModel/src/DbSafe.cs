@@ -18,7 +18,7 @@ namespace Console.Model
 		private static readonly char[] ILLEGAL_CHARS = { '\\', '/', ':', '*', '?', '"', '<', '>', '|', ',', '%', '=', '@', '$', '+', '^' };
 		/// <summary>
 		/// Only rejected for file names, on top of ILLEGAL_CHARS. '.' is here because
-		/// DCDataFileDevice splits file names on dots.
+		/// NetDCDataFile splits file names on dots.
 		/// </summary>
 		private static readonly char[] FILE_ONLY_ILL_CHARS = { '#', '.', ' ' };
 

@@ -740,9 +740,9 @@ namespace Console.Model {
 		/// Checks if input matches pattern: "####[format string]####".
 		/// </summary>
 		public static bool IsAllowableFormat(string format, string str) {
-			// The string must have exactly the format's length. A '#' position accepts any
-			// non-digit, and every other position must match its character exactly. "AB#" accepts
-			// "ABx" but not "AB1".
+			// The string must have exactly the format's length. A '#' position accepts a digit,
+			// and every other position must match its character exactly. "AB#" accepts "AB1" but
+			// not "ABx".
 			if (str == null || format == null) return false;
 			int len = str.Length;
 			if (len != format.Length) return false;
@@ -750,7 +750,7 @@ namespace Console.Model {
 			for (int i = 0; i < format.Length; i++) {
 				char b = format[i];
 				if (b == '#') {
-					if (char.IsDigit(str[i])) return false;
+					if (!char.IsDigit(str[i])) return false;
 				}
 				else {
 					if (b != str[i]) return false;

@@ -75,6 +75,14 @@ namespace Console.Model.Tests
 		}
 
 		[Fact]
+		public void CustomFormatTakesDigitsWhereItHasHashes()
+		{
+			Assert.True(FieldInfo.IsAllowableFormat("##-##", "12-34"));
+			Assert.False(FieldInfo.IsAllowableFormat("##-##", "ab-cd"));
+			Assert.False(FieldInfo.IsAllowableFormat("##-##", "12-345"));
+		}
+
+		[Fact]
 		public void DuplicateAppNamesAreDroppedWhenASuiteLoads()
 		{
 			var suite = new DCSuiteXML();

@@ -24,7 +24,7 @@ namespace Console.Core.Database2
         /// <returns>
         /// The result of the save
         /// </returns>
-        public static SvrTaskResult CreateCharDelimitedDataFile(DataSet dSet, Common.NetDCDataFile dataFile, string savePath, bool doNotOverwrite, ref string message)
+        public static SvrTaskResult CreateCharDelimitedDataFile(DataSet dSet, NetDCDataFile dataFile, string savePath, bool doNotOverwrite, ref string message)
         {
             bool fileExists = File.Exists(savePath);
             // Appending needs both the setting and an existing file, so with no file the append

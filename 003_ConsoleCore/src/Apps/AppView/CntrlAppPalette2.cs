@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Console.Core.Apps.AppView
 {
-    partial class CntrlAppPalette2 : Common.CntrlPaletteBase
+    partial class CntrlAppPalette2 : Console.Common.CntrlPaletteBase
     {
         #region private members
 
@@ -200,7 +200,7 @@ namespace Console.Core.Apps.AppView
                     break;
 
                 default:
-                    Common.VALBERIOMsgBox.ShowError("Not implemented", null, false);
+                    Console.Common.VALBERIOMsgBox.ShowError("Not implemented", null, false);
                     break;
             }
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Console.Common;
+using Console.Model;
 
 namespace Console.Core.Sync.ComPort
 {

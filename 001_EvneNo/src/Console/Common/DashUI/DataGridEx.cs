@@ -209,6 +209,17 @@ namespace Console.Common.DashUI
             }
         }
         /// <summary>
+        /// Makes the first row current and highlights it, without giving this control focus.
+        /// </summary>
+        public void SetFirstSelected()
+        {
+            if (DT.Rows.Count > 0)
+            {
+                CurrentRowIndex = 0;
+                DataGridRowSelect();
+            }
+        }
+        /// <summary>
         /// Select the record with the colors I want but do not give this control
         /// Focus.
         /// </summary>

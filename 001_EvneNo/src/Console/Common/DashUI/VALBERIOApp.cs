@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Console.Common.Common;
 using Console.Model;
+using AllowedChars = Console.Model.AllowedCharType;
 
 #endregion
 

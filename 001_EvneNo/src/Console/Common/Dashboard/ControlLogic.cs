@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System;
 using Console.Common;
+using AllowedCharsType = Console.Model.AllowedCharType;
 
 namespace Console.Common.Dashboard
 {

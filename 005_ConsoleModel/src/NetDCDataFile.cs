@@ -8,7 +8,7 @@ namespace Console.Model
 	/// Data Model for Data Collection files.
 	/// Supporting hierard derived device identity file names.
 	/// </summary>
-	public class DCDataFileDevice
+	public class NetDCDataFile
 	{
 		public string FileName
 		{
@@ -129,9 +129,16 @@ namespace Console.Model
 
 		private string m_associatedApp;
 
-		public DCDataFileDevice()
+		public NetDCDataFile()
 		{
 		}
+		/// <summary>
+		/// The app whose data the file holds, and its capture fields in column order.
+		/// </summary>
+		public AppInfo App { get; set; }
+		public FieldInfo[] SortedCaptureFields { get; set; }
+		public bool NoDataRows { get; set; }
+
 		public bool Valid()
 		{
 			// Valid only after FileName has accepted a friendly.app.db name.

@@ -1,0 +1,4 @@
+// AppControlAbs names this namespace; none of its types are used.
+namespace DataAccess
+{
+}

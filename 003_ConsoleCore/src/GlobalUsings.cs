@@ -1,0 +1,3 @@
+// Names that files moved from the Sync namespaces still use for the Sync classes.
+global using SubControls = Console.Core.Sync.SubControls;
+global using ComPort = Console.Core.Sync.ComPort;

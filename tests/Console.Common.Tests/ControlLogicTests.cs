@@ -1,0 +1,40 @@
+using Console.Common.Dashboard;
+using Console.Common.DashUI;
+using Console.Model;
+using Xunit;
+
+public class ControlLogicTests
+{
+    static FieldInfo Field(byte order, AllowedCharType chars, AllowedInputType input, byte min, byte max)
+    {
+        return new FieldInfo
+        {
+            DisplayName = "F" + order, DisplayOrder = order, CntrlType = ControlType.Number,
+            AllowedChars = chars, AllowedInput = input, MinLength = min, MaxLength = max,
+        };
+    }
+
+    [Fact]
+    public void ScannedValuesFollowFieldRules()
+    {
+        var app = new AppInfo();
+        app.Fields7.Add(Field(1, AllowedCharType.Digit, AllowedInputType.KeyboardAndScanner, 2, 4));
+        app.Fields7.Add(Field(2, AllowedCharType.Alpha, AllowedInputType.KeyboardOnly, 0, 10));
+        using (var view = new VALBERIOApp())
+        {
+            view.CreateNewControls(app);
+            var logic = new ControlLogic { AppInfo = app };
+            Assert.True(logic.Start(view));
+
+            // The first field is required (MinLength 2), so focus goes back to it.
+            Assert.True(logic.FocusOnNextField(1));
+            Assert.False(logic.SetBarcodeToFocusField("1a", true));
+            Assert.False(logic.SetBarcodeToFocusField("12345", true));
+            Assert.True(logic.SetBarcodeToFocusField("12", true));
+            Assert.False(logic.FocusOnNextField(1));
+
+            logic.SetFocusIndex(1);
+            Assert.False(logic.SetBarcodeToFocusField("ab", true));
+        }
+    }
+}
