@@ -20,7 +20,7 @@ namespace EvneNo.Console
         {
             var cleanupActions = new List<Action>
             {
-                () => MembershipHelper.GetSystemUsersService(dispose: true)?.Dispose(),
+                () => MembershipHelper.GetSystemUsersService(tryResolve: true)?.Dispose(),
                 () => LdapHelper.DisposeDirectoryInformation(dispose: true),
                 () => GlobalSettings.Current.Repository?.Dispose(),
                 () => ReplicationSettings.Current.Repository?.Dispose(),

@@ -1,4 +1,5 @@
 using EvneNo.Config;
+using EvneNo.Console.Replication;
 
 namespace EvneNo.Console
 {

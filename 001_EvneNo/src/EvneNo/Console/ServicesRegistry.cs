@@ -39,7 +39,7 @@ namespace EvneNo.Console
         public static ISystemUsersService SystemUsersService
         {
             // Each access creates a new service that the caller must dispose.
-            get { return MembershipHelper.GetSystemUsersService(dispose: false); }
+            get { return MembershipHelper.GetSystemUsersService(tryResolve: false); }
         }
 
         /// <summary>

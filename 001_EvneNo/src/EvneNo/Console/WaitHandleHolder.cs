@@ -1,4 +1,3 @@
-using EvneNo.Server.Utility;
 using System;
 using System.Threading;
 

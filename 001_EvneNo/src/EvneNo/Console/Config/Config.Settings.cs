@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Web;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using EvneNo.Config;
 using EvneNo.Data;

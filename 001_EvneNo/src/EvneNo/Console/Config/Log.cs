@@ -10,7 +10,7 @@ namespace EvneNo.Console.Config
     using Microsoft.Practices.EnterpriseLibrary.Logging.Formatters;
     using Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners;
     using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
-    using Microsoft.Practices.Unity;
+    using global::Unity;
 
     /// <summary>
     /// Helper class containing methods and properties related to logging for console side assemblies.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
@@ -334,7 +335,7 @@ namespace EvneNo.Console.Config
                 // WARNING: Be sure to lookup argument names case insensitive as arguments are passed from bats.
 
                 // Use HasStartupArg to check if arguments exists !!!
-                IsAdvancedMode = HasStartupArg("advanced") || ReplicationNodeType != ReplicationNodeType.Standalone;
+                IsAdvancedMode = HasStartupArg("advanced") || ReplicationNodeType != ReplicationNodeType.None;
             }
         }
 
@@ -762,7 +763,7 @@ namespace EvneNo.Console.Config
         {
             // Standalone node must NOT have remote node connection string.
             if (!RemoteNodeApplicationConnectionString.IsNullOrEmpty() &&
-                ReplicationNodeType == ReplicationNodeType.Standalone)
+                ReplicationNodeType == ReplicationNodeType.None)
             {
                 // Saving an empty value writes it unencrypted, because Save skips empty strings.
                 RemoteNodeApplicationConnectionString = String.Empty;

@@ -17,7 +17,7 @@ using EvneNo.Console.ServiceTasks;
 using EvneNo.Console.Services;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EvneNo.Console.Endpoints
 {

@@ -12,7 +12,7 @@ namespace EvneNo.Console.Endpoints
   using EvneNo.Data;
   using EvneNo.Data.SqlBuilder;
   using EvneNo.Unity;
-  using Microsoft.Practices.Unity;
+  using global::Unity;
 
   [SuppressMessage("Microsoft.Naming", "CA1710:IdentifiersShouldHaveCorrectSuffix", Justification = "Hierarchical structure.")]
   [DebuggerDisplay("Id = {Id}, Count = {Count}")]

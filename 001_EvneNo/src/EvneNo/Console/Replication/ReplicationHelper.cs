@@ -25,11 +25,11 @@ namespace EvneNo.Console.Replication
 
         public static ReplicationNodeType GetOppositeNodeType(ReplicationNodeType nodeType)
         {
-            // Disabled has no opposite and throws; Data maps to Processing and every other value
+            // None has no opposite and throws; Data maps to Processing and every other value
             // maps to Data.
             return nodeType switch
             {
-                ReplicationNodeType.Disabled => throw new ApplicationException(),
+                ReplicationNodeType.None => throw new ApplicationException(),
                 ReplicationNodeType.Data => ReplicationNodeType.Processing,
                 _ => ReplicationNodeType.Data,
             };
@@ -43,7 +43,7 @@ namespace EvneNo.Console.Replication
         {
             var repConfig = ReplicationSettings.Current.Replication;
             var nodeType = (ReplicationNodeType)repConfig.NodeType;
-            if (nodeType == ReplicationNodeType.Disabled || !repConfig.ImmediateServiceTaskExecution)
+            if (nodeType == ReplicationNodeType.None || !repConfig.ImmediateServiceTaskExecution)
             {
                 return false;
             }

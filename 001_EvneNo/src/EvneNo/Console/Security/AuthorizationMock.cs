@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using EvneNo.Unity;
 
 namespace EvneNo.Console.Security

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using EvneNo.Config;
 using EvneNo.Console.Config;
 using EvneNo.Data;

@@ -10,7 +10,8 @@ using EvneNo.Console.Config;
 using EvneNo.Ldap;
 using EvneNo.Console.Auditing;
 using EvneNo.Unity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Console.Security

@@ -128,7 +128,7 @@ namespace EvneNo.Console.ServiceTasks
 #pragma warning restore 612, 618
                             // Running is always cleared. After that, exactly one of Success,
                             // Failure or Aborted stays set.
-                            Flags &= ~ServiceTaskFlags.Running;
+                            Flags &= ~ServiceTaskFlags.InProgress;
                             if (success != null)
                             {
                                 Flags &= ~ServiceTaskFlags.Aborted;

@@ -627,7 +627,7 @@ namespace EvneNo.Console.Services
             if( audit )
             {
                 Auditing.Audit.LogFormat( db,
-                       isNew ? Auditing.AuditType.ScheduleAdd : Auditing.AuditType.ScheduleChange,
+                       isNew ? Auditing.AuditType.ScheduleCreate : Auditing.AuditType.ScheduleChange,
                        args =>
                        {
                            args.Add( type.GetNameFromValue( true ) );
