@@ -35,10 +35,15 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
         public IDictionary<string, object> ExtendedProperties { get; set; } = new Dictionary<string, object>();
 
-        public T GetExtendedProperty<T>(string key, T defaultValue)
+        /// <summary>The extended property of the key as T (default when absent or of another type); taken out of the properties when <paramref name="remove"/> is true.</summary>
+        public T GetExtendedProperty<T>(string key, bool remove)
         {
             object value;
-            return ExtendedProperties.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
+            if (!ExtendedProperties.TryGetValue(key, out value))
+                return default(T);
+            if (remove)
+                ExtendedProperties.Remove(key);
+            return value is T ? (T)value : default(T);
         }
 
         public override string ToString() => Message;

@@ -11,23 +11,6 @@ namespace EvneNo.Console.Data
 
 		#region Public Classes
 
-		public partial class ActionsTableDbType: DbTableType
-		{
-
-			#region Public Properties
-
-			/// <summary>
-			/// No constructor, TypeName or column list is defined here; those members come from
-			/// another part of this partial class.
-			/// </summary>
-			public SqlMetaData Type { get; private set; }
-			public SqlMetaData Timestamp { get; private set; }
-			public SqlMetaData IsLocationAction { get; private set; }
-
-			#endregion
-
-		}
-
 		/// <summary>
 		/// Each table type builds its column metadata once in the constructor, and the order of
 		/// columns.Add must match the column order of the server-side table type, because rows are

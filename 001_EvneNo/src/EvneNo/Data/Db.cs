@@ -1,0 +1,381 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using EvneNo.Data.SqlBuilder;
+
+namespace EvneNo.Data
+{
+    /// <summary>A database connection that can be opened.</summary>
+    public interface IBaseDb : IDisposable
+    {
+        void OpenConnection();
+    }
+
+    /// <summary>The members the SQLite files (the trace log, exported dictionaries) use.</summary>
+    public interface ISQLiteDb : IBaseDb
+    {
+        IDbTransaction Transaction { get; }
+
+        void BeginTransaction(IsolationLevel isolationLevel, bool useSystemTransactionIfAble = false);
+
+        void CommitTransaction(bool reopen = false);
+
+        void RollbackTransaction();
+
+        IDbCommand CreateCommand(ISqlClause clause);
+
+        DataRowReader CreateReader(ISqlClause clause, CommandBehavior behavior = CommandBehavior.Default);
+
+        int ExecuteNonQuery(ISqlClause clause);
+
+        /// <summary>Gives the space of deleted rows back to the file.</summary>
+        void Compact();
+    }
+
+    /// <summary>The application database: statements, stored procedures and transactions.</summary>
+    public interface IDb : ISQLiteDb
+    {
+        /// <summary>The passphrase of the encrypted columns.</summary>
+        string Passphrase { get; }
+
+        /// <summary>Whether Dispose commits an open transaction (otherwise it rolls it back).</summary>
+        bool CommitOnDispose { get; set; }
+
+        T ExecuteScalar<T>(ISqlClause clause);
+
+        T? ExecuteNScalar<T>(ISqlClause clause) where T : struct;
+
+        int ExecuteIntScalar(ISqlClause clause);
+
+        int? ExecuteNIntScalar(ISqlClause clause);
+
+        string ExecuteNStringScalar(ISqlClause clause);
+
+        /// <summary>Runs the delete batch after batch while <paramref name="canContinue"/> agrees; false when stopped.</summary>
+        bool ExecuteInBatches(SqlDelete delete, Func<bool> canContinue);
+
+        DataRowReader CreateReader(string storedProcedure, params object[] args);
+
+        DataRowReader CreateReader(string storedProcedure, CommandBehavior behavior, params object[] args);
+
+        int ExecuteStoredProcedure(string storedProcedure, params object[] args);
+
+        T ExecuteStoredProcedureScalar<T>(string storedProcedure, params object[] args);
+
+        int ExecuteStoredProcedureIntScalar(string storedProcedure, params object[] args);
+
+        int ExecuteStoredProcedureWithReturnValue(string storedProcedure, params object[] args);
+
+        void SetDeadlockPriority(int priority = 0);
+
+        SqlConnectionStringBuilder CreateConnectionStringBuilder();
+
+        SqlFileProxyStream OpenFileStream(Guid id, SqlFieldName field, FileAccess fileAccess, FileOptions fileOptions, IsolationLevel isolationLevel);
+    }
+
+    /// <summary>
+    /// A stored procedure or function of the database, carried as C#: it gets the database it runs
+    /// in and its arguments by position. It returns an <see cref="ISqlClause"/> whose rows are its
+    /// result, a <see cref="DataRowReader"/>, or a plain value (its scalar and return value).
+    /// </summary>
+    public delegate object StoredProcedure(IDb db, object[] args);
+
+    /// <summary>A connection over ADO.NET to a SQLite file.</summary>
+    public class Db : IDb
+    {
+        readonly SQLiteConnection connection;
+        readonly IDictionary<string, StoredProcedure> procedures;
+        SQLiteTransaction transaction;
+
+        public Db(string connectionString, string passphrase = null, IDictionary<string, StoredProcedure> procedures = null)
+        {
+            connection = new SQLiteConnection(connectionString);
+            Passphrase = passphrase;
+            this.procedures = procedures;
+        }
+
+        public string Passphrase { get; }
+
+        public bool CommitOnDispose { get; set; } = true;
+
+        public IDbTransaction Transaction => transaction;
+
+        public void OpenConnection()
+        {
+            if (connection.State != ConnectionState.Open)
+            {
+                connection.Open();
+            }
+        }
+
+        public void BeginTransaction(IsolationLevel isolationLevel, bool useSystemTransactionIfAble = false)
+        {
+            OpenConnection();
+            // SQLite knows two levels: the weaker ones read committed data, the stronger ones serialize.
+            var level = isolationLevel == IsolationLevel.Serializable || isolationLevel == IsolationLevel.RepeatableRead
+                ? IsolationLevel.Serializable : IsolationLevel.ReadCommitted;
+            transaction = connection.BeginTransaction(level);
+        }
+
+        public void CommitTransaction(bool reopen = false)
+        {
+            transaction?.Commit();
+            EndTransaction();
+        }
+
+        public void RollbackTransaction()
+        {
+            transaction?.Rollback();
+            EndTransaction();
+        }
+
+        void EndTransaction()
+        {
+            transaction?.Dispose();
+            transaction = null;
+        }
+
+        public IDbCommand CreateCommand(ISqlClause clause) => CreateCommand(clause, out _);
+
+        SQLiteCommand CreateCommand(ISqlClause clause, out string text)
+        {
+            OpenConnection();
+            var render = new SqlRender(true);
+            text = render.Text(clause);
+            var command = new SQLiteCommand(text, connection);
+            foreach (var parameter in render.Parameters)
+            {
+                command.Parameters.AddWithValue(parameter.Key, parameter.Value);
+            }
+            return command;
+        }
+
+        public DataRowReader CreateReader(ISqlClause clause, CommandBehavior behavior = CommandBehavior.Default)
+        {
+            var command = CreateCommand(clause, out _);
+            try
+            {
+                return new DataRowReader(command.ExecuteReader(behavior), command);
+            }
+            catch
+            {
+                command.Dispose();
+                throw;
+            }
+        }
+
+        public int ExecuteNonQuery(ISqlClause clause)
+        {
+            using (var command = CreateCommand(clause, out _))
+            {
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public T ExecuteScalar<T>(ISqlClause clause)
+        {
+            using (var command = CreateCommand(clause, out _))
+            {
+                return DataRowReader.ConvertValue<T>(command.ExecuteScalar());
+            }
+        }
+
+        public T? ExecuteNScalar<T>(ISqlClause clause) where T : struct => ExecuteScalar<T?>(clause);
+
+        public int ExecuteIntScalar(ISqlClause clause) => ExecuteScalar<int>(clause);
+
+        public int? ExecuteNIntScalar(ISqlClause clause) => ExecuteScalar<int?>(clause);
+
+        public string ExecuteNStringScalar(ISqlClause clause) => ExecuteScalar<string>(clause);
+
+        public bool ExecuteInBatches(SqlDelete delete, Func<bool> canContinue)
+        {
+            if (delete.BatchSize <= 0)
+            {
+                delete.SetBatchSize(SqlHelper.GetBatchSize());
+            }
+            while (canContinue == null || canContinue())
+            {
+                if (ExecuteNonQuery(delete) < delete.BatchSize)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void Compact()
+        {
+            using (var command = new SQLiteCommand("VACUUM", connection))
+            {
+                OpenConnection();
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>SQLite has no deadlock priority: one writer holds the file at a time.</summary>
+        public void SetDeadlockPriority(int priority = 0)
+        {
+        }
+
+        public SqlConnectionStringBuilder CreateConnectionStringBuilder() => new SqlConnectionStringBuilder { DataSource = connection.FileName ?? new SQLiteConnectionStringBuilder(connection.ConnectionString).DataSource };
+
+        public SqlFileProxyStream OpenFileStream(Guid id, SqlFieldName field, FileAccess fileAccess, FileOptions fileOptions, IsolationLevel isolationLevel)
+            => new SqlFileProxyStream(this, id, field, fileAccess);
+
+        object Call(string storedProcedure, object[] args)
+        {
+            StoredProcedure procedure = null;
+            if (procedures == null || !procedures.TryGetValue(storedProcedure, out procedure))
+            {
+                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Could not find stored procedure '{0}'.", storedProcedure));
+            }
+            OpenConnection();
+            return procedure(this, args ?? new object[] { null });
+        }
+
+        public DataRowReader CreateReader(string storedProcedure, params object[] args) => CreateReader(storedProcedure, CommandBehavior.Default, args);
+
+        public DataRowReader CreateReader(string storedProcedure, CommandBehavior behavior, params object[] args)
+        {
+            var result = Call(storedProcedure, args);
+            var reader = result as DataRowReader;
+            if (reader != null)
+            {
+                return reader;
+            }
+            var clause = result as ISqlClause;
+            if (clause == null)
+            {
+                var select = new SqlSelect();
+                select.Fields.Add(new SqlSelectField(new SqlRender(false).Value(result)));
+                clause = select;
+            }
+            return CreateReader(clause, behavior);
+        }
+
+        public int ExecuteStoredProcedure(string storedProcedure, params object[] args) => ExecuteStoredProcedureWithReturnValue(storedProcedure, args);
+
+        public T ExecuteStoredProcedureScalar<T>(string storedProcedure, params object[] args)
+        {
+            var result = Call(storedProcedure, args);
+            var clause = result as ISqlClause;
+            if (clause != null)
+            {
+                return ExecuteScalar<T>(clause);
+            }
+            var reader = result as DataRowReader;
+            if (reader != null)
+            {
+                using (reader)
+                {
+                    return reader.Read() ? DataRowReader.ConvertValue<T>(reader.GetValue(0)) : default(T);
+                }
+            }
+            return DataRowReader.ConvertValue<T>(result);
+        }
+
+        public int ExecuteStoredProcedureIntScalar(string storedProcedure, params object[] args) => ExecuteStoredProcedureScalar<int>(storedProcedure, args);
+
+        public int ExecuteStoredProcedureWithReturnValue(string storedProcedure, params object[] args)
+        {
+            var result = Call(storedProcedure, args);
+            if (result is ISqlClause)
+            {
+                ExecuteNonQuery((ISqlClause)result);
+                return 0;
+            }
+            (result as IDisposable)?.Dispose();
+            return result == null || result is IDisposable ? 0 : DataRowReader.ConvertValue<int>(result);
+        }
+
+        public void Dispose()
+        {
+            if (transaction != null)
+            {
+                if (CommitOnDispose)
+                {
+                    CommitTransaction();
+                }
+                else
+                {
+                    RollbackTransaction();
+                }
+            }
+            connection.Dispose();
+        }
+    }
+
+    /// <summary>Opens the application database: the SQLite file the setting <see cref="DatabaseSetting"/> names.</summary>
+    public static class DbHelper
+    {
+        /// <summary>The appSettings key naming the database file.</summary>
+        public const string DatabaseSetting = "EvneNo.Database";
+
+        /// <summary>The appSettings key naming the database file of the remote (replication) node.</summary>
+        public const string RemoteDatabaseSetting = "EvneNo.RemoteDatabase";
+
+        /// <summary>The appSettings key of the database passphrase.</summary>
+        public const string DatabasePasswordSetting = "EvneNo.DatabasePassword";
+
+        /// <summary>The database file; set from the configuration, or by the host.</summary>
+        public static string DatabaseFile { get; set; } = System.Configuration.ConfigurationManager.AppSettings[DatabaseSetting];
+
+        /// <summary>The database file of the remote node; the local one when none is set.</summary>
+        public static string RemoteDatabaseFile { get; set; } = System.Configuration.ConfigurationManager.AppSettings[RemoteDatabaseSetting];
+
+        /// <summary>The passphrase of the encrypted columns and data.</summary>
+        public static string DatabasePassword { get; set; } = System.Configuration.ConfigurationManager.AppSettings[DatabasePasswordSetting];
+
+        /// <summary>The stored procedures and functions of the database by their schema names (as in DbSchema).</summary>
+        public static IDictionary<string, StoredProcedure> Procedures { get; } = new Dictionary<string, StoredProcedure>(StringComparer.OrdinalIgnoreCase);
+
+        public static IDb Create() => Create(DatabaseFile);
+
+        public static IDb CreateRemote() => Create(RemoteDatabaseFile ?? DatabaseFile);
+
+        static IDb Create(string file)
+        {
+            if (string.IsNullOrEmpty(file))
+            {
+                throw new InvalidOperationException("No database is set: the appSettings key '" + DatabaseSetting + "' names the database file.");
+            }
+            return new Db(SQLiteDataHelper.GetConnectionString(file), DatabasePassword, Procedures);
+        }
+    }
+
+    /// <summary>Opens SQLite files that are not the application database.</summary>
+    public static class SQLiteDataHelper
+    {
+        /// <summary>The connection string of a file: GUIDs are kept as text, so a GUID written as a string compares equal.</summary>
+        public static string GetConnectionString(string path, string password = null) => new SQLiteConnectionStringBuilder
+        {
+            DataSource = path,
+            BinaryGUID = false,
+            Password = string.IsNullOrEmpty(password) ? null : password,
+        }.ToString();
+
+        public static ISQLiteDb Create(string path, string password = null, bool createNew = false, bool includeConfiguration = false, bool keepEmptyValuesForDefaultFields = false)
+        {
+            if (createNew && File.Exists(path))
+            {
+                File.Delete(path);
+            }
+            return new Db(GetConnectionString(path, password));
+        }
+
+        /// <summary>Adds a positional parameter of the type to the command.</summary>
+        public static IDbDataParameter AddParameter(IDbCommand command, DbType type)
+        {
+            var parameter = command.CreateParameter();
+            parameter.DbType = type;
+            command.Parameters.Add(parameter);
+            return parameter;
+        }
+    }
+}
