@@ -5,14 +5,11 @@ using System.Xml;
 using Console.Common;
 using Console.Core.Apps;
 using Console.Core.Apps.AppView;
-using Console.Core.Apps.Model;
 using Console.Core.Apps.SubControls;
 using Console.Core.Properties;
 using Console.Core.Sync;
-using Console.Core.Sync.Model;
 using Console.Model;
 using Console.Model.Xml;
-using Console.Core.XmlMerge;
 
 namespace Console.Core
 {
@@ -70,7 +67,7 @@ namespace Console.Core
             Type[] types = Assembly.GetEntryAssembly().GetTypes();
             foreach (var type in types)
             {
-                if (type.BaseType.FullName == "VALBERIO.Sync.ThirdPartyConfig")
+                if (type.BaseType.FullName == typeof(ThirdPartyConfig).FullName)
                 {
                     var tpc = Activator.CreateInstance(type);
                     _thirdConfig = tpc as ThirdPartyConfig;

@@ -45,9 +45,12 @@ namespace Console.Model
 			return (Flags & flags) == flags;
 		}
 
+		/// <summary>
+		/// Null until columns are set; callers read null as "no columns yet".
+		/// </summary>
 		public string[] GetColumnsAsArray()
 		{
-			return string.IsNullOrEmpty(Columns) ? new string[0] : Columns.Split(COL_SEPARATOR);
+			return string.IsNullOrEmpty(Columns) ? null : Columns.Split(COL_SEPARATOR);
 		}
 
 		/// <summary>
@@ -94,7 +97,7 @@ namespace Console.Model
 			string err = null;
 			if (string.IsNullOrEmpty(RealFileName) || DbSafe.HasIllegalChar(RealFileName))
 				err = "has a lookup file with an invalid name.";
-			else if (GetColumnsAsArray().Length == 0)
+			else if (GetColumnsAsArray() == null)
 				err = "has a lookup file with no columns.";
 			else if (Type == LookupType.CSV && string.IsNullOrEmpty(Delimiter))
 				err = "has a lookup file with no delimiter.";

@@ -1,17 +1,11 @@
 using Console.Common;
 using Console.Controls;
 using Console.Core.Apps.AppView;
-using Console.Core.Apps.ListeningMode;
 using Console.Core.Apps.SubControls;
-using Console.Core.Assets;
 using Console.Core.DashUI;
 using Console.Core.Sync;
-using Console.Core.Sync.Hid;
 using Console.Core.Sync.Tools;
 using Console.Model;
-using Console.Model.Data;
-using Console.Model.Enums;
-using Console.Model.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,13 +1,10 @@
 using Console.Common;
 using Console.Controls;
 using Console.Core.Apps.AppView;
-using Console.Core.Apps.Marketing;
 using Console.Core.Sync;
 using Console.Core.Sync.ComPort;
 using Console.Core.Sync.Tools;
-using Console.Model.Data;
-using Console.Model.Fda;
-using Console.Model.Interfaces;
+using Console.Model;
 using System;
 using System.ComponentModel;
 using System.Drawing;

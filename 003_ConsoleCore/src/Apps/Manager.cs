@@ -14,7 +14,6 @@ using Console.Core.Apps.SubControls;
 using Console.Core.DashUI;
 using Console.Core.Sync;
 using Console.Core.Sync.ComPort;
-using Console.Core.Sync.Device;
 using Console.Core.Sync.Tools;
 using Console.Model;
 using Console.MessageForm;

@@ -1,6 +1,5 @@
 using Console.Common;
 using Console.Common.DashUI;
-using Console.Controls.Dashboard.DashUI;
 using System.Drawing;
 
 namespace Console.Core.DashUI

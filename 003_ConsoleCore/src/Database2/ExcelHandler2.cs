@@ -23,8 +23,13 @@ namespace Console.Core.Database2
         public static bool IsSupported
         {
             get
-            { return Type.GetTypeFromProgID("Excel.Application") != null; }
+            // The workbook library ships beside the program; no Excel install is looked for.
+            { return true; }
         }
+
+        // The workbook objects are plain managed objects, so only real COM wrappers are released.
+        private static int ReleaseComObject(object o)
+        { return System.Runtime.InteropServices.Marshal.IsComObject(o) ? System.Runtime.InteropServices.Marshal.ReleaseComObject(o) : 0; }
                 
         #region Class implementation
 
@@ -80,7 +85,7 @@ namespace Console.Core.Database2
                         try
                         {
                             _app.Quit();
-                            while (System.Runtime.InteropServices.Marshal.ReleaseComObject(_app) != 0)
+                            while (ReleaseComObject(_app) != 0)
                             { // Continue until the object is fully released
                             }
                             _app = null;
@@ -153,11 +158,11 @@ namespace Console.Core.Database2
                             { values = range.get_Value(Excel.XlRangeValueDataType.xlRangeValueDefault) as object[,]; }
                             else
                             { xml = range.get_Value(Excel.XlRangeValueDataType.xlRangeValueXMLSpreadsheet) as string; }
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet);
+                            ReleaseComObject(range);
+                            ReleaseComObject(worksheet);
                             break;
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet);
+                        ReleaseComObject(worksheet);
                     }
                 }
             }
@@ -209,7 +214,7 @@ namespace Console.Core.Database2
                             // Leaving worksheet and range set lets the finally block release them.
                             break;
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet);
+                        ReleaseComObject(worksheet);
                         // Clearing the reference keeps the finally block from releasing it a
                         // second time.
                         worksheet = null;
@@ -221,9 +226,9 @@ namespace Console.Core.Database2
             finally
             {
                 if (range != null)
-                { System.Runtime.InteropServices.Marshal.ReleaseComObject(range); }
+                { ReleaseComObject(range); }
                 if (worksheet != null)
-                { System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet); }
+                { ReleaseComObject(worksheet); }
                 DisposeBooks(filename, m_sheets, m_book, m_books);
             }
             return gridValues;
@@ -233,19 +238,19 @@ namespace Console.Core.Database2
         {
             if (m_sheets != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_sheets);
+                ReleaseComObject(m_sheets);
                 m_sheets = null;
             }
             if (m_book != null)
             {
                 if (!string.IsNullOrEmpty(filename))
                 { m_book.Close(false, filename, null); }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_book);
+                ReleaseComObject(m_book);
                 m_book = null;
             }
             if (m_books != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_books);
+                ReleaseComObject(m_books);
                 m_books = null;
             }
         }
@@ -280,7 +285,7 @@ namespace Console.Core.Database2
                     {
                         // Chart sheets are not Worksheet objects, so the cast skips them.
                         sheetNames.Add(worksheet.Name);
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet);
+                        ReleaseComObject(worksheet);
                     }
                 }
             }
@@ -438,8 +443,8 @@ namespace Console.Core.Database2
             {
                 // The reference is released until its count reaches zero, so the book does not
                 // keep the shared Excel instance alive.
-                for (int i = System.Runtime.InteropServices.Marshal.ReleaseComObject(m_book); i != 0; )
-                { i = System.Runtime.InteropServices.Marshal.ReleaseComObject(m_book); }
+                for (int i = ReleaseComObject(m_book); i != 0; )
+                { i = ReleaseComObject(m_book); }
             }
             return resultCode;
         }

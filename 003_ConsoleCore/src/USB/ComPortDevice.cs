@@ -453,7 +453,7 @@ namespace Console.Core.USB
 				// The manual-install hint uses the dashed version, so "3.75" becomes ACRONYM +
 				// "Suite_v3-75.cab".
 				string s = "Please manually install '" + RootConst.ACRONYM + "Suite_v" + DCSuiteVer5.Replace('.','-') + ".cab'.";
-				SubControls.TaskReport.DoneNoAlert(s);
+				SubControls.TaskReport.DoneNoAlert(s, false);
 
 				if (!String.IsNullOrEmpty(Res.Msg))
 				{
@@ -464,11 +464,11 @@ namespace Console.Core.USB
 
 				return;
 			finally2:
-				SubControls.TaskReport.DoneNoAlert("Done.");
+				SubControls.TaskReport.DoneNoAlert("Done.", false);
 			}
 			catch (ConnectException ex)
 			{
-				SubControls.TaskReport.DoneNoAlert("Device was disconnected!");
+				SubControls.TaskReport.DoneNoAlert("Device was disconnected!", false);
 				throw ex;
 			}
 		}
@@ -632,7 +632,7 @@ namespace Console.Core.USB
 
 				// The version is hard-coded, so the hint reads "Suite Communication_v3-60.cab".
 				string s = "Please manually install 'Suite Communication_v" + "3.60".Replace('.', '-') + ".cab'.";
-				SubControls.TaskReport.DoneNoAlert(s);
+				SubControls.TaskReport.DoneNoAlert(s, false);
 
 				if (!String.IsNullOrEmpty(Res.Msg))
 				{
@@ -646,14 +646,14 @@ namespace Console.Core.USB
 			finally3:
 				_connected = false;
 
-				SubControls.TaskReport.DoneNoAlert("Done.");
+				SubControls.TaskReport.DoneNoAlert("Done.", false);
 				// This is deliberately thrown on the success path. The outer catch then also
 				// reports "Device was disconnected!" and rethrows it.
 				throw new ConnectException("Device disconnected for reboot");
 			}
 			catch (ConnectException ex)
 			{
-				SubControls.TaskReport.DoneNoAlert("Device was disconnected!");
+				SubControls.TaskReport.DoneNoAlert("Device was disconnected!", false);
 				throw ex;
 			}
 		}

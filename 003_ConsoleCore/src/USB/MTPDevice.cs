@@ -1,6 +1,5 @@
-using DC = Console.Core.DCSuiteStatics;
+using DC = Console.Core.DC;
 using MediaDevices;
-using PD = Console.Core.Sync.ComPort.PortDetails;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -188,7 +188,7 @@ namespace Console.Core.USB
             {
                 TaskReport.AddItem("Closing " + RootConst.ACRONYM + "Suite...");
                 // Any exception here aborts the update before any file on the device is touched.
-                HandleDCSuiteRunningOnDevice("Cannot install while " + appName + " is running on device. Please exit " + appName + " and click 'OK'.", "Update " + appName);
+                HandleDCSuiteRunningOnDevice("Cannot install while " + appName + " is running on device. Please exit " + appName + " and click 'OK'.", "Update " + appName, null);
             }
             catch
             {

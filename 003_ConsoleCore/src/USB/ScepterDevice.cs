@@ -1,4 +1,4 @@
-using DC = Console.Core.DCSuiteStatics;
+using DC = Console.Core.DC;
 using MediaDevices;
 using System;
 using System.IO;

@@ -1,6 +1,5 @@
 using MediaDevices;
 using System;
-using PD = Console.Core.Sync.ComPort.PortDetails;
 using Console.Core.WinCE;
 
 namespace Console.Core.USB

@@ -4,13 +4,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management;
+// Mono has no WMI; the stand-in answers the device queries below.
+using ManagementObject = Wmi.ManagementObject;
+using ManagementObjectCollection = Wmi.ManagementObjectCollection;
+using ManagementObjectSearcher = Wmi.ManagementObjectSearcher;
 using System.Threading;
 using System.Windows.Forms;
 using Console.Common;
 using Console.Common.Database2;
 using Console.Controls;
-using Console.Core.Database;
-using Console.Core.Database.MobileForms;
 using Console.Core.Properties;
 using Console.Core.Sync.ComPort;
 using Console.Core.Sync.Tools;

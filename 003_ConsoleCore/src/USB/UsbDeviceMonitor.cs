@@ -7,8 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Console.Common;
 using Console.Controls;
-using Console.Core.Database;
-using Console.Core.Database.MobileForms;
 using Console.Core.USB;
 
 

@@ -104,6 +104,8 @@ namespace Console.Core.Dashboard.Network
             get
             {
                 MAC m = new MAC();
+                // This machine's hardware address: the first interface with a 6-byte one.
+                m._address = NetworkInterface.GetAllNetworkInterfaces().Select(n => n.GetPhysicalAddress()).First(a => a.GetAddressBytes().Length == 6);
                 return m;
             }
         }

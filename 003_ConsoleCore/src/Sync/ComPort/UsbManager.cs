@@ -395,8 +395,8 @@ namespace Console.Core.Sync.ComPort
       }
     }
     /// <summary>
-    /// Acts only for TDX20 and LDX10 in Rapi or Serial mode whose stored suite and comm version
-    /// strings compare at or above "3.58"; otherwise nothing happens.
+    /// Acts only for TDX20 and LDX10 in Rapi or Serial mode whose stored suite and comm versions
+    /// are 3.58 or later (compared as versions, so "3.100" counts); otherwise nothing happens.
     /// </summary>
     public static void ChangeModes(bool legacy)
     {
@@ -408,7 +408,7 @@ namespace Console.Core.Sync.ComPort
           var dcSuiteVersion = _device.GetDCSuiteVersion();
           var commVersion = _device.GetSuiteCommVersion();
           if (dcSuiteVersion != null && commVersion != null
-                                     && dcSuiteVersion.CompareTo("3.58") >= 0 && commVersion.CompareTo("3.58") >= 0)
+                                     && DC.StringToVersion(dcSuiteVersion)?.CompareTo(new Version("3.58")) >= 0 && DC.StringToVersion(commVersion)?.CompareTo(new Version("3.58")) >= 0)
           {
             var deviceType = _device.GetDeviceType();
             if (deviceType == WinCE.DeviceType.TDX20 || deviceType == WinCE.DeviceType.LDX10)

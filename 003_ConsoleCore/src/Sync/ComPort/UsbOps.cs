@@ -70,10 +70,10 @@ namespace Console.Core.Sync.ComPort
         
         string sLocalDir = Const.FETCH_STORAGE_DIR;
         string subDirName = null;
-        // parameters[0] is an optional subfolder name, [1] is passed through as the save's delete
-        // flag, [2] decides whether the device copy is removed after saving, and [3] true selects
-        // the non-Excel format. An empty name means no subfolder; otherwise a backslash is
-        // appended, e.g. "Run1" becomes "Run1\".
+        // parameters[0] is the default save folder, [1] overrides the apps' predefined save paths,
+        // [2] decides whether the device copy is removed after saving, and [3] true overwrites
+        // existing files without asking. A backslash is appended to a non-empty folder, e.g.
+        // "Run1" becomes "Run1\".
         if ( parameters[0] != null )
         {
           subDirName = (string)parameters[0];

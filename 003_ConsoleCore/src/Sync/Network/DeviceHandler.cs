@@ -1,5 +1,4 @@
 using Console.Common.Database2;
-using Console.Common.Tools;
 using Console.Controls;
 using Console.Core.Sync.SubControls;
 using Console.Core.Sync.Tools;
@@ -19,7 +18,8 @@ namespace Console.Core.Sync.Network
 	/// </summary>
 	internal class DeviceHandler : IDisposable
 	{
-		private NetworkDeviceControl _viewControl;
+		// Held as its WindowsBase base, so the handler also loads where WPF cannot (no list then).
+		private DispatcherObject _viewControl;
 
 		public const string TBL_DEVICEINFO = "DeviceInfo";
 		public const string COL_DEVICEID = "DeviceID";
@@ -175,10 +175,10 @@ namespace Console.Core.Sync.Network
 				DB.CommitAndDisposeTrans();
 				// Blocks this thread, still holding the database lock, until the UI thread has
 				// taken the collection.
-				_viewControl.Dispatcher.Invoke(() =>
+				_viewControl?.Dispatcher.Invoke((Action)(() =>
 				{
-					_viewControl.SetDeviceCollection(deviceColl);
-				});
+					((NetworkDeviceControl)_viewControl).SetDeviceCollection(deviceColl);
+				}), null);
 				_intLoadDone = true;
 				if (!synchronous)
 				{
@@ -362,10 +362,10 @@ namespace Console.Core.Sync.Network
 				Device device = new Device(serialNum, ipAddr, mac);
 				if (DB != null)
 					DbSetDevice(device);
-				_viewControl.Dispatcher.Invoke(() =>
+				_viewControl?.Dispatcher.Invoke((Action)(() =>
 				{
-					_viewControl.AddDevice(ref device);
-				});
+					((NetworkDeviceControl)_viewControl).AddDevice(ref device);
+				}), null);
 				return device;
 			}
 			finally
@@ -382,10 +382,13 @@ namespace Console.Core.Sync.Network
 				DeviceReport report = new DeviceReport(device.DeviceID, filename, message);
 				if (DB != null)
 					DbSetDeviceReport(report);
-				_viewControl.Dispatcher.Invoke(() =>
-				{
-					_viewControl.AddReport(device, report);
-				});
+				if (_viewControl == null)
+					device.Report.Insert(0, report);
+				else
+					_viewControl.Dispatcher.Invoke((Action)(() =>
+					{
+						((NetworkDeviceControl)_viewControl).AddReport(device, report);
+					}), null);
 			}
 			finally
 			{

@@ -157,7 +157,7 @@ namespace Console.Core.Sync.Network
             {
                 _debugt2 = lookupFile.UpdateDate;
                 System.Console.WriteLine("[" + _debugt1 + "] [" + _debugt2 + "]");
-                _dc.SaveToPath(_sourceDir);
+                _dc.SaveToPath(System.IO.Path.GetDirectoryName(_xmlFilePath));
                 return true;
             }
             catch

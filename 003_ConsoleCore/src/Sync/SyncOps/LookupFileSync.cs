@@ -406,7 +406,7 @@ namespace Console.Core.Sync.SyncOps
         /// </summary>
         internal static void BeginNewImport(Console.Model.LookupFileEx lookupFile, Action<object> EndImport)
         {
-            DC.EnableControls(false);
+            DC.EnableControls(false, null);
             bool stop = false;
             TaskReport.Begin("Importing file...", () => stop = true);
             

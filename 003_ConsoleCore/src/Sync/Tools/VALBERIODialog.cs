@@ -1,6 +1,5 @@
 using System;
 using Console.Common;
-using Console.Common.Security;
 using Console.Model;
 using Console.Controls;
 using System.Windows.Forms;

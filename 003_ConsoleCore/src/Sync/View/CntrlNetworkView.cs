@@ -18,7 +18,7 @@ namespace Console.Core.Sync.View
     }
 
     public CntrlNetworkView(CntrlPaletteBase palette)
-      : base("Network", palette, (UIElement) new NetworkDeviceControl())
+      : base("Network", palette, () => new NetworkDeviceControl())
     {
       this.InitializeComponent();
     }

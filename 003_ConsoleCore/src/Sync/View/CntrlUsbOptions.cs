@@ -45,6 +45,7 @@ namespace Console.Core.Sync.View
                 useLegacy = true;
             }
             DC.Cfg.SetValue("UseLegacyCommunication", useLegacy);
+            ComPort.UsbManager.ChangeModes(useLegacy);
             SubControls.CntrlAnimatedContainer.Instance.Collapse();
             // Clearing the field lets the next _Show build a fresh panel.
             Instance = null;

@@ -65,7 +65,7 @@ namespace Console.Core.Sync.View
             }
             catch (Exception ex)
             {
-                MessageForm.MessageForm.ShowError(ex, errCaption: "Set Autostart Error");
+                MessageForm.MessageForm.ShowError(ex, caption: "Set Autostart Error");
                 failed = true;
             }
 

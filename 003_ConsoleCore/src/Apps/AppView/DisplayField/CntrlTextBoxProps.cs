@@ -1,8 +1,6 @@
 namespace Console.Core.Apps.AppView.DisplayField {
    using Console.Core.Apps.Messaging;
-   using Console.Core.Apps.Properties;
    using Console.Core.Sync.Tools;
-   using Console.Core.Sync.UI_Templates;
    using Console.Common;
    using Console.Model;
    using System;

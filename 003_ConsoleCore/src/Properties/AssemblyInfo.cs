@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Console.Core.Tests")]
+[assembly: InternalsVisibleTo("NetworkDevice")]

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading;
+using System.Windows.Forms;
+using Console.Core;
+using Console.Core.Sync.Tools;
+using Console.Core.Sync.ComPort;
+using Console.Core.USB;
+using Console.Model;
+using NPOI.HSSF.UserModel;
+using Xunit;
+using FieldInfo = Console.Model.FieldInfo;
+
+// The USB jobs against a stand-in device: a folder named by DC_DEVICE_FOLDER that holds the
+// device's storage. Each test builds its own device folder.
+public class UsbTests : IDisposable
+{
+    private readonly string m_dev = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    private readonly string m_files;
+    private readonly string m_out;
+
+    static UsbTests()
+    {
+        // Const takes the program's name and storage from the entry executable: a DCConsole.exe
+        // with an empty Main is made the entry assembly of the test domain.
+        if (Assembly.GetEntryAssembly() == null)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("DCConsole"), AssemblyBuilderAccess.Save, dir);
+            ab.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyProductAttribute).GetConstructor(new[] { typeof(string) }), new object[] { "DC Console" }));
+            var tb = ab.DefineDynamicModule("DCConsole", "DCConsole.exe").DefineType("Program", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            var main = tb.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            tb.CreateType();
+            ab.SetEntryPoint(main);
+            ab.Save("DCConsole.exe");
+            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(dir, "DCConsole.exe"));
+        }
+        if (DC.Instance == null)
+        {
+            DC.Cfg = new Console.Core.DCConsole.DCConsoleCfg();
+            DC.Instance = new BaseForm();
+            IntPtr handle = DC.Instance.Handle;
+        }
+    }
+
+    public UsbTests()
+    {
+        m_files = Path.Combine(m_dev, "Internal shared storage", "Android", "data", "com.amltd.DCSuite", "files");
+        m_out = Path.Combine(m_dev + "_out");
+        Directory.CreateDirectory(Path.Combine(m_files, "database"));
+        Directory.CreateDirectory(m_out);
+        Environment.SetEnvironmentVariable("DC_DEVICE_FOLDER", m_dev);
+        File.WriteAllText(Path.Combine(m_files, DeviceInfoXML.FILENAME), "<DeviceInfoXML><SN>SN1</SN><Ver>3.80</Ver></DeviceInfoXML>");
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("DC_DEVICE_FOLDER", null);
+    }
+
+    private static AppInfo App(DataFileType type)
+    {
+        var app = new AppInfo() { FriendlyName = "Inventory", FileType = type };
+        app.Fields7.Add(new FieldInfo(app) { CaptureName = "Code", CaptureOrder = 1 });
+        app.Fields7.Add(new FieldInfo(app) { CaptureName = "Qty", CaptureOrder = 2 });
+        return app;
+    }
+
+    private static void SaveSuite(string dir, AppInfo app)
+    {
+        var suite = new DCSuiteXML();
+        suite.Apps.Add(app);
+        suite.SaveToPath(dir, true);
+    }
+
+    private void DataFile(string name, params string[] rows)
+    {
+        using (var con = new SQLiteConnection("Data Source=" + Path.Combine(m_files, "database", name)))
+        {
+            con.Open();
+            new SQLiteCommand("CREATE TABLE Inventory (id INTEGER PRIMARY KEY, Code TEXT, Qty TEXT)", con).ExecuteNonQuery();
+            foreach (string r in rows)
+            {
+                var cmd = new SQLiteCommand("INSERT INTO Inventory (Code, Qty) VALUES (@c, @q)", con);
+                cmd.Parameters.AddWithValue("@c", r.Split(';')[0]);
+                cmd.Parameters.AddWithValue("@q", r.Split(';')[1]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        SQLiteConnection.ClearAllPools();
+    }
+
+    // The device the program detects, connected.
+    private static UsbDevice Device()
+    {
+        UsbDevice d = UsbDevice.GetMediaDevices().Single();
+        d.Connect();
+        return d;
+    }
+
+    // Syncs the device's files, as on detection, and selects every data file found.
+    private static DCDataFileList Sync(UsbDevice device)
+    {
+        var list = new DCDataFileList();
+        new UsbOps(device, new UsbOpsResult()).SyncEverythingThread(list, false, false);
+        foreach (var f in list.List)
+            f.Selected = true;
+        return list;
+    }
+
+    [Fact]
+    public void SendSuiteReplacesDeviceSuiteAndRemovesItsDataFiles()
+    {
+        DataFile("Site1.Inventory.db", "A1;5");
+        File.WriteAllText(Path.Combine(m_files, "old_Lookup.db"), "old");
+        FileHelp.ClearDirFiles(Const.APP_STORAGE_DIR);
+        SaveSuite(Const.APP_STORAGE_DIR, App(DataFileType.Csv));
+        File.WriteAllText(Const.APP_STORAGE_DIR + "new_Lookup.db", "new");
+
+        new UsbOps(Device(), new UsbOpsResult()).SendSuiteToDeviceThread(false, false);
+
+        Assert.Empty(Directory.GetFiles(Path.Combine(m_files, "database")));
+        Assert.Equal(new[] { DCSuiteXML.FILENAME, "new_Lookup.db", DeviceInfoXML.FILENAME }, Directory.GetFiles(m_files).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal));
+        Assert.Equal("Inventory", DCSuiteXML.LoadFromPath(m_files).Apps.Single().AppName);
+    }
+
+    [Fact]
+    public void LoadSuiteBringsDeviceSuiteAndLookupsToPc()
+    {
+        var app = App(DataFileType.Csv);
+        app.AddLookupFile(new LookupFileEx(app) { RealFileName = "Inventory_Lookup.db" });
+        SaveSuite(m_files, app);
+        File.WriteAllText(Path.Combine(m_files, "Inventory_Lookup.db"), "lookup");
+
+        new UsbOps(Device(), new UsbOpsResult()).LoadSuiteThread(false, false);
+
+        Assert.Equal("Inventory", DCSuiteXML.LoadFromPath(Const.APP_STORAGE_DIR).Apps.Single().AppName);
+        Assert.Equal("lookup", File.ReadAllText(Const.APP_STORAGE_DIR + "Inventory_Lookup.db"));
+    }
+
+    [Fact]
+    public void DetectedDeviceSyncsAndListsOnlyItsDataFilesWithRows()
+    {
+        SaveSuite(m_files, App(DataFileType.Csv));
+        DataFile("Site1.Inventory.db", "A1;5");
+        DataFile("Empty.Inventory.db");
+        File.WriteAllText(Path.Combine(m_files, "database", "notes.db"), "");
+        File.WriteAllText(Path.Combine(m_files, DataFileXML.FILENAME), "<dfi><dfs><df><f>\\Internal shared storage\\Android\\data\\com.amltd.DCSuite\\files\\database\\Empty.Inventory.db</f><r>0</r><m>2024-01-01T00:00:00</m></df></dfs></dfi>");
+
+        DCDataFileList list = Sync(Device());
+
+        UsbDCDataFile f = list.List.Single();
+        Assert.Equal("Site1.Inventory.db", f.FileName);
+        Assert.Equal("Inventory", f.App.AppName);
+        Assert.Equal("SN1", list.SerialNum);
+        Assert.True(File.Exists(Const.SYNC_STORAGE_DIR + DeviceInfoXML.FILENAME));
+    }
+
+    [Theory]
+    [InlineData(DataFileType.Csv, "Site1.csv", "Code,Qty\r\nA1,5\r\n\"B,2\",7\r\n")]
+    [InlineData(DataFileType.Tsv, "Site1.txt", "Code\tQty\r\nA1\t5\r\nB,2\t7\r\n")]
+    [InlineData(DataFileType.PlainTxt, "Site1.txt", "CodeQty\r\nA15B,27")]
+    [InlineData(DataFileType.XLS, "Site1.xls", "Code,Qty|A1,5|B,2,7")]
+    public void FetchConvertsDataFileToAppFileType(DataFileType type, string name, string expected)
+    {
+        SaveSuite(m_files, App(type));
+        DataFile("Site1.Inventory.db", "A1;5", "B,2;7");
+        UsbDevice device = Device();
+        DCDataFileList list = Sync(device);
+
+        new UsbOps(device, new UsbOpsResult()).FetchThread(list, new List<object> { m_out, false, false, true }, false, false);
+
+        Assert.Equal(UsbDataFileState.SavedOnPC, list[0].State);
+        string file = Path.Combine(m_out, name);
+        if (type != DataFileType.XLS)
+            Assert.Equal(expected, File.ReadAllText(file));
+        else
+            using (var s = File.OpenRead(file))
+            {
+                var sheet = new HSSFWorkbook(s).GetSheetAt(0);
+                Assert.Equal(expected, string.Join("|", Enumerable.Range(0, 3).Select(i => sheet.GetRow(i).GetCell(0) + "," + sheet.GetRow(i).GetCell(1))));
+            }
+    }
+
+    [Fact]
+    public void FetchOverwritesAndDeletesDeviceCopyWhenAsked()
+    {
+        SaveSuite(m_files, App(DataFileType.Csv));
+        DataFile("Site1.Inventory.db", "A1;5");
+        File.WriteAllText(Path.Combine(m_out, "Site1.csv"), "old");
+        UsbDevice device = Device();
+        DCDataFileList list = Sync(device);
+
+        new UsbOps(device, new UsbOpsResult()).FetchThread(list, new List<object> { m_out, false, true, true }, false, false);
+
+        Assert.Equal("Code,Qty\r\nA1,5\r\n", File.ReadAllText(Path.Combine(m_out, "Site1.csv")));
+        Assert.True(list[0].Deleted);
+        Assert.Empty(Directory.GetFiles(Path.Combine(m_files, "database")));
+    }
+}
