@@ -30,6 +30,7 @@ namespace SqlServer
                 db.CommitTransaction();
             }
             Procedures.Register(DbHelper.Procedures);
+            SettingsProcedures.Register(DbHelper.Procedures);
         }
 
         /// <summary>

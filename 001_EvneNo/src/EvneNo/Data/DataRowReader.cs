@@ -191,9 +191,9 @@ namespace EvneNo.Data
             }
         }
 
-        public static Registration RegisterReader(DataRowReader reader, Guid? token, Guid key = default(Guid))
+        public static Registration RegisterReader(DataRowReader reader, Guid? token, Guid? key = null)
         {
-            var registration = new Registration(reader, token, key);
+            var registration = new Registration(reader, token, key ?? Guid.Empty);
             if (token.HasValue)
             {
                 lock (registrations)

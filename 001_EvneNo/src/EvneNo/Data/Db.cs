@@ -312,7 +312,7 @@ namespace EvneNo.Data
     }
 
     /// <summary>Opens the application database: the SQLite file the setting <see cref="DatabaseSetting"/> names.</summary>
-    public static class DbHelper
+    public static partial class DbHelper
     {
         /// <summary>The appSettings key naming the database file.</summary>
         public const string DatabaseSetting = "EvneNo.Database";

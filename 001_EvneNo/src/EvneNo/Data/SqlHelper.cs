@@ -6,7 +6,7 @@ using EvneNo.Data.SqlBuilder;
 namespace EvneNo.Data
 {
     /// <summary>Small pieces of SQL and command helpers.</summary>
-    public static class SqlHelper
+    public static partial class SqlHelper
     {
         /// <summary>Joins two selects of a compound statement.</summary>
         public static readonly ISqlClause UnionAll = new SqlSimpleClause("UNION ALL");

@@ -16,8 +16,11 @@ namespace EvneNo.Serialization
             }
         }
 
+        /// <summary>The object of the XML; null or empty text reads as the default.</summary>
         public static T Deserialize<T>(string xml)
         {
+            if (string.IsNullOrEmpty(xml))
+                return default(T);
             using (var reader = XmlReader.Create(new StringReader(xml)))
                 return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
         }

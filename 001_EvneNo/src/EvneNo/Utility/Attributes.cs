@@ -33,9 +33,17 @@ namespace EvneNo
     }
 
     /// <summary>Marks a type for the TypeScript definitions of the web console.</summary>
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface | AttributeTargets.Property)]
     public sealed class GenerateTypeScriptAttribute : Attribute
     {
+        /// <summary>On a member: whether it goes into the definitions.</summary>
+        public GenerateTypeScriptAttribute(bool generate)
+        {
+            Generate = generate;
+        }
+
+        public bool Generate { get; } = true;
+
         public GenerateTypeScriptAttribute(string fileName, string path = null, string moduleName = null, bool generateClass = true)
         {
             FileName = fileName;

@@ -21,6 +21,8 @@ namespace EvneNo
     [Serializable]
     public class InformationException : BaseException
     {
+        public InformationException() { }
+
         public InformationException(string message) : base(message) { }
 
         public InformationException(string format, params object[] args) : base(string.Format(format, args)) { }

@@ -1,5 +1,3 @@
-using EvneNo.ClientSettings.Core;
-using EvneNo.ClientSettings.Core.Policies;
 
 namespace EvneNo.Console.Auditing {
   /// <summary>

@@ -2,7 +2,6 @@ namespace EvneNo.Console.Config
 {
     using System;
     using EvneNo.Config;
-    using EvneNo.Console.CustomTypes;
 
     /// <summary>
     /// Settings for the discovery teams process.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using EvneNo.Config;
 using EvneNo.Console.Reports.Filtering;
+using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Console.Config
 {

@@ -6,7 +6,6 @@ namespace EvneNo.Console.Config
     using System.Linq;
     using EvneNo.Unity;
     using Microsoft.Practices.EnterpriseLibrary.Logging;
-    using Microsoft.Practices.EnterpriseLibrary.Logging.Filters;
     using Microsoft.Practices.EnterpriseLibrary.Logging.Formatters;
     using Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners;
     using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;

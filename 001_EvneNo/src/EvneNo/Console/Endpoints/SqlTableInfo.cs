@@ -3,6 +3,7 @@ namespace EvneNo.Console.Endpoints
   using System;
   using System.Collections.Generic;
   
+  using EvneNo.Console.Reports.Data;
   using EvneNo.Data.SqlBuilder;
 
   /// <summary>

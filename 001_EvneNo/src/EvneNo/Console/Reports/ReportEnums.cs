@@ -25,6 +25,12 @@ namespace EvneNo.Console.Reports
         /// Count SQL appended right after the select statements.
         /// </summary>
         AfterSelect,
+
+        None = Separate,
+
+        Prepend = BeforeSelect,
+
+        Append = AfterSelect,
     }
 
     /// <summary>Data destination</summary>
@@ -34,7 +40,11 @@ namespace EvneNo.Console.Reports
         View,
 
         /// <summary>Export</summary>
-        Export
+        Export,
+
+        Data = View,
+
+        Datagrid = View
     }
 
     /// <summary>
@@ -55,7 +65,11 @@ namespace EvneNo.Console.Reports
         /// <summary>
         /// Placement order is end.
         /// </summary>
-        End
+        End,
+
+        Before = Begin,
+
+        After = End
     }
 
     /// <summary>

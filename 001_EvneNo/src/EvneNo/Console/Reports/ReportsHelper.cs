@@ -4,8 +4,6 @@ using System.Data.Common;
 using System.Linq;
 
 using EvneNo.Console.Data;
-using EvneNo.Console.EventLogs.Database;
-using EvneNo.Console.Inventory.Assistants.WindowsDrives;
 using EvneNo.Console.Reports.Design;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Security;
@@ -18,10 +16,10 @@ namespace EvneNo.Console.Reports
     {
         public static Definition GetDefinition()
         {
-            // Shared across callers through the global cache with a lifetime argument of 30, so
-            // definition changes appear only after the cached entry is replaced.
+            // Shared across callers through the global cache for 30 minutes, so definition changes
+            // appear only after the cached entry is replaced.
             return ServicesRegistry.Cache.GetGlobal("ReportsDefinition", () =>
-                new CacheCreationResult<Definition>(Engine.LoadDefinition(), 30, false));
+                new CacheCreationResult<Definition>(Engine.LoadDefinition(), DateTime.Now.AddMinutes(30)));
         }
 
         public static Engine CreateEngine()

@@ -190,7 +190,7 @@ namespace EvneNo.Console.Reports
 								foreach (JoinInfo info2 in joins) {
 									var j = info2.Join;
 									joinedTables.AddUnique(j.PrimaryTable);
-									tempTables.Remove(j.PrimaryKey);
+									tempTables.Remove(j.PrimaryTable);
 									joinedTables.AddUnique(j.ForeignTable);
 									tempTables.Remove(j.ForeignTable);
 								}

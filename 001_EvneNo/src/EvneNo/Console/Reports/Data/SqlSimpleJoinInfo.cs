@@ -1,4 +1,5 @@
 using System;
+using EvneNo.Console.Endpoints;
 using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Console.Reports.Data

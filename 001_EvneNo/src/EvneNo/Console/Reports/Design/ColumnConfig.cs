@@ -1,5 +1,4 @@
 using System;
-using Utility;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Data.SqlBuilder;
 using System.Diagnostics.CodeAnalysis;

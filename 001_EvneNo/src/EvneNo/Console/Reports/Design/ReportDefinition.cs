@@ -11,7 +11,6 @@ namespace EvneNo.Console.Reports.Design
 	using EvneNo.Console.Security;
 	using EvneNo.Data;
 	using EvneNo.Data.SqlBuilder;
-	using Microsoft.Practices.ObjectBuilder2;
 
 	/// <summary>
 	/// An entity that defines a report object in the report generator.
@@ -591,7 +590,7 @@ namespace EvneNo.Console.Reports.Design
 					filter.ColumnConfig = designedColumns[filter.ColumnConfig];
 				}
 
-				var columnFilter = this.ColumnFilter.GetFilter<IFilterCondition>( itemValue => ( (ColumnFilterItemValue)itemValue ).CreateCondition() );
+				var columnFilter = this.ColumnFilter.GetFilter( itemValue => ( (ColumnFilterItemValue)itemValue ).CreateCondition() );
 				// The column filter is nested when no plain conditions exist; otherwise it
 				// replaces the whole filter, and the existing conditions are dropped.
 				if( this.Filter.Conditions.Count == 0 )
@@ -909,7 +908,7 @@ namespace EvneNo.Console.Reports.Design
 						var pos = report.Columns.IndexOf( config );
 						if( pos != -1 )
 						{
-							var sortColumn = new FieldColumnConfig( field.SortField ) { Report = report, Hidden = true, Designed = true };
+							ColumnConfig sortColumn = new FieldColumnConfig( field.SortField ) { Report = report, Hidden = true, Designed = true };
 							report.Columns.Insert( pos, sortColumn );
 							config.SortColumn = sortColumn;
 
@@ -1086,10 +1085,10 @@ namespace EvneNo.Console.Reports.Design
 			this.tempTableName = SqlTempTable.GetTableName( "t", false ) + this.Engine.CurrentConfig.GetNextTableRef();
 			
 			var dropScript = SqlTempTable.GetDropStatement( this.tempTableName );
-			result.Add( new Statement<SqlSimpleClause>( dropScript, StatementPlacement.Begin ) );
+			result.Add( new Statement<string>( dropScript, StatementPlacement.Begin ) );
 
 			this.MainSql.IntoTable = this.tempTableName;
-			result.Add( new Statement<SqlSimpleClause>( dropScript, StatementPlacement.End ) );
+			result.Add( new Statement<string>( dropScript, StatementPlacement.End ) );
 
 			this.RegenerateAliases();
 		} // ConvertToTempTable

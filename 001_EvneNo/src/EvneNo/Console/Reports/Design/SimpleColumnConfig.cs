@@ -3,7 +3,6 @@ using System;
 namespace EvneNo.Console.Reports.Design
 {
     using Entities;
-    using Generation;
 
     /// <summary>
     ///     A <see cref="ColumnConfig"/> instance that refers to a simple field. That is, a static string value.

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using EvneNo.Console.Entities.RuleEditing;
 using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Console.Reports.Entities
@@ -46,12 +45,12 @@ namespace EvneNo.Console.Reports.Entities
         {
             // This range test and the one below both depend on the declaration order of
             // AggregationType.
-            return type >= AggregationType.Count && type <= AggregationType.StandardDeviation;
+            return type >= AggregationType.Count && type <= AggregationType.Avg;
         }
 
         public static bool IsTypeTimeSeries(AggregationType type)
         {
-            return type >= AggregationType.Minute && type <= AggregationType.Year;
+            return type >= AggregationType.Day && type <= AggregationType.Year;
         }
 
         public Aggregation()

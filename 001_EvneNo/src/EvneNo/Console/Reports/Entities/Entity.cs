@@ -104,7 +104,7 @@ namespace EvneNo.Console.Reports.Entities
 			if (permissions == null)
 				throw new ArgumentNullException("permissions");
 
-			return Permission == Permission.Null || permissions.Check(Permission);
+			return Permission == Permission.None || permissions.Check(Permission);
 		}
     }
 }

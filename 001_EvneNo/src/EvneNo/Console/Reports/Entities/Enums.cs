@@ -82,6 +82,10 @@ namespace EvneNo.Console.Reports.Entities
 
         /// <summary>Unique identifier.</summary>
         Guid,
+
+        None = Auto,
+
+        Null = Auto,
     }
 
     /// <summary>
@@ -163,7 +167,9 @@ namespace EvneNo.Console.Reports.Entities
         /// <summary>
         /// No Processing Required.
         /// </summary>
-        NA
+        NA,
+
+        Mask = MaskMatch
     }
 
     /// <summary>
@@ -196,6 +202,12 @@ namespace EvneNo.Console.Reports.Entities
 
         /// <summary>Engine values.</summary>
         EngineValues = Runtime | Code,
+
+        Null = Never,
+
+        Server = Always,
+
+        Custom = Always | Columns,
     }
 
     /// <summary>
@@ -214,5 +226,7 @@ namespace EvneNo.Console.Reports.Entities
 
         /// <summary>Exists.</summary>
         Exists,
+
+        Null = Undefined,
     }
 }

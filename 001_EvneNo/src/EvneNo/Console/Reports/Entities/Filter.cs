@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using EvneNo.Console.Persistency;
 using EvneNo.Console.Reports.Design;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;

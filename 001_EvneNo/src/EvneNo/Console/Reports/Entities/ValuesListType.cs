@@ -31,5 +31,7 @@ namespace EvneNo.Console.Reports.Entities
         /// </summary>
         [EnumMember]
         Code,
+
+        Db = Data,
     }
 }

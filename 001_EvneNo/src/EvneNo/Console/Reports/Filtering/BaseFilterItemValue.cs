@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using EvneNo.Console.Common;
 using EvneNo.Console.Reports.Design;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;
 using EvneNo.Data;
-using EvneNo.Data.Naming;
 using EvneNo.Data.SqlBuilder;
-using EvneNo.Data.Utility;
-using EvneNo.Utility;
 using System.Diagnostics.CodeAnalysis;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

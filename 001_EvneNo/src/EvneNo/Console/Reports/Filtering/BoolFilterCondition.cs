@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Data.SqlBuilder;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

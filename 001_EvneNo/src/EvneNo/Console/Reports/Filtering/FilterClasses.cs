@@ -563,7 +563,7 @@ namespace EvneNo.Console.Reports.Filtering {
                     { columnDefinition, SqlComparisonOperator.GreaterThanOrEqual, SqlHelper.GetDateString(value.AddDays(1)) }
                 };
             }
-            if(UseMnemonics && Operator != DateConditionOperator.Nothing && Operator != DateConditionOperator.NotEmpty && Operator != DateConditionOperator.Empty) {
+            if(UseMnemonics && Operator != DateConditionOperator.NotEmpty && Operator != DateConditionOperator.Empty) {
                 // With mnemonics on, relative operators are not resolved now but wrapped as a
                 // token holding operator, value and column joined by ';', so ResolveMnemonics can
                 // compute the date range later, when the SQL is run. A null value is written as an

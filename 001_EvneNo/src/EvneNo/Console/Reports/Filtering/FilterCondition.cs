@@ -2,8 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Console.Security;
-using EvneNo.Logging.ContractDataMembers;
-using EvneNo.Common;
 using EvneNo.Data;
 using System.Diagnostics.CodeAnalysis;
 using EvneNo.Console.Reports.Entities;

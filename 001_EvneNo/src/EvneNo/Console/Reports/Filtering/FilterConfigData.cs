@@ -1,12 +1,10 @@
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Security;
 using EvneNo.Data;
-using EvneNo.Data.Naming;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using EvneNo.Utility;
 using System.Collections;
 
 namespace EvneNo.Console.Reports.Filtering

@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.Serialization;
-using EvneNo.Console.Identity;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Console.Security;
-using EvneNo.Logging.ContractDataMembers;
-using EvneNo.Common;
 using System.Collections.Generic;
 using System.Linq;
 

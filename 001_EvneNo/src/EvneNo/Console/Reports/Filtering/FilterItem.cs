@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using EvneNo.Data.SqlBuilder;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

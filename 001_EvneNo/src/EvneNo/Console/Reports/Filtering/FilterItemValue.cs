@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using EvneNo.Console.Reports.Entities;
-using EvneNo.Utility;
-using EvneNo.Console.Common;
 
 namespace EvneNo.Console.Reports.Filtering
 {

@@ -3,9 +3,7 @@ using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using System;
 using System.Collections.Generic;
-using System.Drawing.Printing;
 using System.Linq;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

@@ -67,7 +67,7 @@ namespace EvneNo.Console.Reports.Filtering
             {
                 // The selected values narrow the tag ids only for Equals and DoesNotContain; other
                 // operators pass null.
-                var tagsIds = config.TagsHierarchy.GetSafeIds(config.User.Permissions, Operator == ListConditionOperator.Equals || Operator == ListConditionOperator.DoesNotContain
+                var tagsIds = config.TagsHierarchy.GetSafeIds(config.User.Permissions, Operator == ListConditionOperator.Contains || Operator == ListConditionOperator.DoesNotContain
                                                                                            ? Value : null, config.Destination);
                 // Don't use session tag for Agents And Domain Controllers report, because difference between Agents And Domain Controllers
                 // from Unagented is that they have to have at least 1 file that came via Add Data
@@ -150,7 +150,7 @@ namespace EvneNo.Console.Reports.Filtering
             // Equals and IsNotEmpty require membership in the allowed ids; every other operator
             // requires absence.
             return new SqlCondition(condition.ToString(),
-                    Operator == ListConditionOperator.Equals || Operator == ListConditionOperator.IsNotEmpty ? SqlComparisonOperator.Exists : SqlComparisonOperator.NotExists).ToString();
+                    Operator == ListConditionOperator.Contains || Operator == ListConditionOperator.IsNotEmpty ? SqlComparisonOperator.Exists : SqlComparisonOperator.NotExists).ToString();
         }
 
         /// <summary>

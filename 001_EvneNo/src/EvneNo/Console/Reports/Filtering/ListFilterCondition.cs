@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

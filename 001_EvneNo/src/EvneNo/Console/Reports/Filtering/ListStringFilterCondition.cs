@@ -2,7 +2,6 @@ using EvneNo.Console.Reports.Entities;
 using EvneNo.Data.SqlBuilder;
 using System;
 using System.Runtime.Serialization;
-using IF.Utility.Extensions;
 
 namespace EvneNo.Console.Reports.Filtering
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Text;
-using EvneNo.Console.Interfaces;
 using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Console.Reports.Filtering

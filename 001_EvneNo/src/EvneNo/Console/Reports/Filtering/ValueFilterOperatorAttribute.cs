@@ -1,5 +1,4 @@
 using System;
-using EvneNo.Common;
 
 namespace EvneNo.Console.Reports.Filtering
 {

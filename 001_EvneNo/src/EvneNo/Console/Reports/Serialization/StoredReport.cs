@@ -3,6 +3,7 @@ using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;
 using EvneNo.Console.Reports.Serialization;
 using EvneNo.Console.Security;
+using EvneNo.Client.Common;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Serialization;

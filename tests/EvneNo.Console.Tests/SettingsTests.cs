@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using EvneNo;
+using EvneNo.Config;
+using EvneNo.Console.Config;
+using EvneNo.Console.Data;
+using EvneNo.Console.Replication;
+using EvneNo.Console.Workflow;
+using EvneNo.Data;
+using EvneNo.Data.SqlBuilder;
+using EvneNo.Unity;
+using Unity;
+using Xunit;
+
+public class SettingsTests
+{
+    static SettingsTests()
+    {
+        DbHelper.DatabaseFile = DbHelper.DatabaseFile ?? Path.Combine(Path.GetTempPath(), "evneno-settings-" + Guid.NewGuid() + ".db");
+        DbHelper.DatabasePassword = "db passphrase";
+        SqlServer.Server.Start();
+        if (!UnityContainerProvider.Instance.IsRegistered<IEventLogger>())
+        {
+            UnityContainerProvider.Instance.RegisterInstance<IEventLogger>(EventLogger.CreateGeneralLog());
+        }
+    }
+
+    // The global and user aggregates (GlobalSettings, UserSettings) wait for the security issue;
+    // these hold the sections of theirs that build, over the console's repository.
+    class Global : SectionsAggregate
+    {
+        public Global() : base(null, new ConsoleSettingsRepository(false))
+        {
+            General = new GeneralConfiguration(this);
+            Initialize();
+        }
+
+        public GeneralConfiguration General { get; }
+    }
+
+    class User : SectionsAggregate
+    {
+        public User(Guid id) : base(id, new ConsoleSettingsRepository(false))
+        {
+            Results = new ResultsSettings(this);
+            Workflow = new WorkflowSettings(this);
+            Data = new DataSettings(this);
+            Initialize();
+        }
+
+        public ResultsSettings Results { get; }
+        public WorkflowSettings Workflow { get; }
+        public DataSettings Data { get; }
+    }
+
+    [Fact]
+    public void GlobalAndUserSettingsAreStoredAndEncryptedValuesStayEncrypted()
+    {
+        var global = new Global();
+        global.General.DbTimeout.Value = 42;
+        global.General.RsaPrivateKey.Value = "private key";
+        global.Save();
+
+        var reread = new Global();
+        Assert.Equal(42, (int)reread.General.DbTimeout);
+        Assert.Equal("private key", reread.General.RsaPrivateKey.Value);
+        Assert.Equal(500u, (uint)reread.General.DbBatchSize);
+
+        var select = new SqlSelect(DbSchema.GlobalSettings);
+        select.Fields.Add(new SqlSelectField(DbSchema.GlobalSettings.Value));
+        select.Fields.Add(new SqlSelectField(DbSchema.GlobalSettings.Encrypted));
+        select.Where.Add(DbSchema.GlobalSettings.Name, SqlComparisonOperator.Equal, "General.RsaPrivateKey");
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(select))
+        {
+            Assert.True(reader.Read());
+            Assert.DoesNotContain("private key", reader.GetString(0));
+            Assert.True(reader.GetBool(1));
+        }
+
+        var one = Guid.NewGuid();
+        var user = new User(one);
+        user.Data.DisplayLocalTime.Value = false;
+        user.Save();
+        Assert.False(new User(one).Data.DisplayLocalTime);
+        Assert.True(new User(Guid.NewGuid()).Data.DisplayLocalTime);
+
+        reread.General.DbTimeout.Reset(true);
+        Assert.Equal(600, (int)new Global().General.DbTimeout);
+    }
+
+    [Fact]
+    public void SetupConfigSavesProtectedValuesEncryptedAndLoadsThemBack()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "evneno-setup-" + Guid.NewGuid());
+        Directory.CreateDirectory(folder);
+        SetupConfiguration.DefaultInstallDirectory = folder;
+
+        var config = new SetupConfig { DatabasePassword = "db secret", WebSiteName = "Console" };
+        config.Save();
+        var text = File.ReadAllText(SetupConfig.ConfigFilePath);
+        Assert.DoesNotContain("db secret", text);
+        Assert.Contains("Integrated Security", config.ApplicationConnectionString);
+
+        var loaded = SetupConfig.Load(true);
+        Assert.Equal("db secret", loaded.DatabasePassword);
+        Assert.Equal("MelvizaMC", loaded.DatabaseName);
+        Assert.True(loaded.IsUpgrade);
+
+        var iis = Path.Combine(folder, "applicationHost.config");
+        File.WriteAllText(iis, "<configuration><system.applicationHost><sites><site name=\"Console\"><bindings>"
+            + "<binding protocol=\"http\" /><binding protocol=\"https\" /></bindings></site></sites></system.applicationHost></configuration>");
+        Environment.SetEnvironmentVariable(Microsoft.Web.Administration.ServerManager.ConfigPathVariable, iis);
+        Assert.True(loaded.WebSiteHasHttps());
+        loaded.WebSiteName = "Other";
+        Assert.False(loaded.WebSiteHasHttps());
+    }
+
+    [Fact]
+    public void ReplicationAndUserSectionsLoadWithTheirDefaults()
+    {
+        var replication = ReplicationSettings.Current.Replication;
+        Assert.Equal(ReplicationNodeType.None, (ReplicationNodeType)replication.NodeType);
+        Assert.False(replication.IsReplicationEnabled);
+        Assert.Equal(600, (int)replication.MaxDistributorWaitTime);
+
+        var user = new User(Guid.NewGuid());
+        Assert.Equal(ResultsSettings.GetDefaultColors(), user.Results.Colors.Value);
+        Assert.Equal(WorkflowNodesSortType.RuleName, user.Workflow.SortType.Value);
+    }
+}
