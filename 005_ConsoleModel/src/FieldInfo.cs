@@ -72,6 +72,9 @@ namespace Console.Model {
 		public AllowedCharType AllowedChars {
 			get { return _allowedChars; }
 			set {
+				// Only a custom type keeps its format; AllowedChars_Str writes the format when set.
+				if (value != AllowedCharType.Custom)
+					_format = null;
 				if (_allowedChars != value) {
 					_allowedChars = value;
 					this.OnModified(EventArgs.Empty);

@@ -46,16 +46,17 @@ public class AppsTests
             DC.Cfg = new Console.Core.DCConsole.DCConsoleCfg();
             DC.Instance = new BaseForm();
         }
+        DC.Instance.Show();
         string factory = Path.Combine(Const.PC_EXE_DIR, DCSuiteXML.FILENAME_FACTORY);
         if (!File.Exists(factory))
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(AppsTests).Assembly.Location), DCSuiteXML.FILENAME_FACTORY), factory);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DCSuiteXML.FILENAME_FACTORY), factory);
 
         var timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
             {
-                Messages.Add(string.Join(" ", Descendants(f).Select(c => c.Text)));
+                Messages.Add(f.Text);
                 f.DialogResult = DialogResult.OK;
             }
         };
@@ -67,6 +68,14 @@ public class AppsTests
     private static IEnumerable<Control> Descendants(Control c)
     {
         return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
+    }
+
+    /// <summary>
+    /// Runs what the program leaves to the message loop, such as loading the selected app.
+    /// </summary>
+    private static void Pump()
+    {
+        for (int i = 0; i < 15; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
     }
 
     private static T View<T>() where T : Control
@@ -89,6 +98,7 @@ public class AppsTests
         string file = m_dir + name;
         Assert.True(Manager.Save(Manager.DCSX, file));
         Assert.True(Manager.OpenSuite(file));
+        Pump();
         return file;
     }
 
@@ -96,13 +106,108 @@ public class AppsTests
     public void OpenedSuiteIsRememberedAndReadsBackTheSame()
     {
         Assert.True(Manager.OpenFactorySuite());
+        Pump();
         Assert.Equal(SuiteType.Factory, Manager.SuiteType);
-        string xml = File.ReadAllText(Const.APP_SUITE_CACHE_FILE_PATH);
+        Assert.True(View<Console.Core.Apps.AppView.CntrlColorPalette>().Visible);
 
         string file = OpenNewSuiteFile("a.suite");
+        string xml = File.ReadAllText(Const.APP_SUITE_CACHE_FILE_PATH);
+        Assert.True(Manager.OpenFactorySuite());
+        Assert.True(Manager.OpenSuite(file));
+        Pump();
         Assert.Equal(SuiteType.File, Manager.SuiteType);
         Assert.Equal(file, DC.Cfg.GetStrValue(DCBaseConfig.LastLoadedSuite));
         Assert.Equal(xml, File.ReadAllText(Const.APP_SUITE_CACHE_FILE_PATH));
         Assert.Equal("Stock Count", Manager.CurrentAppInfo.FriendlyName);
+    }
+
+    [Fact]
+    public void AppEditsInTheViewsAreSavedAndReadBack()
+    {
+        string file = OpenNewSuiteFile("b.suite");
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        Assert.Equal("New App", Manager.CurrentAppInfo.FriendlyName);
+
+        var main = View<CntrlMainView>();
+        Assert.True(Descendants(main).OfType<Console.Core.Apps.AppView.CntrlColorPalette>().Single().Visible);
+        Assert.Contains("New App", Descendants(main).OfType<Console.Common.DashUI.VALBERIOApp>().Single().TitleLabel.Text);
+        Descendants(main).OfType<TextBox>().First(t => t.Text == "New App").Text = "Audit";
+        var screen = View<CntrlScreenView>();
+        Click(screen, "Radio Buttons");
+        Click(screen, "Label");
+        Click(screen, "Time Stamp");
+        Click(screen, "Up");
+        var capture = View<CntrlCaptureView>();
+        capture.Init(true);
+        Descendants(capture).OfType<TextBox>().First().Text = "CODE";
+        Click(capture, "Set Column");
+        Click(capture, "Down");
+
+        Assert.True(Manager.SaveSuite());
+        Assert.True(Manager.OpenSuite(file));
+        var app = Manager.DCSX.Apps.Single(a => a.FriendlyName == "Audit");
+        Assert.Equal("Field1 Radio1 TimeStamp1 Label1", string.Join(" ", app.Fields7.OrderBy(f => f.DisplayOrder).Select(f => f.DisplayName)));
+        Assert.Equal("Radio1 CODE TimeStamp1", string.Join(" ", app.GetSortedCaptureFields().Where(f => f.CaptureOrder > 0).Select(f => f.CaptureName)));
+        Assert.Equal("Yes|Y|No|N", app.Fields7.Single(f => f.CntrlType == ControlType.RadioButtons).DefaultValue);
+        Assert.Equal(ControlType.TextOnly, app.Fields7.Single(f => f.DisplayName == "Label1").CntrlType);
+    }
+
+    [Fact]
+    public void AppsAreCopiedDeletedAndCopiedToAnotherSuite()
+    {
+        string other = OpenNewSuiteFile("other.suite");
+        OpenNewSuiteFile("c.suite");
+        Manager.CopyApp();
+        Pump();
+        Assert.Equal("Stock Count 2", Manager.CurrentAppInfo.FriendlyName);
+        Manager.DeleteApp();
+        Pump();
+        Assert.Equal("Stock Count", string.Join(",", Manager.DCSX.Apps.Select(a => a.FriendlyName)));
+
+        Console.Core.Apps.SubControls.SuiteHelp.CopyAppFromDirToSuiteFile("Stock_Count", Const.APP_STORAGE_DIR, other);
+        Assert.True(Manager.OpenSuite(other));
+        Assert.Equal("Stock Count,Stock Count 2", string.Join(",", Manager.DCSX.Apps.Select(a => a.FriendlyName)));
+    }
+
+    [Fact]
+    public void SuiteSettingsAndTheUplinkAppAreSavedAndReadBack()
+    {
+        string file = OpenNewSuiteFile("d.suite");
+        Assert.True(DC.SetMainMode("ADMIN"));
+        Pump();
+        var admin = View<CntrlAdminView>();
+        Descendants(admin).OfType<NumericUpDown>().Single().Value = 4;
+        Assert.True(Manager.SaveSuite());
+        Descendants(admin).OfType<CheckBox>().Single().Checked = true;
+        Pump();
+        Assert.True(Manager.SaveSuite());
+        Assert.True(DC.SetMainMode("APPS"));
+
+        Assert.True(Manager.OpenSuite(file));
+        Pump();
+        Assert.Equal(4, Manager.CurrentSuiteInfo.AppsPerPage);
+        Assert.True(Manager.HasDCUplink());
+        Assert.Single(Descendants(admin).OfType<Console.Core.DashUI.AppButtonDCUplink>());
+    }
+
+    [Fact]
+    public void RefusedFieldValuesAndTakenNamesAreNotSaved()
+    {
+        OpenNewSuiteFile("e.suite");
+        var screen = View<CntrlScreenView>();
+        Click(screen, "Radio Buttons");
+        Descendants(View<CntrlRadioBtnProps>()).OfType<TextBox>().First(t => t.Text == "Yes").Text = "";
+        Click(screen, "Apply");
+        Assert.Equal("Yes|Y|No|N", Manager.CurrentAppInfo.Fields7.Single(f => f.CntrlType == ControlType.RadioButtons).DefaultValue);
+
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        Assert.Equal("New App 2", Manager.CurrentAppInfo.FriendlyName);
+        Manager.CurrentAppInfo.FriendlyName = "Stock Count";
+        Assert.False(Manager.SaveSuite());
+        Assert.Contains("App Name Conflict", Messages);
     }
 }

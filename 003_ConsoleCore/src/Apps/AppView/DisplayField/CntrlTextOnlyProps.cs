@@ -184,7 +184,7 @@ namespace Console.Core.Apps.AppView.DisplayField
             field.AllowedChars = AllowedCharType.All;
             field.AllowedInput = AllowedInputType.All;
             field.CharCase = CharCaseType.None;
-            field.CntrlType = ControlType.TextBox;
+            field.CntrlType = ControlType.TextOnly;
             field.DataPadding = '\0';
             field.DefaultValType = DefaultValType.Text;
             field.DefaultValue = "";

@@ -122,7 +122,7 @@ namespace Console.Core.Apps.AppView.LookupFile
             VALBERIOMsgBox.ShowError(ex.Message + (ex.InnerException != null ? "\r\n" + ex.InnerException.Message : ""), "Lookup File", false);
           }
           if (cmbDelimiter.Items.Count > 0)
-            cmbDelimiter.SelectedIndex = Math.Max(0, cmbDelimiter.Items.IndexOf(selected));
+            cmbDelimiter.SelectedIndex = selected == null ? 0 : Math.Max(0, cmbDelimiter.Items.IndexOf(selected));
         }
         else if (!string.IsNullOrEmpty(selected))
         {
