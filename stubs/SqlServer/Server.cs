@@ -31,6 +31,7 @@ namespace SqlServer
             }
             Procedures.Register(DbHelper.Procedures);
             SettingsProcedures.Register(DbHelper.Procedures);
+            SecurityProcedures.Register(DbHelper.Procedures);
         }
 
         /// <summary>

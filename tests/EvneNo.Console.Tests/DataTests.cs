@@ -14,8 +14,7 @@ public class DataTests
 {
     static DataTests()
     {
-        DbHelper.DatabaseFile = Path.Combine(Path.GetTempPath(), "evneno-data-" + Guid.NewGuid() + ".db");
-        SqlServer.Server.Start();
+        TestHost.Start();
     }
 
     [Fact]

@@ -12,6 +12,11 @@ using Xunit;
 
 public class ReportsTests
 {
+    static ReportsTests()
+    {
+        TestHost.Start();
+    }
+
     [Fact]
     public void LoadsTheReportDataModel()
     {
@@ -27,7 +32,7 @@ public class ReportsTests
         report.AddColumn(engine.FindField("Endpoints.Name"));
         report.AddColumn(engine.FindField("Matches.Match")).Aggregate = new Aggregation(AggregationType.Count);
         var sql = report.GenerateSql(new RuntimeConfig(DataDestination.View, UserInfo.Create()), CountSqlPlacement.Separate);
-        Assert.Equal("SELECT [Endpoints].[Name] AS [Endpoints_Name], COUNT([Matches].[Match]) AS [Matches_Match] FROM Endpoints"
+        Assert.Equal("DECLARE @LocalTimeDiff datetime;SET @LocalTimeDiff = (GETDATE() - GETUTCDATE());\n;\nSELECT [Endpoints].[Name] AS [Endpoints_Name], COUNT([Matches].[Match]) AS [Matches_Match] FROM Endpoints"
             + " INNER JOIN [MatchLocations] ON [Endpoints].[Id] = [MatchLocations].[EndpointId]"
             + " INNER JOIN [Matches] ON [MatchLocations].[Id] = [Matches].[MatchLocationId] GROUP BY [Endpoints].[Name]", sql.Select.ToString());
     }

@@ -16,52 +16,18 @@ public class SettingsTests
 {
     static SettingsTests()
     {
-        DbHelper.DatabaseFile = DbHelper.DatabaseFile ?? Path.Combine(Path.GetTempPath(), "evneno-settings-" + Guid.NewGuid() + ".db");
-        DbHelper.DatabasePassword = "db passphrase";
-        SqlServer.Server.Start();
-        if (!UnityContainerProvider.Instance.IsRegistered<IEventLogger>())
-        {
-            UnityContainerProvider.Instance.RegisterInstance<IEventLogger>(EventLogger.CreateGeneralLog());
-        }
-    }
-
-    // The global and user aggregates (GlobalSettings, UserSettings) wait for the security issue;
-    // these hold the sections of theirs that build, over the console's repository.
-    class Global : SectionsAggregate
-    {
-        public Global() : base(null, new ConsoleSettingsRepository(false))
-        {
-            General = new GeneralConfiguration(this);
-            Initialize();
-        }
-
-        public GeneralConfiguration General { get; }
-    }
-
-    class User : SectionsAggregate
-    {
-        public User(Guid id) : base(id, new ConsoleSettingsRepository(false))
-        {
-            Results = new ResultsSettings(this);
-            Workflow = new WorkflowSettings(this);
-            Data = new DataSettings(this);
-            Initialize();
-        }
-
-        public ResultsSettings Results { get; }
-        public WorkflowSettings Workflow { get; }
-        public DataSettings Data { get; }
+        TestHost.Start();
     }
 
     [Fact]
     public void GlobalAndUserSettingsAreStoredAndEncryptedValuesStayEncrypted()
     {
-        var global = new Global();
+        var global = GlobalSettings.Current;
         global.General.DbTimeout.Value = 42;
         global.General.RsaPrivateKey.Value = "private key";
         global.Save();
 
-        var reread = new Global();
+        var reread = new GlobalSettings();
         Assert.Equal(42, (int)reread.General.DbTimeout);
         Assert.Equal("private key", reread.General.RsaPrivateKey.Value);
         Assert.Equal(500u, (uint)reread.General.DbBatchSize);
@@ -79,14 +45,14 @@ public class SettingsTests
         }
 
         var one = Guid.NewGuid();
-        var user = new User(one);
+        var user = new UserSettings(one);
         user.Data.DisplayLocalTime.Value = false;
         user.Save();
-        Assert.False(new User(one).Data.DisplayLocalTime);
-        Assert.True(new User(Guid.NewGuid()).Data.DisplayLocalTime);
+        Assert.False(new UserSettings(one).Data.DisplayLocalTime);
+        Assert.True(new UserSettings(Guid.NewGuid()).Data.DisplayLocalTime);
 
         reread.General.DbTimeout.Reset(true);
-        Assert.Equal(600, (int)new Global().General.DbTimeout);
+        Assert.Equal(600, (int)new GlobalSettings().General.DbTimeout);
     }
 
     [Fact]
@@ -124,8 +90,15 @@ public class SettingsTests
         Assert.False(replication.IsReplicationEnabled);
         Assert.Equal(600, (int)replication.MaxDistributorWaitTime);
 
-        var user = new User(Guid.NewGuid());
+        var user = new UserSettings(Guid.NewGuid());
         Assert.Equal(ResultsSettings.GetDefaultColors(), user.Results.Colors.Value);
         Assert.Equal(WorkflowNodesSortType.RuleName, user.Workflow.SortType.Value);
+        Assert.Null(user.UI.GridConfigurations.Get("grid", false, false));
+        var grid = user.UI.GridConfigurations.Get("grid");
+        Assert.True(grid.IsDefault);
+        grid.Value.Hidden = new System.Collections.Generic.List<string> { "Name" };
+        grid.SetModified();
+        user.Save();
+        Assert.Equal(new[] { "Name" }, new UserSettings(user.UserId.Value).UI.GridConfigurations.Get("grid", false, false).Value.Hidden);
     }
 }

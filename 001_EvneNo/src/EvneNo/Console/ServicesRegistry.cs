@@ -5,7 +5,6 @@ using EvneNo.Config;
 using EvneNo.Console.Config;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Security;
-using EvneNo.Logging;
 using EvneNo.Security;
 using EvneNo.Unity;
 

@@ -16,6 +16,13 @@ namespace EvneNo.Data
 
         public List<FieldOrder> Order { get; set; } = new List<FieldOrder>();
 
+        /// <summary>Sets the page; with no arguments the request takes all rows.</summary>
+        public void SetPagingParams(int start = 0, int limit = 0)
+        {
+            Start = start;
+            Limit = limit;
+        }
+
         /// <summary>The count of a paged request: the total of all rows, read after the page.</summary>
         public SqlStatementCollection WrapCountSql(SqlStatementCollection countSql) => countSql;
     }

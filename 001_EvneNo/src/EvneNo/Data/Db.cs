@@ -179,6 +179,11 @@ namespace EvneNo.Data
 
         public T ExecuteScalar<T>(ISqlClause clause)
         {
+            // A scalar dbo. function of the stand-in server runs as C#, like a procedure.
+            if (clause is SqlSelectFunc func && procedures != null && procedures.ContainsKey(func.Call.Name))
+            {
+                return ExecuteStoredProcedureScalar<T>(func.Call.Name, func.Call.Values.Select(v => v.First).ToArray());
+            }
             using (var command = CreateCommand(clause, out _))
             {
                 return DataRowReader.ConvertValue<T>(command.ExecuteScalar());

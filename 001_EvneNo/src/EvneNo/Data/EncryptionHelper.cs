@@ -5,6 +5,15 @@ namespace EvneNo.Data
 {
     public static class EncryptionHelper
     {
+        /// <summary>Random bytes of the length, from the cryptographic generator (salts, keys).</summary>
+        public static byte[] GeneratePassword(int length)
+        {
+            var bytes = new byte[length];
+            using (var random = RandomNumberGenerator.Create())
+                random.GetBytes(bytes);
+            return bytes;
+        }
+
         /// <summary>Text encrypted with a password (AES, key from the password and a random salt): Base64 of salt, IV and data.</summary>
         public static string EncryptData(string text, string password)
         {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Data
 {
@@ -10,5 +12,34 @@ namespace EvneNo.Data
         /// stand-in server take it as a list. With <paramref name="distinct"/> each value once.
         /// </summary>
         public static List<T> ToTable<T>(this IEnumerable<T> values, bool distinct) => (distinct ? values.Distinct() : values).ToList();
+
+        /// <summary>The values (rows of the table type) as a table-valued parameter of a stored procedure.</summary>
+        public static List<T> ToTable<T>(this IEnumerable<T> values, DbTableType type) => values.ToList();
+
+        /// <summary>The ids as a table a batch declares and fills (<see cref="SqlTableValues{T}.CreateStatements"/>).</summary>
+        public static SqlTableValues<T> ToTable<T>(this IEnumerable<T> values) => new SqlTableValues<T>(values.Distinct());
+    }
+
+    /// <summary>Values that a batch puts into a table of its own.</summary>
+    public class SqlTableValues<T> : List<T>
+    {
+        public SqlTableValues(IEnumerable<T> values) : base(values)
+        {
+        }
+
+        /// <summary>Adds to the statements the table (an Id column) and the inserts of the values; gives the table.</summary>
+        public SqlTableVariable CreateStatements(string name, SqlStatementCollection statements)
+        {
+            var table = new SqlTableVariable(name);
+            table.Add(new SqlTableColumn("Id", typeof(T) == typeof(System.Guid) ? SqlDbType.UniqueIdentifier : SqlDbType.Int) { PrimaryKey = true });
+            statements.Add(table);
+            foreach (var value in this)
+            {
+                var insert = new SqlInsert(table);
+                insert.AddField("Id", value);
+                statements.Add(insert);
+            }
+            return table;
+        }
     }
 }

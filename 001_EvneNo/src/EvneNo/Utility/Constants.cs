@@ -13,3 +13,23 @@ namespace EvneNo
         }
     }
 }
+
+namespace EvneNo
+{
+    /// <summary>Names the data contracts and generated scripts share.</summary>
+    public static class WellKnown
+    {
+        public const string Namespace = DataContracts.Namespace;
+        public const string EndpointsClassesAutoNamespace = "EndpointsClassesAuto";
+        public const string EndpointsNamespace = "Endpoints";
+    }
+}
+
+namespace EvneNo.Console
+{
+    public static class Constants
+    {
+        /// <summary>The data-contract namespace of the classes the web client reads.</summary>
+        public const string ClientWebNamespace = DataContracts.Namespace;
+    }
+}

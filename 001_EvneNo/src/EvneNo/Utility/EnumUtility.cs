@@ -9,9 +9,10 @@ namespace EvneNo
     {
         public static T[] GetValues<T>() where T : struct => (T[])Enum.GetValues(typeof(T));
 
-        public static List<T> GetValuesAsEnumList<T>() where T : struct => GetValues<T>().ToList();
+        /// <summary>The members of the enum, each with its name.</summary>
+        public static List<NameValuePair<T>> GetValuesAsEnumList<T>() where T : struct => GetValues<T>().Select(v => new NameValuePair<T>(v.ToString(), v)).ToList();
 
-        public static List<T> GetValuesAsList<T>() where T : struct => GetValuesAsEnumList<T>();
+        public static List<T> GetValuesAsList<T>() where T : struct => GetValues<T>().ToList();
 
         /// <summary>The attribute of type T on the enum member, or null.</summary>
         public static T GetAttribute<T>(Enum value) where T : Attribute
@@ -63,5 +64,15 @@ namespace EvneNo
             Enum.GetValues(value.GetType()).Cast<Enum>()
                 .Where(v => Convert.ToInt64(v) != 0 && value.HasFlag(v))
                 .Select(v => v.GetNameFromValue()).ToList();
+    }
+}
+
+namespace EvneNo
+{
+    public static class TypeHelper
+    {
+        /// <summary>The attribute of type T on the member, or null (also for a null member).</summary>
+        public static T GetCustomAttribute<T>(System.Reflection.MemberInfo member, bool inherit) where T : System.Attribute =>
+            member == null ? null : (T)System.Attribute.GetCustomAttribute(member, typeof(T), inherit);
     }
 }

@@ -52,3 +52,35 @@ namespace EvneNo
         protected DataImportException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }
+
+namespace EvneNo.Console.Security
+{
+    /// <summary>The current user lacks the permission for the operation.</summary>
+    [Serializable]
+    public class SecurityException : BaseException
+    {
+        public SecurityException() : base("Access denied.") { }
+
+        protected SecurityException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}
+
+namespace EvneNo
+{
+    /// <summary>A broken precondition of a call.</summary>
+    [Serializable]
+    public class AssertionException : BaseException
+    {
+        public AssertionException(string message) : base(message) { }
+
+        protected AssertionException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        public static void IfArgumentNull(object value, string name)
+        {
+            if (value == null)
+            {
+                throw new ArgumentNullException(name);
+            }
+        }
+    }
+}

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using EvneNo.Console.Types;
-using Utility;
 
 namespace EvneNo.Console.Endpoints
 {

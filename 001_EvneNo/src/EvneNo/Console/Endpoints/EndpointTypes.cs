@@ -27,3 +27,12 @@ namespace EvneNo.Console.Endpoints {
     All = Database | WebSite | Exchange | SharePointSite | CloudStorage
   }
 }
+
+namespace EvneNo.Console.Endpoints {
+  /// <summary>Endpoint kinds by the <see cref="EndpointTypes"/> bits of an endpoint's Type.</summary>
+  [Flags]
+  public enum EndpointType {
+    /// <summary>Endpoints that are no machine of their own: databases, web sites, Exchange, SharePoint sites, cloud storage.</summary>
+    Virtual = EndpointTypes.All
+  }
+}

@@ -3,18 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using EvneNo.Console.Administration.Tree;
 using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;
-using EvneNo.Console.Reports.Entities.EndpointColumns;
-using EvneNo.Console.Reports.FiltersManagement;
 using EvneNo.Console.Security;
-using EvneNo.Console.ServerSettings;
-using EvneNo.Console.Settings;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using EvneNo.Data.SqlBuilder.Clauses;
 using EvneNo.Config;
 #endregion
 

@@ -1,10 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Utility.Entities;
-using Utility.Entities.DTO;
-using Utility.Entities.DTO.QuarantineFiles;
-using Utility.Models;
-using Utility.Models.DTO.MessageHeader;
 
 namespace EvneNo.Console.Endpoints
 {

@@ -92,6 +92,10 @@ namespace EvneNo.Console.Endpoints
       }
     }
 
+    public SqlTableInfoHierarchy(DbTable mainTable, params SqlTableInfo[] list) : this(mainTable, (IList<SqlTableInfo>)list)
+    {
+    }
+
     public SqlTableInfoHierarchy(DbTable mainTable, IList<SqlTableInfo> list)
     {
       if (mainTable == null)

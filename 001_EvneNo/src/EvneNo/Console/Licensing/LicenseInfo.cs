@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using EvneNo.Console.Data;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Security;
-using EvneNo.ExportToTypeScript;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 

@@ -1,6 +1,7 @@
 using System;
 
 using EvneNo.Unity;
+using Unity;
 using EvneNo.Console.Config;
 
 namespace EvneNo.Console.Security
@@ -63,10 +64,10 @@ namespace EvneNo.Console.Security
             return Refresh() && this.permissions.Check( permission );
         }
 
-        public Endpoints.EndpointPermissions CheckTag( int permission )
+        public EndpointPermissions CheckTag( int permission )
         {
             if( !Refresh() )
-                return Endpoints.EndpointPermissions.None;
+                return EndpointPermissions.None;
 
             return this.permissions.CheckTag( permission );
         }

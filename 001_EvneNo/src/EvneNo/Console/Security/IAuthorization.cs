@@ -1,5 +1,3 @@
-using ClientSettings.Core.DataTypes;
-using EvneNo.Console.EntitiesCommon.Workflow;
 
 namespace EvneNo.Console.Security
 {

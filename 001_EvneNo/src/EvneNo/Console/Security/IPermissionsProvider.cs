@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ClientSettings.Core.DataTypes;
 using EvneNo.Data;
 
 namespace EvneNo.Console.Security

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Server.Utility;
-using Utility.Modules;
-using Utility.Modules.Validation;
-using EvneNo.Console.IfClientService.Services.Helpers;
 using EvneNo.Console.Data;
 using EvneNo.Console.Config;
 using EvneNo.Data;
@@ -111,7 +107,7 @@ namespace EvneNo.Console.Security
                     license.UpdateCodePermissions(ret);
                     // None stops after code rights; All stops after direct tag and endpoint rights
                     // without inheritance.
-                    if (scope == CorePermissionsScope.None)
+                    if (scope == CorePermissionsScope.CodeOnly)
                         return ret;
                     addRecords(PermissionType.Tag);
                     addRecords(PermissionType.Endpoint);
@@ -419,7 +415,7 @@ namespace EvneNo.Console.Security
             EndpointsPermissionsInfoCollection ret = new EndpointsPermissionsInfoCollection();
             // The rights come from the supplied user.
             PermissionInfoCollection permissions = user.GetPermissions();
-            EndpointPermissions? checkTag = permissions.CheckTag();
+            EndpointPermissions? checkTag = permissions.CheckTag(0);
             var endpoints = permissions.AsDictionary<EndpointPermissions>(PermissionType.Endpoint);
             var tagsInfo = permissions.AsDictionary<EndpointPermissions>(PermissionType.Tag);
             foreach (var item in rawData)

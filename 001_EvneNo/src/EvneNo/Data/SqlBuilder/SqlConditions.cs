@@ -43,6 +43,9 @@ namespace EvneNo.Data.SqlBuilder
         /// <summary>True for the characters LIKE treats as wildcards.</summary>
         public static bool IsSpecialLikeCharacter(char c) => c == '%' || c == '_' || c == '[' || c == ']';
 
+        /// <summary>A LIKE pattern that matches text containing <paramref name="filter"/> anywhere.</summary>
+        public static string GetFilterMatchAny(string filter, char escapeChar) => "%" + EscapeLikeFilter(filter, escapeChar) + "%";
+
         /// <summary>Puts <paramref name="escapeChar"/> before each LIKE wildcard of <paramref name="filter"/>.</summary>
         public static string EscapeLikeFilter(string filter, char escapeChar)
         {

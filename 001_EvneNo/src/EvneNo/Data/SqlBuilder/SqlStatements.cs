@@ -136,6 +136,12 @@ namespace EvneNo.Data.SqlBuilder
 
         public CteInfo Cte { get; set; }
 
+        /// <summary>Rows skipped before the <see cref="SqlClauseWithWhere.Top"/> rows (paging).</summary>
+        public int Offset { get; set; }
+
+        /// <summary>The statement gives 1 when the select has a row, else 0.</summary>
+        public bool Exists { get; set; }
+
         public SqlSelectField AddField(string field, string alias = null)
         {
             var result = new SqlSelectField(field, alias);
@@ -179,7 +185,11 @@ namespace EvneNo.Data.SqlBuilder
             }
             if (IsTop)
             {
-                sql += " LIMIT " + Top;
+                sql += " LIMIT " + Top + (Offset > 0 ? " OFFSET " + Offset : string.Empty);
+            }
+            if (Exists)
+            {
+                sql = "SELECT CASE WHEN EXISTS (" + sql + ") THEN 1 ELSE 0 END";
             }
             if (!string.IsNullOrEmpty(IntoTable))
             {
@@ -435,6 +445,17 @@ namespace EvneNo.Data.SqlBuilder
                 columns.Add("PRIMARY KEY (" + string.Join(", ", keys) + ")");
             }
             return (dropExisting ? GetDropStatement(Name) + ";\n" : string.Empty) + "CREATE TEMP TABLE " + TableName + " (" + string.Join(", ", columns) + ")";
+        }
+    }
+}
+
+namespace EvneNo.Data.SqlBuilder
+{
+    /// <summary>A table variable of a batch; here a temporary table of the same name.</summary>
+    public class SqlTableVariable : SqlTempTable
+    {
+        public SqlTableVariable(string name) : base(name, false, true)
+        {
         }
     }
 }
