@@ -106,8 +106,17 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
         }
     }
 
+    /// <summary>Makes the writer; its sources and listeners are set in code (LogWriter.Configure).</summary>
     public class LogWriterFactory
     {
+        public LogWriterFactory()
+        {
+        }
+
+        public LogWriterFactory(Common.Configuration.IConfigurationSource configurationSource)
+        {
+        }
+
         public LogWriter Create() => new LogWriter();
     }
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Data.SQLite;
 using System.Reflection;
 using EvneNo.Console.Data;
 using EvneNo.Data;
@@ -32,6 +33,10 @@ namespace SqlServer
             Procedures.Register(DbHelper.Procedures);
             SettingsProcedures.Register(DbHelper.Procedures);
             SecurityProcedures.Register(DbHelper.Procedures);
+            EndpointsProcedures.Register(DbHelper.Procedures);
+            ServicesProcedures.Register(DbHelper.Procedures);
+            SQLiteFunction.RegisterFunction(typeof(DataLength));
+            SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
         }
 
         /// <summary>

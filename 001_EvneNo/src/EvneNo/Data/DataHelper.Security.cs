@@ -23,7 +23,7 @@ namespace EvneNo.Data
         }
 
         /// <summary>Limits the select to the page the request asks for.</summary>
-        public static void SetPagingInfo(this SqlSelect select, DataRequestParams info)
+        public static void SetPagingInfo(this SqlSelect select, PagingData info)
         {
             if (info != null && info.IsPaging)
             {

@@ -3,28 +3,13 @@ using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Data
 {
-    /// <summary>What a grid or report asks for: a page of rows (Start, Limit) in an order.</summary>
-    public class DataRequestParams
+    /// <summary>What a grid or report asks for: a page of rows (<see cref="PagingData"/>) in an order.</summary>
+    public class DataRequestParams : PagingData
     {
-        /// <summary>The rows before the page.</summary>
-        public int Start { get; set; }
+        public FieldOrderCollection Order { get; set; } = new FieldOrderCollection();
 
-        /// <summary>The rows of the page; 0 or less for all.</summary>
-        public int Limit { get; set; }
-
-        public bool IsPaging => Start >= 0 && Limit > 0;
-
-        public List<FieldOrder> Order { get; set; } = new List<FieldOrder>();
-
-        /// <summary>Sets the page; with no arguments the request takes all rows.</summary>
-        public void SetPagingParams(int start = 0, int limit = 0)
-        {
-            Start = start;
-            Limit = limit;
-        }
-
-        /// <summary>The count of a paged request: the total of all rows, read after the page.</summary>
-        public SqlStatementCollection WrapCountSql(SqlStatementCollection countSql) => countSql;
+        /// <summary>The fields the rows are grouped by; they sort before <see cref="Order"/>.</summary>
+        public List<FieldOrder> Groups { get; set; }
     }
 
     /// <summary>A page of rows and the total number of rows.</summary>

@@ -117,6 +117,12 @@ namespace EvneNo.Data
         bool IsStop { get; }
     }
 
+    /// <summary>A processor that is never stopped, for work run outside one.</summary>
+    public class DummyThreadedProcessor : IThreadedProcessor
+    {
+        public bool IsStop => false;
+    }
+
     /// <summary>
     /// A scope over a database: it uses the database it is given, or creates one and then owns
     /// and disposes it.
@@ -206,7 +212,7 @@ namespace EvneNo.Data
 
         public static void CancelOperation(Guid token) => Cancel(r => r.Token == token);
 
-        public static void CancelOperation(Guid token, Guid key) => Cancel(r => r.Token == token && r.Key == key);
+        public static void CancelOperation(Guid token, Guid? key) => Cancel(r => r.Token == token && r.Key == (key ?? Guid.Empty));
 
         static void Cancel(Func<Registration, bool> match)
         {

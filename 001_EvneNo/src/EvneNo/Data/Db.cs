@@ -23,7 +23,8 @@ namespace EvneNo.Data
 
         void BeginTransaction(IsolationLevel isolationLevel, bool useSystemTransactionIfAble = false);
 
-        void CommitTransaction(bool reopen = false);
+        /// <summary>Commits; <paramref name="dbOnly"/> commits the file's transaction alone (there is no other).</summary>
+        void CommitTransaction(bool dbOnly = false);
 
         void RollbackTransaction();
 
@@ -46,6 +47,11 @@ namespace EvneNo.Data
         /// <summary>Whether Dispose commits an open transaction (otherwise it rolls it back).</summary>
         bool CommitOnDispose { get; set; }
 
+        /// <summary>The same as the file's transaction; the server's names of the arguments.</summary>
+        new void BeginTransaction(IsolationLevel isolationLevel, bool requireExceptionHandling = false);
+
+        new void CommitTransaction(bool reopenTransaction = false);
+
         T ExecuteScalar<T>(ISqlClause clause);
 
         T? ExecuteNScalar<T>(ISqlClause clause) where T : struct;
@@ -56,8 +62,8 @@ namespace EvneNo.Data
 
         string ExecuteNStringScalar(ISqlClause clause);
 
-        /// <summary>Runs the delete batch after batch while <paramref name="canContinue"/> agrees; false when stopped.</summary>
-        bool ExecuteInBatches(SqlDelete delete, Func<bool> canContinue);
+        /// <summary>Runs the statement batch after batch until a batch falls short; false when <paramref name="isStop"/> stops it.</summary>
+        bool ExecuteInBatches(ISqlClause statement, Func<bool> isStop);
 
         DataRowReader CreateReader(string storedProcedure, params object[] args);
 
@@ -148,9 +154,19 @@ namespace EvneNo.Data
             var render = new SqlRender(true);
             text = render.Text(clause);
             var command = new SQLiteCommand(text, connection);
+            var settings = DbSettingsProvider.Current;
+            if (settings != null)
+            {
+                command.CommandTimeout = settings.Timeout;
+            }
             foreach (var parameter in render.Parameters)
             {
                 command.Parameters.AddWithValue(parameter.Key, parameter.Value);
+            }
+            // The passphrase of the encrypted columns (SqlHelper.GetDecryptField).
+            if (text.Contains("@Passphrase"))
+            {
+                command.Parameters.AddWithValue("@Passphrase", Passphrase);
             }
             return command;
         }
@@ -198,15 +214,17 @@ namespace EvneNo.Data
 
         public string ExecuteNStringScalar(ISqlClause clause) => ExecuteScalar<string>(clause);
 
-        public bool ExecuteInBatches(SqlDelete delete, Func<bool> canContinue)
+        public bool ExecuteInBatches(ISqlClause statement, Func<bool> isStop)
         {
-            if (delete.BatchSize <= 0)
+            // A statement given as text carries its own batch size: it runs until it removes no more rows.
+            var clause = statement as SqlClauseWithWhere;
+            if (clause != null && !clause.IsTop)
             {
-                delete.SetBatchSize(SqlHelper.GetBatchSize());
+                clause.SetBatchSize();
             }
-            while (canContinue == null || canContinue())
+            while (isStop == null || !isStop())
             {
-                if (ExecuteNonQuery(delete) < delete.BatchSize)
+                if (ExecuteNonQuery(statement) < (clause != null ? (int)clause.Top : 1))
                 {
                     return true;
                 }
@@ -357,12 +375,14 @@ namespace EvneNo.Data
     /// <summary>Opens SQLite files that are not the application database.</summary>
     public static class SQLiteDataHelper
     {
-        /// <summary>The connection string of a file: GUIDs are kept as text, so a GUID written as a string compares equal.</summary>
+        /// <summary>
+        /// The connection string of a file: GUIDs are kept as text, so a GUID written as a string compares equal.
+        /// The password is not passed on: the system's libsqlite3 has no encryption codec (sqlite3_key), so files stay plain.
+        /// </summary>
         public static string GetConnectionString(string path, string password = null) => new SQLiteConnectionStringBuilder
         {
             DataSource = path,
             BinaryGUID = false,
-            Password = string.IsNullOrEmpty(password) ? null : password,
         }.ToString();
 
         public static ISQLiteDb Create(string path, string password = null, bool createNew = false, bool includeConfiguration = false, bool keepEmptyValuesForDefaultFields = false)

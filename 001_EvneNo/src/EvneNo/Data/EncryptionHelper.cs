@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 
 namespace EvneNo.Data
 {
-    public static class EncryptionHelper
+    public static partial class EncryptionHelper
     {
         /// <summary>Random bytes of the length, from the cryptographic generator (salts, keys).</summary>
         public static byte[] GeneratePassword(int length)

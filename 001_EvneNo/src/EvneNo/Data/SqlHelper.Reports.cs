@@ -17,7 +17,7 @@ namespace EvneNo.Data
         public static string GetDecryptField(string field, string passphrase = null, bool asString = false)
         {
             var decrypted = "DECRYPTBYPASSPHRASE(" + (passphrase ?? "@Passphrase") + ", " + field + ")";
-            return asString ? "CAST(" + decrypted + " AS NVARCHAR(MAX))" : decrypted;
+            return asString ? "CAST(" + decrypted + " AS TEXT)" : decrypted;
         }
     }
 

@@ -14,10 +14,22 @@ namespace EvneNo.Data
         public static List<T> ToTable<T>(this IEnumerable<T> values, bool distinct) => (distinct ? values.Distinct() : values).ToList();
 
         /// <summary>The values (rows of the table type) as a table-valued parameter of a stored procedure.</summary>
-        public static List<T> ToTable<T>(this IEnumerable<T> values, DbTableType type) => values.ToList();
+        public static SqlDataTable<T> ToTable<T>(this IEnumerable<T> values, DbTableType type) => new SqlDataTable<T>(values);
 
         /// <summary>The ids as a table a batch declares and fills (<see cref="SqlTableValues{T}.CreateStatements"/>).</summary>
         public static SqlTableValues<T> ToTable<T>(this IEnumerable<T> values) => new SqlTableValues<T>(values.Distinct());
+    }
+
+    /// <summary>A table-valued parameter: rows of a table type.</summary>
+    public interface ISqlDataTable : System.Collections.IEnumerable
+    {
+    }
+
+    public class SqlDataTable<T> : List<T>, ISqlDataTable
+    {
+        public SqlDataTable(IEnumerable<T> rows) : base(rows)
+        {
+        }
     }
 
     /// <summary>Values that a batch puts into a table of its own.</summary>

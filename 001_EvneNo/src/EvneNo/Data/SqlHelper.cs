@@ -26,8 +26,8 @@ namespace EvneNo.Data
         /// <summary>A date and time as the database stores it.</summary>
         public static string GetDateFullString(DateTime date) => date.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
 
-        /// <summary>Rows a batched statement handles at once.</summary>
-        public static int GetBatchSize() => 5000;
+        /// <summary>Rows a batched statement handles at once: the host's setting, or 5000.</summary>
+        public static int GetBatchSize() => (int?)DbSettingsProvider.Current?.BatchSize ?? 5000;
 
         /// <summary>Sets the value of the positional parameter <paramref name="index"/>; null becomes DBNull.</summary>
         public static void SetParameter(IDbCommand command, int index, object value)

@@ -19,6 +19,23 @@ namespace EvneNo.Ldap
         public string DistinguishedName { get; set; }
     }
 
+    /// <summary>An entry of a directory that holds others or is a computer: its kind and attributes.</summary>
+    public class DirectoryObject
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string DistinguishedName { get; set; }
+
+        public LdapObjectTypes Type { get; set; }
+
+        public Dictionary<string, object> Properties { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The full path (scheme, server, distinguished name) it was found under.</summary>
+        public string Path { get; set; }
+    }
+
     /// <summary>
     /// The calls the console makes on the directory server of a forest (by its server name). The
     /// host registers the directory client in the Unity container.
@@ -36,5 +53,8 @@ namespace EvneNo.Ldap
 
         /// <summary>The DNS domain name of the forest's root domain.</summary>
         string GetDomainName(string server);
+
+        /// <summary>The entries right below the distinguished name.</summary>
+        IEnumerable<DirectoryObject> FindChildren(string server, string distinguishedName);
     }
 }

@@ -23,6 +23,17 @@ namespace EvneNo.Ldap
         [DataMember]
         public bool Active { get; set; }
 
+        /// <summary>The attributes of a computer entry that hold its e-mail and its owner (a user's distinguished name).</summary>
+        [DataMember]
+        public string ComputerEmailAttr { get; set; }
+
+        [DataMember]
+        public string ComputerOwnerAttribute { get; set; }
+
+        /// <summary>Where a tag path without its own distinguished name starts.</summary>
+        [DataMember]
+        public string ComputersRdn { get; set; }
+
         public bool IsValid => !Name.IsNullOrWhiteSpace() && !Server.IsNullOrWhiteSpace();
 
         public bool AreServersEqual(Forest other) => other != null && StringUtility.EqualsIgnoreCase(Server?.Trim(), other.Server?.Trim());

@@ -1,4 +1,5 @@
 using System;
+using System.DirectoryServices;
 using System.Collections.Generic;
 using System.Linq;
 using EvneNo.Config;
@@ -38,6 +39,13 @@ namespace EvneNo.Ldap
     public class DirectoryInformation
     {
         public string DomainName { get; set; }
+
+        public string Server { get; set; }
+
+        /// <summary>The entry of the distinguished name, or of <paramref name="rdn"/> when none is given.</summary>
+        public DirectoryEntry CreateEntry(string path, string rdn) => CreateEntryRaw(string.IsNullOrEmpty(path) ? rdn : path);
+
+        public DirectoryEntry CreateEntryRaw(string path) => new DirectoryEntry(LdapHelper.CreatePath(Server, path));
     }
 
     /// <summary>A forest and what its directory tells of it.</summary>
@@ -60,9 +68,19 @@ namespace EvneNo.Ldap
             if (DirectoryInfo == null && Forest.IsValid)
             {
                 var domain = LdapHelper.Directory.GetDomainName(Forest.Server.Trim());
-                DirectoryInfo = domain == null ? null : new DirectoryInformation { DomainName = domain };
+                DirectoryInfo = domain == null ? null : new DirectoryInformation { DomainName = domain, Server = Forest.Server.Trim() };
             }
             return DirectoryInfo != null;
+        }
+
+        /// <summary>The directory id of the user whose distinguished name the entry's attribute holds.</summary>
+        public Guid? ResolveOwner(DirectoryObject entry, string attribute)
+        {
+            var owner = PropertyManager.GetPropertyValue(entry, attribute, false) as string;
+            if (owner.IsNullOrEmpty())
+                return null;
+            return LdapHelper.Directory.FindUsers(Forest.Server.Trim(), null)
+                .FirstOrDefault(u => StringUtility.EqualsIgnoreCase(u.DistinguishedName, owner))?.Id;
         }
     }
 
@@ -70,6 +88,13 @@ namespace EvneNo.Ldap
     {
         public ForestInfoCollection(IEnumerable<ForestInfo> items) : base(items)
         {
+        }
+
+        /// <summary>The forest a tag path (forest name, distinguished name or &lt;GUID=...&gt;) belongs to.</summary>
+        public ForestInfo FindForPath(NameStringValuePair serverAndPath, out bool isGuidPath)
+        {
+            isGuidPath = serverAndPath.Value != null && serverAndPath.Value.StartsWith("<GUID=", StringComparison.OrdinalIgnoreCase);
+            return this.FirstOrDefault(f => StringUtility.EqualsIgnoreCase(f.Forest.Name, serverAndPath.Name));
         }
 
         public List<ForestUserPaths> GetPreparedUserPaths() => this.Select(f => new ForestUserPaths { Forest = f.Forest }).ToList();
@@ -88,10 +113,25 @@ namespace EvneNo.Ldap
         public static IDirectory Directory =>
             UnityContainerProvider.Instance.TryResolve<IDirectory>() ?? throw new InformationException("No directory client is registered.");
 
+        /// <summary>Releases the directory client the host registered, when it holds resources.</summary>
+        public static void DisposeDirectoryInformation(bool dispose)
+        {
+            if (dispose)
+            {
+                (UnityContainerProvider.Instance.TryResolve<IDirectory>() as IDisposable)?.Dispose();
+            }
+        }
+
         /// <summary>The active forests of the AD settings.</summary>
         public static ForestInfoCollection GetCurrentForestsInfo() =>
             new ForestInfoCollection((ConfigHelper.GetActiveDirectoryConfiguration()?.Forests ?? Enumerable.Empty<Forest>())
                 .Where(f => f.Active && f.IsValid).Select(f => f.CreateForestInfo()));
+
+        /// <summary>Runs the action over the active forests.</summary>
+        public static void ExecuteInContext(Action<ForestInfoCollection> action) => action(GetCurrentForestsInfo());
+
+        public static void ProcessDirectoryServicesException(DirectoryServicesCOMException exception, string path) =>
+            throw new InformationException($"The directory path {path} could not be read: {exception.Message}", exception);
 
         public static string CreatePath(string server, string distinguishedName) => Scheme + server + "/" + distinguishedName;
 

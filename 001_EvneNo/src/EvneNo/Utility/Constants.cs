@@ -33,3 +33,33 @@ namespace EvneNo.Console
         public const string ClientWebNamespace = DataContracts.Namespace;
     }
 }
+
+namespace EvneNo.Console.Config.Constants
+{
+    /// <summary>The script files and namespaces the web client's generated classes go to.</summary>
+    public static class TypeScriptFiles
+    {
+        public const string EndpointsClassesAuto = WellKnown.EndpointsClassesAutoNamespace;
+    }
+
+    public static class TypeScriptNamespace
+    {
+        public const string Endpoints = WellKnown.EndpointsNamespace;
+    }
+}
+
+namespace EvneNo.Console.ComponentModel
+{
+    public static class WebServiceNames
+    {
+        public const string Namespace = DataContracts.Namespace;
+    }
+}
+
+namespace EvneNo.Utilities
+{
+    public static class XmlUtility
+    {
+        public const string XmlNamespace = DataContracts.Namespace;
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
@@ -50,6 +51,40 @@ namespace EvneNo
                 bytes[i] = Convert.ToByte(value.Substring(i * 2, 2), 16);
             return bytes;
         }
+
+        /// <summary>The four bytes of an IPv4 address written as a.b.c.d; null for other text.</summary>
+        public static byte[] ParseIPAddress(string value)
+        {
+            var parts = (value ?? string.Empty).Trim().Split('.');
+            var bytes = new byte[4];
+            if (parts.Length != 4)
+                return null;
+            for (var i = 0; i < 4; i++)
+                if (!byte.TryParse(parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out bytes[i]))
+                    return null;
+            return bytes;
+        }
+
+        /// <summary>The six bytes of a MAC address (pairs of hex digits, apart by '-' or ':', or none); null for other text.</summary>
+        public static byte[] ParseMacAddress(string value)
+        {
+            var text = (value ?? string.Empty).Trim();
+            var parts = text.Length == 12 ? Enumerable.Range(0, 6).Select(i => text.Substring(i * 2, 2)).ToArray() : text.Split('-', ':');
+            var bytes = new byte[6];
+            if (parts.Length != 6)
+                return null;
+            for (var i = 0; i < 6; i++)
+                if (parts[i].Length != 2 || !byte.TryParse(parts[i], NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out bytes[i]))
+                    return null;
+            return bytes;
+        }
+
+        public static string IPAddressToString(byte[] address) => string.Join(".", address.Select(b => b.ToString(CultureInfo.InvariantCulture)));
+
+        public static string MacAddressToString(byte[] address) => string.Join("-", address.Select(b => b.ToString("X2", CultureInfo.InvariantCulture)));
+
+        /// <summary>The address's bytes as a number, the first byte highest.</summary>
+        public static long IPAddressToLong(byte[] address) => address.Aggregate(0L, (n, b) => (n << 8) | b);
 
         /// <summary>A UTC time from the database shown in local time when asked for.</summary>
         public static DateTime? UpdateTime(bool displayLocalTime, DateTime? value) =>

@@ -7,7 +7,7 @@ namespace EvneNo
 {
     public static class EnumUtility
     {
-        public static T[] GetValues<T>() where T : struct => (T[])Enum.GetValues(typeof(T));
+        public static List<T> GetValues<T>() where T : struct => ((T[])Enum.GetValues(typeof(T))).Distinct().ToList();
 
         /// <summary>The members of the enum, each with its name.</summary>
         public static List<NameValuePair<T>> GetValuesAsEnumList<T>() where T : struct => GetValues<T>().Select(v => new NameValuePair<T>(v.ToString(), v)).ToList();
@@ -60,10 +60,10 @@ namespace EvneNo
         }
 
         /// <summary>The names of the single flags set in the value.</summary>
-        public static List<string> GetFlagsNamesFromValue(Enum value) =>
-            Enum.GetValues(value.GetType()).Cast<Enum>()
+        public static string GetFlagsNamesFromValue(Enum value) =>
+            string.Join(", ", Enum.GetValues(value.GetType()).Cast<Enum>()
                 .Where(v => Convert.ToInt64(v) != 0 && value.HasFlag(v))
-                .Select(v => v.GetNameFromValue()).ToList();
+                .Select(v => v.GetNameFromValue()));
     }
 }
 
@@ -74,5 +74,11 @@ namespace EvneNo
         /// <summary>The attribute of type T on the member, or null (also for a null member).</summary>
         public static T GetCustomAttribute<T>(System.Reflection.MemberInfo member, bool inherit) where T : System.Attribute =>
             member == null ? null : (T)System.Attribute.GetCustomAttribute(member, typeof(T), inherit);
+
+        /// <summary>The value's hash code; 0 for null.</summary>
+        public static int CalculateHashCode(object value) => value?.GetHashCode() ?? 0;
+
+        /// <summary>The hash code of a value of the object (<see cref="CalculateHashCode(object)"/>).</summary>
+        public static int CalculateHashCode(this object owner, object value) => CalculateHashCode(value);
     }
 }

@@ -101,6 +101,36 @@ namespace EvneNo
         }
     }
 
+    /// <summary>A logger that writes nothing, for work run without one.</summary>
+    public sealed class DummyEventLogger : EventLogger, IDisposable
+    {
+        public DummyEventLogger() : base("Dummy", false)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public static class EventLoggerExtensions
+    {
+        /// <summary>A scope whose first entry is the context.</summary>
+        public static IEventLoggerScope Scope(this IEventLogger logger, string message, object context, TraceEventType type, params object[] args)
+        {
+            var scope = logger.Scope(message, type, args);
+            scope.LogWithContext("Context", context, type);
+            return scope;
+        }
+
+        /// <summary>Logs the message with details that are made only for a logger that writes.</summary>
+        public static void Log(this IEventLogger logger, string message, Func<string> details, TraceEventType type)
+        {
+            if (!(logger is EventLogger e) || e.Enabled)
+                logger.LogWithContext(message, details(), type);
+        }
+    }
+
     /// <summary>The debug log, written only when the setting that enables it is on.</summary>
     public class DebugLogHelper
     {
@@ -142,5 +172,13 @@ namespace EvneNo
         /// <summary>Logs the exception to the given logger or scope.</summary>
         public static void LogException(Exception exception, string message, IEventLogger logger) =>
             logger.LogErrorWithContext(message ?? exception.Message, exception);
+
+        /// <summary>Logs the exception; with <paramref name="rethrow"/> it goes on to the caller.</summary>
+        public static void HandleException(Exception exception, bool rethrow)
+        {
+            LogException(exception);
+            if (rethrow)
+                throw exception;
+        }
     }
 }

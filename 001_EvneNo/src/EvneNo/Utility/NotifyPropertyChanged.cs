@@ -18,5 +18,8 @@ namespace EvneNo
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             return true;
         }
+
+        /// <summary>The same, named after the calling property.</summary>
+        protected bool ChangeProperty<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string name = null) => ChangeProperty(name, ref field, value);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 namespace EvneNo
 {
@@ -27,6 +28,9 @@ namespace EvneNo
             var invalid = Path.GetInvalidFileNameChars();
             return string.Concat(name.Select(c => invalid.Contains(c) ? replacement : c.ToString()));
         }
+
+        /// <summary>The name with the characters a file name can't hold replaced by '_' (or, with <paramref name="replace"/> false, dropped).</summary>
+        public static string SanitizeFileName(string name, bool replace) => SanitizeFileName(name, replace ? "_" : string.Empty);
     }
 
     /// <summary>Extension methods used throughout the library.</summary>
@@ -69,6 +73,24 @@ namespace EvneNo
         }
 
         public static string Join<T>(this IEnumerable<T> source, string separator) => string.Join(separator, source);
+
+        /// <summary>Appends the items (through the selector, if any) to the builder, separated.</summary>
+        public static string Join<T>(this IEnumerable<T> source, string separator, Func<T, string> selector) => string.Join(separator, source.Select(selector));
+
+        public static StringBuilder Join<T>(this IEnumerable<T> source, string separator, StringBuilder builder, Func<T, string> selector = null)
+        {
+            var first = true;
+            foreach (var item in source)
+            {
+                if (!first) { builder.Append(separator); }
+                builder.Append(selector != null ? selector(item) : item?.ToString());
+                first = false;
+            }
+            return builder;
+        }
+
+        /// <summary>The value itself; throws when it is null.</summary>
+        public static T ValidateNull<T>(this T value) where T : class => value ?? throw new ArgumentNullException(nameof(value));
 
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {

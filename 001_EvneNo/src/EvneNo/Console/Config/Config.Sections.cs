@@ -61,6 +61,20 @@ namespace EvneNo.Console.Config
 		public SettingValue<string> From { get; }
 
 		public bool IsValid => !Server.Value.IsNullOrWhiteSpace() && !From.Value.IsNullOrWhiteSpace() && Port > 0;
+
+		/// <summary>Sends the message from the configured sender through the configured server.</summary>
+		public bool SendMailMessage(EvneNo.Mail.MailMessage message)
+		{
+			if (message == null) { throw new ArgumentNullException(nameof(message)); }
+
+			message.From = new System.Net.Mail.MailAddress(From.Value);
+			using (var client = new System.Net.Mail.SmtpClient(Server.Value, Port.Value))
+			{
+				client.Send(message);
+			}
+
+			return true;
+		}
 	}
 
 	public class EndpointsConfiguration : SettingsSection

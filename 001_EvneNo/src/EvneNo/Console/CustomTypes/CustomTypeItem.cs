@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 using EvneNo.Console;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Policies;
+using EvneNo.Data;
 using EvneNo.Serialization;
 
 namespace EvneNo.Console.CustomTypes

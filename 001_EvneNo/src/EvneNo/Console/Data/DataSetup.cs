@@ -7,6 +7,7 @@ using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Unity;
 using Unity.Injection;
+using EvneNo.Client.Common;
 using EvneNo.Config;
 using EvneNo.Console.Config;
 using EvneNo.Console.Endpoints;

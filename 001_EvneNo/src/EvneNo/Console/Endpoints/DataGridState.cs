@@ -7,7 +7,6 @@ using EvneNo.Config;
 using EvneNo.Console.Config;
 using EvneNo.Console.Data;
 using EvneNo.Console.DataFiltering;
-using EvneNo.Console.Directory;
 using EvneNo.Console.Export;
 using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Entities;

@@ -7,10 +7,8 @@ using System.Runtime.Serialization;
 using EvneNo.Console.Data;
 using EvneNo.Console.Export;
 using EvneNo.Console.Security;
-using EvneNo.Console.Types;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using Utility;
 
 namespace EvneNo.Console.Endpoints
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using EvneNo.Console.ClientSettings;
 using EvneNo.ClientSettings.Core;
 
 namespace EvneNo.Console.Endpoints

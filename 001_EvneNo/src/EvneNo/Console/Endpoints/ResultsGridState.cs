@@ -16,10 +16,7 @@ using EvneNo.Console.Reports.Filtering;
 using EvneNo.Console.Security;
 using EvneNo.Security;
 using EvneNo.Console.ServiceTasks;
-using EvneNo.Console.Tags.BusinessObjects;
 using EvneNo.Console.Workflow;
-using Telerik.Windows.Data;
-using Utility.Extensions;
 
 namespace EvneNo.Console.Endpoints
 {

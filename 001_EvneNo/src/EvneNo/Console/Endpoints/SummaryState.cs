@@ -2,7 +2,6 @@ namespace EvneNo.Console.Endpoints
 {
   using System.Collections.Generic;
 
-  using EvneNo.Ado;
 
   /// <summary>
   /// Group-by settings and the summary values collected for each group.

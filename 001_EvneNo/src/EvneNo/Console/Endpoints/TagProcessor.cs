@@ -5,15 +5,14 @@ using System.Diagnostics;
 using System.DirectoryServices;
 using System.Linq;
 using System.Net;
-using EvneNo.Cached;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Console.Config;
 using EvneNo.Console.Data;
-using EvneNo.Console.Messages;
 using EvneNo.Console.Policies;
 using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Design;
+using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;
 using EvneNo.Console.Security;
 using EvneNo.Ldap;
@@ -450,7 +449,7 @@ namespace EvneNo.Console.Endpoints
                 throw new ArgumentNullException("tag");
 
             // Static tags have no query to evaluate.
-            if (tag.Type == TagType.Static)
+            if (tag.Type == TagType.Simple)
                 return;
             
             currentLogger = logger ?? CreateDummyLogger();
@@ -531,7 +530,7 @@ namespace EvneNo.Console.Endpoints
                     //check filter permission
                     if (owner != null)
                         {
-                        CorePermissions permissions = ServicesRegistry.PermissionsProvider.GetUserCorePermissions(owner.Id, CorePermissionsScope.CodeOnly);
+                        PermissionInfoCollection permissions = ServicesRegistry.PermissionsProvider.GetUserCorePermissions(owner.Id, CorePermissionsScope.CodeOnly);
                         if (!permissions.Check(Permission.AllEndpointsInFilterTags))
                             userId = owner.Id;
                         }

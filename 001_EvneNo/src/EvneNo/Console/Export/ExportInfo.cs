@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Security.AccessControl;
 using System.Text.RegularExpressions;
 using EvneNo.Console.Config;
-using EvneNo.Console.Constants;
 using EvneNo.Console.ServiceTasks;
 using EvneNo.Scheduling;
 using EvneNo.Security;

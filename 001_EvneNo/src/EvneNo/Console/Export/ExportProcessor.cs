@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Threading;
 using EvneNo.Console.Config;
-using EvneNo.Console.Constants;
 using EvneNo.Console.Data;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Reports;

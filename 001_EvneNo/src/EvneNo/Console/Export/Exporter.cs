@@ -15,10 +15,6 @@ using EvneNo.Console.Security;
 using EvneNo.Console.Services;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using Utility;
-using Utility.Logging;
-using Utility.Runtime;
-using Utility.WebClient.Server;
 
 namespace EvneNo.Console.Export
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Security.AccessControl;
 using EvneNo.Config;
-using EvneNo.Console.Constants;
 using EvneNo.Security;
 
 namespace EvneNo.Console.Export

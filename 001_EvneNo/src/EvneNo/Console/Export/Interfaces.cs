@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using EvneNo.Data;
 
 namespace EvneNo.Console.Export
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using EvneNo.Console.Config;
-using EvneNo.Console.Constants;
 using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;

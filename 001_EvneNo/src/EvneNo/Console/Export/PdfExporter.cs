@@ -34,12 +34,12 @@ namespace EvneNo.Console.Export
         private const float TableFontSize = 8;
         private const bool EmbeddFonts = true;
 
-        private static readonly Color companyNameFontColor = new Color(MelvizaColorPalette.Colors["Blue11"]);
-        private static readonly Color titleFontColor = new Color(MelvizaColorPalette.Colors["Blue11"]);
-        private static readonly Color footerFontColor = new Color(MelvizaColorPalette.Colors["Blue12"]);
-        private static readonly Color tableBorderColor = new Color(MelvizaColorPalette.Colors["Blue8"]);
-        private static readonly Color tableHeaderFontColor = new Color(MelvizaColorPalette.Colors["Blue9"]);
-        private static readonly Color tableRowFontColor = Color.BLACK;
+        private static readonly BaseColor companyNameFontColor = new BaseColor(MelvizaColorPalette.Colors["Blue11"]);
+        private static readonly BaseColor titleFontColor = new BaseColor(MelvizaColorPalette.Colors["Blue11"]);
+        private static readonly BaseColor footerFontColor = new BaseColor(MelvizaColorPalette.Colors["Blue12"]);
+        private static readonly BaseColor tableBorderColor = new BaseColor(MelvizaColorPalette.Colors["Blue8"]);
+        private static readonly BaseColor tableHeaderFontColor = new BaseColor(MelvizaColorPalette.Colors["Blue9"]);
+        private static readonly BaseColor tableRowFontColor = BaseColor.Black;
 
         private IExportProcessor exportProcessor;
         private Document document;
@@ -49,6 +49,15 @@ namespace EvneNo.Console.Export
         /// <summary>
         /// Converts inches to points at 72 per inch, for example 0.5 in gives 36 pt.
         /// </summary>
+        private static byte[] ToPng(System.Drawing.Bitmap image)
+        {
+            using (var stream = new MemoryStream())
+            {
+                image.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
         internal static float InToPt(float inches)
         {
             return inches*PageDpi;
@@ -76,7 +85,7 @@ namespace EvneNo.Console.Export
                 headerText.Add(new Chunk(companyName, companyFont));
 
                 var title = exporter.exportProcessor.Config.Title ?? string.Empty;
-                headerText.Add("\n");
+                headerText.Add(new Chunk("\n"));
                 var titleFont = new iTextSharp.text.Font(exporter.boldFont, TitleFontSize, 0, titleFontColor);
                 headerText.Add(new Chunk(title, titleFont));
 
@@ -88,7 +97,7 @@ namespace EvneNo.Console.Export
                     VerticalAlignment = Element.ALIGN_BOTTOM,
                 });
 
-                var image = iTextSharp.text.Image.GetInstance(Resources.ReportHeaderLogo, ImageFormat.Png);
+                var image = iTextSharp.text.Image.GetInstance(ToPng(Resources.ReportHeaderLogo));
                 var logoWidth = InToPt(LogoWidthIn);
                 var logoHeight = image.Height*(logoWidth/image.Width);
                 image.ScaleAbsolute(logoWidth, logoHeight);
@@ -102,7 +111,7 @@ namespace EvneNo.Console.Export
                     VerticalAlignment = Element.ALIGN_BOTTOM,
                 });
 
-                header.AddCell(new PdfPCell(iTextSharp.text.Image.GetInstance(Resources.ReportHeaderHorizontalStrip, ImageFormat.Png), true)
+                header.AddCell(new PdfPCell(iTextSharp.text.Image.GetInstance(ToPng(Resources.ReportHeaderHorizontalStrip)), true)
                 {
                     Border = 0,
                     Colspan = 2,
@@ -125,7 +134,7 @@ namespace EvneNo.Console.Export
                 var pageNoWidth = InToPt(0.75f);
                 footer.SetWidths(new[] { d_h, footer.TotalWidth - d_h - g_h - pageNoWidth, g_h, pageNoWidth });
 
-                footer.AddCell(new PdfPCell(iTextSharp.text.Image.GetInstance(Resources.ReportFooterHorizontalStrip, ImageFormat.Png), true)
+                footer.AddCell(new PdfPCell(iTextSharp.text.Image.GetInstance(ToPng(Resources.ReportFooterHorizontalStrip)), true)
                 {
                     Border = 0,
                     Colspan = 4,
@@ -146,7 +155,7 @@ namespace EvneNo.Console.Export
                     HorizontalAlignment = Element.ALIGN_RIGHT,
                     VerticalAlignment = Element.ALIGN_TOP,
                 });
-                var pageNoImage = iTextSharp.text.Image.GetInstance(Resources.ReportFooterPageNoStrip, ImageFormat.Png);
+                var pageNoImage = iTextSharp.text.Image.GetInstance(ToPng(Resources.ReportFooterPageNoStrip));
                 pageNoImage.ScaleAbsoluteHeight(TitleFontSize);
                 footer.AddCell(new PdfPCell(pageNoImage, false)
                 {
@@ -191,7 +200,7 @@ namespace EvneNo.Console.Export
                 // The header is drawn from the page top over the full page width, since TotalWidth
                 // equals the page width.
                 header.WriteSelectedRows(0, -1, 0, document.PageSize.Height, writer.DirectContent);
-                footer.Rows[1].Cells[3].Phrase = new Phrase(document.PageNumber.ToString(), footerFont);
+                footer.Rows[1].GetCells()[3].Phrase = new Phrase(document.PageNumber.ToString(), footerFont);
                 // The footer's top edge sits 0.5 in (36 pt) above the page bottom.
                 footer.WriteSelectedRows(0, -1, 0, InToPt(0.5f), writer.DirectContent);
             }
@@ -276,7 +285,7 @@ namespace EvneNo.Console.Export
             }
 
             exportProcessor = processor;
-            document = new Document(PageSize.LETTER.Rotate(), InToPt(PageLeftMarginIn), InToPt(PageRightMarginIn), InToPt(PageTopMarginIn), InToPt(PageBottomMarginIn));
+            document = new Document(PageSize.Letter.Rotate(), InToPt(PageLeftMarginIn), InToPt(PageRightMarginIn), InToPt(PageTopMarginIn), InToPt(PageBottomMarginIn));
             var writer = PdfWriter.GetInstance(document, stream);
             var config = processor.Config;
             // The same password is used for opening and for owner rights. The permission flags

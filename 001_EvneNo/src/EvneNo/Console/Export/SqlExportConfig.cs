@@ -1,12 +1,9 @@
 using System;
 using System.Runtime.Serialization;
 using EvneNo.Config;
-using EvneNo.Console.Cancel;
-using EvneNo.Console.Constants;
 using EvneNo.Console.Data;
 using EvneNo.Console.ServiceTasks;
 using EvneNo.Data;
-using EvneNo.Scheduling;
 using EvneNo.Security;
 
 namespace EvneNo.Console.Export

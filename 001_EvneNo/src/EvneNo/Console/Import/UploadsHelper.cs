@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using EvneNo.Console.Config;
 using EvneNo.Console.Data;
-using EvneNo.Console.Data.Model;
 using EvneNo.Console.Files;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;

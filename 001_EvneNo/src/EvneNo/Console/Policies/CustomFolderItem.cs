@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using Utility.Collections;
 
 namespace EvneNo.Console.Policies
 {

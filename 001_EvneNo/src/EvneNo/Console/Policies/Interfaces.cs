@@ -134,4 +134,18 @@ namespace EvneNo.Console.Policies
         /// <returns><c>true</c> if imported, <c>false</c> otherwise.</returns>
         bool Import(Guid fileId, Guid policyId, string user, string password);
     }
+
+    /// <summary>
+    /// Provides access to the web site items of a policy.
+    /// </summary>
+    public interface IPolicyWebSitesService : IPolicyItemsService<WebSiteItem>
+    {
+    }
+
+    /// <summary>
+    /// Provides access to the database items of a policy.
+    /// </summary>
+    public interface IPolicyDatabasesService : IPolicyItemsService<DatabaseItem>
+    {
+    }
 }

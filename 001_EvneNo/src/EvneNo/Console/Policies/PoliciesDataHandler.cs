@@ -12,6 +12,7 @@ using EvneNo.Console.Data;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Properties;
 using EvneNo.Console.Security;
+using EvneNo.Client.Common;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Security;

@@ -1,6 +1,7 @@
 using System;
 using EvneNo.Console.Data;
 using EvneNo.ClientSettings.Core;
+using EvneNo.Client.Common;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 

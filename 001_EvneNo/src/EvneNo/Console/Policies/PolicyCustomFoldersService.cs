@@ -7,40 +7,14 @@ using System.Data;
 using System.IO;
 using EvneNo.Console.Files;
 using System.Xml.Serialization;
-using EvneNo.Console.Processing;
-using EvneNo.Console.Encryption;
 using EvneNo.Console.Data;
 using EvneNo.Console.Auditing;
 using EvneNo.Console.Security;
-using EvneNo.Console.Utils;
-using TelerikDataRequest = Telerik.Windows.Data.DataRequest;
-using EvneNo.Console.ConfigPackage;
-using EvneNo.Console.Schedule;
 using EvneNo.Console.Export;
-using EvneNo.Console.Agents;
 using StringComparer = System.StringComparer;
 
 namespace EvneNo.Console.Policies
 {
-    /// <summary>
-    /// Serializable base item carrying only the id; the id is left out of XML serialization.
-    /// </summary>
-    [DataContract(Namespace = "http://www.evneno.com")]
-    public class PolicyBaseListItem
-    {
-        #region Data Members
-
-        [DataMember]
-        [XmlIgnore]
-        public long Id
-        {
-            get;
-            set;
-        }
-
-        #endregion
-    }
-
     /// <summary>
     /// Service for the custom folder list of a policy: folder paths marked for inclusion or
     /// exclusion.

@@ -57,7 +57,7 @@ namespace EvneNo.Console.Policies
             sql.Where.Add(
                 DbSchema.PolicyElements.Type,
                 SqlComparisonOperator.Equals,
-                (int) PolicyListElementType.Database
+                (int) PolicyElementType.PolicyList
             );
             sql.Where.Add(DbSchema.PolicyElements.PolicyId, SqlComparisonOperator.Equals, policyId.ToString());
             // The item id is passed as the paging key; rows are turned into items by

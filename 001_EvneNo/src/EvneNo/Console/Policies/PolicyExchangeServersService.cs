@@ -104,7 +104,7 @@ namespace EvneNo.Console.Policies
             sql.Where.Add(
                 DbSchema.PolicyElements.Type,
                 SqlComparisonOperator.Equals,
-                (int) PolicyListElementType.Database
+                (int) PolicyElementType.PolicyList
             );
             sql.Where.Add(
                 DbSchema.PolicyElements.PolicyId,

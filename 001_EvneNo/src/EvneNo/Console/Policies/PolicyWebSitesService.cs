@@ -25,11 +25,11 @@ namespace EvneNo.Console.Policies
         {
             var sql = GetBaseSql();
 
-            DbJoins joinsInternal = sql.Joins;
+            List<ISqlJoin> joinsInternal = sql.Joins;
             SqlJoin sqlJoin = new SqlJoin(DbSchema.PolicyElements, DbSchema.PolicyElements.ElementId, DbSchema.PolicyWebSites.PolicyListId);
             joinsInternal.Add(sqlJoin);
 
-            DbWhere whereInternal = sql.Where;
+            SqlConditions whereInternal = sql.Where;
             whereInternal.Add(DbSchema.PolicyElements.Type, SqlComparisonOperator.Equal, 1);
             whereInternal.Add(DbSchema.PolicyElements.PolicyId, SqlComparisonOperator.Equal, policyId.ToString());
 

@@ -345,7 +345,7 @@ namespace EvneNo.Console.Policies
           var lastState = reader.GetNInt(LastStateColumn);
           // A NULL last state maps to NotInitialized. Column 0 is the task ID and column 2 the
           // policy ID.
-          tasks.Add(new TaskInfo(reader.GetGuid(0), reader.GetGuid(2), lastState.HasValue ? (ClientActivityState)lastState.Value : ClientActivityState.NotInitialized));
+          tasks.Add(new TaskInfo(reader.GetGuid(0), reader.GetGuid(2), lastState.HasValue ? (ClientActivityState)lastState.Value : ClientActivityState.None));
         }
       }
 

@@ -173,8 +173,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportFooterHorizontalStrip {
             get {
-                object obj = ResourceManager.GetObject("ReportFooterHorizontalStrip", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // A blank placeholder: the image is not in the first commit.
+                return new System.Drawing.Bitmap(1100, 4);
             }
         }
         
@@ -183,8 +183,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportFooterPageNoStrip {
             get {
-                object obj = ResourceManager.GetObject("ReportFooterPageNoStrip", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // A blank placeholder: the image is not in the first commit.
+                return new System.Drawing.Bitmap(18, 18);
             }
         }
         
@@ -193,8 +193,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportHeaderHorizontalStrip {
             get {
-                object obj = ResourceManager.GetObject("ReportHeaderHorizontalStrip", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // A blank placeholder: the image is not in the first commit.
+                return new System.Drawing.Bitmap(1100, 6);
             }
         }
         
@@ -203,8 +203,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportHeaderLogo {
             get {
-                object obj = ResourceManager.GetObject("ReportHeaderLogo", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // A blank placeholder: the image is not in the first commit.
+                return new System.Drawing.Bitmap(144, 72);
             }
         }
     }

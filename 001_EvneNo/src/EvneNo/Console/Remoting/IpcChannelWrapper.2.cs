@@ -19,10 +19,10 @@ namespace EvneNo.Console.Remoting
                 throw new ApplicationException();
             }
 
-            // Registers with ensureSecurity true, so the channel demands secured communication;
-            // registration happens only after the null check, so a failed creation never leaves a
-            // channel registered.
-            ChannelServices.RegisterChannel(Channel, true);
+            // Registers without ensureSecurity: Mono refuses a secured IPC channel. Registration
+            // happens only after the null check, so a failed creation never leaves a channel
+            // registered.
+            ChannelServices.RegisterChannel(Channel, false);
         }
 
         public T Channel { get; private set; }

@@ -10,7 +10,7 @@ namespace EvneNo.Console.Remoting
 	public class IpcClientChannelWrapper : IpcChannelWrapper<IpcClientChannel>
 	{
 		public IpcClientChannelWrapper() :
-			base(() => new IpcClientChannel())
+			base(() => new IpcClientChannel(new Hashtable { { "name", "ipc client" } }, null))
 		{
 		}
 	}
@@ -19,7 +19,7 @@ namespace EvneNo.Console.Remoting
 	{
 		public IpcServerChannelWrapper(string portName) :
 			base(() => new IpcServerChannel(new Hashtable { { "portName", portName }, { "authorizedGroup", "Everyone" } },
-	        sinkProvider: null, securityDescriptor: null))
+	        sinkProvider: null))
 		{
 		}
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Utilities = EvneNo.Utility.Utility;
 
 namespace EvneNo.Console.ServiceTasks
 {
@@ -20,7 +19,7 @@ namespace EvneNo.Console.ServiceTasks
         {
             var command = 0;
             return
-                Utilities.EnumUtility.GetValuesAsList<ServiceTaskTypes>()
+                EnumUtility.GetValuesAsEnumList<ServiceTaskTypes>()
                     .Select(item => (ServiceTaskTypes)item.Value)
                     .Where(
                         taskType =>

@@ -10,7 +10,6 @@ using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Scheduling;
-using IModelExtensions = EvneNo.Console.Data.IModelExtensions;
 
 namespace EvneNo.Console.ServiceTasks
 {

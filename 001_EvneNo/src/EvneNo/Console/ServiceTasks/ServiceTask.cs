@@ -10,7 +10,6 @@ using EvneNo.Console.Replication;
 using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using EvneNo.Reports.Filters;
 using EvneNo.Scheduling;
 using EvneNo.Serialization;
 

@@ -141,7 +141,7 @@ namespace EvneNo.Console.ServiceTasks
 
         protected List<int> GetSafeTagsIds()
         {
-            return ServicesRegistry.TagsHierarchy.GetSafeIds(User.GetPermissions(), destination: DataDestination.View);
+            return ServicesRegistry.TagsHierarchy.GetSafeIds(User.GetPermissions(), null, DataDestination.View);
         }
 
         protected SqlStatementCollection GeneratePurgeStatements(
@@ -177,8 +177,8 @@ namespace EvneNo.Console.ServiceTasks
                 this.GetSafeTagsIds(),
                 fieldForPermissions,
                 DataDestination.View,
-                warnIfEmpty: true,
-                user: User);
+                tags: true,
+                userInfo: User);
 
             sql.Joins.Add(endpointsData.Join);
             // The statements that build the allowed-endpoints data are placed first, because the

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using EvneNo.Security.ActiveDirectory;
 
 namespace EvneNo.Console.ServiceTasks
 {

@@ -29,6 +29,8 @@ namespace EvneNo.Console.ServiceTasks
         DataCleanUp = 0x08000,
         ExportReport = 0x10000,
         ExportData = 0x20000,
+        /// <summary>The name the export of an SQL query schedules the data export under.</summary>
+        ExportSql = ExportData,
         DatabaseMaintenance = 0x40000,
         TraceLogCleanup = 0x80000,
         /// <summary>

@@ -12,7 +12,6 @@ namespace EvneNo.Console.Services
     using EvneNo.Data.SqlBuilder;
 
     using Config;
-    using DirectoryServices;
     using Replication;
     using ServiceTasks;
 
@@ -43,7 +42,7 @@ namespace EvneNo.Console.Services
 
 #region Public Static Methods
 
-        public static Boolean Lock( IDb db, DataLockType lockType, Boolean acquire = true, Int32 lockTimeout = 0 )
+        public static Boolean Lock( this IDb db, DataLockType lockType, Boolean acquire = true, Int32 lockTimeout = 0 )
         {
             if( db == null )
             {
@@ -495,7 +494,7 @@ namespace EvneNo.Console.Services
 
             // Serialization is deferred so an update that rewrites the stored definition never
             // serializes the task.
-            Func<String> serializeDefinition = () => hasDefinition ? task.Serialize() : null;
+            Func<String> serializeDefinition = () => hasDefinition ? task.Serialize<T>() : null;
 
             Boolean isNew = schedule.IsNew;
             ServiceTaskTypes type;

@@ -8,15 +8,10 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using EvneNo.Console.Data;
-using EvneNo.Console.Reporting;
-using EvneNo.Consoles.BusinessRules.Workflow;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using Console = EvneNo.Console;
 using EvneNo.Console.Security;
-using EvneNo.Console.Workflow.Association;
-using EvneNo.Infrastructure;
-using EvneNo.Infrastructure.Common.Extensions;
 
 namespace EvneNo.Console.Workflow
 {

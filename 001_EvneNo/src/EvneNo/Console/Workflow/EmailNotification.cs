@@ -4,9 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.Serialization;
 using EvneNo.Console.Security;
-using EvneNo.Console.Reporting;
-using EvneNo.Common;
-using EvneNo.Console.Workflow.Association;
 using EvneNo.Mail;
 
 namespace EvneNo.Console.Workflow

@@ -175,7 +175,7 @@ namespace EvneNo.Console.Workflow
 				}
 			}
 
-			return new GeneratedNotification(this, notification)
+			return new GeneratedNotification(this, notification, false)
 			{
 				Recipients =
 				{

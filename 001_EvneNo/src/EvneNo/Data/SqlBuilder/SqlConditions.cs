@@ -125,6 +125,11 @@ namespace EvneNo.Data.SqlBuilder
         {
         }
 
+        public SqlConditions(bool top)
+            : this(SqlLogicalOperator.And, top)
+        {
+        }
+
         public SqlConditions(SqlLogicalOperator aggregate, bool top = false)
         {
             Aggregate = aggregate;

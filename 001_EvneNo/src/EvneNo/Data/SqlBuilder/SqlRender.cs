@@ -84,6 +84,7 @@ namespace EvneNo.Data.SqlBuilder
                 case ValueMode.Field:
                 case ValueMode.Verbatim:
                 case ValueMode.Raw:
+                case ValueMode.PropertyValue:
                     return true;
                 default:
                     return false;

@@ -69,6 +69,9 @@ namespace EvneNo.Data.SqlBuilder
 
         public bool IsTop => Top > 0;
 
+        /// <summary>Limits each run to a batch of rows (Top); 0 takes the configured batch size.</summary>
+        public void SetBatchSize(int batchSize = 0) => Top = (uint)(batchSize > 0 ? batchSize : SqlHelper.GetBatchSize());
+
         protected string RenderJoins(SqlRender render) => string.Concat(Joins.Select(j => " " + render.Text(j)));
 
         protected string RenderWhere(SqlRender render)
@@ -345,18 +348,13 @@ namespace EvneNo.Data.SqlBuilder
 
         public string TableName { get; set; }
 
-        public int BatchSize { get; private set; }
-
-        public void SetBatchSize(int batchSize) => BatchSize = batchSize;
-
         public override string Render(SqlRender render)
         {
-            if (BatchSize <= 0 && !IsTop)
+            if (!IsTop)
             {
                 return "DELETE FROM " + TableName + RenderWhere(render);
             }
-            var limit = BatchSize > 0 ? BatchSize : (int)Top;
-            return "DELETE FROM " + TableName + " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + limit + ")";
+            return "DELETE FROM " + TableName + " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")";
         }
     }
 
@@ -376,6 +374,9 @@ namespace EvneNo.Data.SqlBuilder
         public string Render(SqlRender render) => string.Join(separate ? ";\n" : "\n", this.Select(render.Text).Where(s => !string.IsNullOrWhiteSpace(s)));
 
         public override string ToString() => Render(new SqlRender(false));
+
+        /// <summary>The text of each statement, its values written as literals.</summary>
+        public List<string> ToList() => this.Select(s => s.ToString()).ToList();
     }
 
     /// <summary>A column of a temporary table.</summary>

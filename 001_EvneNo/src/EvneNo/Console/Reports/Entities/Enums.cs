@@ -208,6 +208,11 @@ namespace EvneNo.Console.Reports.Entities
         Server = Always,
 
         Custom = Always | Columns,
+
+        /// <summary>The filters of the grids' columns (exports of contracts before version 1).</summary>
+        LocationFilter = RuntimeColumns,
+
+        All = Always | AllColumnFilters,
     }
 
     /// <summary>

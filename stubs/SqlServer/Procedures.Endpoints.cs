@@ -1,0 +1,256 @@
+// Stands in for the endpoint, tag, policy and client-task procedures of the library's SQL Server
+// database (Console_*Policy*, Data_*Endpoint*, Data_*Tag*, Console_*ClientTask*, ...): endpoints
+// and their addresses in Endpoints, EndpointsIps, EndpointsMacs; tags in Tags and TagsEndpoints;
+// policies in Policies with their elements and associations; client tasks in ClientTasks and the
+// clients' reports in ClientActivity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvneNo;
+using EvneNo.Console.Data;
+using EvneNo.Console.Endpoints;
+using EvneNo.Console.Policies;
+using EvneNo.Data;
+using EvneNo.Data.SqlBuilder;
+
+namespace SqlServer
+{
+    static class EndpointsProcedures
+    {
+        public static void Register(IDictionary<string, StoredProcedure> procedures)
+        {
+            var p = DbSchema.Policies;
+            procedures[DbSchema.SpConsoleCreatePolicy] = CreatePolicy;
+            // One row always: a null id when the policy does not exist.
+            procedures[DbSchema.SpConsoleGetPolicyOwner] = (db, a) =>
+                new SqlSimpleClause("SELECT p.[Id], p.[OwnerId] FROM (SELECT 1) x LEFT JOIN [Policies] p ON p.[Id] = " + Literal(a[0].ToString()));
+            procedures[DbSchema.SpConsoleRemovePolicy] = (db, a) =>
+            {
+                var name = Value<string>(db, p, p.Name, p.Id, a[0].ToString());
+                foreach (var table in new DbTable[] { DbSchema.PolicyElements, DbSchema.PolicyAssociations })
+                    Delete(db, table, table.GetFieldName("PolicyId"), a[0].ToString());
+                var removed = Delete(db, p, p.Id, a[0].ToString());
+                return new SqlSimpleClause("SELECT " + removed + ", " + Literal(name));
+            };
+            procedures[DbSchema.SpConsoleFixPolicyPriorities] = FixPolicyPriorities;
+            procedures[DbSchema.SpManagementClonePolicyData] = (db, a) =>
+            {
+                var definition = Value<string>(db, p, p.Definition, p.Id, a[0].ToString());
+                var update = new SqlUpdate(p);
+                update.AddField(p.Definition, definition);
+                update.AddField(p.Version, a[3] ?? EvneNo.Client.Common.VersionHelper.GetNewVersion());
+                update.Where.Add(p.Id, SqlComparisonOperator.Equal, a[1].ToString());
+                return db.ExecuteNonQuery(update);
+            };
+            procedures[DbSchema.SpConsoleAddPolicyAssociations] = (db, a) =>
+            {
+                var t = DbSchema.PolicyAssociations;
+                foreach (var pair in (IEnumerable<Pair<int, int>>)a[1])
+                {
+                    var delete = new SqlDelete(t);
+                    delete.Where.Add(t.PolicyId, SqlComparisonOperator.Equal, a[0].ToString());
+                    delete.Where.Add(t.ElementId, SqlComparisonOperator.Equal, pair.First);
+                    delete.Where.Add(t.Type, SqlComparisonOperator.Equal, pair.Second);
+                    db.ExecuteNonQuery(delete);
+                    Insert(db, t, t.PolicyId, a[0].ToString(), t.ElementId, pair.First, t.Type, pair.Second);
+                }
+                return 0;
+            };
+            // Marks the endpoints the policy is associated with (directly or by a tag; tag 0 is all).
+            procedures[DbSchema.SpDataSetRecalculationByPolicy] = (db, a) =>
+            {
+                var state = (int)((bool)a[1] ? EndpointStates.RecalculatePolicies : EndpointStates.HasPolicies);
+                var t = DbSchema.PolicyAssociations;
+                var endpoints = "SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Endpoint
+                    + " UNION SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] IN (SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Tag + ")"
+                    + " UNION SELECT [Id] FROM [Endpoints] WHERE EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [ElementId] = 0 AND [Type] = " + (int)DataAssociationType.Tag + ")";
+                return db.ExecuteNonQuery(new SqlSimpleClause(("UPDATE [Endpoints] SET [State] = IFNULL([State], 0) | " + state + " WHERE [Id] IN (" + endpoints + ")").Replace("@p0", Literal(a[0].ToString()))));
+            };
+            procedures[DbSchema.SpDataChangeEndpointState] = (db, a) => ChangeState(db, "[Id] = " + Convert.ToInt32(a[0]), a);
+            procedures[DbSchema.SpDataChangeEndpointsState] = (db, a) => ChangeState(db, Convert.ToInt32(a[0]) == 0 ? "1 = 1" : "[Id] IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0]) + ")", a);
+            procedures[DbSchema.SpConsoleInsertIPAddresses] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsIps;
+                var existing = EndpointsDataHandler.SelectIps(db, (int)a[0]).Select(i => i.ToString()).ToList();
+                foreach (var ip in ((IEnumerable<IPOctets>)a[1]).Where(i => !existing.Contains(i.ToString())))
+                    Insert(db, t, t.EndpointId, a[0], t.Octet1, ip.Octet1, t.Octet2, ip.Octet2, t.Octet3, ip.Octet3, t.Octet4, ip.Octet4, t.IsDefault, false, t.IsAuto, a[2]);
+                return 0;
+            };
+            procedures[DbSchema.SpConsoleInsertMacAddresses] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsMacs;
+                var existing = EndpointsDataHandler.SelectMacs(db, (int)a[0]).Select(m => m.ToString()).ToList();
+                foreach (var mac in ((IEnumerable<byte[]>)a[1]).Where(m => !existing.Contains(ConversionHelper.MacAddressToString(m))))
+                    Insert(db, t, t.EndpointId, a[0], t.MacAddress, mac, t.IsDefault, false, t.IsAuto, a[2]);
+                return 0;
+            };
+            procedures[DbSchema.SpDataAddClientActivityEntry] = AddClientActivityEntry;
+            procedures[DbSchema.SpConsoleCreateClientTask] = (db, a) =>
+            {
+                var t = DbSchema.ClientTasks;
+                var id = Guid.NewGuid();
+                Insert(db, t, t.Id, id.ToString(), t.Name, a[0], t.Definition, a[1], t.Type, Convert.ToInt32(a[2]), t.PolicyLink, a[3]?.ToString(), t.DiscoveryTeamId, a[4], t.DistributedSearchType, Convert.ToInt32(a[5]));
+                return id;
+            };
+            procedures[DbSchema.SpConsoleUpdatePolicyDatabase] = (db, a) => UpdateListItem(db, DbSchema.PolicyDatabases, PolicyListType.Databases, a[0], (Guid)a[1],
+                DbSchema.PolicyDatabases.Connection, EncryptionHelper.EncryptData((string)a[2], (string)a[3]), (string)a[2]);
+            procedures[DbSchema.SpConsoleRemovePolicyDatabases] = (db, a) => RemoveListItems(db, DbSchema.PolicyDatabases, (IEnumerable<long>)a[0], (Guid)a[1]);
+            procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) => 0;
+            // The tasks of the type that reach the endpoint through a policy: task id, the endpoint's last state, policy id.
+            procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlSimpleClause(
+                "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = " + Convert.ToInt32(a[1]) + " ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
+                + " FROM [ClientTasks] t JOIN [PolicyElements] e ON e.[ElementId] = t.[Id] AND e.[Type] = " + (int)EvneNo.Console.Policies.PolicyElementType.ClientTask
+                + " WHERE t.[Type] = " + Convert.ToInt32(a[0]) + " AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = " + (int)DataAssociationType.Endpoint + " AND s.[ElementId] = " + Convert.ToInt32(a[1])
+                + " OR s.[Type] = " + (int)DataAssociationType.Tag + " AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = " + Convert.ToInt32(a[1]) + "))))");
+        }
+
+        /// <summary>The list of the type that the policy holds, made when missing.</summary>
+        static string EnsureList(IDb db, Guid policyId, PolicyListType type)
+        {
+            var id = db.ExecuteScalar<string>(new SqlSimpleClause("SELECT l.[Id] FROM [PolicyLists] l JOIN [PolicyElements] e ON e.[ElementId] = l.[Id] AND e.[Type] = "
+                + (int)PolicyElementType.PolicyList + " WHERE e.[PolicyId] = " + Literal(policyId.ToString()) + " AND l.[Type] = " + (int)type));
+            if (id != null)
+                return id;
+            var list = PoliciesDataHandler.CreatePolicyList(db, type.ToString(), type);
+            PoliciesDataHandler.AddPolicyElement(db, policyId, list, PolicyElementType.PolicyList, false);
+            return list.ToString();
+        }
+
+        /// <summary>
+        /// Console_UpdatePolicy*(id, policyId, value, ...): inserts (no id) or updates the item of the policy's list, its value
+        /// stored encrypted; the item's id and list id, or a null id when another item of the list holds the same value.
+        /// </summary>
+        static object UpdateListItem(IDb db, DbTableWithId table, PolicyListType type, object id, Guid policyId, SqlFieldName field, string stored, string plain)
+        {
+            var list = EnsureList(db, policyId, type);
+            var listField = table.GetFieldName("PolicyListId");
+            var others = new SqlSelect(table);
+            others.Fields.Add(new SqlDecryptSelectField(field, null, true));
+            others.Where.Add(listField, SqlComparisonOperator.Equal, list);
+            if (id != null)
+                others.Where.Add(table.Id, SqlComparisonOperator.NotEqual, id);
+            var values = new List<string>();
+            using (var reader = db.CreateReader(others))
+                while (reader.Read())
+                    values.Add(reader.GetString(0));
+            if (values.Contains(plain))
+                return new SqlSimpleClause("SELECT NULL, " + Literal(list));
+            if (id == null)
+                id = Insert(db, table, listField, list, field, stored);
+            else
+            {
+                var update = new SqlUpdate(table);
+                update.AddField(field, stored);
+                update.Where.Add(table.Id, SqlComparisonOperator.Equal, id);
+                update.Where.Add(listField, SqlComparisonOperator.Equal, list);
+                if (db.ExecuteNonQuery(update) == 0)
+                    list = null;
+            }
+            return new SqlSimpleClause("SELECT " + Convert.ToInt64(id) + ", " + Literal(list));
+        }
+
+        /// <summary>Console_RemovePolicy*(ids, policyId): removes the items from the policy's lists; the ids of the lists changed.</summary>
+        static object RemoveListItems(IDb db, DbTableWithId table, IEnumerable<long> ids, Guid policyId)
+        {
+            var lists = "SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = " + Literal(policyId.ToString()) + " AND [Type] = " + (int)PolicyElementType.PolicyList;
+            var where = " WHERE [Id] IN (" + string.Join(", ", ids.DefaultIfEmpty(-1)) + ") AND [PolicyListId] IN (" + lists + ")";
+            var changed = new List<string>();
+            using (var reader = db.CreateReader(new SqlSimpleClause("SELECT DISTINCT [PolicyListId] FROM " + table.TableName + where)))
+                while (reader.Read())
+                    changed.Add(reader.GetString(0));
+            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM " + table.TableName + where));
+            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+        }
+
+        /// <summary>Console_CreatePolicy(name, version, definition, definitionVersion, priority, containerType, ownerId, description, sourcePolicyId): the new id; no priority puts it last.</summary>
+        static object CreatePolicy(IDb db, object[] a)
+        {
+            var p = DbSchema.Policies;
+            var id = Guid.NewGuid();
+            var priority = a[4] ?? db.ExecuteIntScalar(new SqlSimpleClause("SELECT IFNULL(MAX([Priority]), -1) + 1 FROM [Policies] WHERE [Priority] >= 0"));
+            Insert(db, p, p.Id, id.ToString(), p.Name, a[0], p.Version, a[1], p.Definition, a[2], p.DefinitionVersion, a[3], p.Priority, priority,
+                p.ContainerType, Convert.ToInt32(a[5]), p.OwnerId, a[6]?.ToString(), p.Description, a[7], p.SourcePolicyId, a[8]?.ToString());
+            return id;
+        }
+
+        /// <summary>Console_FixPolicyPriorities: numbers the ordinary policies' priorities 0, 1, ... in their order; the ids of those changed.</summary>
+        static object FixPolicyPriorities(IDb db, object[] a)
+        {
+            var p = DbSchema.Policies;
+            var select = new SqlSelect(p);
+            select.AddField(p.Id);
+            select.AddField(p.Priority);
+            select.Where.Add(p.Priority, SqlComparisonOperator.GreaterOrEqual, 0);
+            select.Order.Add(new FieldOrder(p.Priority));
+            var rows = new List<Tuple<string, int>>();
+            using (var reader = db.CreateReader(select))
+                while (reader.Read())
+                    rows.Add(Tuple.Create(reader.GetString(0), reader.GetInt(1)));
+            var changed = new List<string>();
+            for (var i = 0; i < rows.Count; i++)
+            {
+                if (rows[i].Item2 == i)
+                    continue;
+                var update = new SqlUpdate(p);
+                update.AddField(p.Priority, i);
+                update.Where.Add(p.Id, SqlComparisonOperator.Equal, rows[i].Item1);
+                db.ExecuteNonQuery(update);
+                changed.Add(rows[i].Item1);
+            }
+            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+        }
+
+        /// <summary>Data_ChangeEndpoint[s]State(id, toSet, toClear, onlyRegistered).</summary>
+        static object ChangeState(IDb db, string condition, object[] a) => db.ExecuteNonQuery(new SqlSimpleClause(
+            "UPDATE [Endpoints] SET [State] = (IFNULL([State], 0) | " + Convert.ToInt32(a[1]) + ") & ~" + Convert.ToInt32(a[2])
+            + " WHERE " + condition + ((bool)a[3] ? " AND [RegisteredId] IS NOT NULL" : string.Empty)));
+
+        /// <summary>
+        /// Data_AddClientActivityEntry(registeredId, state, timestamp, taskId, code, contextId, information, unique, setLockTimeout, maxHistory):
+        /// 0 when stored; 1 when no endpoint is registered under the id. A unique entry replaces the task's earlier ones; the endpoint keeps the newest maxHistory.
+        /// </summary>
+        static object AddClientActivityEntry(IDb db, object[] a)
+        {
+            var endpointId = db.ExecuteNIntScalar(Select(DbSchema.Endpoints, DbSchema.Endpoints.Id, DbSchema.Endpoints.RegisteredId, a[0].ToString()));
+            if (endpointId == null)
+                return 1;
+            var t = DbSchema.ClientActivity;
+            if ((bool)a[7] && a[3] != null)
+                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [ClientTaskId] = " + Literal(a[3].ToString())));
+            Insert(db, t, t.EndpointId, endpointId, t.State, Convert.ToInt32(a[1]), t.Timestamp, a[2], t.ClientTaskId, a[3]?.ToString(), t.Code, Convert.ToInt32(a[4]), t.Information, a[6]);
+            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [Id] NOT IN (SELECT [Id] FROM [ClientActivity] WHERE [EndpointId] = "
+                + endpointId + " ORDER BY [Timestamp] DESC, [Id] DESC LIMIT " + Math.Max(0, Convert.ToInt32(a[9])) + ")"));
+            return 0;
+        }
+
+        /// <summary>A text or null as an SQL literal.</summary>
+        internal static string Literal(string value) => value == null ? "NULL" : "'" + value.Replace("'", "''") + "'";
+
+        internal static SqlSelect Select(DbTable table, SqlFieldName field, SqlFieldName key, object value)
+        {
+            var select = new SqlSelect(table);
+            select.AddField(field);
+            select.Where.Add(key, SqlComparisonOperator.Equal, value);
+            return select;
+        }
+
+        internal static T Value<T>(IDb db, DbTable table, SqlFieldName field, SqlFieldName key, object value) => db.ExecuteScalar<T>(Select(table, field, key, value));
+
+        internal static int Delete(IDb db, DbTable table, SqlFieldName key, object value)
+        {
+            var delete = new SqlDelete(table);
+            delete.Where.Add(key, SqlComparisonOperator.Equal, value);
+            return db.ExecuteNonQuery(delete);
+        }
+
+        /// <summary>Inserts a row of (field, value) pairs; the new rowid.</summary>
+        internal static int Insert(IDb db, DbTable table, params object[] fieldsAndValues)
+        {
+            var insert = new SqlInsert(table);
+            for (var i = 0; i < fieldsAndValues.Length; i += 2)
+                insert.AddField((SqlFieldName)fieldsAndValues[i], fieldsAndValues[i + 1]);
+            db.ExecuteNonQuery(insert);
+            return db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+        }
+    }
+}
