@@ -1,6 +1,6 @@
 // Stands in for the Active Directory servers the console signs users in from: an in-process
 // directory of one forest (its server name and domain), holding user entries with their
-// passwords, that answers the directory calls of EvneNo.Ldap.IDirectory.
+// passwords, and entries (computers, containers, groups) under distinguished names, that answers the directory calls of EvneNo.Ldap.IDirectory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,7 @@ namespace ActiveDirectory
         readonly string server;
         readonly string domain;
         readonly List<Tuple<DirectoryUser, string>> users = new List<Tuple<DirectoryUser, string>>();
+        readonly List<DirectoryObject> objects = new List<DirectoryObject>();
 
         public Directory(string server, string domain)
         {
@@ -27,6 +28,19 @@ namespace ActiveDirectory
             users.Add(Tuple.Create(user, password));
             return user;
         }
+
+        /// <summary>Adds an entry (a new objectGUID) below the parent's distinguished name.</summary>
+        public DirectoryObject AddObject(string parent, string name, LdapObjectTypes type, params Tuple<string, object>[] properties)
+        {
+            var entry = new DirectoryObject { Id = Guid.NewGuid(), Name = name, Type = type, DistinguishedName = (type == LdapObjectTypes.OrganizationalUnit ? "OU=" : "CN=") + name + "," + parent };
+            foreach (var p in properties)
+                entry.Properties[p.Item1] = p.Item2;
+            objects.Add(entry);
+            return entry;
+        }
+
+        public IEnumerable<DirectoryObject> FindChildren(string host, string distinguishedName) =>
+            Entries(host) == users ? objects.Where(o => string.Equals(o.DistinguishedName.Substring(o.DistinguishedName.IndexOf(',') + 1), distinguishedName, StringComparison.OrdinalIgnoreCase)).ToList() : new List<DirectoryObject>();
 
         IEnumerable<Tuple<DirectoryUser, string>> Entries(string host) =>
             string.Equals(host, server, StringComparison.OrdinalIgnoreCase) ? users : Enumerable.Empty<Tuple<DirectoryUser, string>>();

@@ -95,6 +95,33 @@ namespace SqlServer
             procedures[DbSchema.SpConsoleUpdatePolicyDatabase] = (db, a) => UpdateListItem(db, DbSchema.PolicyDatabases, PolicyListType.Databases, a[0], (Guid)a[1],
                 DbSchema.PolicyDatabases.Connection, EncryptionHelper.EncryptData((string)a[2], (string)a[3]), (string)a[2]);
             procedures[DbSchema.SpConsoleRemovePolicyDatabases] = (db, a) => RemoveListItems(db, DbSchema.PolicyDatabases, (IEnumerable<long>)a[0], (Guid)a[1]);
+            procedures[DbSchema.SpDataEnsureTag] = EnsureTag;
+            procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = X'" + BitConverter.ToString((byte[])a[0]).Replace("-", "") + "'");
+            procedures[DbSchema.SpDataTagEndpointByIP] = (db, a) => TagEndpoints(db, (int)a[4], "SELECT [EndpointId] FROM [EndpointsIps] WHERE [Octet1] = " + Convert.ToInt32(a[0])
+                + " AND [Octet2] = " + Convert.ToInt32(a[1]) + " AND [Octet3] = " + Convert.ToInt32(a[2]) + " AND [Octet4] = " + Convert.ToInt32(a[3]));
+            procedures[DbSchema.SpDataTagEndpointByName] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [Id] AS [EndpointId] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[0]) + " COLLATE NOCASE");
+            // The tag holds the endpoints with an address in the range (as numbers); the count of them.
+            procedures[DbSchema.SpDataUpdateEndpointsInTagIP] = (db, a) =>
+            {
+                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0])));
+                return new SqlSimpleClause("SELECT " + TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT [EndpointId] FROM [EndpointsIps] WHERE (([Octet1] << 24) + ([Octet2] << 16) + ([Octet3] << 8) + [Octet4]) BETWEEN "
+                    + Convert.ToInt64(a[1]) + " AND " + Convert.ToInt64(a[2])));
+            };
+            // 1 when a policy is associated with the tag or with all endpoints (tag 0).
+            procedures[DbSchema.SpDataHasTagPolicy] = (db, a) => new SqlSimpleClause("SELECT EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [Type] = "
+                + (int)DataAssociationType.Tag + " AND [ElementId] IN (0, " + Convert.ToInt32(a[0]) + "))");
+            procedures[DbSchema.SpDataEnsureEndpointInTag] = EnsureEndpointInTag;
+            // Data_EnsureTagInTag(id, parentId, name, directoryId): the tag of the id, else the parent's sub-tag of the directory id, made when missing.
+            procedures[DbSchema.SpDataEnsureTagInTag] = (db, a) =>
+            {
+                var t = DbSchema.Tags;
+                var id = a[0] != null ? (int?)Convert.ToInt32(a[0]) : db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [ParentId] = " + Convert.ToInt32(a[1])
+                    + " AND [ActiveDirectoryId] = " + Literal(a[3]?.ToString())));
+                if (id == null)
+                    return Insert(db, t, t.ParentId, a[1], t.Name, a[2], t.ActiveDirectoryId, a[3]?.ToString(), t.Type, (int)TagType.Simple);
+                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Tags] SET [Name] = " + Literal((string)a[2]) + " WHERE [Id] = " + id));
+                return id;
+            };
             procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) => 0;
             // The tasks of the type that reach the endpoint through a policy: task id, the endpoint's last state, policy id.
             procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlSimpleClause(
@@ -162,6 +189,56 @@ namespace SqlServer
             return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
         }
 
+        /// <summary>Data_EnsureTag(name, ownerRoleName, parentId): the id of the tag of the name under the parent, and whether it was made now.</summary>
+        static object EnsureTag(IDb db, object[] a)
+        {
+            var t = DbSchema.Tags;
+            var select = Select(t, t.Id, t.Name, a[0]);
+            select.Where.Add(t.ParentId, a[2] == null ? SqlComparisonOperator.IsNull : SqlComparisonOperator.Equal, a[2]);
+            var id = db.ExecuteNIntScalar(select);
+            var created = id == null;
+            if (created)
+                id = Insert(db, t, t.Name, a[0], t.ParentId, a[2], t.Type, (int)TagType.Simple);
+            return new SqlSimpleClause("SELECT " + id + ", " + (created ? 1 : 0));
+        }
+
+        /// <summary>Adds the endpoints of the select (of [EndpointId]) to the tag; the count of them.</summary>
+        static int TagEndpoints(IDb db, int tagId, string endpoints)
+        {
+            db.ExecuteNonQuery(new SqlSimpleClause("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT DISTINCT " + tagId + ", x.[EndpointId] FROM (" + endpoints
+                + ") x WHERE NOT EXISTS (SELECT 1 FROM [TagsEndpoints] t WHERE t.[TagId] = " + tagId + " AND t.[EndpointId] = x.[EndpointId])"));
+            return db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(DISTINCT [EndpointId]) FROM (" + endpoints + ")"));
+        }
+
+        /// <summary>
+        /// Data_EnsureEndpointInTag(tagId, name, ownerId, email, updateEmail, directoryId, directoryPath, autoNameUpdate): the endpoint of
+        /// the directory id (else of the name, else a new one) with its directory data, owner and e-mail, put into the tag; its id.
+        /// </summary>
+        static object EnsureEndpointInTag(IDb db, object[] a)
+        {
+            var e = DbSchema.Endpoints;
+            var id = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = " + Literal(a[5]?.ToString())))
+                ?? db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[1]) + " COLLATE NOCASE"))
+                ?? Insert(db, e, e.Name, a[1], e.State, 0);
+            var update = new SqlUpdate(e);
+            update.AddField(e.ActiveDirectoryId, a[5]?.ToString());
+            update.AddField(e.ActiveDirectoryPath, a[6]);
+            if ((bool)a[7])
+                update.AddField(e.Name, a[1]);
+            if ((bool)a[4])
+                update.AddField(e.Email, a[3]);
+            update.Where.Add(e.Id, SqlComparisonOperator.Equal, id);
+            db.ExecuteNonQuery(update);
+            if (a[2] != null)
+            {
+                var o = DbSchema.EndpointsOwners;
+                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [EndpointsOwners] WHERE [EndpointId] = " + id + " AND [IsAuto] = 1"));
+                Insert(db, o, o.EndpointId, id, o.OwnerId, a[2].ToString(), o.IsAuto, true);
+            }
+            TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT " + id + " AS [EndpointId]");
+            return new SqlSimpleClause("SELECT " + id);
+        }
+
         /// <summary>Console_CreatePolicy(name, version, definition, definitionVersion, priority, containerType, ownerId, description, sourcePolicyId): the new id; no priority puts it last.</summary>
         static object CreatePolicy(IDb db, object[] a)
         {
@@ -207,13 +284,13 @@ namespace SqlServer
 
         /// <summary>
         /// Data_AddClientActivityEntry(registeredId, state, timestamp, taskId, code, contextId, information, unique, setLockTimeout, maxHistory):
-        /// 0 when stored; 1 when no endpoint is registered under the id. A unique entry replaces the task's earlier ones; the endpoint keeps the newest maxHistory.
+        /// 0 (Success) when stored; 2 (EndpointNotFound) when no endpoint is registered under the id. A unique entry replaces the task's earlier ones; the endpoint keeps the newest maxHistory.
         /// </summary>
         static object AddClientActivityEntry(IDb db, object[] a)
         {
             var endpointId = db.ExecuteNIntScalar(Select(DbSchema.Endpoints, DbSchema.Endpoints.Id, DbSchema.Endpoints.RegisteredId, a[0].ToString()));
             if (endpointId == null)
-                return 1;
+                return 2;
             var t = DbSchema.ClientActivity;
             if ((bool)a[7] && a[3] != null)
                 db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [ClientTaskId] = " + Literal(a[3].ToString())));

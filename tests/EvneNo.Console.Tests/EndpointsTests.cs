@@ -8,6 +8,10 @@ using EvneNo.Console.Endpoints;
 using EvneNo.Console.Policies;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
+using EvneNo.Ldap;
+using EvneNo.Unity;
+using EvneNo.Console.Config;
+using Unity;
 using EvneNo.Security;
 using Xunit;
 
@@ -24,6 +28,15 @@ public class EndpointsTests
         insert.AddField(DbSchema.Endpoints.Name, name);
         insert.AddField(DbSchema.Endpoints.State, 0);
         insert.AddField(DbSchema.Endpoints.RegisteredId, registeredId?.ToString());
+        db.ExecuteNonQuery(insert);
+        return db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+    }
+
+    static int AddTag(IDb db, string name, TagType type)
+    {
+        var insert = new SqlInsert(DbSchema.Tags);
+        insert.AddField(DbSchema.Tags.Name, name);
+        insert.AddField(DbSchema.Tags.Type, (int)type);
         db.ExecuteNonQuery(insert);
         return db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
     }
@@ -67,7 +80,8 @@ public class EndpointsTests
     {
         using (var db = DbHelper.Create())
         {
-            var id = AddEndpoint(db, "pc-1");
+            var registeredId = Guid.NewGuid();
+            var id = AddEndpoint(db, "pc-1", registeredId);
             EndpointsDataHandler.InsertIps(db, id, EndpointsDataHandler.ParseIps(new List<string> { "10.0.0.7", "10.0.0.7" }), false);
             EndpointsDataHandler.InsertMacs(db, id, EndpointsDataHandler.ParseMacs(new List<string> { "00:1a:2B:3c:4d:5e" }), true);
             Assert.Equal("10.0.0.7", EndpointsDataHandler.SelectIps(db, id).Single().ToString());
@@ -76,8 +90,11 @@ public class EndpointsTests
 
             EndpointsDataHandler.ChangeEndpointState(db, id, EndpointStates.RecalculatePolicies | EndpointStates.Failure, EndpointStates.None, false);
             PolicyRecalculationHandler.SetHasPolicy(db, id);
-            // only registered endpoints are changed
-            Assert.Equal((int)(EndpointStates.RecalculatePolicies | EndpointStates.Failure), State(db, id));
+            Assert.Equal((int)(EndpointStates.HasPolicies | EndpointStates.Failure), State(db, id));
+
+            Assert.Equal(ManagementCallResult.Success, ClientActivityDataHandler.AddClientActivityEntry(db, registeredId, ClientActivityState.TaskExecuted, taskId: Guid.NewGuid()));
+            Assert.Equal(ManagementCallResult.EndpointNotFound, ClientActivityDataHandler.AddClientActivityEntry(db, Guid.NewGuid(), ClientActivityState.TaskExecuted, taskId: Guid.NewGuid()));
+            Assert.Equal(1, db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(*) FROM [ClientActivity] WHERE [EndpointId] = " + id)));
 
             EndpointsDataHandler.RemoveEndpoints(db, new List<int> { id }, () => false);
             Assert.Equal(0, db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(*) FROM [Endpoints] WHERE [Id] = " + id)));
@@ -158,5 +175,90 @@ public class EndpointsTests
             }
         }
         Assert.Throws<BaseException>(() => CustomDictionaryInfo.FromString("[WORDS]\nred"));
+    }
+
+    static List<int> Tagged(IDb db, int tagId)
+    {
+        var select = new SqlSelect(DbSchema.TagsEndpoints);
+        select.AddField(DbSchema.TagsEndpoints.EndpointId);
+        select.Where.Add(DbSchema.TagsEndpoints.TagId, tagId);
+        select.Order.Add(new FieldOrder(DbSchema.TagsEndpoints.EndpointId));
+        var ids = new List<int>();
+        using (var reader = db.CreateReader(select))
+            while (reader.Read())
+                ids.Add(reader.GetInt(0));
+        return ids;
+    }
+
+    [Fact]
+    public void EndpointsAreTaggedFromAListAndByAnIPRange()
+    {
+        using (var db = DbHelper.Create())
+        {
+            int byMac = AddEndpoint(db, "pc-21"), byIp = AddEndpoint(db, "pc-22"), byName = AddEndpoint(db, "pc-23");
+            EndpointsDataHandler.InsertMacs(db, byMac, EndpointsDataHandler.ParseMacs(new List<string> { "00-AA-00-AA-00-01" }), true);
+            EndpointsDataHandler.InsertIps(db, byIp, EndpointsDataHandler.ParseIps(new List<string> { "10.9.0.5" }), true);
+            EndpointsDataHandler.InsertIps(db, byName, EndpointsDataHandler.ParseIps(new List<string> { "10.9.1.5" }), true);
+            var log = new List<string>();
+            Assert.True(TagProcessor.TagEndpoints(new Dictionary<string, List<string>> { ["Sites -> Oslo"] = new List<string> { "00aa00aa0001", "10.9.0.5", "PC-23", "nope" } }, log.Add));
+            Assert.Equal(new[] { "Invalid endpoint: \"nope\"" }, log);
+            var oslo = db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [Name] = 'Oslo'"));
+            Assert.Equal(new[] { byMac, byIp, byName }, Tagged(db, oslo));
+
+            var range = new TagNodeItem(AddTag(db, "Range", TagType.IPRange), "Range", TagType.IPRange) { Query = "10.9.0.0/24" };
+            new TagProcessor(db).ProcessTag(range);
+            Assert.Equal(new[] { byIp }, Tagged(db, range.Id));
+        }
+    }
+
+    [Fact]
+    public void ImportExclusionsAreRead()
+    {
+        var t = DbSchema.MatchDataImportExclude;
+        using (var db = DbHelper.Create())
+        {
+            db.ExecuteNonQuery(new SqlDelete(t));
+            var insert = new SqlInsert(t);
+            insert.AddField(t.Match, EncryptionHelper.EncryptData("4111*", DbHelper.DatabasePassword));
+            insert.AddField(t.MatchType, ImportExcludesHandler.CreateGuidTypesSerializer().Write(new List<Guid> { new Guid("8108CF4B-8288-4344-BCFA-00BAB1A6FE41"), Guid.NewGuid() }));
+            insert.AddField(t.Location, "C:\\Temp\\*");
+            insert.AddField(t.LocationType, ImportExcludesHandler.CreateStringTypesSerializer().Write(new List<string> { "txt" }));
+            db.ExecuteNonQuery(insert);
+            var read = new List<object>();
+            ImportExcludesHandler.EnumerateMatchDataExcludes(db, (id, match, types, location, fileTypes) => read.AddRange(new object[] { match, types.Single(), location, fileTypes.Single() }));
+            Assert.Equal(new object[] { "4111*", 10001, "C:\\Temp\\*", "txt" }, read);
+        }
+    }
+
+    [Fact]
+    public void LdapTagFollowsTheDirectory()
+    {
+        var directory = new ActiveDirectory.Directory("dc.corp.test", "corp.test");
+        var olga = directory.AddUser("olga", "CN=Olga,OU=Staff,DC=corp,DC=test", "pw");
+        var staff = directory.AddObject("DC=corp,DC=test", "Staff", LdapObjectTypes.OrganizationalUnit);
+        var laptops = directory.AddObject(staff.DistinguishedName, "Laptops", LdapObjectTypes.OrganizationalUnit);
+        directory.AddObject(staff.DistinguishedName, "ws-1", LdapObjectTypes.Computer, Tuple.Create("managedBy", (object)olga.DistinguishedName), Tuple.Create("mail", (object)"ws1@corp.test"));
+        directory.AddObject(laptops.DistinguishedName, "lt-1", LdapObjectTypes.Computer);
+        UnityContainerProvider.Instance.RegisterInstance<IDirectory>(directory);
+        var forest = new Forest { Name = "Corp", Server = "dc.corp.test", IsEnabled = true, Active = true, ComputerOwnerAttribute = "managedBy", ComputerEmailAttr = "mail" };
+        GlobalSettings.Current.AD.Forests.Value.Add(forest);
+        try
+        {
+            using (var db = DbHelper.Create())
+            {
+                var tagId = AddTag(db, "Staff", TagType.LdapQuery);
+                var paths = new List<NameStringValuePair> { new NameStringValuePair("Corp", staff.DistinguishedName) };
+                new TagProcessor(db).ProcessTag(new TagNodeItem(tagId, "Staff", TagType.LdapQuery) { Query = ConversionHelper.GetStringFromObject(paths) });
+
+                var ws = Tagged(db, tagId).Single();
+                Assert.Equal("ws1@corp.test|" + olga.Id, db.ExecuteNStringScalar(new SqlSimpleClause("SELECT e.[Email] || '|' || o.[OwnerId] FROM [Endpoints] e JOIN [EndpointsOwners] o ON o.[EndpointId] = e.[Id] WHERE e.[Id] = " + ws)));
+                var sub = db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [Name] = 'Laptops' AND [ParentId] = " + tagId));
+                Assert.Equal("lt-1", db.ExecuteNStringScalar(new SqlSimpleClause("SELECT [Name] FROM [Endpoints] WHERE [Id] = " + Tagged(db, sub).Single())));
+            }
+        }
+        finally
+        {
+            GlobalSettings.Current.AD.Forests.Value.Remove(forest);
+        }
     }
 }
