@@ -35,6 +35,7 @@ namespace SqlServer
             SecurityProcedures.Register(DbHelper.Procedures);
             EndpointsProcedures.Register(DbHelper.Procedures);
             ServicesProcedures.Register(DbHelper.Procedures);
+            SetupProcedures.Register(DbHelper.Procedures);
             SQLiteFunction.RegisterFunction(typeof(DataLength));
             SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
         }

@@ -21,10 +21,12 @@ namespace Console.Core.Tests
     {
         static ShellTests()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            // Set once per test run; the program's domains share it.
+            if (!(Environment.GetEnvironmentVariable("XDG_DATA_HOME") ?? "").Contains("Console.Core.Tests"))
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "Console.Core.Tests-" + Path.GetRandomFileName()));
         }
 
-        private static string Bin => Path.GetDirectoryName(typeof(ShellTests).Assembly.Location);
+        private static string Bin => Path.GetDirectoryName(new Uri(typeof(ShellTests).Assembly.CodeBase).LocalPath);
 
         private static string ConfigFile(string variant)
         {

@@ -63,7 +63,7 @@ public class DataTests
     [Fact]
     public void BuilderStatementsSelectInsertUpdateAndDeleteThroughTheDatabase()
     {
-        var table = DbSchema.Classifications;
+        var table = DbSchema.LocationFileTypes;
         using (var db = DbHelper.Create())
         {
             var map = new NameToIdMap(table, db);

@@ -88,4 +88,26 @@ public partial class ExportTests
         Assert.Equal(new[] { "a", "b;\"c", "" }, CsvExporter.SplitCsvLine("a;\"b;\"\"c\";", ';'));
         Assert.Equal(';', CsvExporter.DetectSeparator("SEP = ;"));
     }
+
+    [Fact]
+    public void AScheduledExportStopsAtTheLicenceAndItsJobKeepsConfigAndDestinations()
+    {
+        TestHost.Start();
+        EvneNo.Console.Security.Authorization.RegisterForUnity();
+        var schedule = new EvneNo.Console.ServiceTasks.ServiceSchedule { ScheduleByDay = new EvneNo.Scheduling.ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
+        var info = new ExportInfo { Format = OutputFormat.Csv, OutputName = "report", Schedule = schedule, Destinations = { new FolderExportDestination { Folder = Path.GetTempPath() } } };
+        Assert.Throws<EvneNo.Console.Security.SecurityException>(() => Exporter.Export(Config(OutputFormat.Csv), info, new ExportRequestParams { ColumnsOrder = new List<int>() }));
+
+        // What the export schedules once allowed: the job with its configuration and destinations.
+        EvneNo.Console.Services.ServicesHelper.Schedule(new ExportReportContract(Config(OutputFormat.Csv)) { Destinations = info.Destinations }, schedule);
+        var select = new EvneNo.Data.SqlBuilder.SqlSelect(EvneNo.Console.Data.DbSchema.ServiceTasks);
+        select.AddField(EvneNo.Console.Data.DbSchema.ServiceTasks.Definition);
+        select.Where.Add(EvneNo.Console.Data.DbSchema.ServiceTasks.Id, EvneNo.Data.SqlBuilder.SqlComparisonOperator.Equal, schedule.Id.ToString());
+        using (var db = EvneNo.Data.DbHelper.Create())
+        {
+            var job = EvneNo.Console.ServiceTasks.ServiceTask.Deserialize<ExportReportContract>(db.ExecuteNStringScalar(select));
+            Assert.Equal(Config(OutputFormat.Csv).Sql, ((SqlExportConfig)job.Config).Sql);
+            Assert.Equal(Path.GetTempPath(), ((FolderExportDestination)job.Destinations.Single()).Folder);
+        }
+    }
 }

@@ -12,7 +12,7 @@ using Xunit;
 
 public class ServiceTasksTests
 {
-    class Processor : IThreadedProcessor
+    internal class Processor : IThreadedProcessor
     {
         public bool IsStop { get; set; }
     }

@@ -124,11 +124,13 @@ namespace Console.Core.Sync.Network
 				{
 					this.OnListenerException(ex);
 				}
-			}
-			if (_stop)
-			{
-				this._acceptClientStoppedEvent.Set();
-				_stop = false;
+				else
+				{
+					// Only the accept that the stop ends signals it: a callback still handling a
+					// client when the stop came must not take the flag from it.
+					this._acceptClientStoppedEvent.Set();
+					_stop = false;
+				}
 			}
 		}
 	}

@@ -10,6 +10,7 @@ using EvneNo.Console.DataFiltering;
 using EvneNo.Console.Export;
 using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Entities;
+using EvneNo.Console.Reports.Data;
 using EvneNo.Console.Reports.Filtering;
 using EvneNo.Console.Security;
 using EvneNo.Console.ServiceTasks;
@@ -1101,14 +1102,14 @@ namespace EvneNo.Console.Endpoints
 
 				var operator_ = globalFilter.Range.Operator.Value;
 
-				// Between becomes two inclusive conditions, start ≤ date and date ≤ end.
-				if (operator_ == DateConditionOperator.Between)
+				// The On range becomes two inclusive conditions, start ≤ date and date ≤ end.
+				if (operator_ == DateConditionOperator.On)
 				{
-					editFilter.Operator = (int)DateConditionOperator.IsAfterOrEqual;
+					editFilter.Operator = (int)DateConditionOperator.OnOrAfter;
 					editFilter.Value = globalFilter.Range.StartDate;
 
 					var editFilter2 = dateRangeFilter.CreateCondition();
-					editFilter2.Operator = (int)DateConditionOperator.IsBeforeOrEqual;
+					editFilter2.Operator = (int)DateConditionOperator.OnOrBefore;
 					editFilter2.Value = globalFilter.Range.EndDate;
 					filter.Conditions.Add(editFilter2);
 

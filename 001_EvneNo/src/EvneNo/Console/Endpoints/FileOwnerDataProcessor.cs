@@ -100,8 +100,8 @@ namespace EvneNo.Console.Endpoints
             DataFiltering.FilterConfigInfo.FromDbTable(FilterId.Endpoints, "Endpoints", DbSchema.Endpoints, null, DataFiltering.FilterDestination.All),
             new DataFiltering.FilterConfigInfo(new Reports.Filtering.FilterItem(Reports.Filtering.FilterItemType.Date, FilterId.TimeStamp, "Date / Time"), null, DataFiltering.FilterDestination.All),
             DataFiltering.FilterConfigInfo.FromDbTable(FilterId.Tags, "Tags", DbSchema.Tags, null, DataFiltering.FilterDestination.All),
-            DataFiltering.FilterConfigInfo.FromEnum<Policies.ClientActivityState>(FilterId.State, "State", filterDestination: DataFiltering.FilterDestination.All),
-            DataFiltering.FilterConfigInfo.FromEnum<Policies.ClientActivityCode>(FilterId.Code, "Code", filterDestination: DataFiltering.FilterDestination.All),
+            DataFiltering.FilterConfigInfo.FromEnum<Policies.ClientActivityState>(FilterId.State, "State", destination: DataFiltering.FilterDestination.All),
+            DataFiltering.FilterConfigInfo.FromEnum<Policies.ClientActivityCode>(FilterId.Code, "Code", destination: DataFiltering.FilterDestination.All),
             new DataFiltering.FilterConfigInfo(new Reports.Filtering.FilterItem(Reports.Filtering.FilterItemType.String, FilterId.Information, "Information"), null, DataFiltering.FilterDestination.All)
         };
 

@@ -29,11 +29,11 @@ namespace EvneNo.Console.Policies
         {
             var sql = GetBaseSql();
 
-            DbJoins joinsInternal = sql.Joins;
+            var joinsInternal = sql.Joins;
             SqlJoin sqlJoin = new SqlJoin(DbSchema.PolicyElements, DbSchema.PolicyElements.ElementId, DbSchema.PolicySharePointSites.PolicyListId);
             joinsInternal.Add(sqlJoin);
 
-            DbWhere whereInternal = sql.Where;
+            var whereInternal = sql.Where;
             whereInternal.Add(DbSchema.PolicyElements.Type, SqlComparisonOperator.Equal, 1);
             whereInternal.Add(DbSchema.PolicyElements.PolicyId, SqlComparisonOperator.Equal, policyId.ToString());
 

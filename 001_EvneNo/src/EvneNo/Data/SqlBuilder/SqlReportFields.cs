@@ -118,6 +118,8 @@ namespace EvneNo.Data.SqlBuilder
 
         public void AddWhen(ISqlWhereClause condition, string value) => whens.Add(new KeyValuePair<ISqlWhereClause, string>(condition, value));
 
+        public void AddWhen(string field, SqlComparisonOperator comparisonOperator, string value) => AddWhen(new SqlCondition(field, comparisonOperator), value);
+
         public void AddWhen(string field, SqlComparisonOperator comparisonOperator, ValueMode valueMode, object operand, string value) => AddWhen(new SqlCondition(field, comparisonOperator, valueMode, operand), value);
 
         public override string GetProcessedField() => "CASE" + string.Concat(whens.Select(w => " WHEN " + w.Key + " THEN " + w.Value))

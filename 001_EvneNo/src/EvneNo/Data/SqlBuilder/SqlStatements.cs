@@ -84,7 +84,7 @@ namespace EvneNo.Data.SqlBuilder
     /// <summary>The CTE a SELECT stands in: the first opens <c>WITH alias AS (...)</c>, the next add <c>, alias AS (...)</c>.</summary>
     public class CteInfo
     {
-        public CteInfo(string alias, bool first)
+        public CteInfo(string alias, bool first = true)
         {
             Alias = alias;
             First = first;
@@ -142,8 +142,20 @@ namespace EvneNo.Data.SqlBuilder
         /// <summary>Rows skipped before the <see cref="SqlClauseWithWhere.Top"/> rows (paging).</summary>
         public int Offset { get; set; }
 
+        /// <summary>A table-valued function applied to each row (<c>CROSS APPLY</c>).</summary>
+        public SqlFuncCall CrossApply { get; set; }
+
         /// <summary>The statement gives 1 when the select has a row, else 0.</summary>
         public bool Exists { get; set; }
+
+        /// <summary>The select is limited to a page (<see cref="SqlClauseWithWhere.Top"/> rows after <see cref="Offset"/>).</summary>
+        public bool IsPaging => IsTop;
+
+        /// <summary>
+        /// With fields named here, a page gives these fields and PagingRowNumber: the rows numbered in the select's order
+        /// (DENSE_RANK under DISTINCT), cut to the page.
+        /// </summary>
+        public SqlPagingInfo Paging { get; } = new SqlPagingInfo();
 
         public SqlSelectField AddField(string field, string alias = null)
         {
@@ -170,11 +182,21 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var fields = Fields.Count == 0 ? "*" : string.Join(", ", Fields.Select(render.Text));
+            var page = IsPaging && Paging.Fields.Count > 0;
+            var list = Fields.Select(render.Text).ToList();
+            if (page)
+            {
+                list.Add(render.Text(new SqlRowNumberSelectField(Order, "PagingRowNumber") { RankingFunction = Distinct ? "DENSE_RANK" : "ROW_NUMBER" }));
+            }
+            var fields = list.Count == 0 ? "*" : string.Join(", ", list);
             var sql = "SELECT " + (Distinct ? "DISTINCT " : string.Empty) + fields;
             if (!string.IsNullOrEmpty(From))
             {
                 sql += " FROM " + From + (string.IsNullOrEmpty(FromAlias) ? string.Empty : " " + FromAlias);
+            }
+            if (CrossApply != null)
+            {
+                sql += " CROSS APPLY " + render.Text(CrossApply);
             }
             sql += RenderJoins(render) + RenderWhere(render);
             var groups = AutoGroup ? GetFieldsToGroup() : GroupBy;
@@ -182,11 +204,16 @@ namespace EvneNo.Data.SqlBuilder
             {
                 sql += " GROUP BY " + string.Join(", ", groups);
             }
-            if (Order.Count > 0)
+            if (page)
+            {
+                sql = "SELECT " + string.Join(", ", Paging.Fields) + " FROM (" + sql + ") WHERE PagingRowNumber > " + Offset +
+                      " AND PagingRowNumber <= " + (Offset + Top) + " ORDER BY PagingRowNumber";
+            }
+            else if (Order.Count > 0)
             {
                 sql += " ORDER BY " + string.Join(", ", Order);
             }
-            if (IsTop)
+            if (IsTop && !page)
             {
                 sql += " LIMIT " + Top + (Offset > 0 ? " OFFSET " + Offset : string.Empty);
             }
@@ -205,6 +232,14 @@ namespace EvneNo.Data.SqlBuilder
             }
             return sql;
         }
+    }
+
+    /// <summary>The fields a paged select gives (see <see cref="SqlSelect.Paging"/>).</summary>
+    public class SqlPagingInfo
+    {
+        public List<string> Fields { get; } = new List<string>();
+
+        public void AddField(string alias) => Fields.Add(alias);
     }
 
     /// <summary>A field of an INSERT or UPDATE with the value it takes.</summary>
@@ -348,13 +383,18 @@ namespace EvneNo.Data.SqlBuilder
 
         public string TableName { get; set; }
 
+        public SqlOutput Output { get; } = new SqlOutput();
+
         public override string Render(SqlRender render)
         {
-            if (!IsTop)
+            var rows = IsTop ? " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")" : RenderWhere(render);
+            var sql = "DELETE FROM " + TableName + rows;
+            if (Output.TargetTable != null)
             {
-                return "DELETE FROM " + TableName + RenderWhere(render);
+                var fields = string.Join(", ", Output.Fields);
+                sql = "INSERT INTO " + Output.TargetTable.TableName + " (" + fields + ") SELECT " + fields + " FROM " + TableName + rows + ";\n" + sql;
             }
-            return "DELETE FROM " + TableName + " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")";
+            return sql;
         }
     }
 

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvneNo;
+using EvneNo.Console.Data;
+using EvneNo.Console.Endpoints;
+using EvneNo.Console.Export;
+using EvneNo.Console.Reports;
+using EvneNo.Console.Reports.Filtering;
+using EvneNo.Console.ServiceTasks;
+using EvneNo.Scheduling;
+using EvneNo.Data;
+using EvneNo.Data.SqlBuilder;
+using Xunit;
+
+/// <summary>The grids of issue 15: the endpoint event log and search results, their export and purge.</summary>
+public class GridTests
+{
+    static GridTests()
+    {
+        TestHost.Start();
+        EvneNo.Console.Security.Authorization.RegisterForUnity();
+    }
+
+    [Fact]
+    public void TheEventLogIsPagedSortedAndFilteredUpToTheLicence()
+    {
+        var ids = new Dictionary<string, int>();
+        using (var db = DbHelper.Create())
+        {
+            foreach (var message in new[] { "disk a", "disk b", "net c", "disk d" })
+            {
+                var insert = new SqlInsert(DbSchema.LogData);
+                insert.AddField(DbSchema.LogData.Message, message);
+                insert.AddField(DbSchema.LogData.Timestamp, DateTime.UtcNow);
+                db.ExecuteNonQuery(insert);
+                ids[message] = db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+            }
+        }
+        Func<LogGridState> create = () =>
+        {
+            var state = new LogGridState(DataDestination.Datagrid) { Nodes = new NodesState(new List<int>(), NodeType.AllEndpoints), Filter = new FilterGroup() };
+            state.Filter.Add(new StringFilterCondition(LogFilterId.Message.ToString()) { Operator = StringConditionOperator.Contains, Value = "disk" });
+            state.Order.Add(new FieldOrder("Message", false));
+            return state;
+        };
+        var grid = create();
+        grid.SetPagingParams(1, 2);
+
+        // Without a valid licence the user may view no endpoint: no rows.
+        Assert.Empty(grid.GetRows(null));
+        Assert.Equal(0, grid.Count);
+
+        // The export builds the same statements before it stops for the licence; run as the exporter would, they give the page.
+        var config = new SqlExportConfig();
+        Assert.Null(create().Export(config, new ExportInfo { Range = DataRange.Visible }, new ExportRequestParams { Start = 1, Limit = 2, ColumnsOrder = new List<int>() }, g => { }));
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(new SqlSimpleClause(config.Sql)))
+        {
+            var page = new List<int>();
+            while (reader.NextResult())
+                while (reader.Read())
+                    page.Add(reader.GetInt(0));
+            Assert.Equal(new[] { ids["disk b"], ids["disk a"] }, page);
+        }
+    }
+
+    [Fact]
+    public void AScheduledPurgeOfTheEventLogRemovesTheFilteredRows()
+    {
+        using (var db = DbHelper.Create())
+        {
+            foreach (var message in new[] { "stale x", "kept y" })
+            {
+                var insert = new SqlInsert(DbSchema.LogData);
+                insert.AddField(DbSchema.LogData.Message, message);
+                db.ExecuteNonQuery(insert);
+            }
+        }
+        var filter = new FilterGroup();
+        filter.Add(new StringFilterCondition(LogFilterId.Message.ToString()) { Operator = StringConditionOperator.Contains, Value = "stale" });
+        var schedule = new ServiceSchedule { ScheduleByDay = new ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
+        var all = new NodesState(new List<int>(), NodeType.AllEndpoints);
+        new LogGridState(DataDestination.Datagrid) { Nodes = all }.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
+
+        var task = new SqlSelect(DbSchema.ServiceTasks);
+        task.AddField(DbSchema.ServiceTasks.Definition);
+        task.Where.Add(DbSchema.ServiceTasks.Id, SqlComparisonOperator.Equal, schedule.Id.ToString());
+        var count = new SqlSelect(DbSchema.LogData);
+        count.AddField("COUNT(*)");
+        using (var db = DbHelper.Create())
+        {
+            ServiceTask.Deserialize<PurgeDataContract>(db.ExecuteNStringScalar(task)).Process(new ServiceTasksTests.Processor(), EventLogger.CreateDebugLog(), schedule);
+            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Like, "stale%");
+            Assert.Equal(0, db.ExecuteIntScalar(count));
+            count.Where.Clear();
+            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Equal, "kept y");
+            Assert.Equal(1, db.ExecuteIntScalar(count));
+        }
+    }
+}
