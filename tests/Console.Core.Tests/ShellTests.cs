@@ -61,7 +61,7 @@ namespace Console.Core.Tests
         {
             new Thread(() =>
             {
-                for (int i = 0; i < 600 && (DC.Instance == null || !DC.Instance.Visible || !DC.Instance.Enabled); i++)
+                for (int i = 0; i < 600 && (DC.Instance == null || !DC.Instance.Visible || !DC.Instance.Enabled || Manager.DCSX == null); i++)
                     Thread.Sleep(100);
                 DC.Instance.Invoke(new Action(() =>
                 {
