@@ -94,6 +94,24 @@ namespace SqlServer
             };
             procedures[DbSchema.SpConsoleUpdatePolicyDatabase] = (db, a) => UpdateListItem(db, DbSchema.PolicyDatabases, PolicyListType.Databases, a[0], (Guid)a[1],
                 DbSchema.PolicyDatabases.Connection, EncryptionHelper.EncryptData((string)a[2], (string)a[3]), (string)a[2]);
+            procedures[DbSchema.SpConsoleUpdateSharePointSite] = (db, a) => UpdateListItem(db, DbSchema.PolicySharePointSites, PolicyListType.SharePointSites, a[0], (Guid)a[1],
+                DbSchema.PolicySharePointSites.Url, (string)a[2], (string)a[2], Secrets(DbSchema.PolicySharePointSites.User, a[3], DbSchema.PolicySharePointSites.Password, a[4], (bool)a[5] || a[0] == null, (string)a[6]));
+            procedures[DbSchema.SpConsoleUpdatePolicyRemoteComputer] = (db, a) =>
+            {
+                var t = DbSchema.PolicyRemoteComputers;
+                var order = db.ExecuteIntScalar(new SqlSimpleClause("SELECT IFNULL(MAX([SortOrder]), 0) + 1 FROM [PolicyRemoteComputers] WHERE [PolicyListId] = " + Literal(EnsureList(db, (Guid)a[1], PolicyListType.RemoteComputers))));
+                var more = Secrets(t.User, a[5], t.Password, a[6], (bool)a[7] || a[0] == null, (string)a[8]).Concat(new object[] { t.Type, Convert.ToInt32(a[3]), t.Mode, Convert.ToInt32(a[4]), t.ContextId, a[9] });
+                return UpdateListItem(db, t, PolicyListType.RemoteComputers, a[0], (Guid)a[1], t.Address, (string)a[2], (string)a[2], (a[0] == null ? more.Concat(new object[] { t.SortOrder, order }) : more).ToArray());
+            };
+            // Swaps the item's SortOrder with that of its neighbour in the list, the next one up (increase) or down.
+            procedures[DbSchema.SpConsoleMovePolicyRemoteComputer] = (db, a) =>
+            {
+                var item = "SELECT {0} FROM [PolicyRemoteComputers] WHERE [Id] = " + Convert.ToInt64(a[0]);
+                var neighbour = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [PolicyRemoteComputers] n WHERE [PolicyListId] = (" + string.Format(item, "[PolicyListId]")
+                    + ") AND [SortOrder] " + ((bool)a[1] ? "> " : "< ") + "(" + string.Format(item, "[SortOrder]") + ") ORDER BY [SortOrder] " + ((bool)a[1] ? "ASC" : "DESC") + " LIMIT 1"));
+                return neighbour == null ? 0 : db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [PolicyRemoteComputers] SET [SortOrder] = (SELECT SUM([SortOrder]) FROM [PolicyRemoteComputers] WHERE [Id] IN ("
+                    + Convert.ToInt64(a[0]) + ", " + neighbour + ")) - [SortOrder] WHERE [Id] IN (" + Convert.ToInt64(a[0]) + ", " + neighbour + ")"));
+            };
             procedures[DbSchema.SpConsoleRemovePolicyDatabases] = (db, a) => RemoveListItems(db, DbSchema.PolicyDatabases, (IEnumerable<long>)a[0], (Guid)a[1]);
             procedures[DbSchema.SpDataEnsureTag] = EnsureTag;
             procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = X'" + BitConverter.ToString((byte[])a[0]).Replace("-", "") + "'");
@@ -145,14 +163,15 @@ namespace SqlServer
 
         /// <summary>
         /// Console_UpdatePolicy*(id, policyId, value, ...): inserts (no id) or updates the item of the policy's list, its value
-        /// stored encrypted; the item's id and list id, or a null id when another item of the list holds the same value.
+        /// stored encrypted (or plain, when stored is plain) with the further (field, value) pairs; the item's id and list id,
+        /// or a null id when another item of the list holds the same value.
         /// </summary>
-        static object UpdateListItem(IDb db, DbTableWithId table, PolicyListType type, object id, Guid policyId, SqlFieldName field, string stored, string plain)
+        static object UpdateListItem(IDb db, DbTableWithId table, PolicyListType type, object id, Guid policyId, SqlFieldName field, string stored, string plain, params object[] more)
         {
             var list = EnsureList(db, policyId, type);
             var listField = table.GetFieldName("PolicyListId");
             var others = new SqlSelect(table);
-            others.Fields.Add(new SqlDecryptSelectField(field, null, true));
+            others.Fields.Add(stored == plain ? new SqlSelectField(field) : new SqlDecryptSelectField(field, null, true));
             others.Where.Add(listField, SqlComparisonOperator.Equal, list);
             if (id != null)
                 others.Where.Add(table.Id, SqlComparisonOperator.NotEqual, id);
@@ -163,11 +182,13 @@ namespace SqlServer
             if (values.Contains(plain))
                 return new SqlSimpleClause("SELECT NULL, " + Literal(list));
             if (id == null)
-                id = Insert(db, table, listField, list, field, stored);
+                id = Insert(db, table, new object[] { listField, list, field, stored }.Concat(more).ToArray());
             else
             {
                 var update = new SqlUpdate(table);
                 update.AddField(field, stored);
+                for (var i = 0; i < more.Length; i += 2)
+                    update.AddField((SqlFieldName)more[i], more[i + 1]);
                 update.Where.Add(table.Id, SqlComparisonOperator.Equal, id);
                 update.Where.Add(listField, SqlComparisonOperator.Equal, list);
                 if (db.ExecuteNonQuery(update) == 0)
@@ -319,6 +340,11 @@ namespace SqlServer
             delete.Where.Add(key, SqlComparisonOperator.Equal, value);
             return db.ExecuteNonQuery(delete);
         }
+
+        /// <summary>The user and (when it is to be updated, or the item is new) the password as (field, value) pairs, stored encrypted.</summary>
+        static object[] Secrets(SqlFieldName userField, object user, SqlFieldName passwordField, object password, bool updatePassword, string passphrase) =>
+            new object[] { userField, user == null ? null : EncryptionHelper.EncryptData((string)user, passphrase) }
+                .Concat(updatePassword ? new object[] { passwordField, password == null ? null : EncryptionHelper.EncryptData((string)password, passphrase) } : new object[0]).ToArray();
 
         /// <summary>Inserts a row of (field, value) pairs; the new rowid.</summary>
         internal static int Insert(IDb db, DbTable table, params object[] fieldsAndValues)

@@ -18,7 +18,8 @@ namespace SqlServer
         {
             procedures[DbSchema.SpSecRemoveUnusedPermissions] = (db, a) => RemoveUnusedPermissions(db, ((IEnumerable<Guid>)a[0]).ToList());
             procedures[DbSchema.SpConsoleEnsureEndpointsStateUpdateServiceTask] = (db, a) => EnsureServiceTask(db, ServiceTaskTypes.UpdatePolicyStates);
-            procedures[DbSchema.SpConsoleEnsureRunWorkflowRulesServiceJob] = (db, a) => EnsureServiceTask(db, ServiceTaskTypes.RunWorkflowRules);
+            // Called for its return value (0), not for the job's id.
+            procedures[DbSchema.SpConsoleEnsureRunWorkflowRulesServiceJob] = (db, a) => { EnsureServiceTask(db, ServiceTaskTypes.RunWorkflowRules); return 0; };
         }
 
         static int RemoveUnusedPermissions(IDb db, List<Guid> ids)

@@ -36,8 +36,14 @@ namespace SqlServer
             EndpointsProcedures.Register(DbHelper.Procedures);
             ServicesProcedures.Register(DbHelper.Procedures);
             SetupProcedures.Register(DbHelper.Procedures);
+            ReportsProcedures.Register(DbHelper.Procedures);
+            WorkflowProcedures.Register(DbHelper.Procedures);
             SQLiteFunction.RegisterFunction(typeof(DataLength));
             SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
+            foreach (var function in new[] { typeof(ConvIdentityType), typeof(ConvMatchActions), typeof(ConvWorkflowStatus), typeof(GetCustomTypeName), typeof(MaskMatch) })
+            {
+                SQLiteFunction.RegisterFunction(function);
+            }
         }
 
         /// <summary>

@@ -11,6 +11,8 @@ using EvneNo.Data.SqlBuilder;
 using EvneNo.Ldap;
 using EvneNo.Unity;
 using EvneNo.Console.Config;
+using EvneNo.Console.Reports;
+using EvneNo.Console.Security;
 using Unity;
 using EvneNo.Security;
 using Xunit;
@@ -259,6 +261,143 @@ public class EndpointsTests
         finally
         {
             GlobalSettings.Current.AD.Forests.Value.Remove(forest);
+        }
+    }
+
+    [Fact]
+    public void TagTreeGivesThePermittedSubtreesAndEditsStopAtTheLicence()
+    {
+        using (var db = DbHelper.Create())
+        {
+            int sites = AddTag(db, "Sites", TagType.Simple), oslo = AddTag(db, "Oslo-2", TagType.Simple), other = AddTag(db, "Other", TagType.Simple);
+            db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Tags] SET [ParentId] = " + sites + " WHERE [Id] = " + oslo));
+            var permissions = new PermissionInfoCollection { new PermissionInfo<int>(sites, PermissionType.Tag, (int)EndpointPermissions.View) };
+            var tree = TagIdNode.Read(db);
+            Assert.Equal(new[] { sites, oslo }, tree.GetSafeIds(permissions, null, DataDestination.View));
+            Assert.Equal(new[] { oslo }, tree.GetSafeIds(permissions, new[] { oslo, other }, DataDestination.View));
+            Assert.Equal(new[] { TagIdNode.RootNodeId }, tree.GetSafeIds(permissions, new[] { sites }, DataDestination.Export));
+
+            // Without a valid licence the user holds no tag permission: every edit is refused.
+            EvneNo.Console.Security.Authorization.RegisterForUnity();
+            SystemUser.CurrentUserId = Guid.NewGuid();
+            try
+            {
+                Assert.Throws<SecurityException>(() => TagProcessor.VerifyTagEditPermissions(db, sites));
+                Assert.Equal(new[] { sites, other }, TagProcessor.VerifyTagEditPermissions(db, new List<Pair<int, Guid?>> { new Pair<int, Guid?>(sites, null), new Pair<int, Guid?>(other, null) }, throwException: false));
+            }
+            finally
+            {
+                SystemUser.CurrentUserId = null;
+            }
+        }
+    }
+
+    [Fact]
+    public void PolicyIsClonedPrioritiesAreFixedAndTheGlobalPolicyKept()
+    {
+        SystemUser.CurrentUserId = Guid.NewGuid();
+        try
+        {
+            Guid source, target;
+            using (var db = DbHelper.Create())
+            {
+                source = PoliciesDataHandler.CreatePolicy(db, Policy.CreateHelperPolicy(0, "Source"), false);
+                target = PoliciesDataHandler.CreatePolicy(db, Policy.CreateHelperPolicy(0, "Target"), false);
+            }
+            var data = new SaveSettingData { Path = new List<string> { "Search", "Locations" }, Name = "Folders", IsMulti = true, Type = SettingType.Text, Value = "D:\\x" };
+            Assert.True(PoliciesDataHandler.SaveSetting(source, false, data));
+            using (var db = DbHelper.Create())
+            {
+                PoliciesDataHandler.ClonePolicyData(db, source, target, ContainerTypes.Settings, null, PolicyCloneDataScope.All);
+                Assert.Equal(new[] { "D:\\x" }, PoliciesDataHandler.LoadPolicy(db, target).FindCategory(data.Path).Settings.Find("Folders").Values);
+
+                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Policies] SET [Priority] = CASE [Id] WHEN '" + source + "' THEN 90 ELSE 70 END WHERE [Id] IN ('" + source + "', '" + target + "')"));
+                PoliciesDataHandler.FixPolicyPriorities(db);
+                var priorities = new List<int>();
+                using (var reader = db.CreateReader(new SqlSimpleClause("SELECT [Priority] FROM [Policies] WHERE [Priority] >= 0 ORDER BY [Priority]")))
+                    while (reader.Read())
+                        priorities.Add(reader.GetInt(0));
+                Assert.Equal(Enumerable.Range(0, priorities.Count), priorities);
+                Assert.Equal(new[] { priorities.Count - 2, priorities.Count - 1 }, new[] { target, source }.Select(id => db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Priority] FROM [Policies] WHERE [Id] = '" + id + "'"))));
+
+                // The global attachment policy is made once, keeps only its association with all endpoints (tag 0) and is marked modified.
+                var global = PoliciesDataHandler.EnsureGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
+                PoliciesDataHandler.AddPolicyAssociation(db, global.First, 5, DataAssociationType.Endpoint);
+                PoliciesDataHandler.UpdateGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
+                var again = PoliciesDataHandler.EnsureGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
+                Assert.Equal(new[] { global.First, global.Second }, new[] { again.First, again.Second });
+                Assert.Equal("0|" + (int)DataAssociationType.Tag, db.ExecuteNStringScalar(new SqlSimpleClause("SELECT group_concat([ElementId] || '|' || [Type]) FROM [PolicyAssociations] WHERE [PolicyId] = '" + global.First + "'")));
+                Assert.Equal((int)PolicyAttachmentState.Modified, db.ExecuteIntScalar(new SqlSimpleClause("SELECT [State] FROM [PolicyAttachments] WHERE [Id] = '" + global.Second + "'")));
+            }
+        }
+        finally
+        {
+            SystemUser.CurrentUserId = null;
+        }
+    }
+
+    [Fact]
+    public void PolicySitesAreImportedAndComputersReordered()
+    {
+        SystemUser.CurrentUserId = Guid.NewGuid();
+        try
+        {
+            Guid policyId;
+            using (var db = DbHelper.Create())
+                policyId = PoliciesDataHandler.CreatePolicy(db, Policy.CreateHelperPolicy(0, "Lists"), false);
+            var source = System.IO.Path.GetTempFileName();
+            Func<string, Guid> upload = text =>
+            {
+                var fileId = Guid.NewGuid();
+                System.IO.File.WriteAllText(source, text);
+                using (var db = DbHelper.Create())
+                    EvneNo.Console.Files.FilesStorageHelper.CreateFilesStorage(db).ReplaceWithFile(fileId, source);
+                return fileId;
+            };
+            var sites = new PolicySharePointSitesService();
+            // A line without credentials needs the ones given for the import.
+            Assert.False(sites.Import(upload("http://sp0\n"), policyId, null, null));
+            var file = upload("http://sp1, ann, pw1\n\nhttp://sp2\n");
+            Assert.True(sites.Import(file, policyId, "bob", "pw2"));
+            System.IO.File.Delete(source);
+            using (var db = DbHelper.Create())
+            {
+                Assert.False(EvneNo.Console.Files.FilesStorageHelper.CreateFilesStorage(db).Exists(file));
+                var info = new DataRequestParams { Order = new FieldOrderCollection { new FieldOrder(DbSchema.PolicySharePointSites.Url.FieldName, true) } };
+                Assert.Equal(new[] { "http://sp1|ann|pw1", "http://sp2|bob|pw2" }, sites.LoadData(db, info, policyId).Data.Select(i => i.Url + "|" + i.User + "|" + i.Password));
+            }
+
+            var computers = new PolicyRemoteComputersService();
+            var ids = new[] { "pc-a", "pc-b", "pc-c" }.Select(a => computers.Update(policyId, new RemoteComputerItem { Address = a, Type = RemoteComputerType.NetBiosName, Mode = RemoteComputerMode.AuthOnly }, true).Value).ToList();
+            computers.ChangeOrder(ids[2], false, policyId);
+            computers.ChangeOrder(ids[0], false, policyId);
+            using (var db = DbHelper.Create())
+            {
+                var info = new DataRequestParams { Order = new FieldOrderCollection { new FieldOrder(DbSchema.PolicyRemoteComputers.SortOrder.FieldName, true) } };
+                Assert.Equal(new[] { "pc-a", "pc-c", "pc-b" }, computers.LoadData(db, info, policyId).Data.Select(i => i.Address));
+            }
+        }
+        finally
+        {
+            SystemUser.CurrentUserId = null;
+        }
+    }
+
+    [Fact]
+    public void ClientTasksAreRequestedAndCancelledOnlyUpToTheLicence()
+    {
+        EvneNo.Console.Security.Authorization.RegisterForUnity();
+        using (var db = DbHelper.Create())
+        {
+            var id = AddEndpoint(db, "pc-31", Guid.NewGuid());
+            var one = new NodesState(new List<int> { id }, NodeType.Endpoint);
+            var tasks = new SqlSimpleClause("SELECT COUNT(*) FROM [ClientTasks]");
+            var before = db.ExecuteIntScalar(tasks);
+            Assert.Throws<ApplicationException>(() => EndpointsDataHandler.RequestClientTask(db, TaskType.SearchNow, new NodesState(new List<int>(), NodeType.Invalid), new TaskConfiguration(), null));
+            // Without a valid licence the user holds no task permission.
+            Assert.Throws<SecurityException>(() => EndpointsDataHandler.RequestClientTask(db, TaskType.SearchNow, one, new TaskConfiguration(), null));
+            Assert.Throws<SecurityException>(() => EndpointsDataHandler.CancelClientTask(db, TaskType.SearchNow, one));
+            Assert.Equal(before, db.ExecuteIntScalar(tasks));
         }
     }
 }

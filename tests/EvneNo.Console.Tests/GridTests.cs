@@ -98,4 +98,59 @@ public class GridTests
             Assert.Equal(1, db.ExecuteIntScalar(count));
         }
     }
+
+    static long Add(IDb db, DbTable table, params object[] fields)
+    {
+        var insert = new SqlInsert(table);
+        for (int i = 0; i < fields.Length; i += 2)
+            insert.AddField((SqlFieldName)fields[i], fields[i + 1]);
+        db.ExecuteNonQuery(insert);
+        return db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+    }
+
+    [Fact]
+    public void SearchResultsArePagedSortedFilteredAndMaskedUpToTheLicence()
+    {
+        var ids = new Dictionary<string, long>();
+        using (var db = DbHelper.Create())
+        {
+            var endpoint = Add(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "pc-r", DbSchema.Endpoints.State, 0);
+            Add(db, DbSchema.SourceEndpoints, DbSchema.SourceEndpoints.Id, endpoint, DbSchema.SourceEndpoints.Name, "pc-r");
+            // Kept: SSNs masked as "*****000n" at a location with "00"; left out: a card number and a mask without "***0".
+            foreach (var match in new[] { "5500 0004", "4111 0001", "7700 0007", "8800 1234" })
+            {
+                var location = Add(db, DbSchema.MatchLocations, DbSchema.MatchLocations.EndpointId, endpoint, DbSchema.MatchLocations.SourceEndpointId, endpoint,
+                    DbSchema.MatchLocations.Location, "C:\\" + match);
+                var id = Add(db, DbSchema.Matches, DbSchema.Matches.MatchLocationId, location, DbSchema.Matches.MatchTypeId, match[0] == '7' ? 10002 : 10001,
+                    DbSchema.Matches.Match, EncryptionHelper.EncryptData(match, DbHelper.DatabasePassword));
+                ids[match] = id;
+                var history = Add(db, DbSchema.MatchDataHistory, DbSchema.MatchDataHistory.MatchId, id, DbSchema.MatchDataHistory.ActionType, 1, DbSchema.MatchDataHistory.IsDefault, 1);
+                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Matches] SET [LastActionId] = " + history + " WHERE [Id] = " + id));
+            }
+        }
+        Func<ResultsGridState> create = () =>
+        {
+            var state = new ResultsGridState(DataDestination.Datagrid) { Nodes = new NodesState(new List<int>(), NodeType.AllEndpoints), Filter = new FilterGroup() };
+            state.Filter.Add(new StringFilterCondition(MatchesFilterId.Location.ToString()) { Operator = StringConditionOperator.Contains, Value = "00" });
+            state.Filter.Add(new StringFilterCondition(MatchesFilterId.Match.ToString()) { Operator = StringConditionOperator.Contains, Value = "***0" });
+            state.Filter.Add(new StringFilterCondition(MatchesFilterId.MatchTypeName.ToString()) { Operator = StringConditionOperator.Equals, Value = IdentityType.SocialSecurityNumber.GetNameFromValue() });
+            state.Order.Add(new FieldOrder("Location", true));
+            return state;
+        };
+        var grid = create();
+        grid.SetPagingParams(0, 1);
+        Assert.Empty(grid.GetRows(null));
+
+        var config = new SqlExportConfig();
+        Assert.Null(create().Export(config, new ExportInfo { Range = DataRange.Visible }, new ExportRequestParams { Start = 1, Limit = 1, ColumnsOrder = new List<int>() }, g => { }));
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(new SqlSimpleClause(config.Sql)))
+        {
+            var page = new List<long>();
+            while (reader.NextResult())
+                while (reader.Read())
+                    page.Add(reader.GetLong(0));
+            Assert.Equal(new[] { ids["5500 0004"] }, page);
+        }
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting;
+using System.ServiceProcess;
 using EvneNo;
 using EvneNo.Console;
 using EvneNo.Console.CustomTypes;
@@ -92,5 +93,37 @@ public class ServicesTests
         Assert.Equal(2, visited);
         outer.Remove(inner);
         Assert.False(outer.IsSet);
+    }
+
+    [Fact]
+    public void StartsTheProductsServicesUnlessDisabled()
+    {
+        ServiceManager.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        ServiceManager.Install(ServicesHelper.ServerServiceName, ServiceStartMode.Manual);
+        ServiceManager.Install(ServicesHelper.IISServiceName, ServiceStartMode.Disabled);
+        var messages = new System.Collections.Generic.List<string>();
+        using (var controller = ServicesHelper.GetServiceController())
+        {
+            ServicesHelper.StartService(controller, messages.Add);
+            Assert.Equal(ServiceControllerStatus.Running, controller.Status);
+        }
+        Assert.Equal("Started: " + ServicesHelper.ServerServiceName, messages.Last());
+        ServicesHelper.StartService();
+        Assert.Throws<BaseException>(() => ServicesHelper.StartService(ServicesHelper.IISServiceName));
+        Assert.Throws<ApplicationException>(() => ServicesHelper.StartService("NoSuchService"));
+    }
+
+    [Fact]
+    public void SetsUpTheDatabaseAtFirstStart()
+    {
+        TestHost.Start();
+        DataSetup.Bootstrap(true, false, true, false);
+        // The installer sets the first admin password (as CAT does).
+        EvneNo.Console.Config.GlobalSettings.Current.Auth.AdminUserPassword.Value = "Adm1n-pass";
+        DataSetup.InitializeDatabase(true);
+        var setup = EvneNo.Console.Config.GlobalSettings.Current.Setup;
+        Assert.True(setup.Initialized);
+        Assert.NotNull(setup.Date.Value);
+        Assert.False(string.IsNullOrEmpty(EvneNo.Console.Config.GlobalSettings.Current.General.RsaPublicKey.Value));
     }
 }

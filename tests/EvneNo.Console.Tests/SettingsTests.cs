@@ -93,6 +93,7 @@ public class SettingsTests
         var user = new UserSettings(Guid.NewGuid());
         Assert.Equal(ResultsSettings.GetDefaultColors(), user.Results.Colors.Value);
         Assert.Equal(WorkflowNodesSortType.RuleName, user.Workflow.SortType.Value);
+        Assert.Equal(EndpointsSettings.MaxItemsPerPanelDefault, (int)user.Endpoints.MaxItemsPerPanel);
         Assert.Null(user.UI.GridConfigurations.Get("grid", false, false));
         var grid = user.UI.GridConfigurations.Get("grid");
         Assert.True(grid.IsDefault);
@@ -100,5 +101,26 @@ public class SettingsTests
         grid.SetModified();
         user.Save();
         Assert.Equal(new[] { "Name" }, new UserSettings(user.UserId.Value).UI.GridConfigurations.Get("grid", false, false).Value.Hidden);
+    }
+
+    [Fact]
+    public void TheServicesEndpointsOfAWebConfigAreEdited()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "evneno-web-" + Guid.NewGuid() + ".config");
+        File.WriteAllText(path, "<configuration><system.serviceModel><behaviors><serviceBehaviors><behavior name=\"b\"><serviceMetadata httpsGetEnabled=\"true\" />"
+            + "</behavior></serviceBehaviors></behaviors><services><service name=\"Console.Services.Reports\" behaviorConfiguration=\"b\">"
+            + "<endpoint address=\"https://old.example/Reports.svc\" binding=\"basicHttpBinding\" bindingConfiguration=\"bindConfigSecure\" contract=\"IReports\" />"
+            + "<endpoint address=\"mex\" binding=\"mexHttpsBinding\" contract=\"IMetadataExchange\" /></service></services></system.serviceModel></configuration>");
+        ServicesProtocolType? protocol = null;
+        Assert.Equal(new[] { new Uri("https://old.example/Reports.svc") }, new WebConfigHelper(path).GetAddresses(ref protocol));
+        Assert.Equal(ServicesProtocolType.Https, protocol);
+
+        var config = new WebConfigHelper(path);
+        Assert.Equal("https://console.example/Services/", config.UpdateConfiguration(ServicesProtocolType.Both, "http://console.example/Services", true));
+        config.Save();
+        protocol = null;
+        var addresses = new WebConfigHelper(path).GetAddresses(ref protocol);
+        Assert.Equal(ServicesProtocolType.Both, protocol);
+        Assert.Equal("https://console.example/Services", WebConfigHelper.GetBaseUrl(addresses));
     }
 }

@@ -183,10 +183,15 @@ namespace EvneNo.Data
             /// <summary>Whether the operation was cancelled while the reader ran.</summary>
             public bool IsCanceled { get; internal set; }
 
-            /// <summary>Called on a database error: a cancelled reader leaves the register, so it is not cancelled again.</summary>
+            /// <summary>Called on a database error: a cancelled reader leaves the register, so it is not cancelled again,
+            /// and its error becomes a cancellation the caller ends quietly on.</summary>
             public void HandleException()
             {
                 Unregister(this);
+                if (IsCanceled)
+                {
+                    throw new EvneNo.Console.Services.Console.ConsoleServicesException(EvneNo.Console.Services.Console.ErrorCode.Canceled);
+                }
             }
 
             public void Dispose()

@@ -98,12 +98,36 @@ namespace EvneNo.Data
         readonly IDictionary<string, StoredProcedure> procedures;
         SQLiteTransaction transaction;
 
+        /// <summary>
+        /// The connection with an open transaction on this thread. SQLite lets one connection of a file write at a time,
+        /// so a connection the thread opens meanwhile to the same file (settings or users written within the transaction)
+        /// shares it, where the server's connections would each write their own rows.
+        /// </summary>
+        [ThreadStatic]
+        static Db writer;
+        readonly string connectionString;
+        readonly bool shared;
+
         public Db(string connectionString, string passphrase = null, IDictionary<string, StoredProcedure> procedures = null)
         {
             connection = new SQLiteConnection(connectionString);
+            this.connectionString = connectionString;
             Passphrase = passphrase;
             this.procedures = procedures;
         }
+
+        Db(Db writer)
+        {
+            connection = writer.connection;
+            connectionString = writer.connectionString;
+            Passphrase = writer.Passphrase;
+            procedures = writer.procedures;
+            shared = true;
+        }
+
+        /// <summary>A connection to the file: the thread's writing one, shared, if it writes to the same file.</summary>
+        internal static Db Open(string connectionString, string passphrase, IDictionary<string, StoredProcedure> procedures) =>
+            writer != null && writer.connectionString == connectionString ? new Db(writer) : new Db(connectionString, passphrase, procedures);
 
         public string Passphrase { get; }
 
@@ -121,11 +145,17 @@ namespace EvneNo.Data
 
         public void BeginTransaction(IsolationLevel isolationLevel, bool useSystemTransactionIfAble = false)
         {
+            // A shared connection's work belongs to the transaction already open on it.
+            if (shared)
+            {
+                return;
+            }
             OpenConnection();
             // SQLite knows two levels: the weaker ones read committed data, the stronger ones serialize.
             var level = isolationLevel == IsolationLevel.Serializable || isolationLevel == IsolationLevel.RepeatableRead
                 ? IsolationLevel.Serializable : IsolationLevel.ReadCommitted;
             transaction = connection.BeginTransaction(level);
+            writer = writer ?? this;
         }
 
         public void CommitTransaction(bool reopen = false)
@@ -144,6 +174,10 @@ namespace EvneNo.Data
         {
             transaction?.Dispose();
             transaction = null;
+            if (writer == this)
+            {
+                writer = null;
+            }
         }
 
         public IDbCommand CreateCommand(ISqlClause clause) => CreateCommand(clause, out _);
@@ -152,7 +186,8 @@ namespace EvneNo.Data
         {
             OpenConnection();
             var render = new SqlRender(true);
-            text = render.Text(clause);
+            // The server's scalar functions stand as functions of the connection, named without dbo.
+            text = render.Text(clause).Replace("dbo.", string.Empty);
             var command = new SQLiteCommand(text, connection);
             var settings = DbSettingsProvider.Current;
             if (settings != null)
@@ -330,7 +365,10 @@ namespace EvneNo.Data
                     RollbackTransaction();
                 }
             }
-            connection.Dispose();
+            if (!shared)
+            {
+                connection.Dispose();
+            }
         }
     }
 
@@ -368,7 +406,7 @@ namespace EvneNo.Data
             {
                 throw new InvalidOperationException("No database is set: the appSettings key '" + DatabaseSetting + "' names the database file.");
             }
-            return new Db(SQLiteDataHelper.GetConnectionString(file), DatabasePassword, Procedures);
+            return Db.Open(SQLiteDataHelper.GetConnectionString(file), DatabasePassword, Procedures);
         }
     }
 

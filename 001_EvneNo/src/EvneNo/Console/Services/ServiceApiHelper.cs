@@ -13,8 +13,8 @@ namespace EvneNo.Console.Services
 
     public static class ServiceApiHelper
     {
-        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        static extern bool QueryServiceConfig(SafeHandle service, IntPtr config, int size, out int needed);
+        /// <summary>advapi32's QueryServiceConfig, asked of the service control manager that ServiceController stands over.</summary>
+        static bool QueryServiceConfig(SafeHandle service, IntPtr config, int size, out int needed) => ServiceManager.QueryServiceConfig(service, config, size, out needed);
 
         /// <summary>Reads QUERY_SERVICE_CONFIG: its second field is the start type.</summary>
         public static ServiceInfo GetServiceInfo(SafeHandle service)

@@ -50,7 +50,8 @@ namespace EvneNo.Data.SqlBuilder
         /// <summary>False for aggregates, which an automatic GROUP BY leaves out.</summary>
         public virtual bool CanGroup => true;
 
-        public virtual SqlSelectField Clone() => new SqlSelectField(this);
+        /// <summary>A copy of the field of the same kind (a case, a function call, ...).</summary>
+        public virtual SqlSelectField Clone() => (SqlSelectField)MemberwiseClone();
 
         /// <summary>The expression without its alias.</summary>
         public virtual string GetProcessedField() => Field;
