@@ -21,7 +21,7 @@ using Unity;
 
 namespace EvneNo.Console.Endpoints
 {
-	public abstract partial class DataGridState : PagingData, IFilterInfoProvider
+	public abstract class DataGridState : PagingData, IFilterInfoProvider
 	{
 		private readonly DataCache dataCache;
 		private readonly List<String> columnsToHide;
@@ -1370,6 +1370,28 @@ namespace EvneNo.Console.Endpoints
 		protected Pair<ISqlWhereClause, SqlFieldName> CreateTagsEndpointsFilterCondition(IFilterCondition condition, SqlFieldName field, SqlStatementCollection statements)
 		{
 			return CreateTagsEndpointsFilterCondition(condition, field, statements, this.Destination, this.User, this.generatingPurgeSqlStatements);
+		}
+
+		internal static Pair<ISqlWhereClause, SqlFieldName> CreateTagsEndpointsFilterCondition(IFilterCondition condition, SqlFieldName field, SqlStatementCollection statements, DataDestination destination, UserInfo user, bool isPurging = false)
+		{
+			if (user == null)
+				throw new ArgumentNullException("user");
+			
+			// ReSharper disable once MergeConditionalExpression
+			// Resharper's version suggestion ruins the code readability.
+			var filter = condition as IntListFilterCondition;
+			
+			if (filter == null)
+				throw new ApplicationException("The filter condition has an invalid type.");
+
+			var op = filter.Operator;
+			var safeIds = ServicesRegistry.TagsHierarchy.GetSafeIds(user.Permissions, op == ListConditionOperator.Contains || op == ListConditionOperator.DoesNotContain ? filter.Value : null, destination);
+			var sqlData = EndpointsDataHandler.GenerateAllowedEndpointsSqlData(safeIds, field, destination, true, user, null, isPurging);
+			// The allowed-endpoint statements must run before the condition that refers to them,
+			// so they go at the start of the batch.
+			statements.Insert(0, sqlData.Statements);
+
+            return new Pair<ISqlWhereClause, SqlFieldName>(sqlData.CreateCondition(op), field);
 		}
 
 		protected virtual List<Pair<string, string[]>> GetColumnsToHideConfig()

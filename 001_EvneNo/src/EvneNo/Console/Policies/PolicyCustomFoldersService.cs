@@ -16,6 +16,25 @@ using StringComparer = System.StringComparer;
 namespace EvneNo.Console.Policies
 {
     /// <summary>
+    /// Serializable base item carrying only the id; the id is left out of XML serialization.
+    /// </summary>
+    [DataContract(Namespace = "http://www.evneno.com")]
+    public class PolicyBaseListItem
+    {
+        #region Data Members
+
+        [DataMember]
+        [XmlIgnore]
+        public long Id
+        {
+            get;
+            set;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
     /// Service for the custom folder list of a policy: folder paths marked for inclusion or
     /// exclusion.
     /// </summary>
