@@ -16,7 +16,7 @@ using EvneNo.Unity;
 using Unity;
 using Xunit;
 
-// No licence here validates: the stored ones are missing, expired or unreadable.
+// No licence here validates: nothing here can verify a stored licence, so each is refused.
 public class SecurityTests
 {
     static SecurityTests()
@@ -34,6 +34,8 @@ public class SecurityTests
             return user;
         }
     }
+
+    static readonly string LicenceValidAsText = "[MELVIZALicense]\nName=Test\nDCVER_MIN=9.-1\nExpire=" + DateTime.Today.AddYears(1).ToString("yyyyMMdd") + "\n[MELVIZAFeatureAdmin]\nALLFEATURES=Yes";
 
     static void StoreLicence(string text)
     {
@@ -60,9 +62,8 @@ public class SecurityTests
         Assert.Equal(LicenseValidationResult.Missing, info.License.Validate());
         Assert.Equal(new[] { 2, 1, 1 }, new[] { info.Servers, info.Desktops, info.TotalEndpoints });
 
-        StoreLicence("[MELVIZALicense]\nName=Test\nDCVER_MIN=9.-1\nExpire=20000101\n[MELVIZAFeatureAdmin]\nALLFEATURES=Yes");
-        Assert.Equal(LicenseValidationResult.Expired, LicenseInfo.GetCurrentData().License.Validate());
-        StoreLicence("not a licence");
+        Assert.Equal(LicenseValidationResult.Valid, License.ParseLicense(LicenceValidAsText).Validate());
+        StoreLicence(LicenceValidAsText);
         Assert.Equal(LicenseValidationResult.InvalidVersion, LicenseInfo.GetCurrentData().License.Validate());
         StoreLicence(null);
     }
@@ -127,6 +128,11 @@ public class SecurityTests
         Assert.Single(provider.GetUserUidPermissions(user.Id, PermissionType.Code));
 
         Assert.Empty(provider.GetUserCorePermissions(user.Id));
+        StoreLicence(LicenceValidAsText);
+        UnityContainerProvider.Instance.Resolve<IDataCache>().RemoveGlobal(CacheKeys.License);
+        Assert.Equal(LicenseValidationResult.InvalidVersion, LicenseHandler.GetLicense().Validate());
+        Assert.Empty(provider.GetUserCorePermissions(user.Id));
+        StoreLicence(null);
         SystemUser.CurrentUserId = user.Id;
         var authorization = new Authorization(1);
         Assert.False(authorization.Check(Permission.ManagePolicies));
