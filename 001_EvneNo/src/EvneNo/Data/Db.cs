@@ -281,7 +281,8 @@ namespace EvneNo.Data
         {
         }
 
-        public SqlConnectionStringBuilder CreateConnectionStringBuilder() => new SqlConnectionStringBuilder { DataSource = connection.FileName ?? new SQLiteConnectionStringBuilder(connection.ConnectionString).DataSource };
+        /// <summary>The server's view of the connection: its data source is the file, open or not.</summary>
+        public SqlConnectionStringBuilder CreateConnectionStringBuilder() => new SqlConnectionStringBuilder { DataSource = new SQLiteConnectionStringBuilder(connectionString).DataSource };
 
         public SqlFileProxyStream OpenFileStream(Guid id, SqlFieldName field, FileAccess fileAccess, FileOptions fileOptions, IsolationLevel isolationLevel)
             => new SqlFileProxyStream(this, id, field, fileAccess);
@@ -387,7 +388,7 @@ namespace EvneNo.Data
         /// <summary>The database file; set from the configuration, or by the host.</summary>
         public static string DatabaseFile { get; set; } = System.Configuration.ConfigurationManager.AppSettings[DatabaseSetting];
 
-        /// <summary>The database file of the remote node; the local one when none is set.</summary>
+        /// <summary>The database file of the remote node (the other node of the replication).</summary>
         public static string RemoteDatabaseFile { get; set; } = System.Configuration.ConfigurationManager.AppSettings[RemoteDatabaseSetting];
 
         /// <summary>The passphrase of the encrypted columns and data.</summary>
@@ -396,15 +397,15 @@ namespace EvneNo.Data
         /// <summary>The stored procedures and functions of the database by their schema names (as in DbSchema).</summary>
         public static IDictionary<string, StoredProcedure> Procedures { get; } = new Dictionary<string, StoredProcedure>(StringComparer.OrdinalIgnoreCase);
 
-        public static IDb Create() => Create(DatabaseFile);
+        public static IDb Create() => Create(DatabaseFile, DatabaseSetting);
 
-        public static IDb CreateRemote() => Create(RemoteDatabaseFile ?? DatabaseFile);
+        public static IDb CreateRemote() => Create(RemoteDatabaseFile, RemoteDatabaseSetting);
 
-        static IDb Create(string file)
+        static IDb Create(string file, string setting)
         {
             if (string.IsNullOrEmpty(file))
             {
-                throw new InvalidOperationException("No database is set: the appSettings key '" + DatabaseSetting + "' names the database file.");
+                throw new InvalidOperationException("No database is set: the appSettings key '" + setting + "' names the database file.");
             }
             return Db.Open(SQLiteDataHelper.GetConnectionString(file), DatabasePassword, Procedures);
         }

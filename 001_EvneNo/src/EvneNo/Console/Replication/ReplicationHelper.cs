@@ -13,9 +13,9 @@ namespace EvneNo.Console.Replication
         [SuppressMessage("Microsoft.Reliability", "CA2001:AvoidCallingProblematicMethods", MessageId = "System.Reflection.Assembly.LoadFrom")]
         private static IReplicationModule LoadReplicationModule()
         {
-            // The module assembly is looked up next to the calling assembly, so the dll must be
-            // deployed in that same folder.
-            var assembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "Console.Replication.dll"));
+            // The module assembly is looked up next to this library, so the dll must be deployed in
+            // that same folder.
+            var assembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(ReplicationHelper).Assembly.Location), "Console.Replication.dll"));
             var moduleType = typeof(IReplicationModule);
 
             // Single throws unless exactly one exported type implements IReplicationModule; that
