@@ -235,32 +235,39 @@ public class EndpointsTests
     [Fact]
     public void LdapTagFollowsTheDirectory()
     {
-        var directory = new ActiveDirectory.Directory("dc.corp.test", "corp.test");
-        var olga = directory.AddUser("olga", "CN=Olga,OU=Staff,DC=corp,DC=test", "pw");
-        var staff = directory.AddObject("DC=corp,DC=test", "Staff", LdapObjectTypes.OrganizationalUnit);
-        var laptops = directory.AddObject(staff.DistinguishedName, "Laptops", LdapObjectTypes.OrganizationalUnit);
-        directory.AddObject(staff.DistinguishedName, "ws-1", LdapObjectTypes.Computer, Tuple.Create("managedBy", (object)olga.DistinguishedName), Tuple.Create("mail", (object)"ws1@corp.test"));
-        directory.AddObject(laptops.DistinguishedName, "lt-1", LdapObjectTypes.Computer);
-        UnityContainerProvider.Instance.RegisterInstance<IDirectory>(directory);
-        var forest = new Forest { Name = "Corp", Server = "dc.corp.test", IsEnabled = true, Active = true, ComputerOwnerAttribute = "managedBy", ComputerEmailAttr = "mail" };
-        GlobalSettings.Current.AD.Forests.Value.Add(forest);
-        try
+        using (new Slapd())
+        using (var db = DbHelper.Create())
         {
-            using (var db = DbHelper.Create())
-            {
-                var tagId = AddTag(db, "Staff", TagType.LdapQuery);
-                var paths = new List<NameStringValuePair> { new NameStringValuePair("Corp", staff.DistinguishedName) };
-                new TagProcessor(db).ProcessTag(new TagNodeItem(tagId, "Staff", TagType.LdapQuery) { Query = ConversionHelper.GetStringFromObject(paths) });
+            var tagId = AddTag(db, "Staff", TagType.LdapQuery);
+            var paths = new List<NameStringValuePair> { new NameStringValuePair("Corp", "OU=Staff,DC=corp,DC=test") };
+            new TagProcessor(db).ProcessTag(new TagNodeItem(tagId, "Staff", TagType.LdapQuery) { Query = ConversionHelper.GetStringFromObject(paths) });
 
-                var ws = Tagged(db, tagId).Single();
-                Assert.Equal("ws1@corp.test|" + olga.Id, db.ExecuteNStringScalar(new SqlSimpleClause("SELECT e.[Email] || '|' || o.[OwnerId] FROM [Endpoints] e JOIN [EndpointsOwners] o ON o.[EndpointId] = e.[Id] WHERE e.[Id] = " + ws)));
-                var sub = db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [Name] = 'Laptops' AND [ParentId] = " + tagId));
-                Assert.Equal("lt-1", db.ExecuteNStringScalar(new SqlSimpleClause("SELECT [Name] FROM [Endpoints] WHERE [Id] = " + Tagged(db, sub).Single())));
+            var ws = Tagged(db, tagId).Single();
+            var endpoint = new SqlSelect(DbSchema.Endpoints);
+            endpoint.AddField(DbSchema.Endpoints.Name);
+            endpoint.AddField(DbSchema.Endpoints.Email);
+            endpoint.Where.Add(DbSchema.Endpoints.Id, ws);
+            using (var reader = db.CreateReader(endpoint))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(new[] { "ws-1", "ws1@corp.test" }, new[] { reader.GetString(0), reader.GetString(1) });
             }
-        }
-        finally
-        {
-            GlobalSettings.Current.AD.Forests.Value.Remove(forest);
+            var owner = new SqlSelect(DbSchema.EndpointsOwners);
+            owner.AddField(DbSchema.EndpointsOwners.OwnerId);
+            owner.Where.Add(DbSchema.EndpointsOwners.EndpointId, ws);
+            using (var reader = db.CreateReader(owner))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(new Guid("c0a7e100-0000-4000-8000-000000000004"), reader.GetGuid(0));
+            }
+            var laptops = new SqlSelect(DbSchema.Tags);
+            laptops.AddField(DbSchema.Tags.Id);
+            laptops.Where.Add(DbSchema.Tags.Name, "Laptops");
+            laptops.Where.Add(DbSchema.Tags.ParentId, tagId);
+            var endpoints = new SqlSelect(DbSchema.Endpoints);
+            endpoints.AddField(DbSchema.Endpoints.Name);
+            endpoints.Where.Add(DbSchema.Endpoints.Id, Tagged(db, db.ExecuteIntScalar(laptops)).Single());
+            Assert.Equal("lt-1", db.ExecuteNStringScalar(endpoints));
         }
     }
 

@@ -162,29 +162,42 @@ public class SecurityTests
     [Fact]
     public void DirectoryUserSignsInThroughTheActiveDirectoryService()
     {
-        var directory = new ActiveDirectory.Directory("dc.example.test", "example.test");
-        var erin = directory.AddUser("erin", "CN=Erin,OU=Staff,DC=example,DC=test", "erin's pw", "Erin");
-        UnityContainerProvider.Instance.RegisterInstance<IDirectory>(directory);
-        GlobalSettings.Current.AD.Forests.Value.Add(new Forest { Name = "Example", Server = "dc.example.test", IsEnabled = true, Active = true });
+        var erin = new Guid("c0a7e100-0000-4000-8000-000000000003");
         GlobalSettings.Current.Auth.UsersService.Value = MembershipHelper.GetSystemUsersServiceKey<ADSystemUsersService>();
         try
         {
-            using (var membership = new MembershipHelper())
+            using (var slapd = new Slapd())
             {
-                membership.RegenerateRoles();
-                membership.AddUserToRole(erin.Id, membership.GetRoleId("User").Value);
+                using (var membership = new MembershipHelper())
+                {
+                    membership.RegenerateRoles();
+                    membership.AddUserToRole(erin, membership.GetRoleId("User").Value);
+                }
+                var authenticator = new Authenticator(false);
+                Assert.Equal(LogOnResult.Failed, authenticator.LogOn("erin", "wrong", false).First);
+                Assert.Equal(LogOnResult.Success, authenticator.LogOn("erin", "erin's pw", false).First);
+                var user = ServicesRegistry.SystemUsersService.GetUser(erin);
+                Assert.Equal("LDAP://" + slapd.Forest.Server + "/cn=Erin,ou=Staff,dc=corp,dc=test", user.Path, true);
+                Assert.Equal("Corp", user.GetForest().Name);
             }
-            var authenticator = new Authenticator(false);
-            Assert.Equal(LogOnResult.Failed, authenticator.LogOn("erin", "wrong", false).First);
-            Assert.Equal(LogOnResult.Success, authenticator.LogOn("erin", "erin's pw", false).First);
-            var user = ServicesRegistry.SystemUsersService.GetUser(erin.Id);
-            Assert.Equal("LDAP://dc.example.test/CN=Erin,OU=Staff,DC=example,DC=test", user.Path);
-            Assert.Equal("Example", user.GetForest().Name);
         }
         finally
         {
             GlobalSettings.Current.Auth.UsersService.Reset();
             SystemUser.CurrentUserId = null;
+        }
+    }
+
+    [Fact]
+    public void DirectoryUsersAreFoundByAccountNameAndComputersAreNot()
+    {
+        using (new Slapd())
+        using (var service = new ADSystemUsersService())
+        {
+            var olga = service.GetUsersByName("olga").Single();
+            Assert.Equal(new object[] { new Guid("c0a7e100-0000-4000-8000-000000000004"), "olga", "Olga Example", "olga@corp.test" }, new object[] { olga.Id, olga.Name, olga.DisplayName, olga.Email });
+            Assert.Empty(service.GetUsersByName("ws-1$"));
+            Assert.Equal("olga", service.GetUsersByName(olga.Path).Single().Name);
         }
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using EvneNo;
 using EvneNo.Config;
 using EvneNo.Console;
@@ -7,6 +11,7 @@ using EvneNo.Console.Auditing;
 using EvneNo.Console.Config;
 using EvneNo.Console.Security;
 using EvneNo.Data;
+using EvneNo.Ldap;
 using EvneNo.Unity;
 using Unity;
 using Xunit;
@@ -36,5 +41,51 @@ static class TestHost
 
     public static void Start()
     {
+    }
+}
+
+/// <summary>
+/// The Active Directory stand-in: slapd with the sample domain corp.test of stubs/ActiveDirectory, on
+/// 127.0.0.1 and a free port, as the active forest "Corp" while it runs.
+/// </summary>
+sealed class Slapd : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "evneno-slapd-" + Guid.NewGuid());
+    readonly Process process;
+
+    public Slapd()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var stubs = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(stubs, "stubs", "ActiveDirectory")))
+            stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+        process = Process.Start("sh", $"\"{Path.Combine(stubs, "stubs", "ActiveDirectory", "slapd.sh")}\" {port} \"{folder}\"");
+        for (var wait = 0; ; wait++)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                    break;
+            }
+            catch (SocketException) when (wait < 100 && !process.HasExited)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        Forest = new Forest { Name = "Corp", Server = "127.0.0.1:" + port, IsEnabled = true, Active = true, ComputerOwnerAttribute = "managedBy", ComputerEmailAttr = "mail" };
+        GlobalSettings.Current.AD.Forests.Value.Add(Forest);
+    }
+
+    public Forest Forest { get; }
+
+    public void Dispose()
+    {
+        GlobalSettings.Current.AD.Forests.Value.Remove(Forest);
+        process.Kill();
+        process.WaitForExit();
+        Directory.Delete(folder, true);
     }
 }

@@ -1,7 +1,10 @@
+extern alias Novell;
 using System;
 using System.Collections.Generic;
+using System.DirectoryServices;
 using System.Linq;
 using EvneNo.Security;
+using Novell::Novell.Directory.Ldap;
 
 namespace EvneNo.Ldap
 {
@@ -14,60 +17,81 @@ namespace EvneNo.Ldap
         /// </summary>
         public List<SystemUser> GetUsersByName(string name)
         {
-            var forests = LdapHelper.GetCurrentForestsInfo();
             var server = LdapHelper.GetServer(name);
             var result = new List<SystemUser>();
-            foreach (var forest in forests.Select(f => f.Forest))
+            foreach (var forest in LdapHelper.GetCurrentForestsInfo())
             {
-                var host = forest.Server.Trim();
-                if (server != null && !StringUtility.EqualsIgnoreCase(host, server))
+                if (server != null && !StringUtility.EqualsIgnoreCase(forest.Forest.Server.Trim(), server) || !forest.IsValid)
                 {
                     continue;
                 }
-                var users = LdapHelper.Directory.FindUsers(host, server == null ? name : null);
-                if (server != null)
-                {
-                    var dn = LdapHelper.TrimHost(name);
-                    users = users.Where(u => u.DistinguishedName.EqualsOrdinalIgnoreCase(dn));
-                }
-                result.AddRange(users.Select(u => CreateUser(host, u)));
+                result.AddRange(server != null
+                    ? FindUsers(forest.DirectoryInfo, LdapHelper.TrimHost(name), SearchScope.Base, string.Empty)
+                    : FindUsers(forest.DirectoryInfo, forest.DirectoryInfo.DistinguishedName, SearchScope.Subtree, "(sAMAccountName=" + LdapHelper.EscapeFilterValue(name) + ")"));
             }
             return result;
         }
 
-        /// <summary>Whether the user's directory takes the password.</summary>
+        /// <summary>Whether the user's directory takes the password: a bind with the user's credentials.</summary>
         public bool ValidateUser(SystemUser user, string password)
         {
             if (user == null)
             {
                 throw new ArgumentNullException(nameof(user));
             }
-            var server = LdapHelper.GetServer(user.Path);
-            return server != null && !password.IsNullOrEmpty() && LdapHelper.Directory.Bind(server, LdapHelper.TrimHost(user.Path), password);
+            if (LdapHelper.GetServer(user.Path) == null || password.IsNullOrEmpty())
+            {
+                return false;
+            }
+            using (var entry = new DirectoryEntry(user.Path, LdapHelper.TrimHost(user.Path), password))
+            {
+                try
+                {
+                    entry.RefreshCache();
+                    return true;
+                }
+                catch (LdapException e) when (e.ResultCode == LdapException.INVALID_CREDENTIALS)
+                {
+                    return false;
+                }
+            }
         }
 
-        /// <summary>The user of the id in the active forests, or null.</summary>
+        /// <summary>The user of the id (objectGUID) in the active forests, or null.</summary>
         public SystemUser GetUser(Guid id)
         {
-            foreach (var forest in LdapHelper.GetCurrentForestsInfo().Select(f => f.Forest))
+            foreach (var forest in LdapHelper.GetCurrentForestsInfo().Where(f => f.IsValid))
             {
-                var host = forest.Server.Trim();
-                var user = LdapHelper.Directory.FindUser(host, id);
+                var user = FindUsers(forest.DirectoryInfo, forest.DirectoryInfo.DistinguishedName, SearchScope.Subtree, "(objectGUID=" + LdapHelper.EscapeFilterValue(id.ToByteArray()) + ")").FirstOrDefault();
                 if (user != null)
                 {
-                    return CreateUser(host, user);
+                    return user;
                 }
             }
             return null;
         }
 
-        static SystemUser CreateUser(string server, DirectoryUser user) =>
-            new SystemUser(user.Id, user.Name, false)
+        /// <summary>The user entries (computers are users too, and left out) at or under the distinguished name that match the filter.</summary>
+        static List<SystemUser> FindUsers(DirectoryInformation directory, string distinguishedName, SearchScope scope, string filter)
+        {
+            using (var root = directory.CreateEntryRaw(distinguishedName))
+            using (var searcher = new DirectorySearcher(root, "(&(objectClass=user)(!(objectClass=computer))" + filter + ")") { SearchScope = scope })
+            using (var results = searcher.FindAll())
             {
-                DisplayName = user.DisplayName,
-                Email = user.Email,
-                Path = LdapHelper.CreatePath(server, user.DistinguishedName),
+                return results.Cast<SearchResult>().Select(r => CreateUser(directory.Server, r)).ToList();
+            }
+        }
+
+        static SystemUser CreateUser(string server, SearchResult result)
+        {
+            var distinguishedName = LdapHelper.TrimHost(result.Path);
+            return new SystemUser(LdapHelper.ReadGuid(server, distinguishedName), (string)PropertyManager.GetPropertyValue(result, "sAMAccountName", false), false)
+            {
+                DisplayName = (string)PropertyManager.GetPropertyValue(result, "displayName", false),
+                Email = (string)PropertyManager.GetPropertyValue(result, "mail", false),
+                Path = LdapHelper.CreatePath(server, distinguishedName),
             };
+        }
 
         public void Dispose()
         {

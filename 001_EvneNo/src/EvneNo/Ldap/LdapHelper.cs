@@ -1,9 +1,12 @@
+extern alias Novell;
 using System;
+using System.Collections.Concurrent;
 using System.DirectoryServices;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EvneNo.Config;
-using EvneNo.Unity;
+using Novell::Novell.Directory.Ldap;
 
 namespace EvneNo.Ldap
 {
@@ -40,6 +43,9 @@ namespace EvneNo.Ldap
     {
         public string DomainName { get; set; }
 
+        /// <summary>The distinguished name of the domain (DC=corp,DC=test for corp.test).</summary>
+        public string DistinguishedName { get; set; }
+
         public string Server { get; set; }
 
         /// <summary>The entry of the distinguished name, or of <paramref name="rdn"/> when none is given.</summary>
@@ -67,20 +73,18 @@ namespace EvneNo.Ldap
         {
             if (DirectoryInfo == null && Forest.IsValid)
             {
-                var domain = LdapHelper.Directory.GetDomainName(Forest.Server.Trim());
-                DirectoryInfo = domain == null ? null : new DirectoryInformation { DomainName = domain, Server = Forest.Server.Trim() };
+                DirectoryInfo = LdapHelper.GetDirectoryInformation(Forest.Server.Trim());
             }
             return DirectoryInfo != null;
         }
 
-        /// <summary>The directory id of the user whose distinguished name the entry's attribute holds.</summary>
-        public Guid? ResolveOwner(DirectoryObject entry, string attribute)
+        /// <summary>The directory id of the entry whose distinguished name the entry's attribute holds.</summary>
+        public Guid? ResolveOwner(SearchResult entry, string attribute)
         {
             var owner = PropertyManager.GetPropertyValue(entry, attribute, false) as string;
             if (owner.IsNullOrEmpty())
                 return null;
-            return LdapHelper.Directory.FindUsers(Forest.Server.Trim(), null)
-                .FirstOrDefault(u => StringUtility.EqualsIgnoreCase(u.DistinguishedName, owner))?.Id;
+            return LdapHelper.ReadGuid(Forest.Server.Trim(), owner);
         }
     }
 
@@ -109,17 +113,90 @@ namespace EvneNo.Ldap
     {
         const string Scheme = "LDAP://";
 
-        /// <summary>The directory client the host registered.</summary>
-        public static IDirectory Directory =>
-            UnityContainerProvider.Instance.TryResolve<IDirectory>() ?? throw new InformationException("No directory client is registered.");
+        static readonly ConcurrentDictionary<string, DirectoryInformation> directories = new ConcurrentDictionary<string, DirectoryInformation>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>Releases the directory client the host registered, when it holds resources.</summary>
+        /// <summary>Forgets what the directory servers told of their domains.</summary>
         public static void DisposeDirectoryInformation(bool dispose)
         {
             if (dispose)
             {
-                (UnityContainerProvider.Instance.TryResolve<IDirectory>() as IDisposable)?.Dispose();
+                directories.Clear();
             }
+        }
+
+        /// <summary>
+        /// The domain the directory server serves, from its root DSE's defaultNamingContext; null
+        /// when it names none or the server does not answer. Kept per server once read.
+        /// </summary>
+        public static DirectoryInformation GetDirectoryInformation(string server)
+        {
+            if (directories.TryGetValue(server, out var info))
+            {
+                return info;
+            }
+            string domain;
+            try
+            {
+                // The root DSE is the entry of the empty distinguished name: Mono's DirectoryEntry
+                // takes no "RootDSE" in a path.
+                using (var root = new DirectoryEntry(CreatePath(server, string.Empty)))
+                {
+                    domain = root.Properties["defaultNamingContext"].Value as string;
+                }
+            }
+            catch (LdapException)
+            {
+                return null;
+            }
+            if (domain.IsNullOrEmpty())
+            {
+                return null;
+            }
+            info = new DirectoryInformation
+            {
+                DistinguishedName = domain,
+                DomainName = string.Join(".", domain.Split(',').Select(p => p.Trim()).Where(p => p.StartsWith("DC=", StringComparison.OrdinalIgnoreCase)).Select(p => p.Substring(3))),
+                Server = server,
+            };
+            return directories.GetOrAdd(server, info);
+        }
+
+        /// <summary>
+        /// The objectGUID of the entry. Mono's System.DirectoryServices hands binary attribute
+        /// values over as text, so this one read goes through Novell.Directory.Ldap.
+        /// </summary>
+        public static Guid ReadGuid(string server, string distinguishedName)
+        {
+            var colon = server.LastIndexOf(':');
+            var connection = new LdapConnection();
+            try
+            {
+                connection.Connect(colon < 0 ? server : server.Substring(0, colon), colon < 0 ? LdapConnection.DEFAULT_PORT : int.Parse(server.Substring(colon + 1)));
+                var value = connection.Read(distinguishedName, new[] { "objectGUID" }).getAttribute("objectGUID").ByteValue;
+                return new Guid((byte[])(Array)value);
+            }
+            finally
+            {
+                connection.Disconnect();
+            }
+        }
+
+        /// <summary>The value written into a search filter: the filter's own characters escaped.</summary>
+        public static string EscapeFilterValue(string value) => Regex.Replace(value, @"[\\*()\0]", m => "\\" + ((int)m.Value[0]).ToString("x2"));
+
+        /// <summary>A binary value (an objectGUID's bytes) written into a search filter.</summary>
+        public static string EscapeFilterValue(byte[] value) => string.Concat(value.Select(b => "\\" + b.ToString("x2")));
+
+        /// <summary>The value of the distinguished name's first part: CN=ws-1,OU=Staff,DC=corp,DC=test gives ws-1.</summary>
+        public static string GetName(string distinguishedName)
+        {
+            var end = 0;
+            while (end < distinguishedName.Length && distinguishedName[end] != ',')
+            {
+                end += distinguishedName[end] == '\\' ? 2 : 1;
+            }
+            var rdn = distinguishedName.Substring(0, Math.Min(end, distinguishedName.Length));
+            return Regex.Replace(rdn.Substring(rdn.IndexOf('=') + 1), @"\\(.)", "$1");
         }
 
         /// <summary>The active forests of the AD settings.</summary>

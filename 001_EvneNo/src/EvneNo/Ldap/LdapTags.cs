@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace EvneNo.Ldap
 {
-    /// <summary>The kinds of directory entry that tags are read from.</summary>
+    /// <summary>The kinds of directory entry that tags are read from, named as their object classes.</summary>
     [Flags]
     public enum LdapObjectTypes
     {
@@ -25,14 +25,18 @@ namespace EvneNo.Ldap
 
         public string Path { get; set; }
 
-        public DirectoryObject Result { get; set; }
+        public SearchResult Result { get; set; }
     }
 
     public static class PropertyManager
     {
-        /// <summary>The attribute's value of the entry, or null.</summary>
-        public static object GetPropertyValue(DirectoryObject entry, string name, bool all) =>
-            entry != null && entry.Properties.TryGetValue(name, out var value) ? value : null;
+        /// <summary>The attribute's value of the entry (all its values with <paramref name="all"/>), or null.</summary>
+        public static object GetPropertyValue(SearchResult entry, string name, bool all)
+        {
+            if (entry == null || name.IsNullOrEmpty() || !entry.Properties.Contains(name) || entry.Properties[name].Count == 0)
+                return null;
+            return all ? entry.Properties[name].Cast<object>().ToArray() : entry.Properties[name][0];
+        }
     }
 
     /// <summary>Reads the entries below an entry of a forest's directory.</summary>
@@ -45,19 +49,24 @@ namespace EvneNo.Ldap
             this.forest = forest;
         }
 
+        /// <summary>The entries of the kinds (object classes) under the entry that match the filter, if one is given.</summary>
         public IEnumerable<LdapObject> EnumerateEntries(DirectoryEntry entry, LdapObjectTypes types, SearchScope scope, string filter, IEventLogger log)
         {
             var server = LdapHelper.GetServer(entry.Path) ?? forest.Forest.Server.Trim();
-            var parents = new Queue<string>(new[] { LdapHelper.TrimHost(entry.Path) });
-            while (parents.Count > 0)
+            var classes = string.Concat(Enum.GetValues(typeof(LdapObjectTypes)).Cast<LdapObjectTypes>().Where(t => (types & t) != 0).Select(t => "(objectClass=" + t + ")"));
+            using (var searcher = new DirectorySearcher(entry, "(&(|" + classes + ")" + filter + ")") { SearchScope = scope })
+            using (var results = searcher.FindAll())
             {
-                foreach (var child in LdapHelper.Directory.FindChildren(server, parents.Dequeue()).ToList())
+                foreach (SearchResult result in results)
                 {
-                    child.Path = LdapHelper.CreatePath(server, child.DistinguishedName);
-                    if (scope == SearchScope.Subtree)
-                        parents.Enqueue(child.DistinguishedName);
-                    if ((child.Type & types) != 0)
-                        yield return new LdapObject { Id = child.Id, Name = child.Name, Path = child.Path, Result = child };
+                    var distinguishedName = LdapHelper.TrimHost(result.Path);
+                    yield return new LdapObject
+                    {
+                        Id = LdapHelper.ReadGuid(server, distinguishedName),
+                        Name = LdapHelper.GetName(distinguishedName),
+                        Path = LdapHelper.CreatePath(server, distinguishedName),
+                        Result = result,
+                    };
                 }
             }
         }
@@ -68,7 +77,7 @@ namespace EvneNo.Ldap
     {
         readonly List<DirectoryEntry> entries = new List<DirectoryEntry>();
 
-        public DirectoryEntry NewEntry(DirectoryObject result)
+        public DirectoryEntry NewEntry(SearchResult result)
         {
             var entry = new DirectoryEntry(result.Path);
             entries.Add(entry);
