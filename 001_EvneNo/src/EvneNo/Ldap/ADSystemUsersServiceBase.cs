@@ -71,14 +71,26 @@ namespace EvneNo.Ldap
             return null;
         }
 
-        /// <summary>The user entries (computers are users too, and left out) at or under the distinguished name that match the filter.</summary>
+        /// <summary>
+        /// The user entries (computers are users too, and left out) at or under the distinguished
+        /// name that match the filter; none when no entry has the name.
+        /// </summary>
         static List<SystemUser> FindUsers(DirectoryInformation directory, string distinguishedName, SearchScope scope, string filter)
         {
             using (var root = directory.CreateEntryRaw(distinguishedName))
             using (var searcher = new DirectorySearcher(root, "(&(objectClass=user)(!(objectClass=computer))" + filter + ")") { SearchScope = scope })
-            using (var results = searcher.FindAll())
             {
-                return results.Cast<SearchResult>().Select(r => CreateUser(directory.Server, r)).ToList();
+                try
+                {
+                    using (var results = searcher.FindAll())
+                    {
+                        return results.Cast<SearchResult>().Select(r => CreateUser(directory.Server, r)).ToList();
+                    }
+                }
+                catch (LdapException e) when (e.ResultCode == LdapException.NO_SUCH_OBJECT)
+                {
+                    return new List<SystemUser>();
+                }
             }
         }
 
