@@ -23,14 +23,14 @@ namespace SqlServer
             procedures[DbSchema.SpConsoleCreatePolicy] = CreatePolicy;
             // One row always: a null id when the policy does not exist.
             procedures[DbSchema.SpConsoleGetPolicyOwner] = (db, a) =>
-                new SqlSimpleClause("SELECT p.[Id], p.[OwnerId] FROM (SELECT 1) x LEFT JOIN [Policies] p ON p.[Id] = " + Literal(a[0].ToString()));
+                new SqlText("SELECT p.[Id], p.[OwnerId] FROM (SELECT 1) x LEFT JOIN [Policies] p ON p.[Id] = {0}", a[0].ToString());
             procedures[DbSchema.SpConsoleRemovePolicy] = (db, a) =>
             {
                 var name = Value<string>(db, p, p.Name, p.Id, a[0].ToString());
                 foreach (var table in new DbTable[] { DbSchema.PolicyElements, DbSchema.PolicyAssociations })
                     Delete(db, table, table.GetFieldName("PolicyId"), a[0].ToString());
                 var removed = Delete(db, p, p.Id, a[0].ToString());
-                return new SqlSimpleClause("SELECT " + removed + ", " + Literal(name));
+                return new SqlText("SELECT {0}, {1}", removed, name);
             };
             procedures[DbSchema.SpConsoleFixPolicyPriorities] = FixPolicyPriorities;
             procedures[DbSchema.SpManagementClonePolicyData] = (db, a) =>
@@ -60,14 +60,14 @@ namespace SqlServer
             procedures[DbSchema.SpDataSetRecalculationByPolicy] = (db, a) =>
             {
                 var state = (int)((bool)a[1] ? EndpointStates.RecalculatePolicies : EndpointStates.HasPolicies);
-                var t = DbSchema.PolicyAssociations;
-                var endpoints = "SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Endpoint
-                    + " UNION SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] IN (SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Tag + ")"
-                    + " UNION SELECT [Id] FROM [Endpoints] WHERE EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [ElementId] = 0 AND [Type] = " + (int)DataAssociationType.Tag + ")";
-                return db.ExecuteNonQuery(new SqlSimpleClause(("UPDATE [Endpoints] SET [State] = IFNULL([State], 0) | " + state + " WHERE [Id] IN (" + endpoints + ")").Replace("@p0", Literal(a[0].ToString()))));
+                var endpoints = new SqlText("SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [Type] = {1}"
+                    + " UNION SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] IN (SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [Type] = {2})"
+                    + " UNION SELECT [Id] FROM [Endpoints] WHERE EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = 0 AND [Type] = {2})",
+                    a[0].ToString(), (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+                return db.ExecuteNonQuery(new SqlText("UPDATE [Endpoints] SET [State] = IFNULL([State], 0) | {0} WHERE [Id] IN ({1})", state, endpoints));
             };
-            procedures[DbSchema.SpDataChangeEndpointState] = (db, a) => ChangeState(db, "[Id] = " + Convert.ToInt32(a[0]), a);
-            procedures[DbSchema.SpDataChangeEndpointsState] = (db, a) => ChangeState(db, Convert.ToInt32(a[0]) == 0 ? "1 = 1" : "[Id] IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0]) + ")", a);
+            procedures[DbSchema.SpDataChangeEndpointState] = (db, a) => ChangeState(db, new SqlText("[Id] = {0}", Convert.ToInt32(a[0])), a);
+            procedures[DbSchema.SpDataChangeEndpointsState] = (db, a) => ChangeState(db, Convert.ToInt32(a[0]) == 0 ? new SqlText("1 = 1") : new SqlText("[Id] IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = {0})", Convert.ToInt32(a[0])), a);
             procedures[DbSchema.SpConsoleInsertIPAddresses] = (db, a) =>
             {
                 var t = DbSchema.EndpointsIps;
@@ -99,61 +99,62 @@ namespace SqlServer
             procedures[DbSchema.SpConsoleUpdatePolicyRemoteComputer] = (db, a) =>
             {
                 var t = DbSchema.PolicyRemoteComputers;
-                var order = db.ExecuteIntScalar(new SqlSimpleClause("SELECT IFNULL(MAX([SortOrder]), 0) + 1 FROM [PolicyRemoteComputers] WHERE [PolicyListId] = " + Literal(EnsureList(db, (Guid)a[1], PolicyListType.RemoteComputers))));
+                var order = db.ExecuteIntScalar(new SqlText("SELECT IFNULL(MAX([SortOrder]), 0) + 1 FROM [PolicyRemoteComputers] WHERE [PolicyListId] = {0}", EnsureList(db, (Guid)a[1], PolicyListType.RemoteComputers)));
                 var more = Secrets(t.User, a[5], t.Password, a[6], (bool)a[7] || a[0] == null, (string)a[8]).Concat(new object[] { t.Type, Convert.ToInt32(a[3]), t.Mode, Convert.ToInt32(a[4]), t.ContextId, a[9] });
                 return UpdateListItem(db, t, PolicyListType.RemoteComputers, a[0], (Guid)a[1], t.Address, (string)a[2], (string)a[2], (a[0] == null ? more.Concat(new object[] { t.SortOrder, order }) : more).ToArray());
             };
             // Swaps the item's SortOrder with that of its neighbour in the list, the next one up (increase) or down.
             procedures[DbSchema.SpConsoleMovePolicyRemoteComputer] = (db, a) =>
             {
-                var item = "SELECT {0} FROM [PolicyRemoteComputers] WHERE [Id] = " + Convert.ToInt64(a[0]);
-                var neighbour = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [PolicyRemoteComputers] n WHERE [PolicyListId] = (" + string.Format(item, "[PolicyListId]")
-                    + ") AND [SortOrder] " + ((bool)a[1] ? "> " : "< ") + "(" + string.Format(item, "[SortOrder]") + ") ORDER BY [SortOrder] " + ((bool)a[1] ? "ASC" : "DESC") + " LIMIT 1"));
-                return neighbour == null ? 0 : db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [PolicyRemoteComputers] SET [SortOrder] = (SELECT SUM([SortOrder]) FROM [PolicyRemoteComputers] WHERE [Id] IN ("
-                    + Convert.ToInt64(a[0]) + ", " + neighbour + ")) - [SortOrder] WHERE [Id] IN (" + Convert.ToInt64(a[0]) + ", " + neighbour + ")"));
+                var id = Convert.ToInt64(a[0]);
+                var neighbour = db.ExecuteNIntScalar(new SqlText("SELECT n.[Id] FROM [PolicyRemoteComputers] n JOIN [PolicyRemoteComputers] i ON i.[Id] = {0} WHERE n.[PolicyListId] = i.[PolicyListId]"
+                    + " AND n.[SortOrder] " + ((bool)a[1] ? "> " : "< ") + "i.[SortOrder] ORDER BY n.[SortOrder] " + ((bool)a[1] ? "ASC" : "DESC") + " LIMIT 1", id));
+                return neighbour == null ? 0 : db.ExecuteNonQuery(new SqlText("UPDATE [PolicyRemoteComputers] SET [SortOrder] = (SELECT SUM([SortOrder]) FROM [PolicyRemoteComputers] WHERE [Id] IN ({0})) - [SortOrder] WHERE [Id] IN ({0})",
+                    new[] { id, (long)neighbour }));
             };
             procedures[DbSchema.SpConsoleRemovePolicyDatabases] = (db, a) => RemoveListItems(db, DbSchema.PolicyDatabases, (IEnumerable<long>)a[0], (Guid)a[1]);
             procedures[DbSchema.SpDataEnsureTag] = EnsureTag;
-            procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = X'" + BitConverter.ToString((byte[])a[0]).Replace("-", "") + "'");
-            procedures[DbSchema.SpDataTagEndpointByIP] = (db, a) => TagEndpoints(db, (int)a[4], "SELECT [EndpointId] FROM [EndpointsIps] WHERE [Octet1] = " + Convert.ToInt32(a[0])
-                + " AND [Octet2] = " + Convert.ToInt32(a[1]) + " AND [Octet3] = " + Convert.ToInt32(a[2]) + " AND [Octet4] = " + Convert.ToInt32(a[3]));
-            procedures[DbSchema.SpDataTagEndpointByName] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [Id] AS [EndpointId] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[0]) + " COLLATE NOCASE");
+            procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], new SqlText("SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = {0}", (byte[])a[0]));
+            procedures[DbSchema.SpDataTagEndpointByIP] = (db, a) => TagEndpoints(db, (int)a[4], new SqlText("SELECT [EndpointId] FROM [EndpointsIps] WHERE [Octet1] = {0} AND [Octet2] = {1} AND [Octet3] = {2} AND [Octet4] = {3}",
+                Convert.ToInt32(a[0]), Convert.ToInt32(a[1]), Convert.ToInt32(a[2]), Convert.ToInt32(a[3])));
+            procedures[DbSchema.SpDataTagEndpointByName] = (db, a) => TagEndpoints(db, (int)a[1], new SqlText("SELECT [Id] AS [EndpointId] FROM [Endpoints] WHERE [Name] = {0} COLLATE NOCASE", (string)a[0]));
             // The tag holds the endpoints with an address in the range (as numbers); the count of them.
             procedures[DbSchema.SpDataUpdateEndpointsInTagIP] = (db, a) =>
             {
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0])));
-                return new SqlSimpleClause("SELECT " + TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT [EndpointId] FROM [EndpointsIps] WHERE (([Octet1] << 24) + ([Octet2] << 16) + ([Octet3] << 8) + [Octet4]) BETWEEN "
-                    + Convert.ToInt64(a[1]) + " AND " + Convert.ToInt64(a[2])));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [TagsEndpoints] WHERE [TagId] = {0}", Convert.ToInt32(a[0])));
+                return new SqlText("SELECT {0}", TagEndpoints(db, Convert.ToInt32(a[0]), new SqlText("SELECT [EndpointId] FROM [EndpointsIps] WHERE (([Octet1] << 24) + ([Octet2] << 16) + ([Octet3] << 8) + [Octet4]) BETWEEN {0} AND {1}",
+                    Convert.ToInt64(a[1]), Convert.ToInt64(a[2]))));
             };
             // 1 when a policy is associated with the tag or with all endpoints (tag 0).
-            procedures[DbSchema.SpDataHasTagPolicy] = (db, a) => new SqlSimpleClause("SELECT EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [Type] = "
-                + (int)DataAssociationType.Tag + " AND [ElementId] IN (0, " + Convert.ToInt32(a[0]) + "))");
+            procedures[DbSchema.SpDataHasTagPolicy] = (db, a) => new SqlText("SELECT EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [Type] = {0} AND [ElementId] IN (0, {1}))",
+                (int)DataAssociationType.Tag, Convert.ToInt32(a[0]));
             procedures[DbSchema.SpDataEnsureEndpointInTag] = EnsureEndpointInTag;
             // Data_EnsureTagInTag(id, parentId, name, directoryId): the tag of the id, else the parent's sub-tag of the directory id, made when missing.
             procedures[DbSchema.SpDataEnsureTagInTag] = (db, a) =>
             {
                 var t = DbSchema.Tags;
-                var id = a[0] != null ? (int?)Convert.ToInt32(a[0]) : db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [ParentId] = " + Convert.ToInt32(a[1])
-                    + " AND [ActiveDirectoryId] = " + Literal(a[3]?.ToString())));
+                var id = a[0] != null ? (int?)Convert.ToInt32(a[0]) : db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Tags] WHERE [ParentId] = {0} AND [ActiveDirectoryId] = {1}",
+                    Convert.ToInt32(a[1]), a[3]?.ToString()));
                 if (id == null)
                     return Insert(db, t, t.ParentId, a[1], t.Name, a[2], t.ActiveDirectoryId, a[3]?.ToString(), t.Type, (int)TagType.Simple);
-                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Tags] SET [Name] = " + Literal((string)a[2]) + " WHERE [Id] = " + id));
+                db.ExecuteNonQuery(new SqlText("UPDATE [Tags] SET [Name] = {0} WHERE [Id] = {1}", (string)a[2], id));
                 return id;
             };
             procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) => 0;
             // The tasks of the type that reach the endpoint through a policy: task id, the endpoint's last state, policy id.
-            procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlSimpleClause(
-                "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = " + Convert.ToInt32(a[1]) + " ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
-                + " FROM [ClientTasks] t JOIN [PolicyElements] e ON e.[ElementId] = t.[Id] AND e.[Type] = " + (int)EvneNo.Console.Policies.PolicyElementType.ClientTask
-                + " WHERE t.[Type] = " + Convert.ToInt32(a[0]) + " AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = " + (int)DataAssociationType.Endpoint + " AND s.[ElementId] = " + Convert.ToInt32(a[1])
-                + " OR s.[Type] = " + (int)DataAssociationType.Tag + " AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = " + Convert.ToInt32(a[1]) + "))))");
+            procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlText(
+                "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = {1} ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
+                + " FROM [ClientTasks] t JOIN [PolicyElements] e ON e.[ElementId] = t.[Id] AND e.[Type] = {2}"
+                + " WHERE t.[Type] = {0} AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = {3} AND s.[ElementId] = {1}"
+                + " OR s.[Type] = {4} AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = {1}))))",
+                Convert.ToInt32(a[0]), Convert.ToInt32(a[1]), (int)PolicyElementType.ClientTask, (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
         }
 
         /// <summary>The list of the type that the policy holds, made when missing.</summary>
         static string EnsureList(IDb db, Guid policyId, PolicyListType type)
         {
-            var id = db.ExecuteScalar<string>(new SqlSimpleClause("SELECT l.[Id] FROM [PolicyLists] l JOIN [PolicyElements] e ON e.[ElementId] = l.[Id] AND e.[Type] = "
-                + (int)PolicyElementType.PolicyList + " WHERE e.[PolicyId] = " + Literal(policyId.ToString()) + " AND l.[Type] = " + (int)type));
+            var id = db.ExecuteScalar<string>(new SqlText("SELECT l.[Id] FROM [PolicyLists] l JOIN [PolicyElements] e ON e.[ElementId] = l.[Id] AND e.[Type] = {0} WHERE e.[PolicyId] = {1} AND l.[Type] = {2}",
+                (int)PolicyElementType.PolicyList, policyId.ToString(), (int)type));
             if (id != null)
                 return id;
             var list = PoliciesDataHandler.CreatePolicyList(db, type.ToString(), type);
@@ -180,7 +181,7 @@ namespace SqlServer
                 while (reader.Read())
                     values.Add(reader.GetString(0));
             if (values.Contains(plain))
-                return new SqlSimpleClause("SELECT NULL, " + Literal(list));
+                return new SqlText("SELECT NULL, {0}", list);
             if (id == null)
                 id = Insert(db, table, new object[] { listField, list, field, stored }.Concat(more).ToArray());
             else
@@ -194,20 +195,20 @@ namespace SqlServer
                 if (db.ExecuteNonQuery(update) == 0)
                     list = null;
             }
-            return new SqlSimpleClause("SELECT " + Convert.ToInt64(id) + ", " + Literal(list));
+            return new SqlText("SELECT {0}, {1}", Convert.ToInt64(id), list);
         }
 
         /// <summary>Console_RemovePolicy*(ids, policyId): removes the items from the policy's lists; the ids of the lists changed.</summary>
         static object RemoveListItems(IDb db, DbTableWithId table, IEnumerable<long> ids, Guid policyId)
         {
-            var lists = "SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = " + Literal(policyId.ToString()) + " AND [Type] = " + (int)PolicyElementType.PolicyList;
-            var where = " WHERE [Id] IN (" + string.Join(", ", ids.DefaultIfEmpty(-1)) + ") AND [PolicyListId] IN (" + lists + ")";
+            var where = new SqlText("[Id] IN ({0}) AND [PolicyListId] IN (SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = {1} AND [Type] = {2})",
+                ids.ToList(), policyId.ToString(), (int)PolicyElementType.PolicyList);
             var changed = new List<string>();
-            using (var reader = db.CreateReader(new SqlSimpleClause("SELECT DISTINCT [PolicyListId] FROM " + table.TableName + where)))
+            using (var reader = db.CreateReader(new SqlText("SELECT DISTINCT [PolicyListId] FROM " + table.TableName + " WHERE {0}", where)))
                 while (reader.Read())
                     changed.Add(reader.GetString(0));
-            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM " + table.TableName + where));
-            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+            db.ExecuteNonQuery(new SqlText("DELETE FROM " + table.TableName + " WHERE {0}", where));
+            return Ids(changed);
         }
 
         /// <summary>Data_EnsureTag(name, ownerRoleName, parentId): the id of the tag of the name under the parent, and whether it was made now.</summary>
@@ -220,15 +221,15 @@ namespace SqlServer
             var created = id == null;
             if (created)
                 id = Insert(db, t, t.Name, a[0], t.ParentId, a[2], t.Type, (int)TagType.Simple);
-            return new SqlSimpleClause("SELECT " + id + ", " + (created ? 1 : 0));
+            return new SqlText("SELECT {0}, {1}", id, created ? 1 : 0);
         }
 
         /// <summary>Adds the endpoints of the select (of [EndpointId]) to the tag; the count of them.</summary>
-        static int TagEndpoints(IDb db, int tagId, string endpoints)
+        static int TagEndpoints(IDb db, int tagId, ISqlClause endpoints)
         {
-            db.ExecuteNonQuery(new SqlSimpleClause("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT DISTINCT " + tagId + ", x.[EndpointId] FROM (" + endpoints
-                + ") x WHERE NOT EXISTS (SELECT 1 FROM [TagsEndpoints] t WHERE t.[TagId] = " + tagId + " AND t.[EndpointId] = x.[EndpointId])"));
-            return db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(DISTINCT [EndpointId]) FROM (" + endpoints + ")"));
+            db.ExecuteNonQuery(new SqlText("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT DISTINCT {0}, x.[EndpointId] FROM ({1}) x"
+                + " WHERE NOT EXISTS (SELECT 1 FROM [TagsEndpoints] t WHERE t.[TagId] = {0} AND t.[EndpointId] = x.[EndpointId])", tagId, endpoints));
+            return db.ExecuteIntScalar(new SqlText("SELECT COUNT(DISTINCT [EndpointId]) FROM ({0})", endpoints));
         }
 
         /// <summary>
@@ -238,8 +239,8 @@ namespace SqlServer
         static object EnsureEndpointInTag(IDb db, object[] a)
         {
             var e = DbSchema.Endpoints;
-            var id = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = " + Literal(a[5]?.ToString())))
-                ?? db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[1]) + " COLLATE NOCASE"))
+            var id = db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = {0}", a[5]?.ToString()))
+                ?? db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [Name] = {0} COLLATE NOCASE", (string)a[1]))
                 ?? Insert(db, e, e.Name, a[1], e.State, 0);
             var update = new SqlUpdate(e);
             update.AddField(e.ActiveDirectoryId, a[5]?.ToString());
@@ -253,11 +254,11 @@ namespace SqlServer
             if (a[2] != null)
             {
                 var o = DbSchema.EndpointsOwners;
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [EndpointsOwners] WHERE [EndpointId] = " + id + " AND [IsAuto] = 1"));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [EndpointsOwners] WHERE [EndpointId] = {0} AND [IsAuto] = 1", id));
                 Insert(db, o, o.EndpointId, id, o.OwnerId, a[2].ToString(), o.IsAuto, true);
             }
-            TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT " + id + " AS [EndpointId]");
-            return new SqlSimpleClause("SELECT " + id);
+            TagEndpoints(db, Convert.ToInt32(a[0]), new SqlText("SELECT {0} AS [EndpointId]", id));
+            return new SqlText("SELECT {0}", id);
         }
 
         /// <summary>Console_CreatePolicy(name, version, definition, definitionVersion, priority, containerType, ownerId, description, sourcePolicyId): the new id; no priority puts it last.</summary>
@@ -295,13 +296,17 @@ namespace SqlServer
                 db.ExecuteNonQuery(update);
                 changed.Add(rows[i].Item1);
             }
-            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+            return Ids(changed);
         }
 
+        /// <summary>The ids as the rows of one column; no row when there are none.</summary>
+        internal static ISqlClause Ids(IList<string> ids) =>
+            ids.Count == 0 ? new SqlText("SELECT NULL WHERE 0") : new SqlText(string.Join(" UNION ALL ", ids.Select((c, i) => "SELECT {" + i + "}")), ids.ToArray());
+
         /// <summary>Data_ChangeEndpoint[s]State(id, toSet, toClear, onlyRegistered).</summary>
-        static object ChangeState(IDb db, string condition, object[] a) => db.ExecuteNonQuery(new SqlSimpleClause(
-            "UPDATE [Endpoints] SET [State] = (IFNULL([State], 0) | " + Convert.ToInt32(a[1]) + ") & ~" + Convert.ToInt32(a[2])
-            + " WHERE " + condition + ((bool)a[3] ? " AND [RegisteredId] IS NOT NULL" : string.Empty)));
+        static object ChangeState(IDb db, ISqlClause condition, object[] a) => db.ExecuteNonQuery(new SqlText(
+            "UPDATE [Endpoints] SET [State] = (IFNULL([State], 0) | {0}) & ~{1} WHERE {2}" + ((bool)a[3] ? " AND [RegisteredId] IS NOT NULL" : string.Empty),
+            Convert.ToInt32(a[1]), Convert.ToInt32(a[2]), condition));
 
         /// <summary>
         /// Data_AddClientActivityEntry(registeredId, state, timestamp, taskId, code, contextId, information, unique, setLockTimeout, maxHistory):
@@ -314,15 +319,12 @@ namespace SqlServer
                 return 2;
             var t = DbSchema.ClientActivity;
             if ((bool)a[7] && a[3] != null)
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [ClientTaskId] = " + Literal(a[3].ToString())));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientActivity] WHERE [EndpointId] = {0} AND [ClientTaskId] = {1}", endpointId, a[3].ToString()));
             Insert(db, t, t.EndpointId, endpointId, t.State, Convert.ToInt32(a[1]), t.Timestamp, a[2], t.ClientTaskId, a[3]?.ToString(), t.Code, Convert.ToInt32(a[4]), t.Information, a[6]);
-            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [Id] NOT IN (SELECT [Id] FROM [ClientActivity] WHERE [EndpointId] = "
-                + endpointId + " ORDER BY [Timestamp] DESC, [Id] DESC LIMIT " + Math.Max(0, Convert.ToInt32(a[9])) + ")"));
+            db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientActivity] WHERE [EndpointId] = {0} AND [Id] NOT IN (SELECT [Id] FROM [ClientActivity] WHERE [EndpointId] = {0}"
+                + " ORDER BY [Timestamp] DESC, [Id] DESC LIMIT {1})", endpointId, Math.Max(0, Convert.ToInt32(a[9]))));
             return 0;
         }
-
-        /// <summary>A text or null as an SQL literal.</summary>
-        internal static string Literal(string value) => value == null ? "NULL" : "'" + value.Replace("'", "''") + "'";
 
         internal static SqlSelect Select(DbTable table, SqlFieldName field, SqlFieldName key, object value)
         {
