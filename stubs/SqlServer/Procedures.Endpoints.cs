@@ -5,6 +5,7 @@
 // clients' reports in ClientActivity.
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Linq;
 using EvneNo;
 using EvneNo.Console.Data;
@@ -17,8 +18,11 @@ namespace SqlServer
 {
     static class EndpointsProcedures
     {
+        static IDictionary<string, StoredProcedure> procedures;
+
         public static void Register(IDictionary<string, StoredProcedure> procedures)
         {
+            EndpointsProcedures.procedures = procedures;
             var p = DbSchema.Policies;
             procedures[DbSchema.SpConsoleCreatePolicy] = CreatePolicy;
             // One row always: a null id when the policy does not exist.
@@ -140,7 +144,25 @@ namespace SqlServer
                 db.ExecuteNonQuery(new SqlText("UPDATE [Tags] SET [Name] = {0} WHERE [Id] = {1}", (string)a[2], id));
                 return id;
             };
-            procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) => 0;
+            // Data_OnTaskUpdated(taskId, teamRemoved, teamOptionsChanged): the endpoints of the task's policies recalculate them; a removed
+            // or changed discovery team drops the task's distributed searches.
+            procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) =>
+            {
+                var policies = new List<string>();
+                using (var reader = db.CreateReader(new SqlText("SELECT [PolicyId] FROM [PolicyElements] WHERE [ElementId] = {0} AND [Type] = {1}", a[0].ToString(), (int)PolicyElementType.ClientTask)))
+                    while (reader.Read())
+                        policies.Add(reader.GetString(0));
+                foreach (var policy in policies)
+                    procedures[DbSchema.SpDataSetRecalculationByPolicy](db, new object[] { policy, true });
+                if ((bool)a[1] || (bool)a[2])
+                {
+                    var searches = new SqlText("SELECT [Id] FROM [RemoteSearches] WHERE [ClientTaskId] = {0}", a[0].ToString());
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearchesPartsTargets] WHERE [RemoteSearchPartId] IN (SELECT [Id] FROM [RemoteSearchesParts] WHERE [RemoteSearchId] IN ({0}))", searches));
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearchesParts] WHERE [RemoteSearchId] IN ({0})", searches));
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearches] WHERE [Id] IN ({0})", searches));
+                }
+                return 0;
+            };
             // The tasks of the type that reach the endpoint through a policy: task id, the endpoint's last state, policy id.
             procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlText(
                 "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = {1} ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
@@ -148,6 +170,125 @@ namespace SqlServer
                 + " WHERE t.[Type] = {0} AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = {3} AND s.[ElementId] = {1}"
                 + " OR s.[Type] = {4} AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = {1}))))",
                 Convert.ToInt32(a[0]), Convert.ToInt32(a[1]), (int)PolicyElementType.ClientTask, (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+            // Data_EnsureDefaultIP(endpointId, octet1..4): the address (added when missing) becomes the endpoint's default; with none, its first address when it has no default.
+            procedures[DbSchema.SpDataEnsureDefaultIP] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsIps;
+                if (a[1] == null)
+                    return EnsureSomeDefault(db, t.TableName, a[0]);
+                var octets = a.Skip(1).Take(4).Select(o => (object)Convert.ToInt32(o)).ToArray();
+                var match = new SqlText("[Octet1] = {0} AND [Octet2] = {1} AND [Octet3] = {2} AND [Octet4] = {3}", octets);
+                return EnsureDefault(db, t.TableName, a[0], match, () => Insert(db, t, t.EndpointId, a[0], t.Octet1, octets[0], t.Octet2, octets[1], t.Octet3, octets[2], t.Octet4, octets[3], t.IsDefault, false, t.IsAuto, false));
+            };
+            // Data_EnsureDefaultMac(endpointId, address): the same for the endpoint's MAC addresses.
+            procedures[DbSchema.SpDataEnsureDefaultMac] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsMacs;
+                if (a[1] == null)
+                    return EnsureSomeDefault(db, t.TableName, a[0]);
+                return EnsureDefault(db, t.TableName, a[0], new SqlText("[MacAddress] = {0}", (byte[])a[1]),
+                    () => Insert(db, t, t.EndpointId, a[0], t.MacAddress, a[1], t.IsDefault, false, t.IsAuto, false));
+            };
+            procedures[DbSchema.SpConsoleRequestClientTask] = RequestClientTask;
+            procedures[DbSchema.SpConsoleCancelClientTask] = CancelClientTask;
+            // Data_UpdateEndpointsInTagByIds(tagId, toRemove, toAdd): the tag loses and gains the endpoints; the count of rows changed.
+            procedures[DbSchema.SpDataUpdateEndpointsInTagByIds] = (db, a) =>
+            {
+                var tag = Convert.ToInt32(a[0]);
+                var removed = db.ExecuteNonQuery(new SqlText("DELETE FROM [TagsEndpoints] WHERE [TagId] = {0} AND [EndpointId] IN ({1})", tag, ((IEnumerable<int>)a[1]).ToList()));
+                var added = db.ExecuteNonQuery(new SqlText("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT {0}, [Id] FROM [Endpoints] WHERE [Id] IN ({1})"
+                    + " AND [Id] NOT IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = {0})", tag, ((IEnumerable<int>)a[2]).ToList()));
+                return new SqlText("SELECT {0}", removed + added);
+            };
+            // func_Data_HasEndpointNewPolicies(id): 1 when a policy reaching the endpoint (directly, by its tags or by all) is not applied there at its version.
+            procedures[DbSchema.FuncDataHasEndpointNewPolicies] = (db, a) => new SqlText("SELECT EXISTS (SELECT 1 FROM [Policies] p WHERE p.[Id] IN ("
+                + "SELECT [PolicyId] FROM [PolicyAssociations] WHERE [Type] = {1} AND [ElementId] = {0}"
+                + " UNION SELECT [PolicyId] FROM [PolicyAssociations] WHERE [Type] = {2} AND ([ElementId] = 0 OR [ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = {0})))"
+                + " AND NOT EXISTS (SELECT 1 FROM [PoliciesApplied] x WHERE x.[PolicyId] = p.[Id] AND x.[EndpointId] = {0} AND x.[Version] IS p.[Version]))",
+                Convert.ToInt32(a[0]), (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+            SQLiteFunction.RegisterFunction(typeof(IPToInt));
+            SQLiteFunction.RegisterFunction(typeof(MacToString));
+        }
+
+        /// <summary>Makes the endpoint's address of the condition (added when missing) its only default.</summary>
+        static int EnsureDefault(IDb db, string table, object endpointId, ISqlClause match, Action add)
+        {
+            if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM " + table + " WHERE [EndpointId] = {0} AND {1}", endpointId, match)) == 0)
+                add();
+            return db.ExecuteNonQuery(new SqlText("UPDATE " + table + " SET [IsDefault] = CASE WHEN {1} THEN 1 ELSE 0 END WHERE [EndpointId] = {0}", endpointId, match));
+        }
+
+        /// <summary>Makes the endpoint's first address its default when none is.</summary>
+        static int EnsureSomeDefault(IDb db, string table, object endpointId) => db.ExecuteNonQuery(new SqlText("UPDATE " + table + " SET [IsDefault] = 1 WHERE [Id] = "
+            + "(SELECT MIN([Id]) FROM " + table + " WHERE [EndpointId] = {0}) AND NOT EXISTS (SELECT 1 FROM " + table + " WHERE [EndpointId] = {0} AND [IsDefault] = 1)", endpointId));
+
+        /// <summary>
+        /// Console_RequestClientTask(endpointId, allEndpoints, endpointIds, isProfileRequest, taskId, minClientVersion): the task's policy
+        /// reaches the endpoints (all, or those of the ids) whose client is at least of the version (when one is given), and they have it to apply.
+        /// A profile request's policy was held by a stand-in endpoint, which goes.
+        /// </summary>
+        static object RequestClientTask(IDb db, object[] a)
+        {
+            var policyId = db.ExecuteScalar<string>(new SqlText("SELECT [PolicyId] FROM [PolicyElements] WHERE [ElementId] = {0} AND [Type] = {1}", a[4].ToString(), (int)PolicyElementType.ClientTask));
+            if (policyId == null)
+                return 0;
+            var holder = Convert.ToInt32(a[0]);
+            var minVersion = a[5] == null ? null : new Version((string)a[5]);
+            var targets = new List<int>();
+            var select = new SqlText("SELECT e.[Id], d.[ClientVersion] FROM [Endpoints] e LEFT JOIN [EndpointDetails] d ON d.[RegisteredId] = e.[RegisteredId]"
+                + ((bool)a[1] ? string.Empty : " WHERE e.[Id] IN ({0})"), ((IEnumerable<int>)a[2] ?? new int[0]).ToList());
+            using (var reader = db.CreateReader(select))
+                while (reader.Read())
+                {
+                    var version = reader.GetNString(1);
+                    if ((bool)a[3] && reader.GetInt(0) == holder || minVersion != null && (string.IsNullOrEmpty(version) || new Version(version) < minVersion))
+                        continue;
+                    targets.Add(reader.GetInt(0));
+                }
+            var t = DbSchema.PolicyAssociations;
+            foreach (var endpoint in targets)
+                if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = {1} AND [Type] = {2}", policyId, endpoint, (int)DataAssociationType.Endpoint)) == 0)
+                    Insert(db, t, t.PolicyId, policyId, t.ElementId, endpoint, t.Type, (int)DataAssociationType.Endpoint);
+            if ((bool)a[3])
+            {
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = {1} AND [Type] = {2}", policyId, holder, (int)DataAssociationType.Endpoint));
+                Delete(db, DbSchema.Endpoints, DbSchema.Endpoints.Id, holder);
+            }
+            return ChangeState(db, new SqlText("[Id] IN ({0})", targets), new object[] { null, (int)EndpointStates.HasPolicies, (int)EndpointStates.RecalculatePolicies, true });
+        }
+
+        /// <summary>
+        /// Console_CancelClientTask(type, allEndpoints, endpointIds): the policies of the tasks of the type no longer reach the endpoints (all,
+        /// or those of the ids), which recalculate theirs; a policy that reaches none goes with its tasks. True when any was cancelled.
+        /// </summary>
+        static object CancelClientTask(IDb db, object[] a)
+        {
+            var all = (bool)a[1];
+            var ids = ((IEnumerable<int>)a[2] ?? new int[0]).ToList();
+            var policies = new List<string>();
+            using (var reader = db.CreateReader(new SqlText("SELECT DISTINCT e.[PolicyId] FROM [PolicyElements] e JOIN [ClientTasks] t ON t.[Id] = e.[ElementId] WHERE e.[Type] = {0} AND t.[Type] = {1}",
+                (int)PolicyElementType.ClientTask, Convert.ToInt32(a[0]))))
+                while (reader.Read())
+                    policies.Add(reader.GetString(0));
+            var cancelled = false;
+            foreach (var policy in policies)
+            {
+                var reached = new SqlText("[PolicyId] = {0} AND ([Type] = {1} AND (" + (all ? "1 = 1" : "[ElementId] IN ({3})") + ")" + (all ? " OR [Type] = {2}" : string.Empty) + ")",
+                    policy, (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag, ids);
+                if (all)
+                    procedures[DbSchema.SpDataSetRecalculationByPolicy](db, new object[] { policy, true });
+                var removed = db.ExecuteNonQuery(new SqlText("DELETE FROM [PolicyAssociations] WHERE {0}", reached)) > 0;
+                if (removed && !all)
+                    ChangeState(db, new SqlText("[Id] IN ({0})", ids), new object[] { null, (int)EndpointStates.RecalculatePolicies, 0, false });
+                cancelled |= removed;
+                if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM [PolicyAssociations] WHERE [PolicyId] = {0}", policy)) == 0)
+                {
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientTasks] WHERE [Id] IN (SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = {0} AND [Type] = {1})", policy, (int)PolicyElementType.ClientTask));
+                    Delete(db, DbSchema.PolicyElements, DbSchema.PolicyElements.PolicyId, policy);
+                    Delete(db, DbSchema.Policies, DbSchema.Policies.Id, policy);
+                }
+            }
+            return cancelled;
         }
 
         /// <summary>The list of the type that the policy holds, made when missing.</summary>

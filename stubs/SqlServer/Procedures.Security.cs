@@ -7,10 +7,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using EvneNo;
 using EvneNo.Console.Auditing;
 using EvneNo.Console.Data;
+using EvneNo.Console.Endpoints;
+using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
+using EvneNo.Security;
 
 namespace SqlServer
 {
@@ -64,6 +68,25 @@ namespace SqlServer
             procedures[DbSchema.SpSecGetUserUidPermissions] = (db, a) => UserPermissions(db, true, (Guid)a[0], (string)a[1], Convert.ToInt32(a[2]));
             procedures[DbSchema.SpSecGetRolePermissions] = (db, a) => RolePermissions(db, false, (Guid)a[0], Convert.ToInt32(a[1]));
             procedures[DbSchema.SpSecGetRoleUidPermissions] = (db, a) => RolePermissions(db, true, (Guid)a[0], Convert.ToInt32(a[1]));
+            procedures[DbSchema.SpSecGetUserPermission] = (db, a) => new SqlText("SELECT {0}", UserRight(db, false, (Guid)a[0], (string)a[1], Convert.ToInt32(a[2]), Convert.ToInt32(a[3])));
+            procedures[DbSchema.SpSecGetUserUidPermission] = (db, a) => new SqlText("SELECT {0}", UserRight(db, true, (Guid)a[0], (string)a[1], (Guid)a[2], Convert.ToInt32(a[3])));
+            // Sec_GetRolesUidPermissions(elementId, key, type): each role of the key (templates aside) with its right on the element, 0 when none.
+            procedures[DbSchema.SpSecGetRolesUidPermissions] = (db, a) => new SqlText("SELECT r.[Id], r.[Name], IFNULL(p.[Value], 0) FROM [Roles] r"
+                + " LEFT JOIN [RolesUidPermissions] p ON p.[RoleId] = r.[Id] AND p.[ElementId] = {0} AND p.[Type] = {1}"
+                + " WHERE r.[UsersServiceKey] = {2} AND IFNULL(r.[Template], 0) = 0 ORDER BY r.[Name]", a[0], Convert.ToInt32(a[2]), a[1]);
+            procedures[DbSchema.SpSecSetPermissionByRoleName] = (db, a) => SetPermissionByRoleName(db, false, a);
+            procedures[DbSchema.SpSecSetUidPermissionByRoleName] = (db, a) => SetPermissionByRoleName(db, true, a);
+            // Sec_SetUidPermissionsForElement(rows of (roleId, value), elementId, type): each role's right on the element; a null value removes it.
+            procedures[DbSchema.SpSecSetUidPermissionsForElement] = (db, a) =>
+            {
+                foreach (var row in (IEnumerable<Pair<Guid, int?>>)a[0])
+                    SetPermission(db, true, row.First, a[1], Convert.ToInt32(a[2]), row.Second);
+                return 0;
+            };
+            procedures[DbSchema.SpSecGetEndpointsWithTags] = (db, a) => EndpointsWithTags(db, (IEnumerable<int>)a[0], (bool)a[1], (bool)a[2]);
+            procedures[DbSchema.SpSecEditRole] = EditRole;
+            procedures[DbSchema.SpSecCleanUpOnUserRemove] = CleanUpOnUserRemove;
+            procedures[DbSchema.SpSecSynchronizeADUsers] = SynchronizeADUsers;
             procedures[DbSchema.SpDataAuditLog] = (db, a) => AuditLog(db, (DateTime)a[0], a[1], a[2], a[3], a[4], a[5]);
             procedures[DbSchema.SpDataAuditLogItems] = (db, a) =>
             {
@@ -93,11 +116,12 @@ namespace SqlServer
             return db.ExecuteNonQuery(update);
         }
 
-        static int Remove(IDb db, DbTable table, SqlFieldName key, object id, SqlFieldName key2, object id2)
+        static int Remove(IDb db, DbTable table, SqlFieldName key, object id, SqlFieldName key2 = null, object id2 = null)
         {
             var delete = new SqlDelete(table);
             delete.Where.Add(key, SqlComparisonOperator.Equal, id);
-            delete.Where.Add(key2, SqlComparisonOperator.Equal, id2);
+            if (key2 != null)
+                delete.Where.Add(key2, SqlComparisonOperator.Equal, id2);
             return db.ExecuteNonQuery(delete);
         }
 
@@ -176,7 +200,7 @@ namespace SqlServer
             if (!includeTemplates)
                 select.Where.Add(t.Template, SqlComparisonOperator.Equal, false);
             if (nameFilter != null)
-                select.Where.Add(new SqlSimpleClause(t.Name + " LIKE '" + nameFilter.Replace("'", "''") + "' ESCAPE '\x7F'"));
+                select.Where.Add(new SqlText(t.Name + " LIKE {0} ESCAPE '\x7F'", nameFilter));
             if (userId != null)
             {
                 select.Joins.Add(new SqlJoin(DbSchema.SystemUsersInRoles, DbSchema.SystemUsersInRoles.RoleId, t.Id));
@@ -195,14 +219,26 @@ namespace SqlServer
             return db.ExecuteNScalar<Guid>(select);
         }
 
-        /// <summary>Sec_CreateRole(name, key, ownerId, adGroups, adRoots, template, parentId, clone): 1, or 0 when the key has the name.</summary>
+        /// <summary>
+        /// Sec_CreateRole(name, key, ownerId, adGroups, adRoots, template, parentId, clone): 1, or 0 when the key has the name.
+        /// The new role takes the parent role's rights that clone names: General its code and other GUID-keyed rights, Tags its tag and endpoint rights.
+        /// </summary>
         static object CreateRole(IDb db, object[] a)
         {
             if (RoleId(db, (string)a[1], (string)a[0]) != null)
                 return 0;
             var t = DbSchema.Roles;
+            var id = Guid.NewGuid();
+            var clone = (CloneRolePermissionTypes)Convert.ToInt32(a[7] ?? 0);
+            if (a[6] != null)
+            {
+                if ((clone & CloneRolePermissionTypes.General) != 0)
+                    CopyRights(db, DbSchema.RolesUidPermissions, a[6], id);
+                if ((clone & CloneRolePermissionTypes.Tags) != 0)
+                    CopyRights(db, DbSchema.RolesPermissions, a[6], id);
+            }
             var insert = new SqlInsert(t);
-            insert.AddField(t.Id, Guid.NewGuid());
+            insert.AddField(t.Id, id);
             insert.AddField(t.Name, a[0]);
             insert.AddField(t.UsersServiceKey, a[1]);
             insert.AddField(t.OwnerId, a[2]);
@@ -210,6 +246,131 @@ namespace SqlServer
             insert.AddField(t.ADRoots, a[4]);
             insert.AddField(t.Template, a[5]);
             return db.ExecuteNonQuery(insert);
+        }
+
+        static void CopyRights(IDb db, DbTable table, object fromRoleId, Guid toRoleId) =>
+            db.ExecuteNonQuery(new SqlText("INSERT INTO " + table.TableName + " ([RoleId], [ElementId], [Type], [Value]) SELECT {0}, [ElementId], [Type], [Value] FROM "
+                + table.TableName + " WHERE [RoleId] = {1}", toRoleId, fromRoleId));
+
+        /// <summary>
+        /// Sec_EditRole(id, name, adGroups, allowAutoRoles, adRoots, allowLdapTags, key): 1 when updated, 0 when the role is missing or
+        /// another role of the key has the name. The directory groups are stored only while auto roles are allowed, the roots while LDAP tags are.
+        /// </summary>
+        static object EditRole(IDb db, object[] a)
+        {
+            var other = RoleId(db, (string)a[6], (string)a[1]);
+            if (other != null && other != (Guid)a[0])
+                return 0;
+            var t = DbSchema.Roles;
+            var values = new List<Tuple<SqlFieldName, object>> { Tuple.Create(t.Name, a[1]) };
+            if ((bool)a[3])
+                values.Add(Tuple.Create(t.ADGroups, a[2]));
+            if ((bool)a[5])
+                values.Add(Tuple.Create(t.ADRoots, a[4]));
+            return Update(db, t, t.Id, a[0], values.ToArray());
+        }
+
+        /// <summary>
+        /// Sec_CleanUpOnUserRemove(userId, adminRoleName, newOwnerId): drops the user's memberships, sessions and endpoint ownerships, and
+        /// hands what the user owns to the new owner, or with none to a member of the admin role, else to nobody.
+        /// </summary>
+        static object CleanUpOnUserRemove(IDb db, object[] a)
+        {
+            var userId = (Guid)a[0];
+            foreach (var table in new DbTable[] { DbSchema.SystemUsersInRoles, DbSchema.Sessions })
+                Remove(db, table, table.GetFieldName("UserId"), userId);
+            Remove(db, DbSchema.EndpointsOwners, DbSchema.EndpointsOwners.OwnerId, userId);
+            var owner = a[2] ?? db.ExecuteScalar<Guid?>(new SqlText("SELECT m.[UserId] FROM [SystemUsersInRoles] m JOIN [Roles] r ON r.[Id] = m.[RoleId]"
+                + " WHERE r.[Name] = {0} AND m.[UserId] <> {1} ORDER BY m.[UserId] LIMIT 1", a[1], userId));
+            foreach (var table in new DbTable[] { DbSchema.Policies, DbSchema.PolicyLists, DbSchema.Reports, DbSchema.Roles, DbSchema.ServiceTasks, DbSchema.Tags, DbSchema.WorkflowRules })
+                Update(db, table, table.GetFieldName("OwnerId"), userId, Tuple.Create(table.GetFieldName("OwnerId"), (object)owner?.ToString()));
+            return 0;
+        }
+
+        /// <summary>
+        /// Sec_SynchronizeADUsers(users, domain, false): stores the directory users of the domain by their Id (name, display name, path,
+        /// e-mail, lock), found again; a console user stays one.
+        /// </summary>
+        static object SynchronizeADUsers(IDb db, object[] a)
+        {
+            var t = DbSchema.ActiveDirectoryUsers;
+            foreach (SystemUser user in (IEnumerable<SystemUser>)a[0])
+            {
+                var consoleUser = user.ConsoleUser || db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM [ActiveDirectoryUsers] WHERE [Id] = {0} AND [ConsoleUser] = 1", user.Id)) > 0;
+                Remove(db, t, t.Id, user.Id);
+                var insert = new SqlInsert(t);
+                insert.AddField(t.Id, user.Id);
+                insert.AddField(t.Name, user.Name);
+                insert.AddField(t.DisplayName, user.DisplayName);
+                insert.AddField(t.Path, user.Path);
+                insert.AddField(t.Email, user.Email);
+                insert.AddField(t.IsLocked, user.IsLocked);
+                insert.AddField(t.ConsoleUser, consoleUser);
+                insert.AddField(t.Domain, a[1]);
+                insert.AddField(t.NotFound, false);
+                db.ExecuteNonQuery(insert);
+            }
+            return 0;
+        }
+
+        /// <summary>Sec_Set[Uid]PermissionByRoleName(key, roleName, elementId, type, value): the right of the key's role of the name.</summary>
+        static object SetPermissionByRoleName(IDb db, bool uid, object[] a)
+        {
+            var roleId = RoleId(db, (string)a[0], (string)a[1]);
+            return roleId == null ? 0 : SetPermission(db, uid, roleId.Value, a[2], Convert.ToInt32(a[3]), a[4]);
+        }
+
+        /// <summary>
+        /// Sec_GetEndpointsWithTags(ids, tags, inheritDynamicTags): each endpoint of the ids (endpoints, or tags whose endpoints and
+        /// sub-tags' endpoints count, 0 or none for all) with each tag it is in and their parent tags, or with a null tag when in none.
+        /// The tags other than plain ones count only when their rights are inherited.
+        /// </summary>
+        static DataRowReader EndpointsWithTags(IDb db, IEnumerable<int> ids, bool tags, bool inheritDynamic)
+        {
+            var parents = new Dictionary<int, int?>();
+            var plain = new HashSet<int>();
+            using (var reader = db.CreateReader(new SqlText("SELECT [Id], [ParentId], IFNULL([Type], 0) FROM [Tags]")))
+                while (reader.Read())
+                {
+                    parents[reader.GetInt(0)] = reader.GetNInt(1);
+                    if (reader.GetInt(2) == (int)TagType.Simple)
+                        plain.Add(reader.GetInt(0));
+                }
+            var memberships = new List<KeyValuePair<int, int>>();
+            using (var reader = db.CreateReader(new SqlText("SELECT [EndpointId], [TagId] FROM [TagsEndpoints]")))
+                while (reader.Read())
+                    memberships.Add(new KeyValuePair<int, int>(reader.GetInt(0), reader.GetInt(1)));
+            var all = new List<int>();
+            using (var reader = db.CreateReader(new SqlText("SELECT [Id] FROM [Endpoints]")))
+                while (reader.Read())
+                    all.Add(reader.GetInt(0));
+
+            Func<int, IEnumerable<int>> lineage = tag =>
+            {
+                var line = new List<int>();
+                for (int? t = tag; t != null && parents.ContainsKey(t.Value) && !line.Contains(t.Value); t = parents[t.Value])
+                    line.Add(t.Value);
+                return line;
+            };
+            var endpoints = all;
+            if (ids != null && !(tags && ids.Contains(0)))
+                endpoints = tags
+                    ? all.Where(e => memberships.Any(m => m.Key == e && lineage(m.Value).Any(ids.Contains))).ToList()
+                    : all.Where(ids.Contains).ToList();
+
+            var table = new DataTable();
+            table.Columns.Add("EndpointId", typeof(int));
+            table.Columns.Add("TagId", typeof(int));
+            foreach (var endpoint in endpoints)
+            {
+                var endpointTags = memberships.Where(m => m.Key == endpoint && (inheritDynamic || plain.Contains(m.Value)))
+                    .SelectMany(m => lineage(m.Value)).Distinct().ToList();
+                if (endpointTags.Count == 0)
+                    table.Rows.Add(endpoint, DBNull.Value);
+                foreach (var tag in endpointTags)
+                    table.Rows.Add(endpoint, tag);
+            }
+            return new DataRowReader(table.CreateDataReader());
         }
 
         /// <summary>Sec_DeleteRole(id, requiresRoleNotPopulated): 1, or 0 when it must be empty and is not.</summary>
@@ -270,7 +431,10 @@ namespace SqlServer
         }
 
         /// <summary>A user's rights of the type: (ElementId, the OR of its roles' values).</summary>
-        static DataRowReader UserPermissions(IDb db, bool uid, Guid userId, string key, int type)
+        static DataRowReader UserPermissions(IDb db, bool uid, Guid userId, string key, int type) =>
+            Rows(uid, UserRights(db, uid, userId, key, type).Select(v => new object[] { v.Key, v.Value }));
+
+        static Dictionary<object, int> UserRights(IDb db, bool uid, Guid userId, string key, int type)
         {
             var values = new Dictionary<object, int>();
             foreach (var role in UserRoles(db, userId, key))
@@ -279,8 +443,12 @@ namespace SqlServer
                     values.TryGetValue(right.Key, out var value);
                     values[right.Key] = value | (int)right.Value;
                 }
-            return Rows(uid, values.Select(v => new object[] { v.Key, v.Value }));
+            return values;
         }
+
+        /// <summary>Sec_GetUser[Uid]Permission(userId, key, elementId, type): the user's right on the element, null when none of its roles has one.</summary>
+        static int? UserRight(IDb db, bool uid, Guid userId, string key, object elementId, int type) =>
+            UserRights(db, uid, userId, key, type).TryGetValue(elementId, out var value) ? value : (int?)null;
 
         static DataRowReader Rows(bool uid, IEnumerable<object[]> rows)
         {

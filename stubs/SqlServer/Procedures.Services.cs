@@ -1,9 +1,8 @@
 // Stands in for the service procedures of the library's SQL Server database: the application
-// locks of Data_Lock (sp_getapplock: a named lock held by one connection at a time), the file
-// rows of Data_InitializeFile and Import_RemoveFiles (Files: Id, Data).
+// locks of Data_Lock (sp_getapplock: a named lock held by one connection at a time, given back
+// when that connection closes), the file rows of Import_RemoveFiles (Files: Id, Data).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using EvneNo.Console.Data;
@@ -17,7 +16,6 @@ namespace SqlServer
         public static void Register(IDictionary<string, StoredProcedure> procedures)
         {
             procedures[DbSchema.SpDataLock] = (db, a) => Lock(db, (string)a[0], (bool)a[1], Convert.ToInt32(a[2]));
-            procedures[DbSchema.SpDataInitializeFile] = (db, a) => InitializeFile(db, (Guid)a[0], (FileMode)a[1]);
             procedures[DbSchema.SpImportRemoveFiles] = (db, a) => RemoveFiles(db, ((IEnumerable<Guid>)a[0]).ToList());
         }
 
@@ -47,37 +45,26 @@ namespace SqlServer
                     }
                     Monitor.Wait(locks, left);
                 }
+                if (!locks.ContainsValue(db) && db is Db connection)
+                {
+                    connection.Closed += (sender, e) => Release(connection);
+                }
                 locks[name] = db;
                 return true;
             }
         }
 
-        /// <summary>Prepares the file's row for the mode; false when the mode cannot go on (CreateNew of an existing file, or a missing one).</summary>
-        static bool InitializeFile(IDb db, Guid id, FileMode mode)
+        /// <summary>Gives back every lock the connection holds.</summary>
+        static void Release(IDb db)
         {
-            var exists = new SqlSelect(DbSchema.Files);
-            exists.AddField("COUNT(*)");
-            exists.Where.Add(DbSchema.Files.Id, SqlComparisonOperator.Equal, id.ToString());
-            var found = db.ExecuteIntScalar(exists) > 0;
-            if (found ? mode == FileMode.CreateNew : mode == FileMode.Open || mode == FileMode.Truncate || mode == FileMode.Append)
+            lock (locks)
             {
-                return false;
+                foreach (var name in locks.Where(l => l.Value == db).Select(l => l.Key).ToList())
+                {
+                    locks.Remove(name);
+                }
+                Monitor.PulseAll(locks);
             }
-            if (!found)
-            {
-                var insert = new SqlInsert(DbSchema.Files);
-                insert.AddField(DbSchema.Files.Id, id.ToString());
-                insert.AddField(DbSchema.Files.Data, new byte[0]);
-                db.ExecuteNonQuery(insert);
-            }
-            else if (mode == FileMode.Create || mode == FileMode.Truncate)
-            {
-                var update = new SqlUpdate(DbSchema.Files);
-                update.AddField(DbSchema.Files.Data, new byte[0]);
-                update.Where.Add(DbSchema.Files.Id, SqlComparisonOperator.Equal, id.ToString());
-                db.ExecuteNonQuery(update);
-            }
-            return true;
         }
 
         static int RemoveFiles(IDb db, List<Guid> ids)

@@ -1,6 +1,7 @@
 // Stands in for the SQL Server database of the library: the SQLite file that the setting
 // EvneNo.Database (DbHelper.DatabaseFile) names, its tables created from DbSchema, and the stored
-// procedures that the library's jobs call, carried as C# under their DbSchema names.
+// procedures that the library's jobs call, carried as C# under their DbSchema names; the views
+// it reads are SQLite views (Schema).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,8 +17,8 @@ namespace SqlServer
     public static class Server
     {
         /// <summary>
-        /// Creates the database file when it is missing, with a table for each table and view of
-        /// DbSchema, and registers the procedures with the library.
+        /// Creates the database file when it is missing, with a table for each table of DbSchema and
+        /// the views of Schema, and registers the procedures with the library.
         /// </summary>
         public static void Start()
         {
@@ -47,14 +48,14 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// One CREATE TABLE per table name of DbSchema, with the columns its classes name. SQLite
+        /// One CREATE TABLE per table name of DbSchema (but the views of Schema), with the columns its classes name. SQLite
         /// needs no column types. A table with an Id takes the Id it is given (a GUID), or its
         /// rowid (an identity) when none is given.
         /// </summary>
         static IEnumerable<string> CreateTables()
         {
             var tables = typeof(DbSchema).GetFields(BindingFlags.Public | BindingFlags.Static)
-                .Select(f => f.GetValue(null)).OfType<DbTable>().Where(t => !(t is DbFuncTable))
+                .Select(f => f.GetValue(null)).OfType<DbTable>().Where(t => !(t is DbFuncTable) && !Schema.IsView(t.RawTableName))
                 .GroupBy(t => t.RawTableName, StringComparer.OrdinalIgnoreCase);
             foreach (var table in tables)
             {
@@ -68,6 +69,10 @@ namespace SqlServer
                     yield return "CREATE TRIGGER IF NOT EXISTS " + SqlHelper.GetSafeName(table.Key + "_Identity") + " AFTER INSERT ON " + name
                         + " WHEN NEW.[Id] IS NULL BEGIN UPDATE " + name + " SET [Id] = NEW.rowid WHERE rowid = NEW.rowid; END";
                 }
+            }
+            foreach (var statement in Schema.Statements())
+            {
+                yield return statement;
             }
         }
     }

@@ -115,7 +115,6 @@ public class GridTests
         using (var db = DbHelper.Create())
         {
             var endpoint = Add(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "pc-r", DbSchema.Endpoints.State, 0);
-            Add(db, DbSchema.SourceEndpoints, DbSchema.SourceEndpoints.Id, endpoint, DbSchema.SourceEndpoints.Name, "pc-r");
             // Kept: SSNs masked as "*****000n" at a location with "00"; left out: a card number and a mask without "***0".
             foreach (var match in new[] { "5500 0004", "4111 0001", "7700 0007", "8800 1234" })
             {

@@ -135,6 +135,9 @@ namespace EvneNo.Data
 
         public IDbTransaction Transaction => transaction;
 
+        /// <summary>Raised when the connection is closed (disposed): what the server holds for a session, its application locks, ends with it.</summary>
+        public event EventHandler Closed;
+
         public void OpenConnection()
         {
             if (connection.State != ConnectionState.Open)
@@ -369,6 +372,7 @@ namespace EvneNo.Data
             {
                 connection.Dispose();
             }
+            Closed?.Invoke(this, EventArgs.Empty);
         }
     }
 
