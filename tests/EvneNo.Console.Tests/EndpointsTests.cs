@@ -100,6 +100,13 @@ public class EndpointsTests
 
             EndpointsDataHandler.RemoveEndpoints(db, new List<int> { id }, () => false);
             Assert.Equal(0, db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(*) FROM [Endpoints] WHERE [Id] = " + id)));
+            // The endpoint's addresses and activity go with it.
+            Assert.Empty(EndpointsDataHandler.SelectIps(db, id));
+            Assert.Empty(EndpointsDataHandler.SelectMacs(db, id));
+            var activity = new SqlSelect(DbSchema.ClientActivity);
+            activity.AddField("COUNT(*)");
+            activity.Where.Add(DbSchema.ClientActivity.EndpointId, id);
+            Assert.Equal(0, db.ExecuteIntScalar(activity));
         }
     }
 

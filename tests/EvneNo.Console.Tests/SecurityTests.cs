@@ -17,7 +17,7 @@ using Unity;
 using Xunit;
 
 // No licence here validates: the stored ones are missing, expired or unreadable.
-public class SecurityTests
+public partial class SecurityTests
 {
     static SecurityTests()
     {

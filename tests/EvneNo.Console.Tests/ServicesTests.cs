@@ -118,6 +118,9 @@ public class ServicesTests
     {
         TestHost.Start();
         DataSetup.Bootstrap(true, false, true, false);
+        // Without the first admin password the setup refuses, and runs again once it is set.
+        Assert.Throws<BaseException>(() => DataSetup.InitializeDatabase(true));
+        Assert.False(EvneNo.Console.Config.GlobalSettings.Current.Setup.Initialized);
         // The installer sets the first admin password (as CAT does).
         EvneNo.Console.Config.GlobalSettings.Current.Auth.AdminUserPassword.Value = "Adm1n-pass";
         DataSetup.InitializeDatabase(true);
