@@ -1,8 +1,9 @@
 // Stands in for the security procedures of the library's SQL Server database (Sec_*,
 // func_Sec_GetRoleNameId, Data_AuditLog*): console users in SystemUsers, roles (per users-service
 // key) in Roles, memberships in SystemUsersInRoles, a role's rights in RolesPermissions (tags,
-// endpoints: by int id) and RolesUidPermissions (code rights: by GUID), the audit trail in AuditLog.
-// A user's right is the OR of the rights its roles hold.
+// endpoints: by int id) and RolesUidPermissions (code rights: by GUID), directory users in
+// ActiveDirectoryUsers, the audit trail in AuditLog. A user's right is the OR of the rights its
+// roles hold; a removed user's objects (OwnerId) pass to another owner.
 using System;
 using System.Collections.Generic;
 using System.Data;
