@@ -5,6 +5,7 @@
 // clients' reports in ClientActivity.
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Linq;
 using EvneNo;
 using EvneNo.Console.Data;
@@ -17,20 +18,23 @@ namespace SqlServer
 {
     static class EndpointsProcedures
     {
+        static IDictionary<string, StoredProcedure> procedures;
+
         public static void Register(IDictionary<string, StoredProcedure> procedures)
         {
+            EndpointsProcedures.procedures = procedures;
             var p = DbSchema.Policies;
             procedures[DbSchema.SpConsoleCreatePolicy] = CreatePolicy;
             // One row always: a null id when the policy does not exist.
             procedures[DbSchema.SpConsoleGetPolicyOwner] = (db, a) =>
-                new SqlSimpleClause("SELECT p.[Id], p.[OwnerId] FROM (SELECT 1) x LEFT JOIN [Policies] p ON p.[Id] = " + Literal(a[0].ToString()));
+                new SqlText("SELECT p.[Id], p.[OwnerId] FROM (SELECT 1) x LEFT JOIN [Policies] p ON p.[Id] = {0}", a[0].ToString());
             procedures[DbSchema.SpConsoleRemovePolicy] = (db, a) =>
             {
                 var name = Value<string>(db, p, p.Name, p.Id, a[0].ToString());
                 foreach (var table in new DbTable[] { DbSchema.PolicyElements, DbSchema.PolicyAssociations })
                     Delete(db, table, table.GetFieldName("PolicyId"), a[0].ToString());
                 var removed = Delete(db, p, p.Id, a[0].ToString());
-                return new SqlSimpleClause("SELECT " + removed + ", " + Literal(name));
+                return new SqlText("SELECT {0}, {1}", removed, name);
             };
             procedures[DbSchema.SpConsoleFixPolicyPriorities] = FixPolicyPriorities;
             procedures[DbSchema.SpManagementClonePolicyData] = (db, a) =>
@@ -60,14 +64,14 @@ namespace SqlServer
             procedures[DbSchema.SpDataSetRecalculationByPolicy] = (db, a) =>
             {
                 var state = (int)((bool)a[1] ? EndpointStates.RecalculatePolicies : EndpointStates.HasPolicies);
-                var t = DbSchema.PolicyAssociations;
-                var endpoints = "SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Endpoint
-                    + " UNION SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] IN (SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [Type] = " + (int)DataAssociationType.Tag + ")"
-                    + " UNION SELECT [Id] FROM [Endpoints] WHERE EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [PolicyId] = @p0 AND [ElementId] = 0 AND [Type] = " + (int)DataAssociationType.Tag + ")";
-                return db.ExecuteNonQuery(new SqlSimpleClause(("UPDATE [Endpoints] SET [State] = IFNULL([State], 0) | " + state + " WHERE [Id] IN (" + endpoints + ")").Replace("@p0", Literal(a[0].ToString()))));
+                var endpoints = new SqlText("SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [Type] = {1}"
+                    + " UNION SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] IN (SELECT [ElementId] FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [Type] = {2})"
+                    + " UNION SELECT [Id] FROM [Endpoints] WHERE EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = 0 AND [Type] = {2})",
+                    a[0].ToString(), (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+                return db.ExecuteNonQuery(new SqlText("UPDATE [Endpoints] SET [State] = IFNULL([State], 0) | {0} WHERE [Id] IN ({1})", state, endpoints));
             };
-            procedures[DbSchema.SpDataChangeEndpointState] = (db, a) => ChangeState(db, "[Id] = " + Convert.ToInt32(a[0]), a);
-            procedures[DbSchema.SpDataChangeEndpointsState] = (db, a) => ChangeState(db, Convert.ToInt32(a[0]) == 0 ? "1 = 1" : "[Id] IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0]) + ")", a);
+            procedures[DbSchema.SpDataChangeEndpointState] = (db, a) => ChangeState(db, new SqlText("[Id] = {0}", Convert.ToInt32(a[0])), a);
+            procedures[DbSchema.SpDataChangeEndpointsState] = (db, a) => ChangeState(db, Convert.ToInt32(a[0]) == 0 ? new SqlText("1 = 1") : new SqlText("[Id] IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = {0})", Convert.ToInt32(a[0])), a);
             procedures[DbSchema.SpConsoleInsertIPAddresses] = (db, a) =>
             {
                 var t = DbSchema.EndpointsIps;
@@ -99,61 +103,199 @@ namespace SqlServer
             procedures[DbSchema.SpConsoleUpdatePolicyRemoteComputer] = (db, a) =>
             {
                 var t = DbSchema.PolicyRemoteComputers;
-                var order = db.ExecuteIntScalar(new SqlSimpleClause("SELECT IFNULL(MAX([SortOrder]), 0) + 1 FROM [PolicyRemoteComputers] WHERE [PolicyListId] = " + Literal(EnsureList(db, (Guid)a[1], PolicyListType.RemoteComputers))));
+                var order = db.ExecuteIntScalar(new SqlText("SELECT IFNULL(MAX([SortOrder]), 0) + 1 FROM [PolicyRemoteComputers] WHERE [PolicyListId] = {0}", EnsureList(db, (Guid)a[1], PolicyListType.RemoteComputers)));
                 var more = Secrets(t.User, a[5], t.Password, a[6], (bool)a[7] || a[0] == null, (string)a[8]).Concat(new object[] { t.Type, Convert.ToInt32(a[3]), t.Mode, Convert.ToInt32(a[4]), t.ContextId, a[9] });
                 return UpdateListItem(db, t, PolicyListType.RemoteComputers, a[0], (Guid)a[1], t.Address, (string)a[2], (string)a[2], (a[0] == null ? more.Concat(new object[] { t.SortOrder, order }) : more).ToArray());
             };
             // Swaps the item's SortOrder with that of its neighbour in the list, the next one up (increase) or down.
             procedures[DbSchema.SpConsoleMovePolicyRemoteComputer] = (db, a) =>
             {
-                var item = "SELECT {0} FROM [PolicyRemoteComputers] WHERE [Id] = " + Convert.ToInt64(a[0]);
-                var neighbour = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [PolicyRemoteComputers] n WHERE [PolicyListId] = (" + string.Format(item, "[PolicyListId]")
-                    + ") AND [SortOrder] " + ((bool)a[1] ? "> " : "< ") + "(" + string.Format(item, "[SortOrder]") + ") ORDER BY [SortOrder] " + ((bool)a[1] ? "ASC" : "DESC") + " LIMIT 1"));
-                return neighbour == null ? 0 : db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [PolicyRemoteComputers] SET [SortOrder] = (SELECT SUM([SortOrder]) FROM [PolicyRemoteComputers] WHERE [Id] IN ("
-                    + Convert.ToInt64(a[0]) + ", " + neighbour + ")) - [SortOrder] WHERE [Id] IN (" + Convert.ToInt64(a[0]) + ", " + neighbour + ")"));
+                var id = Convert.ToInt64(a[0]);
+                var neighbour = db.ExecuteNIntScalar(new SqlText("SELECT n.[Id] FROM [PolicyRemoteComputers] n JOIN [PolicyRemoteComputers] i ON i.[Id] = {0} WHERE n.[PolicyListId] = i.[PolicyListId]"
+                    + " AND n.[SortOrder] " + ((bool)a[1] ? "> " : "< ") + "i.[SortOrder] ORDER BY n.[SortOrder] " + ((bool)a[1] ? "ASC" : "DESC") + " LIMIT 1", id));
+                return neighbour == null ? 0 : db.ExecuteNonQuery(new SqlText("UPDATE [PolicyRemoteComputers] SET [SortOrder] = (SELECT SUM([SortOrder]) FROM [PolicyRemoteComputers] WHERE [Id] IN ({0})) - [SortOrder] WHERE [Id] IN ({0})",
+                    new[] { id, (long)neighbour }));
             };
             procedures[DbSchema.SpConsoleRemovePolicyDatabases] = (db, a) => RemoveListItems(db, DbSchema.PolicyDatabases, (IEnumerable<long>)a[0], (Guid)a[1]);
             procedures[DbSchema.SpDataEnsureTag] = EnsureTag;
-            procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = X'" + BitConverter.ToString((byte[])a[0]).Replace("-", "") + "'");
-            procedures[DbSchema.SpDataTagEndpointByIP] = (db, a) => TagEndpoints(db, (int)a[4], "SELECT [EndpointId] FROM [EndpointsIps] WHERE [Octet1] = " + Convert.ToInt32(a[0])
-                + " AND [Octet2] = " + Convert.ToInt32(a[1]) + " AND [Octet3] = " + Convert.ToInt32(a[2]) + " AND [Octet4] = " + Convert.ToInt32(a[3]));
-            procedures[DbSchema.SpDataTagEndpointByName] = (db, a) => TagEndpoints(db, (int)a[1], "SELECT [Id] AS [EndpointId] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[0]) + " COLLATE NOCASE");
+            procedures[DbSchema.SpDataTagEndpointByMAC] = (db, a) => TagEndpoints(db, (int)a[1], new SqlText("SELECT [EndpointId] FROM [EndpointsMacs] WHERE [MacAddress] = {0}", (byte[])a[0]));
+            procedures[DbSchema.SpDataTagEndpointByIP] = (db, a) => TagEndpoints(db, (int)a[4], new SqlText("SELECT [EndpointId] FROM [EndpointsIps] WHERE [Octet1] = {0} AND [Octet2] = {1} AND [Octet3] = {2} AND [Octet4] = {3}",
+                Convert.ToInt32(a[0]), Convert.ToInt32(a[1]), Convert.ToInt32(a[2]), Convert.ToInt32(a[3])));
+            procedures[DbSchema.SpDataTagEndpointByName] = (db, a) => TagEndpoints(db, (int)a[1], new SqlText("SELECT [Id] AS [EndpointId] FROM [Endpoints] WHERE [Name] = {0} COLLATE NOCASE", (string)a[0]));
             // The tag holds the endpoints with an address in the range (as numbers); the count of them.
             procedures[DbSchema.SpDataUpdateEndpointsInTagIP] = (db, a) =>
             {
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [TagsEndpoints] WHERE [TagId] = " + Convert.ToInt32(a[0])));
-                return new SqlSimpleClause("SELECT " + TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT [EndpointId] FROM [EndpointsIps] WHERE (([Octet1] << 24) + ([Octet2] << 16) + ([Octet3] << 8) + [Octet4]) BETWEEN "
-                    + Convert.ToInt64(a[1]) + " AND " + Convert.ToInt64(a[2])));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [TagsEndpoints] WHERE [TagId] = {0}", Convert.ToInt32(a[0])));
+                return new SqlText("SELECT {0}", TagEndpoints(db, Convert.ToInt32(a[0]), new SqlText("SELECT [EndpointId] FROM [EndpointsIps] WHERE (([Octet1] << 24) + ([Octet2] << 16) + ([Octet3] << 8) + [Octet4]) BETWEEN {0} AND {1}",
+                    Convert.ToInt64(a[1]), Convert.ToInt64(a[2]))));
             };
             // 1 when a policy is associated with the tag or with all endpoints (tag 0).
-            procedures[DbSchema.SpDataHasTagPolicy] = (db, a) => new SqlSimpleClause("SELECT EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [Type] = "
-                + (int)DataAssociationType.Tag + " AND [ElementId] IN (0, " + Convert.ToInt32(a[0]) + "))");
+            procedures[DbSchema.SpDataHasTagPolicy] = (db, a) => new SqlText("SELECT EXISTS (SELECT 1 FROM [PolicyAssociations] WHERE [Type] = {0} AND [ElementId] IN (0, {1}))",
+                (int)DataAssociationType.Tag, Convert.ToInt32(a[0]));
             procedures[DbSchema.SpDataEnsureEndpointInTag] = EnsureEndpointInTag;
             // Data_EnsureTagInTag(id, parentId, name, directoryId): the tag of the id, else the parent's sub-tag of the directory id, made when missing.
             procedures[DbSchema.SpDataEnsureTagInTag] = (db, a) =>
             {
                 var t = DbSchema.Tags;
-                var id = a[0] != null ? (int?)Convert.ToInt32(a[0]) : db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [ParentId] = " + Convert.ToInt32(a[1])
-                    + " AND [ActiveDirectoryId] = " + Literal(a[3]?.ToString())));
+                var id = a[0] != null ? (int?)Convert.ToInt32(a[0]) : db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Tags] WHERE [ParentId] = {0} AND [ActiveDirectoryId] = {1}",
+                    Convert.ToInt32(a[1]), a[3]?.ToString()));
                 if (id == null)
                     return Insert(db, t, t.ParentId, a[1], t.Name, a[2], t.ActiveDirectoryId, a[3]?.ToString(), t.Type, (int)TagType.Simple);
-                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Tags] SET [Name] = " + Literal((string)a[2]) + " WHERE [Id] = " + id));
+                db.ExecuteNonQuery(new SqlText("UPDATE [Tags] SET [Name] = {0} WHERE [Id] = {1}", (string)a[2], id));
                 return id;
             };
-            procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) => 0;
+            // Data_OnTaskUpdated(taskId, teamRemoved, teamOptionsChanged): the endpoints of the task's policies recalculate them; a removed
+            // or changed discovery team drops the task's distributed searches.
+            procedures[DbSchema.SpDataOnTaskUpdated] = (db, a) =>
+            {
+                var policies = new List<string>();
+                using (var reader = db.CreateReader(new SqlText("SELECT [PolicyId] FROM [PolicyElements] WHERE [ElementId] = {0} AND [Type] = {1}", a[0].ToString(), (int)PolicyElementType.ClientTask)))
+                    while (reader.Read())
+                        policies.Add(reader.GetString(0));
+                foreach (var policy in policies)
+                    procedures[DbSchema.SpDataSetRecalculationByPolicy](db, new object[] { policy, true });
+                if ((bool)a[1] || (bool)a[2])
+                {
+                    var searches = new SqlText("SELECT [Id] FROM [RemoteSearches] WHERE [ClientTaskId] = {0}", a[0].ToString());
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearchesPartsTargets] WHERE [RemoteSearchPartId] IN (SELECT [Id] FROM [RemoteSearchesParts] WHERE [RemoteSearchId] IN ({0}))", searches));
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearchesParts] WHERE [RemoteSearchId] IN ({0})", searches));
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [RemoteSearches] WHERE [Id] IN ({0})", searches));
+                }
+                return 0;
+            };
             // The tasks of the type that reach the endpoint through a policy: task id, the endpoint's last state, policy id.
-            procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlSimpleClause(
-                "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = " + Convert.ToInt32(a[1]) + " ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
-                + " FROM [ClientTasks] t JOIN [PolicyElements] e ON e.[ElementId] = t.[Id] AND e.[Type] = " + (int)EvneNo.Console.Policies.PolicyElementType.ClientTask
-                + " WHERE t.[Type] = " + Convert.ToInt32(a[0]) + " AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = " + (int)DataAssociationType.Endpoint + " AND s.[ElementId] = " + Convert.ToInt32(a[1])
-                + " OR s.[Type] = " + (int)DataAssociationType.Tag + " AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = " + Convert.ToInt32(a[1]) + "))))");
+            procedures[DbSchema.SpConsoleGetClientTasks] = (db, a) => new SqlText(
+                "SELECT t.[Id], (SELECT c.[State] FROM [ClientActivity] c WHERE c.[ClientTaskId] = t.[Id] AND c.[EndpointId] = {1} ORDER BY c.[Timestamp] DESC LIMIT 1), e.[PolicyId]"
+                + " FROM [ClientTasks] t JOIN [PolicyElements] e ON e.[ElementId] = t.[Id] AND e.[Type] = {2}"
+                + " WHERE t.[Type] = {0} AND EXISTS (SELECT 1 FROM [PolicyAssociations] s WHERE s.[PolicyId] = e.[PolicyId] AND (s.[Type] = {3} AND s.[ElementId] = {1}"
+                + " OR s.[Type] = {4} AND (s.[ElementId] = 0 OR s.[ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = {1}))))",
+                Convert.ToInt32(a[0]), Convert.ToInt32(a[1]), (int)PolicyElementType.ClientTask, (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+            // Data_EnsureDefaultIP(endpointId, octet1..4): the address (added when missing) becomes the endpoint's default; with none, its first address when it has no default.
+            procedures[DbSchema.SpDataEnsureDefaultIP] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsIps;
+                if (a[1] == null)
+                    return EnsureSomeDefault(db, t.TableName, a[0]);
+                var octets = a.Skip(1).Take(4).Select(o => (object)Convert.ToInt32(o)).ToArray();
+                var match = new SqlText("[Octet1] = {0} AND [Octet2] = {1} AND [Octet3] = {2} AND [Octet4] = {3}", octets);
+                return EnsureDefault(db, t.TableName, a[0], match, () => Insert(db, t, t.EndpointId, a[0], t.Octet1, octets[0], t.Octet2, octets[1], t.Octet3, octets[2], t.Octet4, octets[3], t.IsDefault, false, t.IsAuto, false));
+            };
+            // Data_EnsureDefaultMac(endpointId, address): the same for the endpoint's MAC addresses.
+            procedures[DbSchema.SpDataEnsureDefaultMac] = (db, a) =>
+            {
+                var t = DbSchema.EndpointsMacs;
+                if (a[1] == null)
+                    return EnsureSomeDefault(db, t.TableName, a[0]);
+                return EnsureDefault(db, t.TableName, a[0], new SqlText("[MacAddress] = {0}", (byte[])a[1]),
+                    () => Insert(db, t, t.EndpointId, a[0], t.MacAddress, a[1], t.IsDefault, false, t.IsAuto, false));
+            };
+            procedures[DbSchema.SpConsoleRequestClientTask] = RequestClientTask;
+            procedures[DbSchema.SpConsoleCancelClientTask] = CancelClientTask;
+            // Data_UpdateEndpointsInTagByIds(tagId, toRemove, toAdd): the tag loses and gains the endpoints; the count of rows changed.
+            procedures[DbSchema.SpDataUpdateEndpointsInTagByIds] = (db, a) =>
+            {
+                var tag = Convert.ToInt32(a[0]);
+                var removed = db.ExecuteNonQuery(new SqlText("DELETE FROM [TagsEndpoints] WHERE [TagId] = {0} AND [EndpointId] IN ({1})", tag, ((IEnumerable<int>)a[1]).ToList()));
+                var added = db.ExecuteNonQuery(new SqlText("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT {0}, [Id] FROM [Endpoints] WHERE [Id] IN ({1})"
+                    + " AND [Id] NOT IN (SELECT [EndpointId] FROM [TagsEndpoints] WHERE [TagId] = {0})", tag, ((IEnumerable<int>)a[2]).ToList()));
+                return new SqlText("SELECT {0}", removed + added);
+            };
+            // func_Data_HasEndpointNewPolicies(id): 1 when a policy reaching the endpoint (directly, by its tags or by all) is not applied there at its version.
+            procedures[DbSchema.FuncDataHasEndpointNewPolicies] = (db, a) => new SqlText("SELECT EXISTS (SELECT 1 FROM [Policies] p WHERE p.[Id] IN ("
+                + "SELECT [PolicyId] FROM [PolicyAssociations] WHERE [Type] = {1} AND [ElementId] = {0}"
+                + " UNION SELECT [PolicyId] FROM [PolicyAssociations] WHERE [Type] = {2} AND ([ElementId] = 0 OR [ElementId] IN (SELECT [TagId] FROM [TagsEndpoints] WHERE [EndpointId] = {0})))"
+                + " AND NOT EXISTS (SELECT 1 FROM [PoliciesApplied] x WHERE x.[PolicyId] = p.[Id] AND x.[EndpointId] = {0} AND x.[Version] IS p.[Version]))",
+                Convert.ToInt32(a[0]), (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag);
+            SQLiteFunction.RegisterFunction(typeof(IPToInt));
+            SQLiteFunction.RegisterFunction(typeof(MacToString));
+        }
+
+        /// <summary>Makes the endpoint's address of the condition (added when missing) its only default.</summary>
+        static int EnsureDefault(IDb db, string table, object endpointId, ISqlClause match, Action add)
+        {
+            if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM " + table + " WHERE [EndpointId] = {0} AND {1}", endpointId, match)) == 0)
+                add();
+            return db.ExecuteNonQuery(new SqlText("UPDATE " + table + " SET [IsDefault] = CASE WHEN {1} THEN 1 ELSE 0 END WHERE [EndpointId] = {0}", endpointId, match));
+        }
+
+        /// <summary>Makes the endpoint's first address its default when none is.</summary>
+        static int EnsureSomeDefault(IDb db, string table, object endpointId) => db.ExecuteNonQuery(new SqlText("UPDATE " + table + " SET [IsDefault] = 1 WHERE [Id] = "
+            + "(SELECT MIN([Id]) FROM " + table + " WHERE [EndpointId] = {0}) AND NOT EXISTS (SELECT 1 FROM " + table + " WHERE [EndpointId] = {0} AND [IsDefault] = 1)", endpointId));
+
+        /// <summary>
+        /// Console_RequestClientTask(endpointId, allEndpoints, endpointIds, isProfileRequest, taskId, minClientVersion): the task's policy
+        /// reaches the endpoints (all, or those of the ids) whose client is at least of the version (when one is given), and they have it to apply.
+        /// A profile request's policy was held by a stand-in endpoint, which goes.
+        /// </summary>
+        static object RequestClientTask(IDb db, object[] a)
+        {
+            var policyId = db.ExecuteScalar<string>(new SqlText("SELECT [PolicyId] FROM [PolicyElements] WHERE [ElementId] = {0} AND [Type] = {1}", a[4].ToString(), (int)PolicyElementType.ClientTask));
+            if (policyId == null)
+                return 0;
+            var holder = Convert.ToInt32(a[0]);
+            var minVersion = a[5] == null ? null : new Version((string)a[5]);
+            var targets = new List<int>();
+            var select = new SqlText("SELECT e.[Id], d.[ClientVersion] FROM [Endpoints] e LEFT JOIN [EndpointDetails] d ON d.[RegisteredId] = e.[RegisteredId]"
+                + ((bool)a[1] ? string.Empty : " WHERE e.[Id] IN ({0})"), ((IEnumerable<int>)a[2] ?? new int[0]).ToList());
+            using (var reader = db.CreateReader(select))
+                while (reader.Read())
+                {
+                    var version = reader.GetNString(1);
+                    if ((bool)a[3] && reader.GetInt(0) == holder || minVersion != null && (string.IsNullOrEmpty(version) || new Version(version) < minVersion))
+                        continue;
+                    targets.Add(reader.GetInt(0));
+                }
+            var t = DbSchema.PolicyAssociations;
+            foreach (var endpoint in targets)
+                if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = {1} AND [Type] = {2}", policyId, endpoint, (int)DataAssociationType.Endpoint)) == 0)
+                    Insert(db, t, t.PolicyId, policyId, t.ElementId, endpoint, t.Type, (int)DataAssociationType.Endpoint);
+            if ((bool)a[3])
+            {
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [PolicyAssociations] WHERE [PolicyId] = {0} AND [ElementId] = {1} AND [Type] = {2}", policyId, holder, (int)DataAssociationType.Endpoint));
+                Delete(db, DbSchema.Endpoints, DbSchema.Endpoints.Id, holder);
+            }
+            return ChangeState(db, new SqlText("[Id] IN ({0})", targets), new object[] { null, (int)EndpointStates.HasPolicies, (int)EndpointStates.RecalculatePolicies, true });
+        }
+
+        /// <summary>
+        /// Console_CancelClientTask(type, allEndpoints, endpointIds): the policies of the tasks of the type no longer reach the endpoints (all,
+        /// or those of the ids), which recalculate theirs; a policy that reaches none goes with its tasks. True when any was cancelled.
+        /// </summary>
+        static object CancelClientTask(IDb db, object[] a)
+        {
+            var all = (bool)a[1];
+            var ids = ((IEnumerable<int>)a[2] ?? new int[0]).ToList();
+            var policies = new List<string>();
+            using (var reader = db.CreateReader(new SqlText("SELECT DISTINCT e.[PolicyId] FROM [PolicyElements] e JOIN [ClientTasks] t ON t.[Id] = e.[ElementId] WHERE e.[Type] = {0} AND t.[Type] = {1}",
+                (int)PolicyElementType.ClientTask, Convert.ToInt32(a[0]))))
+                while (reader.Read())
+                    policies.Add(reader.GetString(0));
+            var cancelled = false;
+            foreach (var policy in policies)
+            {
+                var reached = new SqlText("[PolicyId] = {0} AND ([Type] = {1} AND (" + (all ? "1 = 1" : "[ElementId] IN ({3})") + ")" + (all ? " OR [Type] = {2}" : string.Empty) + ")",
+                    policy, (int)DataAssociationType.Endpoint, (int)DataAssociationType.Tag, ids);
+                if (all)
+                    procedures[DbSchema.SpDataSetRecalculationByPolicy](db, new object[] { policy, true });
+                var removed = db.ExecuteNonQuery(new SqlText("DELETE FROM [PolicyAssociations] WHERE {0}", reached)) > 0;
+                if (removed && !all)
+                    ChangeState(db, new SqlText("[Id] IN ({0})", ids), new object[] { null, (int)EndpointStates.RecalculatePolicies, 0, false });
+                cancelled |= removed;
+                if (db.ExecuteIntScalar(new SqlText("SELECT COUNT(*) FROM [PolicyAssociations] WHERE [PolicyId] = {0}", policy)) == 0)
+                {
+                    db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientTasks] WHERE [Id] IN (SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = {0} AND [Type] = {1})", policy, (int)PolicyElementType.ClientTask));
+                    Delete(db, DbSchema.PolicyElements, DbSchema.PolicyElements.PolicyId, policy);
+                    Delete(db, DbSchema.Policies, DbSchema.Policies.Id, policy);
+                }
+            }
+            return cancelled;
         }
 
         /// <summary>The list of the type that the policy holds, made when missing.</summary>
         static string EnsureList(IDb db, Guid policyId, PolicyListType type)
         {
-            var id = db.ExecuteScalar<string>(new SqlSimpleClause("SELECT l.[Id] FROM [PolicyLists] l JOIN [PolicyElements] e ON e.[ElementId] = l.[Id] AND e.[Type] = "
-                + (int)PolicyElementType.PolicyList + " WHERE e.[PolicyId] = " + Literal(policyId.ToString()) + " AND l.[Type] = " + (int)type));
+            var id = db.ExecuteScalar<string>(new SqlText("SELECT l.[Id] FROM [PolicyLists] l JOIN [PolicyElements] e ON e.[ElementId] = l.[Id] AND e.[Type] = {0} WHERE e.[PolicyId] = {1} AND l.[Type] = {2}",
+                (int)PolicyElementType.PolicyList, policyId.ToString(), (int)type));
             if (id != null)
                 return id;
             var list = PoliciesDataHandler.CreatePolicyList(db, type.ToString(), type);
@@ -180,7 +322,7 @@ namespace SqlServer
                 while (reader.Read())
                     values.Add(reader.GetString(0));
             if (values.Contains(plain))
-                return new SqlSimpleClause("SELECT NULL, " + Literal(list));
+                return new SqlText("SELECT NULL, {0}", list);
             if (id == null)
                 id = Insert(db, table, new object[] { listField, list, field, stored }.Concat(more).ToArray());
             else
@@ -194,20 +336,20 @@ namespace SqlServer
                 if (db.ExecuteNonQuery(update) == 0)
                     list = null;
             }
-            return new SqlSimpleClause("SELECT " + Convert.ToInt64(id) + ", " + Literal(list));
+            return new SqlText("SELECT {0}, {1}", Convert.ToInt64(id), list);
         }
 
         /// <summary>Console_RemovePolicy*(ids, policyId): removes the items from the policy's lists; the ids of the lists changed.</summary>
         static object RemoveListItems(IDb db, DbTableWithId table, IEnumerable<long> ids, Guid policyId)
         {
-            var lists = "SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = " + Literal(policyId.ToString()) + " AND [Type] = " + (int)PolicyElementType.PolicyList;
-            var where = " WHERE [Id] IN (" + string.Join(", ", ids.DefaultIfEmpty(-1)) + ") AND [PolicyListId] IN (" + lists + ")";
+            var where = new SqlText("[Id] IN ({0}) AND [PolicyListId] IN (SELECT [ElementId] FROM [PolicyElements] WHERE [PolicyId] = {1} AND [Type] = {2})",
+                ids.ToList(), policyId.ToString(), (int)PolicyElementType.PolicyList);
             var changed = new List<string>();
-            using (var reader = db.CreateReader(new SqlSimpleClause("SELECT DISTINCT [PolicyListId] FROM " + table.TableName + where)))
+            using (var reader = db.CreateReader(new SqlText("SELECT DISTINCT [PolicyListId] FROM " + table.TableName + " WHERE {0}", where)))
                 while (reader.Read())
                     changed.Add(reader.GetString(0));
-            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM " + table.TableName + where));
-            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+            db.ExecuteNonQuery(new SqlText("DELETE FROM " + table.TableName + " WHERE {0}", where));
+            return Ids(changed);
         }
 
         /// <summary>Data_EnsureTag(name, ownerRoleName, parentId): the id of the tag of the name under the parent, and whether it was made now.</summary>
@@ -220,15 +362,15 @@ namespace SqlServer
             var created = id == null;
             if (created)
                 id = Insert(db, t, t.Name, a[0], t.ParentId, a[2], t.Type, (int)TagType.Simple);
-            return new SqlSimpleClause("SELECT " + id + ", " + (created ? 1 : 0));
+            return new SqlText("SELECT {0}, {1}", id, created ? 1 : 0);
         }
 
         /// <summary>Adds the endpoints of the select (of [EndpointId]) to the tag; the count of them.</summary>
-        static int TagEndpoints(IDb db, int tagId, string endpoints)
+        static int TagEndpoints(IDb db, int tagId, ISqlClause endpoints)
         {
-            db.ExecuteNonQuery(new SqlSimpleClause("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT DISTINCT " + tagId + ", x.[EndpointId] FROM (" + endpoints
-                + ") x WHERE NOT EXISTS (SELECT 1 FROM [TagsEndpoints] t WHERE t.[TagId] = " + tagId + " AND t.[EndpointId] = x.[EndpointId])"));
-            return db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(DISTINCT [EndpointId]) FROM (" + endpoints + ")"));
+            db.ExecuteNonQuery(new SqlText("INSERT INTO [TagsEndpoints] ([TagId], [EndpointId]) SELECT DISTINCT {0}, x.[EndpointId] FROM ({1}) x"
+                + " WHERE NOT EXISTS (SELECT 1 FROM [TagsEndpoints] t WHERE t.[TagId] = {0} AND t.[EndpointId] = x.[EndpointId])", tagId, endpoints));
+            return db.ExecuteIntScalar(new SqlText("SELECT COUNT(DISTINCT [EndpointId]) FROM ({0})", endpoints));
         }
 
         /// <summary>
@@ -238,8 +380,8 @@ namespace SqlServer
         static object EnsureEndpointInTag(IDb db, object[] a)
         {
             var e = DbSchema.Endpoints;
-            var id = db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = " + Literal(a[5]?.ToString())))
-                ?? db.ExecuteNIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Endpoints] WHERE [Name] = " + Literal((string)a[1]) + " COLLATE NOCASE"))
+            var id = db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = {0}", a[5]?.ToString()))
+                ?? db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [Name] = {0} COLLATE NOCASE", (string)a[1]))
                 ?? Insert(db, e, e.Name, a[1], e.State, 0);
             var update = new SqlUpdate(e);
             update.AddField(e.ActiveDirectoryId, a[5]?.ToString());
@@ -253,11 +395,11 @@ namespace SqlServer
             if (a[2] != null)
             {
                 var o = DbSchema.EndpointsOwners;
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [EndpointsOwners] WHERE [EndpointId] = " + id + " AND [IsAuto] = 1"));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [EndpointsOwners] WHERE [EndpointId] = {0} AND [IsAuto] = 1", id));
                 Insert(db, o, o.EndpointId, id, o.OwnerId, a[2].ToString(), o.IsAuto, true);
             }
-            TagEndpoints(db, Convert.ToInt32(a[0]), "SELECT " + id + " AS [EndpointId]");
-            return new SqlSimpleClause("SELECT " + id);
+            TagEndpoints(db, Convert.ToInt32(a[0]), new SqlText("SELECT {0} AS [EndpointId]", id));
+            return new SqlText("SELECT {0}", id);
         }
 
         /// <summary>Console_CreatePolicy(name, version, definition, definitionVersion, priority, containerType, ownerId, description, sourcePolicyId): the new id; no priority puts it last.</summary>
@@ -295,13 +437,17 @@ namespace SqlServer
                 db.ExecuteNonQuery(update);
                 changed.Add(rows[i].Item1);
             }
-            return new SqlSimpleClause(changed.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", changed.Select(c => "SELECT " + Literal(c))));
+            return Ids(changed);
         }
 
+        /// <summary>The ids as the rows of one column; no row when there are none.</summary>
+        internal static ISqlClause Ids(IList<string> ids) =>
+            ids.Count == 0 ? new SqlText("SELECT NULL WHERE 0") : new SqlText(string.Join(" UNION ALL ", ids.Select((c, i) => "SELECT {" + i + "}")), ids.ToArray());
+
         /// <summary>Data_ChangeEndpoint[s]State(id, toSet, toClear, onlyRegistered).</summary>
-        static object ChangeState(IDb db, string condition, object[] a) => db.ExecuteNonQuery(new SqlSimpleClause(
-            "UPDATE [Endpoints] SET [State] = (IFNULL([State], 0) | " + Convert.ToInt32(a[1]) + ") & ~" + Convert.ToInt32(a[2])
-            + " WHERE " + condition + ((bool)a[3] ? " AND [RegisteredId] IS NOT NULL" : string.Empty)));
+        static object ChangeState(IDb db, ISqlClause condition, object[] a) => db.ExecuteNonQuery(new SqlText(
+            "UPDATE [Endpoints] SET [State] = (IFNULL([State], 0) | {0}) & ~{1} WHERE {2}" + ((bool)a[3] ? " AND [RegisteredId] IS NOT NULL" : string.Empty),
+            Convert.ToInt32(a[1]), Convert.ToInt32(a[2]), condition));
 
         /// <summary>
         /// Data_AddClientActivityEntry(registeredId, state, timestamp, taskId, code, contextId, information, unique, setLockTimeout, maxHistory):
@@ -314,15 +460,12 @@ namespace SqlServer
                 return 2;
             var t = DbSchema.ClientActivity;
             if ((bool)a[7] && a[3] != null)
-                db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [ClientTaskId] = " + Literal(a[3].ToString())));
+                db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientActivity] WHERE [EndpointId] = {0} AND [ClientTaskId] = {1}", endpointId, a[3].ToString()));
             Insert(db, t, t.EndpointId, endpointId, t.State, Convert.ToInt32(a[1]), t.Timestamp, a[2], t.ClientTaskId, a[3]?.ToString(), t.Code, Convert.ToInt32(a[4]), t.Information, a[6]);
-            db.ExecuteNonQuery(new SqlSimpleClause("DELETE FROM [ClientActivity] WHERE [EndpointId] = " + endpointId + " AND [Id] NOT IN (SELECT [Id] FROM [ClientActivity] WHERE [EndpointId] = "
-                + endpointId + " ORDER BY [Timestamp] DESC, [Id] DESC LIMIT " + Math.Max(0, Convert.ToInt32(a[9])) + ")"));
+            db.ExecuteNonQuery(new SqlText("DELETE FROM [ClientActivity] WHERE [EndpointId] = {0} AND [Id] NOT IN (SELECT [Id] FROM [ClientActivity] WHERE [EndpointId] = {0}"
+                + " ORDER BY [Timestamp] DESC, [Id] DESC LIMIT {1})", endpointId, Math.Max(0, Convert.ToInt32(a[9]))));
             return 0;
         }
-
-        /// <summary>A text or null as an SQL literal.</summary>
-        internal static string Literal(string value) => value == null ? "NULL" : "'" + value.Replace("'", "''") + "'";
 
         internal static SqlSelect Select(DbTable table, SqlFieldName field, SqlFieldName key, object value)
         {

@@ -17,7 +17,7 @@ using Unity;
 using Xunit;
 
 // No licence here validates: nothing here can verify a stored licence, so each is refused.
-public class SecurityTests
+public partial class SecurityTests
 {
     static SecurityTests()
     {
