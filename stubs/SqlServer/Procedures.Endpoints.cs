@@ -15,7 +15,7 @@ using EvneNo.Data.SqlBuilder;
 
 namespace SqlServer
 {
-    static class EndpointsProcedures
+    static partial class EndpointsProcedures
     {
         public static void Register(IDictionary<string, StoredProcedure> procedures)
         {

@@ -38,9 +38,14 @@ namespace SqlServer
             SetupProcedures.Register(DbHelper.Procedures);
             ReportsProcedures.Register(DbHelper.Procedures);
             WorkflowProcedures.Register(DbHelper.Procedures);
+            EndpointsProcedures.RegisterPolicyLists(DbHelper.Procedures);
             SQLiteFunction.RegisterFunction(typeof(DataLength));
             SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
             foreach (var function in new[] { typeof(ConvIdentityType), typeof(ConvMatchActions), typeof(ConvWorkflowStatus), typeof(GetCustomTypeName), typeof(MaskMatch) })
+            {
+                SQLiteFunction.RegisterFunction(function);
+            }
+            foreach (var function in new[] { typeof(FormatAuditLogInformation), typeof(GetDay), typeof(GetFirstDayOfWeek), typeof(GetFirstDayOfMonth), typeof(GetFirstDayOfYear) })
             {
                 SQLiteFunction.RegisterFunction(function);
             }

@@ -415,7 +415,7 @@ namespace EvneNo.Console.Auditing
 					// The Information filter is matched against the database function's formatted
 					// text for the row's type and field, not against the raw stored value, so the
 					// condition's values are copied over unchanged.
-					var sqlCondition = new SqlCondition( new SqlFuncCall( "dbo.func_Console_FormatAuditLogInformation", values: new object[] { DbSchema.AuditLog.Type, cond.Field } ).ToString(), cond.ComparisonOperator, string.Empty );
+					var sqlCondition = new SqlCondition( new SqlFuncCall( "dbo.func_Console_FormatAuditLogInformation", ValueMode.Field, values: new object[] { DbSchema.AuditLog.Type, cond.Field } ).ToString(), cond.ComparisonOperator, string.Empty );
 					sqlCondition.Values.Clear();
 
 					if ( !cond.Values.IsEmpty() )
