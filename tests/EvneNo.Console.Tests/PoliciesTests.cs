@@ -86,8 +86,8 @@ public class PoliciesTests
                 new SharePointSiteItem { Url = "http://sp1" }, new SharePointSiteItem { Url = "http://sp1" }, new SharePointSiteItem { Url = "http://sp2" });
 
             var computers = new PolicyRemoteComputersService();
-            Check(computers, computers.LoadData, computers.Remove, i => i.Address,
-                new RemoteComputerItem { Address = "pc-1" }, new RemoteComputerItem { Address = "pc-1" }, new RemoteComputerItem { Address = "pc-2" });
+            Func<string, RemoteComputerItem> computer = address => new RemoteComputerItem { Address = address, Type = RemoteComputerType.NetBiosName, Mode = RemoteComputerMode.AuthOnly };
+            Check(computers, computers.LoadData, computers.Remove, i => i.Address, computer("pc-1"), computer("pc-1"), computer("pc-2"));
         }
         finally
         {
