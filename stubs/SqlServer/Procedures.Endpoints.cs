@@ -16,7 +16,7 @@ using EvneNo.Data.SqlBuilder;
 
 namespace SqlServer
 {
-    static class EndpointsProcedures
+    static partial class EndpointsProcedures
     {
         static IDictionary<string, StoredProcedure> procedures;
 
