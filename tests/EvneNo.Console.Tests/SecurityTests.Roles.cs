@@ -80,19 +80,16 @@ public partial class SecurityTests
         var all = new DataRequestParams();
         Assert.Contains("henry", new DbSystemUsersService().LoadUsers(all, new GridFilter(), false, out _).Select(u => u.Name));
 
-        var directory = new ActiveDirectory.Directory("dc.example.test", "example.test");
-        var ivy = directory.AddUser("ivy", "CN=Ivy,OU=Staff,DC=example,DC=test", "ivy's pw", "Ivy");
-        UnityContainerProvider.Instance.RegisterInstance<IDirectory>(directory);
-        if (!GlobalSettings.Current.AD.Forests.Value.Any(f => f.Name == "Example"))
-            GlobalSettings.Current.AD.Forests.Value.Add(new Forest { Name = "Example", Server = "dc.example.test", IsEnabled = true, Active = true });
-        GlobalSettings.Current.Auth.AdminUserName.Value = "ivy";
+        var olga = new Guid("c0a7e100-0000-4000-8000-000000000004");
+        GlobalSettings.Current.Auth.AdminUserName.Value = "olga";
         try
         {
+            using (new Slapd())
             using (var service = new ADSystemUsersService())
             {
-                Assert.DoesNotContain(service.LoadUsers(all, new GridFilter(), false, out _), u => u.Id == ivy.Id);
+                Assert.DoesNotContain(service.LoadUsers(all, new GridFilter(), false, out _), u => u.Id == olga);
                 service.EnsureAdminUser();
-                Assert.Equal("Ivy", service.LoadUsers(all, new GridFilter(), false, out _).Single(u => u.Id == ivy.Id).DisplayName);
+                Assert.Equal("Olga Example", service.LoadUsers(all, new GridFilter(), false, out _).Single(u => u.Id == olga).DisplayName);
             }
         }
         finally
