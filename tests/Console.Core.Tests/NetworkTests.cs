@@ -80,7 +80,8 @@ public class NetworkTests : IDisposable
         using (var db = new SQLiteHandler(Const.LISTENER_DB_FILE_PATH))
         {
             db.Open();
-            using (var r = db.GetDataReader("SELECT FileName, Message FROM DeviceReports WHERE DeviceID=" + m_mac + " ORDER BY ReportID"))
+            db.SetSelectCommand("SELECT FileName, Message FROM DeviceReports WHERE DeviceID=@id ORDER BY ReportID", "@id");
+            using (var r = db.Select(m_mac.ToString()))
                 while (r.Read())
                     rows.Add(r.GetString(0) + "|" + r.GetString(1));
         }

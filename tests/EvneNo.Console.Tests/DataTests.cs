@@ -22,7 +22,7 @@ public class DataTests
     {
         var path = Path.Combine(Path.GetTempPath(), "evneno-trace-" + Guid.NewGuid() + ".logdb");
         var start = new DateTime(2024, 5, 1, 8, 0, 0, DateTimeKind.Utc);
-        var parent = Guid.NewGuid();
+        Guid parent = Guid.NewGuid(), child = Guid.NewGuid();
         using (var listener = new SQLiteTraceListener())
         {
             listener.Attributes["fileName"] = path;
@@ -33,7 +33,8 @@ public class DataTests
                     ExtendedProperties = { { "Source", "test" }, { "Step", i } },
                 });
             write(0, "Jobs", parent, null);
-            write(1, "Jobs", Guid.Empty, parent);
+            write(1, "Jobs", child, parent);
+            write(5, "Jobs", Guid.Empty, child);
             write(2, "Other", Guid.Empty, null);
             write(3, "Jobs", Guid.Empty, null);
             write(4, "Jobs", Guid.Empty, null);
@@ -56,7 +57,13 @@ public class DataTests
             Assert.Equal("test", last.Source);
             Assert.Equal("Step: 0", last.Data);
             Assert.Equal("m1", last.Children.Single().Message);
+            Assert.Equal("m5", last.Children.Single().Children.Single().Message);
             Assert.Equal(new[] { "Jobs", "Other" }, handler.ReadDistinctValues(LogItem.CategoryColumnName).OrderBy(c => c));
+
+            // Entries are removed by id, or by timestamp and message where they have none.
+            handler.RemoveLogItems(first.Concat(new[] { last }));
+            info.Page = 1;
+            Assert.Empty(handler.ReadLogItems(info));
         }
     }
 

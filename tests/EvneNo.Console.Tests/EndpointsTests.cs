@@ -96,10 +96,10 @@ public class EndpointsTests
 
             Assert.Equal(ManagementCallResult.Success, ClientActivityDataHandler.AddClientActivityEntry(db, registeredId, ClientActivityState.TaskExecuted, taskId: Guid.NewGuid()));
             Assert.Equal(ManagementCallResult.EndpointNotFound, ClientActivityDataHandler.AddClientActivityEntry(db, Guid.NewGuid(), ClientActivityState.TaskExecuted, taskId: Guid.NewGuid()));
-            Assert.Equal(1, db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(*) FROM [ClientActivity] WHERE [EndpointId] = " + id)));
+            Assert.Equal(1, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [ClientActivity] WHERE [EndpointId] = {0}", id)));
 
             EndpointsDataHandler.RemoveEndpoints(db, new List<int> { id }, () => false);
-            Assert.Equal(0, db.ExecuteIntScalar(new SqlSimpleClause("SELECT COUNT(*) FROM [Endpoints] WHERE [Id] = " + id)));
+            Assert.Equal(0, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [Endpoints] WHERE [Id] = {0}", id)));
         }
     }
 
@@ -253,9 +253,9 @@ public class EndpointsTests
                 new TagProcessor(db).ProcessTag(new TagNodeItem(tagId, "Staff", TagType.LdapQuery) { Query = ConversionHelper.GetStringFromObject(paths) });
 
                 var ws = Tagged(db, tagId).Single();
-                Assert.Equal("ws1@corp.test|" + olga.Id, db.ExecuteNStringScalar(new SqlSimpleClause("SELECT e.[Email] || '|' || o.[OwnerId] FROM [Endpoints] e JOIN [EndpointsOwners] o ON o.[EndpointId] = e.[Id] WHERE e.[Id] = " + ws)));
-                var sub = db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Id] FROM [Tags] WHERE [Name] = 'Laptops' AND [ParentId] = " + tagId));
-                Assert.Equal("lt-1", db.ExecuteNStringScalar(new SqlSimpleClause("SELECT [Name] FROM [Endpoints] WHERE [Id] = " + Tagged(db, sub).Single())));
+                Assert.Equal("ws1@corp.test|" + olga.Id, db.ExecuteNStringScalar(TestHost.Sql("SELECT e.[Email] || '|' || o.[OwnerId] FROM [Endpoints] e JOIN [EndpointsOwners] o ON o.[EndpointId] = e.[Id] WHERE e.[Id] = {0}", ws)));
+                var sub = db.ExecuteIntScalar(TestHost.Sql("SELECT [Id] FROM [Tags] WHERE [Name] = 'Laptops' AND [ParentId] = {0}", tagId));
+                Assert.Equal("lt-1", db.ExecuteNStringScalar(TestHost.Sql("SELECT [Name] FROM [Endpoints] WHERE [Id] = {0}", Tagged(db, sub).Single())));
             }
         }
         finally
@@ -270,7 +270,7 @@ public class EndpointsTests
         using (var db = DbHelper.Create())
         {
             int sites = AddTag(db, "Sites", TagType.Simple), oslo = AddTag(db, "Oslo-2", TagType.Simple), other = AddTag(db, "Other", TagType.Simple);
-            db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Tags] SET [ParentId] = " + sites + " WHERE [Id] = " + oslo));
+            db.ExecuteNonQuery(TestHost.Sql("UPDATE [Tags] SET [ParentId] = {0} WHERE [Id] = {1}", sites, oslo));
             var permissions = new PermissionInfoCollection { new PermissionInfo<int>(sites, PermissionType.Tag, (int)EndpointPermissions.View) };
             var tree = TagIdNode.Read(db);
             Assert.Equal(new[] { sites, oslo }, tree.GetSafeIds(permissions, null, DataDestination.View));
@@ -311,14 +311,14 @@ public class EndpointsTests
                 PoliciesDataHandler.ClonePolicyData(db, source, target, ContainerTypes.Settings, null, PolicyCloneDataScope.All);
                 Assert.Equal(new[] { "D:\\x" }, PoliciesDataHandler.LoadPolicy(db, target).FindCategory(data.Path).Settings.Find("Folders").Values);
 
-                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Policies] SET [Priority] = CASE [Id] WHEN '" + source + "' THEN 90 ELSE 70 END WHERE [Id] IN ('" + source + "', '" + target + "')"));
+                db.ExecuteNonQuery(TestHost.Sql("UPDATE [Policies] SET [Priority] = CASE [Id] WHEN {0} THEN 90 ELSE 70 END WHERE [Id] IN ({0}, {1})", source, target));
                 PoliciesDataHandler.FixPolicyPriorities(db);
                 var priorities = new List<int>();
                 using (var reader = db.CreateReader(new SqlSimpleClause("SELECT [Priority] FROM [Policies] WHERE [Priority] >= 0 ORDER BY [Priority]")))
                     while (reader.Read())
                         priorities.Add(reader.GetInt(0));
                 Assert.Equal(Enumerable.Range(0, priorities.Count), priorities);
-                Assert.Equal(new[] { priorities.Count - 2, priorities.Count - 1 }, new[] { target, source }.Select(id => db.ExecuteIntScalar(new SqlSimpleClause("SELECT [Priority] FROM [Policies] WHERE [Id] = '" + id + "'"))));
+                Assert.Equal(new[] { priorities.Count - 2, priorities.Count - 1 }, new[] { target, source }.Select(id => db.ExecuteIntScalar(TestHost.Sql("SELECT [Priority] FROM [Policies] WHERE [Id] = {0}", id))));
 
                 // The global attachment policy is made once, keeps only its association with all endpoints (tag 0) and is marked modified.
                 var global = PoliciesDataHandler.EnsureGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
@@ -326,8 +326,8 @@ public class EndpointsTests
                 PoliciesDataHandler.UpdateGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
                 var again = PoliciesDataHandler.EnsureGlobalPolicy(db, PolicyAttachmentType.CustomDictionaries);
                 Assert.Equal(new[] { global.First, global.Second }, new[] { again.First, again.Second });
-                Assert.Equal("0|" + (int)DataAssociationType.Tag, db.ExecuteNStringScalar(new SqlSimpleClause("SELECT group_concat([ElementId] || '|' || [Type]) FROM [PolicyAssociations] WHERE [PolicyId] = '" + global.First + "'")));
-                Assert.Equal((int)PolicyAttachmentState.Modified, db.ExecuteIntScalar(new SqlSimpleClause("SELECT [State] FROM [PolicyAttachments] WHERE [Id] = '" + global.Second + "'")));
+                Assert.Equal("0|" + (int)DataAssociationType.Tag, db.ExecuteNStringScalar(TestHost.Sql("SELECT group_concat([ElementId] || '|' || [Type]) FROM [PolicyAssociations] WHERE [PolicyId] = {0}", global.First)));
+                Assert.Equal((int)PolicyAttachmentState.Modified, db.ExecuteIntScalar(TestHost.Sql("SELECT [State] FROM [PolicyAttachments] WHERE [Id] = {0}", global.Second)));
             }
         }
         finally

@@ -42,15 +42,15 @@ public partial class ExportTests
             db.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
             foreach (var sql in new[]
             {
-                $"INSERT INTO SystemUsers (Id, Name, Email) VALUES ('{ann}', 'ann', 'ann@example.com'), ('{bea}', 'bea', 'bea@example.com')",
-                $"INSERT INTO Roles (Id, Name) VALUES ('{role}', 'Readers')",
-                $"INSERT INTO SystemUsersInRoles (UserId, RoleId) VALUES ('{bea}', '{role}')",
-                $"INSERT INTO Notifications (Id, Type, Definition) VALUES (42, 0, '{notification.Serialize()}')",
-                $"INSERT INTO NotificationAssociations (NotificationId, ElementId, Type) VALUES (42, '{ann}', 0), (42, '{role}', 1)",
-                $"INSERT INTO WorkflowRuleNotifications (WorkflowRuleId, NotificationId, EventType, Repeating) VALUES ('{ruleId}', 42, 1, 0)",
+                TestHost.Sql("INSERT INTO SystemUsers (Id, Name, Email) VALUES ({0}, 'ann', 'ann@example.com'), ({1}, 'bea', 'bea@example.com')", ann, bea),
+                TestHost.Sql("INSERT INTO Roles (Id, Name) VALUES ({0}, 'Readers')", role),
+                TestHost.Sql("INSERT INTO SystemUsersInRoles (UserId, RoleId) VALUES ({0}, {1})", bea, role),
+                TestHost.Sql("INSERT INTO Notifications (Id, Type, Definition) VALUES (42, 0, {0})", notification.Serialize()),
+                TestHost.Sql("INSERT INTO NotificationAssociations (NotificationId, ElementId, Type) VALUES (42, {0}, 0), (42, {1}, 1)", ann, role),
+                TestHost.Sql("INSERT INTO WorkflowRuleNotifications (WorkflowRuleId, NotificationId, EventType, Repeating) VALUES ({0}, 42, 1, 0)", ruleId),
             })
             {
-                db.ExecuteNonQuery(new SqlSimpleClause(sql));
+                db.ExecuteNonQuery(sql);
             }
             db.CommitTransaction();
         }

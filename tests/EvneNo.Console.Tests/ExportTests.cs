@@ -115,9 +115,9 @@ public partial class ExportTests
         using (var db = DbHelper.Create())
         {
             db.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
-            db.ExecuteNonQuery(new EvneNo.Data.SqlBuilder.SqlSimpleClause("INSERT INTO Notifications (Id, Type, Definition) VALUES (41, 1, '" + trap.Serialize() + "')"));
-            db.ExecuteNonQuery(new EvneNo.Data.SqlBuilder.SqlSimpleClause("INSERT INTO WorkflowRuleNotifications (WorkflowRuleId, NotificationId, EventType, Repeating) VALUES ('" + ruleId + "', 41, 1, 1)"));
-            db.ExecuteNonQuery(new EvneNo.Data.SqlBuilder.SqlSimpleClause("INSERT INTO Classifications (Id, Name, Color, Priority) VALUES ('" + Guid.NewGuid() + "', 'Secret', 255, 1)"));
+            db.ExecuteNonQuery(TestHost.Sql("INSERT INTO Notifications (Id, Type, Definition) VALUES (41, 1, {0})", trap.Serialize()));
+            db.ExecuteNonQuery(TestHost.Sql("INSERT INTO WorkflowRuleNotifications (WorkflowRuleId, NotificationId, EventType, Repeating) VALUES ({0}, 41, 1, 1)", ruleId));
+            db.ExecuteNonQuery(TestHost.Sql("INSERT INTO Classifications (Id, Name, Color, Priority) VALUES ({0}, 'Secret', 255, 1)", Guid.NewGuid()));
             db.CommitTransaction();
 
             var loaded = WorkflowRuleNotification.LoadNotifications(db, ruleId).Single();

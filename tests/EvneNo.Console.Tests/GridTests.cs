@@ -125,7 +125,7 @@ public class GridTests
                     DbSchema.Matches.Match, EncryptionHelper.EncryptData(match, DbHelper.DatabasePassword));
                 ids[match] = id;
                 var history = Add(db, DbSchema.MatchDataHistory, DbSchema.MatchDataHistory.MatchId, id, DbSchema.MatchDataHistory.ActionType, 1, DbSchema.MatchDataHistory.IsDefault, 1);
-                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Matches] SET [LastActionId] = " + history + " WHERE [Id] = " + id));
+                db.ExecuteNonQuery(TestHost.Sql("UPDATE [Matches] SET [LastActionId] = {0} WHERE [Id] = {1}", history, id));
             }
         }
         Func<ResultsGridState> create = () =>

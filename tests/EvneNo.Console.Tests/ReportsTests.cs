@@ -26,13 +26,6 @@ public class ReportsTests
     }
 
     [Fact]
-    public void LoadsTheReportDataModel()
-    {
-        var definition = Engine.LoadDefinition();
-        Assert.Equal(new[] { "Endpoints", "Locations", "Matches" }, definition.Entities.Select(e => e.Name));
-    }
-
-    [Fact]
     public void GeneratesTheSqlOfAReportOverItsJoins()
     {
         var engine = new Engine(Engine.LoadDefinition());

@@ -7,6 +7,7 @@ using EvneNo.Console.Auditing;
 using EvneNo.Console.Config;
 using EvneNo.Console.Security;
 using EvneNo.Data;
+using EvneNo.Data.SqlBuilder;
 using EvneNo.Unity;
 using Unity;
 using Xunit;
@@ -36,5 +37,22 @@ static class TestHost
 
     public static void Start()
     {
+    }
+
+    /// <summary>SQL text whose {0}, {1}, ... are values that go to the command as parameters.</summary>
+    public static ISqlClause Sql(string sql, params object[] values) => new SqlWithValues(sql, values);
+
+    class SqlWithValues : SqlPart, ISqlClause
+    {
+        readonly string sql;
+        readonly object[] values;
+
+        public SqlWithValues(string sql, object[] values)
+        {
+            this.sql = sql;
+            this.values = values;
+        }
+
+        public override string Render(SqlRender render) => string.Format(sql, Array.ConvertAll(values, v => (object)render.Value(v)));
     }
 }

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace Console.Core.Sync
+namespace VALBERIO.Sync
 {
     /// <summary>
     /// A partner's branding of the sync program: a subclass in the launcher exe replaces the

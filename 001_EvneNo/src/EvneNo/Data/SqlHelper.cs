@@ -29,6 +29,9 @@ namespace EvneNo.Data
         /// <summary>Rows a batched statement handles at once: the host's setting, or 5000.</summary>
         public static int GetBatchSize() => (int?)DbSettingsProvider.Current?.BatchSize ?? 5000;
 
+        /// <summary>How a value goes into a condition (see <see cref="ReportsExtensions.GetValueMode"/>).</summary>
+        public static ValueMode GetValueMode(object value) => value.GetValueMode();
+
         /// <summary>Sets the value of the positional parameter <paramref name="index"/>; null becomes DBNull.</summary>
         public static void SetParameter(IDbCommand command, int index, object value)
         {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace EvneNo
 {
     public static class DataContracts
@@ -62,4 +64,20 @@ namespace EvneNo.Utilities
     {
         public const string XmlNamespace = DataContracts.Namespace;
     }
+
+    /// <summary>The enum helpers as the files that use this namespace call them.</summary>
+    public static class EnumUtility
+    {
+        /// <summary>The members of <typeparamref name="T"/> with their names.</summary>
+        public static List<NameValuePair<T>> GetValuesAsList<T>() where T : struct => global::EvneNo.EnumUtility.GetValuesAsEnumList<T>();
+
+        /// <summary>The value by name (ignoring case) or number, or null when it is not a defined one.</summary>
+        public static T? TryParse<T>(string value) where T : struct => global::EvneNo.EnumUtility.TryParse<T>(value);
+    }
+}
+
+// Named by the ServerServiceCommands alias; inside the EvneNo namespaces that alias gives way to
+// EvneNo.Utilities, whose EnumUtility the file calls.
+namespace EvneNo.Utility.Utility
+{
 }

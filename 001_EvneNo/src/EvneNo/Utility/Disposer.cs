@@ -35,7 +35,10 @@ namespace EvneNo
     {
         bool first = true;
 
-        public void Action(Action firstAction, Action otherAction = null)
+        /// <summary>Skips the first call and runs <paramref name="action"/> on every later one.</summary>
+        public void Action(Action action) => Action(null, action);
+
+        public void Action(Action firstAction, Action otherAction)
         {
             if (first)
             {

@@ -123,6 +123,9 @@ namespace EvneNo
             return scope;
         }
 
+        /// <summary>Logs an information message formatted with <paramref name="args"/>.</summary>
+        public static void Log(this IEventLogger logger, string message, params object[] args) => logger.Log(message, TraceEventType.Information, args);
+
         /// <summary>Logs the message with details that are made only for a logger that writes.</summary>
         public static void Log(this IEventLogger logger, string message, Func<string> details, TraceEventType type)
         {

@@ -104,7 +104,7 @@ namespace EvneNo.Console.Logging {
 			}
 
 			var deleteByIdSql = new SqlDelete("Log");
-			deleteByIdSql.Where.Add("Id", SqlComparisonOperator.Equal, ValueMode.Complex, "?");
+			deleteByIdSql.Where.Add("Id", SqlComparisonOperator.Equal, "?");
 
 			using ( var idCmd = this.Database.CreateCommand(deleteByIdSql)) {
 				// Single positional parameter, filled per item inside the loop.
@@ -112,8 +112,8 @@ namespace EvneNo.Console.Logging {
 
 
 				var deleteByTimestampSql = new SqlDelete("Log");
-				deleteByTimestampSql.Where.Add(LogItem.TimestampColumnName, SqlComparisonOperator.Equal, ValueMode.Complex, "?");
-				deleteByTimestampSql.Where.Add(LogItem.MessageColumnName, SqlComparisonOperator.Equal, ValueMode.Complex, "?");
+				deleteByTimestampSql.Where.Add(LogItem.TimestampColumnName, SqlComparisonOperator.Equal, "?");
+				deleteByTimestampSql.Where.Add(LogItem.MessageColumnName, SqlComparisonOperator.Equal, "?");
 
 				using ( var timestampCmd = this.Database.CreateCommand(deleteByTimestampSql)) {
 					SQLiteDataHelper.AddParameter(timestampCmd, DbType.DateTime);
@@ -332,7 +332,7 @@ namespace EvneNo.Console.Logging {
 
 				var recursiveWhereQuery = createDefaultQuery();
 					recursiveWhereQuery.From += ", " + childCteName;
-					recursiveWhereQuery.Where.Add(getFieldName("ParentId", null), SqlComparisonOperator.Equal, ValueMode.Complex, getFieldName("Id", childCteName));
+					recursiveWhereQuery.Where.Add(getFieldName("ParentId", null), SqlComparisonOperator.Equal, getFieldName("Id", childCteName));
 
 				var recursiveUnion = new SqlStatementCollection(false);
 				recursiveUnion.Add(recursiveJoinQuery);

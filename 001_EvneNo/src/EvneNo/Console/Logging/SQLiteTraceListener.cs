@@ -238,7 +238,7 @@ namespace EvneNo.Console.Logging
                                 var skipper = new FirstActionSkipper();
                                 foreach (var prop in logEntry.ExtendedProperties)
                                 {
-                                    skipper.Action(null, () => sb.AppendLine());
+                                    skipper.Action(() => sb.AppendLine());
                                     sb.AppendFormat("{0}: {1}", prop.Key, prop.Value ?? string.Empty);
                                 }
                                 if (!StringUtility.IsNullOrEmpty(item.Data))

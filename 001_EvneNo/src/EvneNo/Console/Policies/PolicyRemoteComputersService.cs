@@ -34,13 +34,13 @@ namespace EvneNo.Console.Policies
 
             SqlSelect sql = GetBaseSqlInternal();
 
-            List<ISqlJoin> joinsInternal = sql.Joins;
+            DbJoins joinsInternal = sql.Joins;
             // Items hang off a policy list, so they are reached through PolicyElements to filter
             // by policy.
             SqlJoin sqlJoin = new SqlJoin(DbSchema.PolicyElements, DbSchema.PolicyElements.ElementId, DbSchema.PolicyRemoteComputers.PolicyListId);
             joinsInternal.Add(sqlJoin);
 
-            SqlConditions whereInternal = sql.Where;
+            DbWhere whereInternal = sql.Where;
             // Only policy elements of type 1 are matched. The same filter appears in the
             // SharePoint and website loaders.
             whereInternal.Add(DbSchema.PolicyElements.Type, SqlComparisonOperator.Equal, 1);

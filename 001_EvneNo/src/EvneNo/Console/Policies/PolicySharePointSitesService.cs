@@ -29,11 +29,11 @@ namespace EvneNo.Console.Policies
         {
             var sql = GetBaseSql();
 
-            var joinsInternal = sql.Joins;
+            DbJoins joinsInternal = sql.Joins;
             SqlJoin sqlJoin = new SqlJoin(DbSchema.PolicyElements, DbSchema.PolicyElements.ElementId, DbSchema.PolicySharePointSites.PolicyListId);
             joinsInternal.Add(sqlJoin);
 
-            var whereInternal = sql.Where;
+            DbWhere whereInternal = sql.Where;
             whereInternal.Add(DbSchema.PolicyElements.Type, SqlComparisonOperator.Equal, 1);
             whereInternal.Add(DbSchema.PolicyElements.PolicyId, SqlComparisonOperator.Equal, policyId.ToString());
 

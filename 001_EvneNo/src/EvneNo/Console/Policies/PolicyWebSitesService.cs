@@ -25,11 +25,11 @@ namespace EvneNo.Console.Policies
         {
             var sql = GetBaseSql();
 
-            List<ISqlJoin> joinsInternal = sql.Joins;
+            DbJoins joinsInternal = sql.Joins;
             SqlJoin sqlJoin = new SqlJoin(DbSchema.PolicyElements, DbSchema.PolicyElements.ElementId, DbSchema.PolicyWebSites.PolicyListId);
             joinsInternal.Add(sqlJoin);
 
-            SqlConditions whereInternal = sql.Where;
+            DbWhere whereInternal = sql.Where;
             whereInternal.Add(DbSchema.PolicyElements.Type, SqlComparisonOperator.Equal, 1);
             whereInternal.Add(DbSchema.PolicyElements.PolicyId, SqlComparisonOperator.Equal, policyId.ToString());
 

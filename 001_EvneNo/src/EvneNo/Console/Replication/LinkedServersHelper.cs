@@ -337,7 +337,7 @@ namespace EvneNo.Console.Replication
                     }
                     else
                     {
-                        scope.Log("Adding the '{0}' linked server login.", TraceEventType.Information, remoteConnStrBuilder.UserID);
+                        scope.Log("Adding the '{0}' linked server login.", remoteConnStrBuilder.UserID);
 
                         result = db.ExecuteStoredProcedureWithReturnValue(
                                      "sp_addlinkedsrvlogin",

@@ -165,7 +165,7 @@ AND OBJECT_NAME(columns.OBJECT_ID) = N'{0}'";
             if (keyLength == 1)
             {
                 object keyValue = keys[0][0];
-                ValueMode valueMode = keyValue.GetValueMode();
+                ValueMode valueMode = SqlHelper.GetValueMode(keyValue);
                 string columnName = PrimaryKey[0];
 
                 if (keys.Count == 1)
@@ -191,7 +191,7 @@ AND OBJECT_NAME(columns.OBJECT_ID) = N'{0}'";
             ValueMode[] valueModes = new ValueMode[keyLength];
             for (int i = 0; i < keyLength; i++)
             {
-                valueModes[i] = keys[0][i].GetValueMode();
+                valueModes[i] = SqlHelper.GetValueMode(keys[0][i]);
             }
 
             foreach (object[] key in keys)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Utilities = EvneNo.Utility.Utility;
 
 namespace EvneNo.Console.ServiceTasks
 {
@@ -19,7 +20,7 @@ namespace EvneNo.Console.ServiceTasks
         {
             var command = 0;
             return
-                EnumUtility.GetValuesAsEnumList<ServiceTaskTypes>()
+                Utilities.EnumUtility.GetValuesAsList<ServiceTaskTypes>()
                     .Select(item => (ServiceTaskTypes)item.Value)
                     .Where(
                         taskType =>

@@ -99,7 +99,8 @@ namespace EvneNo.Data.SqlBuilder
             }
         }
 
-        string Value(SqlRender render) => Values.Count == 0 ? "NULL" : render.Item(Values[0], ValueMode);
+        string Value(SqlRender render) =>
+            Values.Count == 0 ? "NULL" : render.Item(Values[0], ValueMode == ValueMode.Value && render.IsSqlName(Values[0]) ? ValueMode.Verbatim : ValueMode);
 
         static string Operator(SqlComparisonOperator op)
         {
@@ -125,8 +126,9 @@ namespace EvneNo.Data.SqlBuilder
         {
         }
 
-        public SqlConditions(bool top)
-            : this(SqlLogicalOperator.And, top)
+        /// <summary>Conditions joined by AND, or by OR when <paramref name="and"/> is false.</summary>
+        public SqlConditions(bool top = false, bool and = true)
+            : this(and ? SqlLogicalOperator.And : SqlLogicalOperator.Or, top)
         {
         }
 

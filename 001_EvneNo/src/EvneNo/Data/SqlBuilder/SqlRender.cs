@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EvneNo.Data.SqlBuilder
 {
@@ -39,11 +40,69 @@ namespace EvneNo.Data.SqlBuilder
         /// <summary>The parameters collected so far; null when values are written as literals.</summary>
         public List<KeyValuePair<string, object>> Parameters { get; }
 
+        /// <summary>The names of the tables and aliases each SELECT being written reads from, innermost last.</summary>
+        readonly Stack<HashSet<string>> sources = new Stack<HashSet<string>>();
+
         /// <summary>The text of a clause, a field or any other piece.</summary>
         public string Text(object piece)
         {
+            var select = piece as SqlSelect;
+            if (select != null)
+            {
+                sources.Push(GetSourceNames(select));
+                try
+                {
+                    return select.Render(this);
+                }
+                finally
+                {
+                    sources.Pop();
+                }
+            }
             var part = piece as SqlPart;
             return part != null ? part.Render(this) : piece?.ToString() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// True for a compared value that is SQL, not data: <c>?</c>, SQLite's positional parameter that the
+        /// caller binds, and <c>name.column</c> where name is a table or alias the statement reads from.
+        /// </summary>
+        public bool IsSqlName(object value)
+        {
+            var text = value as string;
+            if (text == "?")
+            {
+                return true;
+            }
+            var match = text == null ? null : Regex.Match(text, @"^([A-Za-z_]\w*)\.[A-Za-z_]\w*$");
+            return match != null && match.Success && sources.Any(names => names.Contains(match.Groups[1].Value));
+        }
+
+        static HashSet<string> GetSourceNames(SqlSelect select)
+        {
+            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var source in (select.From ?? string.Empty).Split(','))
+            {
+                var words = source.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length > 0)
+                {
+                    names.Add(words[0]);
+                    names.Add(words[words.Length - 1]);
+                }
+            }
+            if (!string.IsNullOrEmpty(select.FromAlias))
+            {
+                names.Add(select.FromAlias);
+            }
+            foreach (var join in select.Joins.OfType<SqlJoin>())
+            {
+                names.Add(join.TableName);
+                if (!string.IsNullOrEmpty(join.TableAlias))
+                {
+                    names.Add(join.TableAlias);
+                }
+            }
+            return names;
         }
 
         /// <summary>A value: a parameter name, or the value as an SQL literal.</summary>
@@ -149,7 +208,7 @@ namespace EvneNo.Data.SqlBuilder
         public abstract string Render(SqlRender render);
 
         /// <summary>The SQL of this piece with values as literals.</summary>
-        public override string ToString() => Render(new SqlRender(false));
+        public override string ToString() => new SqlRender(false).Text(this);
     }
 
     /// <summary>SQL text given as it stands.</summary>
