@@ -18,6 +18,7 @@ namespace EvneNo.Console.Export
     [KnownType(typeof(SqlExportConfig))]
     [KnownType(typeof(FolderExportDestination))]
     [KnownType(typeof(MailExportDestination))]
+    [KnownType(typeof(DiskStorageExportDestination))]
     public class ExportReportContract : ServiceTaskWithInfo
     {
         public ExportReportContract() : base(ServiceTaskTypes.ExportReport)

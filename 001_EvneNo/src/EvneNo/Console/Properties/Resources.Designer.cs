@@ -173,8 +173,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportFooterHorizontalStrip {
             get {
-                // A blank placeholder: the image is not in the first commit.
-                return new System.Drawing.Bitmap(1100, 4);
+                object obj = ResourceManager.GetObject("ReportFooterHorizontalStrip", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
@@ -183,8 +183,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportFooterPageNoStrip {
             get {
-                // A blank placeholder: the image is not in the first commit.
-                return new System.Drawing.Bitmap(18, 18);
+                object obj = ResourceManager.GetObject("ReportFooterPageNoStrip", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
@@ -193,8 +193,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportHeaderHorizontalStrip {
             get {
-                // A blank placeholder: the image is not in the first commit.
-                return new System.Drawing.Bitmap(1100, 6);
+                object obj = ResourceManager.GetObject("ReportHeaderHorizontalStrip", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
@@ -203,8 +203,8 @@ namespace EvneNo.Console.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap ReportHeaderLogo {
             get {
-                // A blank placeholder: the image is not in the first commit.
-                return new System.Drawing.Bitmap(144, 72);
+                object obj = ResourceManager.GetObject("ReportHeaderLogo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
     }

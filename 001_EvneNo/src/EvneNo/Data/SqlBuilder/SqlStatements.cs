@@ -362,8 +362,9 @@ namespace EvneNo.Data.SqlBuilder
         public override string Render(SqlRender render)
         {
             var sql = "UPDATE " + TableName + " SET " + string.Join(", ", Fields.Select(f => f.Name + " = " + render.Item(f.Value, f.ValueMode)));
-            // A row limit goes through the rowids of the rows it may touch.
-            sql += IsTop ? " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")" : RenderWhere(render);
+            // A row limit or joined tables go through the rowids of the rows it may touch.
+            sql += IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
+                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
             return sql;
         }
     }
@@ -387,7 +388,9 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var rows = IsTop ? " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")" : RenderWhere(render);
+            // A batch size or joined tables go through the rowids of the rows to delete.
+            var rows = IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
+                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
             var sql = "DELETE FROM " + TableName + rows;
             if (Output.TargetTable != null)
             {
