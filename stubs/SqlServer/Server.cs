@@ -38,6 +38,7 @@ namespace SqlServer
             SetupProcedures.Register(DbHelper.Procedures);
             ReportsProcedures.Register(DbHelper.Procedures);
             WorkflowProcedures.Register(DbHelper.Procedures);
+            PermissionsFunctions.Register(DbHelper.Procedures);
             SQLiteFunction.RegisterFunction(typeof(DataLength));
             SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
             foreach (var function in new[] { typeof(ConvIdentityType), typeof(ConvMatchActions), typeof(ConvWorkflowStatus), typeof(GetCustomTypeName), typeof(MaskMatch) })

@@ -186,8 +186,9 @@ namespace EvneNo.Data
         {
             OpenConnection();
             var render = new SqlRender(true);
-            // The server's scalar functions stand as functions of the connection, named without dbo.
-            text = render.Text(clause).Replace("dbo.", string.Empty);
+            // The server's scalar functions stand as functions of the connection, named without dbo.;
+            // its table-valued ones that the database carries become subqueries.
+            text = TableFunctions.Expand(this, render, render.Text(clause), procedures).Replace("dbo.", string.Empty);
             var command = new SQLiteCommand(text, connection);
             var settings = DbSettingsProvider.Current;
             if (settings != null)

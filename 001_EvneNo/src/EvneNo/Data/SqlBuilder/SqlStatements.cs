@@ -318,7 +318,8 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var sql = "INSERT INTO " + TableName + " (" + string.Join(", ", Fields.Select(f => f.Name)) + ") ";
+            // Filled from a source with no fields named, the table takes the source's columns in order.
+            var sql = "INSERT INTO " + TableName + (Fields.Count > 0 || TableSource == null ? " (" + string.Join(", ", Fields.Select(f => f.Name)) + ") " : " ");
             sql += TableSource != null ? render.Text(TableSource)
                 : "VALUES (" + string.Join(", ", Fields.Select(f => render.Item(f.Value, f.ValueMode))) + ")";
             if (AddSelectId)
@@ -460,7 +461,8 @@ namespace EvneNo.Data.SqlBuilder
             return column;
         }
 
-        public string GetWithAlias(string alias = null) => TableName + (string.IsNullOrEmpty(alias) ? string.Empty : " " + alias);
+        /// <summary>The table with an alias; the alias is quoted, as a temporary table's name (#name) is no plain identifier.</summary>
+        public string GetWithAlias(string alias = null) => TableName + (string.IsNullOrEmpty(alias) ? string.Empty : " " + SqlHelper.GetSafeName(alias));
     }
 
     /// <summary>A temporary table, <c>#name</c> (<c>##name</c> when global), created by this clause.</summary>

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EvneNo;
+using EvneNo.Console;
+using EvneNo.Console.Config;
+using EvneNo.Console.Data;
+using EvneNo.Console.Endpoints;
+using EvneNo.Console.Export;
+using EvneNo.Console.Policies;
+using EvneNo.Console.Reports;
+using EvneNo.Console.Reports.Design;
+using EvneNo.Console.Reports.Filtering;
+using EvneNo.Console.Security;
+using EvneNo.Console.ServiceTasks;
+using EvneNo.Data;
+using EvneNo.Data.SqlBuilder;
+using EvneNo.Scheduling;
+using EvneNo.Security;
+using Xunit;
+
+public class ReportsPermissionsTests
+{
+    static ReportsPermissionsTests()
+    {
+        TestHost.Start();
+        Authorization.RegisterForUnity();
+    }
+
+    static int Insert(IDb db, DbTable table, params object[] fields)
+    {
+        var insert = new SqlInsert(table);
+        for (int i = 0; i < fields.Length; i += 2)
+            insert.AddField((SqlFieldName)fields[i], fields[i + 1]);
+        db.ExecuteNonQuery(insert);
+        return db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+    }
+
+    /// <summary>
+    /// A console user, in a role of its own with the right to view the tag's endpoints when a tag is given. Its
+    /// profile shows server times: the report batch then has no DECLARE, which SQLite cannot run.
+    /// </summary>
+    static UserInfo User(int? tag)
+    {
+        using (var membership = new MembershipHelper())
+        {
+            var name = "reports " + Guid.NewGuid().ToString("N");
+            var user = ServicesRegistry.SystemUsersService.CreateUser(new SystemUser(Guid.Empty, name, false), "pw " + name);
+            if (tag != null)
+            {
+                Assert.True(membership.CreateRole(new RoleInfo(name)));
+                var roleId = membership.GetRoleId(name).Value;
+                membership.AddUserToRole(user.Id, roleId);
+                using (var db = DbHelper.Create())
+                    ServicesRegistry.PermissionsProvider.SetEndpointsPermission(db, roleId, tag.Value, EndpointPermissions.View);
+            }
+            var settings = new UserSettings(user.Id);
+            settings.Data.DisplayLocalTime.Value = false;
+            settings.Save();
+            return new UserInfo { Id = user.Id, UsersService = MembershipHelper.CurrentUsersServiceKey };
+        }
+    }
+
+    static List<string> Rows(string field, UserInfo user)
+    {
+        var engine = ReportsHelper.CreateEngine();
+        var report = new ReportDefinition(engine);
+        report.AddColumn(engine.FindField(field));
+        using (var db = DbHelper.Create())
+            return ReportsHelper.LoadReportData(db, report, new RuntimeConfig(DataDestination.View, user), false).Data.Select(r => (string)r[0]).ToList();
+    }
+
+    [Fact]
+    public void AReportShowsAUserOnlyTheEndpointsAndTagsItsRightsReach()
+    {
+        int tag;
+        using (var db = DbHelper.Create())
+        {
+            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "rights tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "rights other tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "rights seen");
+            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "rights unseen");
+            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
+        }
+
+        // Without rights (and, here, without a licence) a report has no rows.
+        var nobody = User(null);
+        Assert.Empty(Rows("Endpoints.Name", nobody));
+        Assert.Empty(Rows("Tags.Name", nobody));
+
+        var owner = User(tag);
+        Assert.Equal(new[] { "rights seen" }, Rows("Endpoints.Name", owner));
+        Assert.Equal(new[] { "rights tag" }, Rows("Tags.Name", owner));
+    }
+
+    [Fact]
+    public void AFilterTagTakesTheEndpointsItsFilterFindsThatItsOwnerMaySee()
+    {
+        int tag;
+        var ids = new Dictionary<string, int>();
+        using (var db = DbHelper.Create())
+        {
+            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "filter sites", DbSchema.Tags.Type, (int)TagType.Simple);
+            foreach (var name in new[] { "ft-seen", "ft-unseen", "other seen" })
+                ids[name] = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, name);
+            foreach (var name in new[] { "ft-seen", "other seen" })
+                Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, ids[name]);
+        }
+
+        var filter = new FilterItemValueGroup();
+        using (var db = DbHelper.Create())
+        {
+            var config = TagProcessor.GetTagFilterConfig(db, filter);
+            Assert.DoesNotContain(config.Config, f => f.Id == "Endpoints.ID.Endpoints");
+            filter.AddFilterItemValue(config.Config.Single(f => f.Title == "Name").Id, StringConditionOperator.Contains, "ft-");
+
+            List<int> found = null;
+            new TagProcessor(db).ProcessFilter(filter, User(tag).Id, null, endpoints => { found = endpoints; return false; });
+            Assert.Equal(new[] { ids["ft-seen"] }, found);
+        }
+    }
+}
