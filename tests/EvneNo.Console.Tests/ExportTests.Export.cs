@@ -95,7 +95,8 @@ public partial class ExportTests
         TestHost.Start();
         EvneNo.Console.Security.Authorization.RegisterForUnity();
         var schedule = new EvneNo.Console.ServiceTasks.ServiceSchedule { ScheduleByDay = new EvneNo.Scheduling.ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
-        var info = new ExportInfo { Format = OutputFormat.Csv, OutputName = "report", Schedule = schedule, Destinations = { new FolderExportDestination { Folder = Path.GetTempPath() } } };
+        var stored = Guid.NewGuid();
+        var info = new ExportInfo { Format = OutputFormat.Csv, OutputName = "report", Schedule = schedule, Destinations = { new FolderExportDestination { Folder = Path.GetTempPath() }, new DiskStorageExportDestination(stored) } };
         Assert.Throws<EvneNo.Console.Security.SecurityException>(() => Exporter.Export(Config(OutputFormat.Csv), info, new ExportRequestParams { ColumnsOrder = new List<int>() }));
 
         // What the export schedules once allowed: the job with its configuration and destinations.
@@ -107,7 +108,8 @@ public partial class ExportTests
         {
             var job = EvneNo.Console.ServiceTasks.ServiceTask.Deserialize<ExportReportContract>(db.ExecuteNStringScalar(select));
             Assert.Equal(Config(OutputFormat.Csv).Sql, ((SqlExportConfig)job.Config).Sql);
-            Assert.Equal(Path.GetTempPath(), ((FolderExportDestination)job.Destinations.Single()).Folder);
+            Assert.Equal(Path.GetTempPath(), job.Destinations.OfType<FolderExportDestination>().Single().Folder);
+            Assert.Equal(stored, job.Destinations.OfType<DiskStorageExportDestination>().Single().Id);
         }
     }
 }

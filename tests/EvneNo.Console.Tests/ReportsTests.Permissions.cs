@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using EvneNo;
 using EvneNo.Console;
+using EvneNo.ClientSettings.Core;
 using EvneNo.Console.Config;
 using EvneNo.Console.Data;
 using EvneNo.Console.Endpoints;
@@ -118,6 +119,62 @@ public class ReportsPermissionsTests
             List<int> found = null;
             new TagProcessor(db).ProcessFilter(filter, User(tag).Id, null, endpoints => { found = endpoints; return false; });
             Assert.Equal(new[] { ids["ft-seen"] }, found);
+        }
+    }
+
+    [Fact]
+    public void APurgeFilteredOnAJoinedTableRemovesOnlyTheMatchingRows()
+    {
+        using (var db = DbHelper.Create())
+        {
+            var target = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "purge target");
+            var other = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "purge other");
+            foreach (var row in new[] { Tuple.Create("joined stale", target), Tuple.Create("joined stale", other), Tuple.Create("joined kept", target) })
+                Insert(db, DbSchema.LogData, DbSchema.LogData.Message, row.Item1, DbSchema.LogData.EndpointId, row.Item2);
+        }
+        var filter = new FilterGroup();
+        filter.Add(new StringFilterCondition(LogFilterId.Message.ToString()) { Operator = StringConditionOperator.Contains, Value = "joined stale" });
+        filter.Add(new StringFilterCondition(LogFilterId.EndpointName.ToString()) { Operator = StringConditionOperator.Equals, Value = "purge target" });
+        var schedule = new ServiceSchedule { ScheduleByDay = new ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
+        var all = new NodesState(new List<int>(), NodeType.AllEndpoints);
+        new LogGridState(DataDestination.Datagrid) { Nodes = all }.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
+
+        var task = new SqlSelect(DbSchema.ServiceTasks);
+        task.AddField(DbSchema.ServiceTasks.Definition);
+        task.Where.Add(DbSchema.ServiceTasks.Id, SqlComparisonOperator.Equal, schedule.Id.ToString());
+        var rows = new SqlSelect(DbSchema.LogData);
+        rows.AddField(DbSchema.LogData.Message);
+        rows.AddField(DbSchema.Endpoints.Name);
+        rows.Joins.Add(new SqlJoin(DbSchema.Endpoints, DbSchema.Endpoints.Id, DbSchema.LogData.EndpointId));
+        rows.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Like, "joined %");
+        using (var db = DbHelper.Create())
+        {
+            ServiceTask.Deserialize<PurgeDataContract>(db.ExecuteNStringScalar(task)).Process(new ServiceTasksTests.Processor(), EventLogger.CreateDebugLog(), schedule);
+            var left = new List<string>();
+            using (var reader = db.CreateReader(rows))
+                while (reader.Read())
+                    left.Add(reader.GetString(0) + " / " + reader.GetString(1));
+            Assert.Equal(new[] { "joined stale / purge other", "joined kept / purge target" }, left.OrderByDescending(r => r));
+        }
+    }
+
+    [Fact]
+    public void TheDefaultSystemPolicyLoadsAndIsStored()
+    {
+        var policy = PoliciesDataHandler.GetDefaultSystemPolicy();
+        Assert.Equal(ContainerTypes.Settings, policy.FirstContainer.ContainerType);
+        SystemUser.CurrentUserId = Guid.NewGuid();
+        try
+        {
+            using (var db = DbHelper.Create())
+            {
+                var id = PoliciesDataHandler.CreatePolicy(db, policy, false);
+                Assert.Equal(policy.Name, PoliciesDataHandler.LoadPolicy(db, id).Name);
+            }
+        }
+        finally
+        {
+            SystemUser.CurrentUserId = null;
         }
     }
 }
