@@ -41,6 +41,7 @@ namespace SqlServer
             WorkflowProcedures.Register(DbHelper.Procedures);
             ReplicationProcedures.Register(DbHelper.Procedures);
             EndpointsProcedures.RegisterPolicyLists(DbHelper.Procedures);
+            PermissionsFunctions.Register(DbHelper.Procedures);
             SQLiteFunction.RegisterFunction(typeof(DataLength));
             SQLiteFunction.RegisterFunction(typeof(DecryptByPassphrase));
             foreach (var function in new[] { typeof(ConvIdentityType), typeof(ConvMatchActions), typeof(ConvWorkflowStatus), typeof(GetCustomTypeName), typeof(MaskMatch) })

@@ -318,7 +318,8 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var sql = "INSERT INTO " + TableName + " (" + string.Join(", ", Fields.Select(f => f.Name)) + ") ";
+            // Filled from a source with no fields named, the table takes the source's columns in order.
+            var sql = "INSERT INTO " + TableName + (Fields.Count > 0 || TableSource == null ? " (" + string.Join(", ", Fields.Select(f => f.Name)) + ") " : " ");
             sql += TableSource != null ? render.Text(TableSource)
                 : "VALUES (" + string.Join(", ", Fields.Select(f => render.Item(f.Value, f.ValueMode))) + ")";
             if (AddSelectId)
@@ -362,8 +363,9 @@ namespace EvneNo.Data.SqlBuilder
         public override string Render(SqlRender render)
         {
             var sql = "UPDATE " + TableName + " SET " + string.Join(", ", Fields.Select(f => f.Name + " = " + render.Item(f.Value, f.ValueMode)));
-            // A row limit goes through the rowids of the rows it may touch.
-            sql += IsTop ? " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")" : RenderWhere(render);
+            // A row limit or joined tables go through the rowids of the rows it may touch.
+            sql += IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
+                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
             return sql;
         }
     }
@@ -387,7 +389,9 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var rows = IsTop ? " WHERE rowid IN (SELECT rowid FROM " + TableName + RenderWhere(render) + " LIMIT " + Top + ")" : RenderWhere(render);
+            // A batch size or joined tables go through the rowids of the rows to delete.
+            var rows = IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
+                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
             var sql = "DELETE FROM " + TableName + rows;
             if (Output.TargetTable != null)
             {
@@ -457,7 +461,8 @@ namespace EvneNo.Data.SqlBuilder
             return column;
         }
 
-        public string GetWithAlias(string alias = null) => TableName + (string.IsNullOrEmpty(alias) ? string.Empty : " " + alias);
+        /// <summary>The table with an alias; the alias is quoted, as a temporary table's name (#name) is no plain identifier.</summary>
+        public string GetWithAlias(string alias = null) => TableName + (string.IsNullOrEmpty(alias) ? string.Empty : " " + SqlHelper.GetSafeName(alias));
     }
 
     /// <summary>A temporary table, <c>#name</c> (<c>##name</c> when global), created by this clause.</summary>
