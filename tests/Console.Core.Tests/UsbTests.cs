@@ -5,13 +5,16 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Console.Core;
 using Console.Core.Sync.Tools;
 using Console.Core.Sync.ComPort;
 using Console.Core.USB;
+using Console.Core.WinCE;
 using Console.Model;
+using MediaDevices;
 using NPOI.HSSF.UserModel;
 using Xunit;
 using FieldInfo = Console.Model.FieldInfo;
@@ -182,5 +185,45 @@ public class UsbTests : IDisposable
         Assert.Equal("Code,Qty\r\nA1,5\r\n", File.ReadAllText(Path.Combine(m_out, "Site1.csv")));
         Assert.True(list[0].Deleted);
         Assert.Empty(Directory.GetFiles(Path.Combine(m_files, "database")));
+    }
+
+    // A key of the WinCE stand-in's registry, with one value when named.
+    private void Reg(string key, string name = null, int type = 0, byte[] data = null)
+    {
+        string dir = Path.Combine(m_dev, "Registry", "HKEY_LOCAL_MACHINE", key.Replace('\\', '/'));
+        Directory.CreateDirectory(dir);
+        if (name != null)
+            File.WriteAllBytes(Path.Combine(dir, name), BitConverter.GetBytes(type).Concat(data).ToArray());
+    }
+
+    [Fact]
+    public void WinCEDeviceIsSentSuiteAndSwitchesMode()
+    {
+        File.WriteAllLines(Path.Combine(m_dev, MediaDevice.IDENTITY_FILE), new[] { "kind=WinCE", "manufacturer=" + UsbDevice.WINCE_MANU, "description=" + UsbDevice.WINCE_DESC, @"id=\\?\usb#vid_045e&pid_00ce#amltdx20#1" });
+        Reg(VALBERIOVerify.BARCODE_REG_KEY);
+        Reg(@"Drivers\BuiltIn\ZeroConfig");
+        Reg(@"System\GDI\Drivers", "Display", 1, Encoding.Unicode.GetBytes("ddraw_mx28.dll\0"));
+        Reg(@"System\GDI\Drivers", "LCDType", 4, BitConverter.GetBytes(2));
+        string suite = Path.Combine(m_dev, "Program Files", "DCSuite"), lnk = Path.Combine(m_dev, "Windows", "Startup", "SuiteCommunication.lnk");
+        Directory.CreateDirectory(Path.Combine(suite, "Bin"));
+        Directory.CreateDirectory(Path.Combine(suite, "Database"));
+        Directory.CreateDirectory(Path.GetDirectoryName(lnk));
+        File.WriteAllText(Path.Combine(suite, "Database", "Site1.Inventory.db"), "");
+        string bin = Path.GetDirectoryName(new Uri(typeof(UsbTests).Assembly.CodeBase).LocalPath);
+        foreach (string f in new[] { "RapiHelper.exe", "SuiteCommunication.lnkx" })
+            File.Copy(Path.Combine(bin, f), Path.Combine(Const.PC_EXE_DIR, f), true);
+        FileHelp.ClearDirFiles(Const.APP_STORAGE_DIR);
+        SaveSuite(Const.APP_STORAGE_DIR, App(DataFileType.Csv));
+        UsbDevice device = Device();
+
+        // The switch UsbManager asks of a TDX20 at 3.58 or later outside legacy mode.
+        new UsbOps(device, new UsbOpsResult()).SendSuiteToDeviceThread(true, false);
+
+        Assert.Equal(DeviceType.TDX20, Assert.IsType<TDX20Device>(device).GetDeviceType());
+        Assert.Equal("Inventory", DCSuiteXML.LoadFromPath(Path.Combine(suite, "Bin")).Apps.Single().AppName);
+        Assert.Empty(Directory.GetFiles(Path.Combine(suite, "Database")));
+        Assert.True(File.Exists(lnk));
+        new UsbOps(device, new UsbOpsResult()).ChangeToRapiMode();
+        Assert.False(File.Exists(lnk));
     }
 }
