@@ -152,15 +152,25 @@ public class PoliciesTests
     public void AReportGroupsItsRowsByWeekAndByMonth()
     {
         using (var db = DbHelper.Create())
+        {
+            var endpoint = new SqlInsert(DbSchema.Endpoints);
+            endpoint.AddField(DbSchema.Endpoints.Name, "series endpoint");
+            db.ExecuteNonQuery(endpoint);
+            var location = new SqlInsert(DbSchema.MatchLocations);
+            location.AddField(DbSchema.MatchLocations.EndpointId, db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()")));
+            db.ExecuteNonQuery(location);
+            var locationId = db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
             foreach (var day in new[] { 2, 6, 7, 28 })
             {
                 var insert = new SqlInsert(DbSchema.Matches);
+                insert.AddField(DbSchema.Matches.MatchLocationId, locationId);
                 insert.AddField(DbSchema.Matches.Match, "series " + day);
                 insert.AddField(DbSchema.Matches.Timestamp, new DateTime(1999, 2, day, 13, 30, 0));
                 db.ExecuteNonQuery(insert);
             }
-        var user = new UserInfo { Id = Guid.NewGuid() };
-        user.Profile.Data.DisplayLocalTime.Value = false;
+        }
+        // A user with the right to view all endpoints (tag 0) sees the rows.
+        var user = ReportsPermissionsTests.User(0);
         Func<AggregationType, IEnumerable<string>> run = type =>
         {
             var engine = new Engine(Engine.LoadDefinition());

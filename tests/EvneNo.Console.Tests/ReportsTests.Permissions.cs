@@ -42,7 +42,7 @@ public class ReportsPermissionsTests
     /// A console user, in a role of its own with the right to view the tag's endpoints when a tag is given. Its
     /// profile shows server times: the report batch then has no DECLARE, which SQLite cannot run.
     /// </summary>
-    static UserInfo User(int? tag)
+    internal static UserInfo User(int? tag)
     {
         using (var membership = new MembershipHelper())
         {
