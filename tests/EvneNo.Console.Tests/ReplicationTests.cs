@@ -30,17 +30,16 @@ public class ReplicationTests
             Assert.NotNull(manager.PostTracerToken(dataDb));
             Assert.Null(manager.GetDistributorLatency(dataDb));
 
-            var id = Guid.NewGuid();
+            var name = "replicated " + Guid.NewGuid();
             var insert = new SqlInsert(DbSchema.Tags);
-            insert.AddField(DbSchema.Tags.Id, id.ToString());
-            insert.AddField(DbSchema.Tags.Name, "replicated");
+            insert.AddField(DbSchema.Tags.Name, name);
             dataDb.ExecuteNonQuery(insert);
             manager.SynchronizeChanges(dataDb, processingDb, new ConnectionInfo(), false);
 
             var select = new SqlSelect(DbSchema.Tags);
-            select.AddField(DbSchema.Tags.Name);
-            select.Where.Add(DbSchema.Tags.Id, SqlComparisonOperator.Equal, id.ToString());
-            Assert.Equal("replicated", processingDb.ExecuteNStringScalar(select));
+            select.AddField("COUNT(*)");
+            select.Where.Add(DbSchema.Tags.Name, SqlComparisonOperator.Equal, name);
+            Assert.Equal(1, processingDb.ExecuteIntScalar(select));
             Assert.True(manager.GetDistributorLatency(dataDb) >= 0);
 
             manager.RemoveReplication(dataDb, processingDb);
