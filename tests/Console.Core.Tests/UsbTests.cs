@@ -183,4 +183,36 @@ public class UsbTests : IDisposable
         Assert.True(list[0].Deleted);
         Assert.Empty(Directory.GetFiles(Path.Combine(m_files, "database")));
     }
+
+    // Detection runs on a worker thread. It asks whether to update a device with an older suite
+    // on the window's thread, where the user can answer (a box on another thread takes no
+    // clicks); on Yes the suite's installer goes to the device.
+    [Fact]
+    public void OutdatedSuitePromptIsAnsweredAndTheUpdateSent()
+    {
+        File.WriteAllText(Path.Combine(m_files, DeviceInfoXML.FILENAME), "<DeviceInfoXML><SN>SN2</SN><Ver>3.50</Ver></DeviceInfoXML>");
+        File.WriteAllText(Path.Combine(Const.PC_EXE_DIR, "com.amltd.DCsuite.apk"), "apk");
+        string sent = Path.Combine(Directory.CreateDirectory(Path.Combine(m_dev, "Internal shared storage", "Download")).FullName, "com.amltd.DCsuite.apk");
+        var asked = new List<string>();
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal && !x.InvokeRequired).ToList())
+            {
+                asked.Add(f.Text);
+                f.DialogResult = DialogResult.Yes;
+            }
+        };
+        timer.Start();
+        UsbManager.QueryDevices();
+        for (int i = 0; i < 300 && asked.Count < 2; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+        timer.Dispose();
+
+        Assert.Equal(new[] { "DC Suite Version", "DC Suite Update Transfered" }, asked);
+        Assert.Equal("apk", File.ReadAllText(sent));
+    }
 }

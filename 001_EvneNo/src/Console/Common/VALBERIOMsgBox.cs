@@ -7,7 +7,8 @@ namespace Console.Common
 {
     /// <summary>
     /// Message boxes shown modal to the main window. With async the box is posted and
-    /// DialogResult.None returned at once, so only callers passing false read the user's choice.
+    /// DialogResult.None returned at once, so only callers passing false read the user's choice;
+    /// called from another thread, these wait while the box is shown on the window's own thread.
     /// </summary>
     public static class VALBERIOMsgBox
     {
@@ -24,7 +25,7 @@ namespace Console.Common
                 ? MessageBox.Show(text, caption, buttons, icon, defButton)
                 : MessageBox.Show(owner, text, caption, buttons, icon, defButton);
             if (!async)
-                return show();
+                return owner != null && owner.InvokeRequired ? (DialogResult)owner.Invoke(show) : show();
             if (owner != null)
                 owner.BeginInvoke(show);
             else
