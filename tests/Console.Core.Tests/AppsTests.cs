@@ -150,6 +150,24 @@ public class AppsTests
     }
 
     [Fact]
+    public void AnEmptySuiteHasNoAppToDeleteOrCopy()
+    {
+        OpenNewSuiteFile("f.suite");
+        string file = m_dir + "empty.suite";
+        Console.Core.Sync.Tools.FileHelp.ClearDirFiles(Const.APP_STORAGE_DIR);
+        Assert.True(Manager.Save(new DCSuiteXML(), file));
+        Assert.True(Manager.OpenSuite(file));
+        Pump();
+        var appButtons = Descendants(View<Console.Core.Apps.AppView.CntrlAppPalette2>()).OfType<Button>().Where(b => b.Text.Contains("Delete") || b.Text.Contains("Copy")).ToList();
+        Assert.Equal(3, appButtons.Count);
+        Assert.All(appButtons, b => Assert.False(b.Enabled));
+
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        Assert.All(appButtons, b => Assert.True(b.Enabled));
+    }
+
+    [Fact]
     public void SuiteSettingsAndTheUplinkAppAreSavedAndReadBack()
     {
         string file = OpenNewSuiteFile("d.suite");

@@ -104,8 +104,7 @@ namespace Console.Core.Apps.AppView
             // Send to Device is disabled only for Device suites; any other suite type can send.
             this.btn_SendToDevice.Enabled = !(type == SuiteType.Device);
 
-            // CopyAppTo is only ever enabled here, never disabled, so with zero apps it keeps its
-            // previous state.
+            // Delete, copy and copy-to need an app; a suite without one has them disabled.
             if (numOfApps > 0)
             {
                 if (enabal)
@@ -115,6 +114,8 @@ namespace Console.Core.Apps.AppView
                 }
                 this.btn_CopyAppTo.Enabled = true;
             }
+            else
+                this.btn_DeleteApp.Enabled = this.btn_CopyApp.Enabled = this.btn_CopyAppTo.Enabled = false;
         }
 
         /// <summary>
