@@ -59,15 +59,17 @@ public class UsbTests : IDisposable
         suite.SaveToPath(dir, true);
     }
 
+    // A data file friendly.App.db holds a table named after its app.
     private void DataFile(string name, params string[] rows)
     {
+        string table = name.Split('.')[1];
         using (var con = new SQLiteConnection("Data Source=" + Path.Combine(m_files, "database", name)))
         {
             con.Open();
-            new SQLiteCommand("CREATE TABLE Inventory (id INTEGER PRIMARY KEY, Code TEXT, Qty TEXT)", con).ExecuteNonQuery();
+            new SQLiteCommand("CREATE TABLE " + table + " (id INTEGER PRIMARY KEY, Code TEXT, Qty TEXT)", con).ExecuteNonQuery();
             foreach (string r in rows)
             {
-                var cmd = new SQLiteCommand("INSERT INTO Inventory (Code, Qty) VALUES (@c, @q)", con);
+                var cmd = new SQLiteCommand("INSERT INTO " + table + " (Code, Qty) VALUES (@c, @q)", con);
                 cmd.Parameters.AddWithValue("@c", r.Split(';')[0]);
                 cmd.Parameters.AddWithValue("@q", r.Split(';')[1]);
                 cmd.ExecuteNonQuery();
@@ -166,6 +168,19 @@ public class UsbTests : IDisposable
                 var sheet = new HSSFWorkbook(s).GetSheetAt(0);
                 Assert.Equal(expected, string.Join("|", Enumerable.Range(0, 3).Select(i => sheet.GetRow(i).GetCell(0) + "," + sheet.GetRow(i).GetCell(1))));
             }
+    }
+
+    [Fact]
+    public void BuiltInSuiteDataFileIsFetchedAsCsv()
+    {
+        DCSuiteXML.LoadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DCSuiteXML.FILENAME_FACTORY)).SaveToPath(m_files, true);
+        DataFile("Site1.Stock_Count.db", "A1;5");
+        UsbDevice device = Device();
+        DCDataFileList list = Sync(device);
+
+        new UsbOps(device, new UsbOpsResult()).FetchThread(list, new List<object> { m_out, false, false, true }, false, false);
+
+        Assert.Equal("Code,Qty\r\nA1,5\r\n", File.ReadAllText(Path.Combine(m_out, "Site1.csv")));
     }
 
     [Fact]
