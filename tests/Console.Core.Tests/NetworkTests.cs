@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
+using System.Windows.Forms;
 using Console.Common.Database2;
 using Console.Core;
 using Console.Core.Dashboard.Network;
@@ -169,5 +171,31 @@ public class NetworkTests : IDisposable
 
         Assert.True(answer.HasResult(SvrTaskResult.OK));
         Assert.StartsWith("(Skipped)|The task requested is not supported", Reports()[0]);
+    }
+
+    // The SYNC view's buttons, clicked with their boxes answered OK: Clear Views goes on without
+    // the WPF device list, and Delete History deletes the listener's records.
+    [Fact]
+    public void ClearViewsAndDeleteHistoryRemoveTheRecords()
+    {
+        Start();
+        Send();
+        DeviceListenerHelp.Stop();
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+                f.DialogResult = DialogResult.OK;
+        };
+        timer.Start();
+        foreach (string name in new[] { "btn_InactiveDevices", "btn_ClearHistory" })
+            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(DC.Instance.Controls.Find(name, true).Single(), new object[] { EventArgs.Empty });
+        timer.Dispose();
+
+        using (var history = new DeviceHandler())
+        {
+            history.Open(false);
+            Assert.False(history.DeviceHistoryExits());
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace Console.Core.Sync.Network
     internal static class DeviceListenerHelp
     {
         private static DeviceListener _listener;
+        private static bool _listLoaded;
 
         public static bool IsRunning
         {
@@ -19,8 +20,19 @@ namespace Console.Core.Sync.Network
         public static void Init(NetworkDeviceControl networkDeviceControl)
         {
             Deinit();
+            _listLoaded = true;
             _listener = new DeviceListener(networkDeviceControl);
             _listener.InitDeviceCollection();
+        }
+
+        /// <summary>
+        /// Runs a call on the WPF device list only where the list loaded. The call is a method of
+        /// its own, so where WPF cannot load (Mono) its caller still runs.
+        /// </summary>
+        public static void OnDeviceList(Action call)
+        {
+            if (_listLoaded)
+                call();
         }
 
         public static void Deinit()

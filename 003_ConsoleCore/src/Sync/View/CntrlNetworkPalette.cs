@@ -156,7 +156,10 @@ namespace Console.Core.Sync.View
 
     private void btn_InactiveDevices_Click(object sender, EventArgs e)
     {
+      DeviceListenerHelp.OnDeviceList(delegate
+      {
       Console.Controls.NetworkDeviceControl._ClearAll();
+      });
     }
 
     private void btn_InactiveDevices_MouseDown(object sender, MouseEventArgs e)
@@ -183,7 +186,10 @@ namespace Console.Core.Sync.View
             // Device views are cleared after the delete so they no longer show deleted history.
             // The handler is disposed even when the user cancels.
             deviceHandler.DeleteDeviceHistory();
+            DeviceListenerHelp.OnDeviceList(delegate
+            {
             Console.Controls.NetworkDeviceControl._ClearAll();
+            });
             VALBERIOMsgBox.ShowInfo("Network sync history was deleted.", "Delete History", false);
           }
           else
