@@ -52,11 +52,30 @@ public class NetworkTests : IDisposable
         dc.SaveToPath(m_device);
         SerializeHelp.Serialize(Path.Combine(m_device, DeviceInfoXML.FILENAME), new DeviceInfoXML { SerialNum = "SN1" }, true);
         WriteDataFile(code);
+        m_port = FreePort();
+        Assert.True(DeviceListenerHelp.Start("127.0.0.1", m_port.ToString()));
+    }
+
+    private static int FreePort()
+    {
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        m_port = ((IPEndPoint)free.LocalEndpoint).Port;
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
-        Assert.True(DeviceListenerHelp.Start("127.0.0.1", m_port.ToString()));
+        return port;
+    }
+
+    // Answers each box the program shows on this thread with OK until disposed.
+    private static IDisposable AnswerBoxes()
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+                f.DialogResult = DialogResult.OK;
+        };
+        timer.Start();
+        return timer;
     }
 
     private void WriteDataFile(string code)
@@ -181,21 +200,39 @@ public class NetworkTests : IDisposable
         Start();
         Send();
         DeviceListenerHelp.Stop();
-        var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
-                f.DialogResult = DialogResult.OK;
-        };
-        timer.Start();
-        foreach (string name in new[] { "btn_InactiveDevices", "btn_ClearHistory" })
-            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(DC.Instance.Controls.Find(name, true).Single(), new object[] { EventArgs.Empty });
-        timer.Dispose();
+        using (AnswerBoxes())
+            foreach (string name in new[] { "btn_InactiveDevices", "btn_ClearHistory" })
+                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(DC.Instance.Controls.Find(name, true).Single(), new object[] { EventArgs.Empty });
 
         using (var history = new DeviceHandler())
         {
             history.Open(false);
             Assert.False(history.DeviceHistoryExits());
         }
+    }
+
+    // DCSync's auto-start box, once the listener starts with its settings, runs DCSyncAdmin.exe
+    // from the program folder: it writes the Run-key value the box reads, and removes it again.
+    [Fact]
+    public void AutoStartBoxSetsAndClearsTheRunKeyValue()
+    {
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", m_dir + "registry");
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DCSyncAdmin.exe"), Path.Combine(Const.PC_EXE_DIR, "DCSyncAdmin.exe"), true);
+        DC.Cfg.SetValue("ListenerIP", "127.0.0.1");
+        DC.Cfg.SetValue("ListenerPort", FreePort().ToString());
+        DC.Instance.Controls.Find("tbx_SaveFolderPath", true).Single().Text = m_save;
+        var box = new CheckBox();
+        new Console.Core.Sync.View.NetworkPaletteLogic_DCSync().Construct(new CheckBox(), box);
+
+        using (AnswerBoxes())
+        {
+            box.Checked = true;
+            Assert.True(new Console.Core.Sync.View.AutoStartHelp().IsEnabled);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Console.Core.Sync.View.AutoStartHelp.RUN_KEY))
+                Assert.Equal("\"" + Path.Combine(Const.PC_EXE_DIR, "DCSync.exe") + "\" /hide", key.GetValue("DCSync"));
+            box.Checked = false;
+            Assert.False(new Console.Core.Sync.View.AutoStartHelp().IsEnabled);
+        }
+        Assert.False(box.Checked);
     }
 }
