@@ -62,15 +62,17 @@ public class UsbTests : IDisposable
         suite.SaveToPath(dir, true);
     }
 
+    // A data file friendly.App.db holds a table named after its app.
     private void DataFile(string name, params string[] rows)
     {
+        string table = name.Split('.')[1];
         using (var con = new SQLiteConnection("Data Source=" + Path.Combine(m_files, "database", name)))
         {
             con.Open();
-            new SQLiteCommand("CREATE TABLE Inventory (id INTEGER PRIMARY KEY, Code TEXT, Qty TEXT)", con).ExecuteNonQuery();
+            new SQLiteCommand("CREATE TABLE " + table + " (id INTEGER PRIMARY KEY, Code TEXT, Qty TEXT)", con).ExecuteNonQuery();
             foreach (string r in rows)
             {
-                var cmd = new SQLiteCommand("INSERT INTO Inventory (Code, Qty) VALUES (@c, @q)", con);
+                var cmd = new SQLiteCommand("INSERT INTO " + table + " (Code, Qty) VALUES (@c, @q)", con);
                 cmd.Parameters.AddWithValue("@c", r.Split(';')[0]);
                 cmd.Parameters.AddWithValue("@q", r.Split(';')[1]);
                 cmd.ExecuteNonQuery();
@@ -172,6 +174,19 @@ public class UsbTests : IDisposable
     }
 
     [Fact]
+    public void BuiltInSuiteDataFileIsFetchedAsCsv()
+    {
+        DCSuiteXML.LoadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DCSuiteXML.FILENAME_FACTORY)).SaveToPath(m_files, true);
+        DataFile("Site1.Stock_Count.db", "A1;5");
+        UsbDevice device = Device();
+        DCDataFileList list = Sync(device);
+
+        new UsbOps(device, new UsbOpsResult()).FetchThread(list, new List<object> { m_out, false, false, true }, false, false);
+
+        Assert.Equal("Code,Qty\r\nA1,5\r\n", File.ReadAllText(Path.Combine(m_out, "Site1.csv")));
+    }
+
+    [Fact]
     public void FetchOverwritesAndDeletesDeviceCopyWhenAsked()
     {
         SaveSuite(m_files, App(DataFileType.Csv));
@@ -225,5 +240,37 @@ public class UsbTests : IDisposable
         Assert.True(File.Exists(lnk));
         new UsbOps(device, new UsbOpsResult()).ChangeToRapiMode();
         Assert.False(File.Exists(lnk));
+    }
+
+    // Detection runs on a worker thread. It asks whether to update a device with an older suite
+    // on the window's thread, where the user can answer (a box on another thread takes no
+    // clicks); on Yes the suite's installer goes to the device.
+    [Fact]
+    public void OutdatedSuitePromptIsAnsweredAndTheUpdateSent()
+    {
+        File.WriteAllText(Path.Combine(m_files, DeviceInfoXML.FILENAME), "<DeviceInfoXML><SN>SN2</SN><Ver>3.50</Ver></DeviceInfoXML>");
+        File.WriteAllText(Path.Combine(Const.PC_EXE_DIR, "com.amltd.DCsuite.apk"), "apk");
+        string sent = Path.Combine(Directory.CreateDirectory(Path.Combine(m_dev, "Internal shared storage", "Download")).FullName, "com.amltd.DCsuite.apk");
+        var asked = new List<string>();
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal && !x.InvokeRequired).ToList())
+            {
+                asked.Add(f.Text);
+                f.DialogResult = DialogResult.Yes;
+            }
+        };
+        timer.Start();
+        UsbManager.QueryDevices();
+        for (int i = 0; i < 300 && asked.Count < 2; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+        timer.Dispose();
+
+        Assert.Equal(new[] { "DC Suite Version", "DC Suite Update Transfered" }, asked);
+        Assert.Equal("apk", File.ReadAllText(sent));
     }
 }
