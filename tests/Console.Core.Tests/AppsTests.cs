@@ -16,11 +16,12 @@ using Xunit;
 
 // The suite editor as the program joins it: DC.Init builds the APPS and ADMIN views on the main
 // form, and Manager opens, edits and saves suites in the storage folder. Message boxes are
-// answered with OK as they open.
-public class AppsTests
+// answered with OK as they open, while these tests run.
+public class AppsTests : IDisposable
 {
     private readonly string m_dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
     private static readonly List<string> Messages = new List<string>();
+    private static readonly Timer Answer = new Timer { Interval = 50 };
 
     static AppsTests()
     {
@@ -30,8 +31,7 @@ public class AppsTests
         if (!File.Exists(factory))
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DCSuiteXML.FILENAME_FACTORY), factory);
 
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
+        Answer.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
             {
@@ -39,10 +39,11 @@ public class AppsTests
                 f.DialogResult = DialogResult.OK;
             }
         };
-        timer.Start();
     }
 
-    public AppsTests() { Directory.CreateDirectory(m_dir); Messages.Clear(); }
+    public AppsTests() { Directory.CreateDirectory(m_dir); Messages.Clear(); Answer.Start(); }
+
+    public void Dispose() { Answer.Stop(); }
 
     private static IEnumerable<Control> Descendants(Control c)
     {
