@@ -79,6 +79,23 @@ public class GridTests
         }
         var filter = new FilterGroup();
         filter.Add(new StringFilterCondition(LogFilterId.Message.ToString()) { Operator = StringConditionOperator.Contains, Value = "stale" });
+        SchedulePurgeAndRun(filter);
+
+        var count = new SqlSelect(DbSchema.LogData);
+        count.AddField("COUNT(*)");
+        using (var db = DbHelper.Create())
+        {
+            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Like, "stale%");
+            Assert.Equal(0, db.ExecuteIntScalar(count));
+            count.Where.Clear();
+            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Equal, "kept y");
+            Assert.Equal(1, db.ExecuteIntScalar(count));
+        }
+    }
+
+    /// <summary>Schedules a purge of the event log's rows that the filter finds, then runs its job as the service does.</summary>
+    internal static void SchedulePurgeAndRun(FilterGroup filter)
+    {
         var schedule = new ServiceSchedule { ScheduleByDay = new ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
         var all = new NodesState(new List<int>(), NodeType.AllEndpoints);
         new LogGridState(DataDestination.Datagrid) { Nodes = all }.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
@@ -86,17 +103,8 @@ public class GridTests
         var task = new SqlSelect(DbSchema.ServiceTasks);
         task.AddField(DbSchema.ServiceTasks.Definition);
         task.Where.Add(DbSchema.ServiceTasks.Id, SqlComparisonOperator.Equal, schedule.Id.ToString());
-        var count = new SqlSelect(DbSchema.LogData);
-        count.AddField("COUNT(*)");
         using (var db = DbHelper.Create())
-        {
             ServiceTask.Deserialize<PurgeDataContract>(db.ExecuteNStringScalar(task)).Process(new ServiceTasksTests.Processor(), EventLogger.CreateDebugLog(), schedule);
-            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Like, "stale%");
-            Assert.Equal(0, db.ExecuteIntScalar(count));
-            count.Where.Clear();
-            count.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Equal, "kept y");
-            Assert.Equal(1, db.ExecuteIntScalar(count));
-        }
     }
 
     static long Add(IDb db, DbTable table, params object[] fields)

@@ -14,10 +14,8 @@ using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Design;
 using EvneNo.Console.Reports.Filtering;
 using EvneNo.Console.Security;
-using EvneNo.Console.ServiceTasks;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
-using EvneNo.Scheduling;
 using EvneNo.Security;
 using Xunit;
 
@@ -135,13 +133,8 @@ public class ReportsPermissionsTests
         var filter = new FilterGroup();
         filter.Add(new StringFilterCondition(LogFilterId.Message.ToString()) { Operator = StringConditionOperator.Contains, Value = "joined stale" });
         filter.Add(new StringFilterCondition(LogFilterId.EndpointName.ToString()) { Operator = StringConditionOperator.Equals, Value = "purge target" });
-        var schedule = new ServiceSchedule { ScheduleByDay = new ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
-        var all = new NodesState(new List<int>(), NodeType.AllEndpoints);
-        new LogGridState(DataDestination.Datagrid) { Nodes = all }.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
+        GridTests.SchedulePurgeAndRun(filter);
 
-        var task = new SqlSelect(DbSchema.ServiceTasks);
-        task.AddField(DbSchema.ServiceTasks.Definition);
-        task.Where.Add(DbSchema.ServiceTasks.Id, SqlComparisonOperator.Equal, schedule.Id.ToString());
         var rows = new SqlSelect(DbSchema.LogData);
         rows.AddField(DbSchema.LogData.Message);
         rows.AddField(DbSchema.Endpoints.Name);
@@ -149,7 +142,6 @@ public class ReportsPermissionsTests
         rows.Where.Add(DbSchema.LogData.Message, SqlComparisonOperator.Like, "joined %");
         using (var db = DbHelper.Create())
         {
-            ServiceTask.Deserialize<PurgeDataContract>(db.ExecuteNStringScalar(task)).Process(new ServiceTasksTests.Processor(), EventLogger.CreateDebugLog(), schedule);
             var left = new List<string>();
             using (var reader = db.CreateReader(rows))
                 while (reader.Read())

@@ -79,6 +79,14 @@ namespace EvneNo.Data.SqlBuilder
             var where = render.Text(Where);
             return where.Length > 0 ? " WHERE " + where : string.Empty;
         }
+
+        /// <summary>
+        /// The WHERE of an UPDATE or DELETE of <paramref name="tableName"/>: with a row limit or joined
+        /// tables it goes through the rowids of the rows it may touch.
+        /// </summary>
+        protected string RenderRowsWhere(SqlRender render, string tableName)
+            => IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + tableName + ".rowid FROM " + tableName + RenderJoins(render) + RenderWhere(render)
+                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
     }
 
     /// <summary>The CTE a SELECT stands in: the first opens <c>WITH alias AS (...)</c>, the next add <c>, alias AS (...)</c>.</summary>
@@ -362,11 +370,8 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            var sql = "UPDATE " + TableName + " SET " + string.Join(", ", Fields.Select(f => f.Name + " = " + render.Item(f.Value, f.ValueMode)));
-            // A row limit or joined tables go through the rowids of the rows it may touch.
-            sql += IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
-                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
-            return sql;
+            return "UPDATE " + TableName + " SET " + string.Join(", ", Fields.Select(f => f.Name + " = " + render.Item(f.Value, f.ValueMode)))
+                + RenderRowsWhere(render, TableName);
         }
     }
 
@@ -389,9 +394,7 @@ namespace EvneNo.Data.SqlBuilder
 
         public override string Render(SqlRender render)
         {
-            // A batch size or joined tables go through the rowids of the rows to delete.
-            var rows = IsTop || Joins.Count > 0 ? " WHERE rowid IN (SELECT " + TableName + ".rowid FROM " + TableName + RenderJoins(render) + RenderWhere(render)
-                + (IsTop ? " LIMIT " + Top : string.Empty) + ")" : RenderWhere(render);
+            var rows = RenderRowsWhere(render, TableName);
             var sql = "DELETE FROM " + TableName + rows;
             if (Output.TargetTable != null)
             {
