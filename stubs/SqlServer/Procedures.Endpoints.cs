@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using EvneNo;
+using EvneNo.ClientSettings.Core;
 using EvneNo.Console.Data;
 using EvneNo.Console.Endpoints;
 using EvneNo.Console.Policies;
@@ -37,14 +38,20 @@ namespace SqlServer
                 return new SqlText("SELECT {0}, {1}", removed, name);
             };
             procedures[DbSchema.SpConsoleFixPolicyPriorities] = FixPolicyPriorities;
+            // Management_ClonePolicyData(sourceId, targetId, containerType, version, scope, userId, serviceKey): the target's containers of the type
+            // become the source's, its name, priority and id kept; unless the scope is SkipAssociations, it takes the source's associations too.
             procedures[DbSchema.SpManagementClonePolicyData] = (db, a) =>
             {
-                var definition = Value<string>(db, p, p.Definition, p.Id, a[0].ToString());
-                var update = new SqlUpdate(p);
-                update.AddField(p.Definition, definition);
-                update.AddField(p.Version, a[3] ?? EvneNo.Client.Common.VersionHelper.GetNewVersion());
-                update.Where.Add(p.Id, SqlComparisonOperator.Equal, a[1].ToString());
-                return db.ExecuteNonQuery(update);
+                var source = PoliciesDataHandler.LoadPolicy(db, (Guid)a[0]);
+                var target = PoliciesDataHandler.LoadPolicy(db, (Guid)a[1]);
+                var type = (ContainerTypes)Convert.ToInt32(a[2]);
+                target.Containers.RemoveAll(c => c.ContainerType == type);
+                target.Containers.AddRange(source.Containers.Where(c => c.ContainerType == type));
+                target.Version = (long?)a[3] ?? EvneNo.Client.Common.VersionHelper.GetNewVersion();
+                if ((PolicyCloneDataScope)Convert.ToInt32(a[4]) != PolicyCloneDataScope.SkipAssociations)
+                    db.ExecuteNonQuery(new SqlText("INSERT INTO [PolicyAssociations] ([PolicyId], [ElementId], [Type]) SELECT {1}, s.[ElementId], s.[Type] FROM [PolicyAssociations] s WHERE s.[PolicyId] = {0}"
+                        + " AND NOT EXISTS (SELECT 1 FROM [PolicyAssociations] t WHERE t.[PolicyId] = {1} AND t.[ElementId] = s.[ElementId] AND t.[Type] = s.[Type])", a[0].ToString(), a[1].ToString()));
+                return PoliciesDataHandler.UpdatePolicy(db, target.Serialize(), target.Id, false, target.Version) ? 1 : 0;
             };
             procedures[DbSchema.SpConsoleAddPolicyAssociations] = (db, a) =>
             {

@@ -1,6 +1,6 @@
 // Stands in for the views and foreign keys of the library's SQL Server database: the DbSchema
 // views the library reads, as SQLite views over the stand-in's tables with the columns DbSchema
-// names, and the cascades that remove an endpoint's own rows with it.
+// names, and the cascades that remove an endpoint's and a match location's own rows with them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,12 +42,17 @@ namespace SqlServer
         /// <summary>The tables whose rows belong to an endpoint (by EndpointId) and go with it.</summary>
         static readonly string[] EndpointRows = { "EndpointsIps", "EndpointsMacs", "ClientActivity", "TagsEndpoints", "EndpointsOwners", "PoliciesApplied" };
 
+        /// <summary>The tables whose rows belong to a match location (by MatchLocationId) and go with it.</summary>
+        static readonly string[] LocationRows = { "Matches", "MatchLocationDetails", "MatchLocationsAssignments", "MatchLocationsClassifications", "MatchLocationsToCheck", "MatchLocationsWorkflowRules", "Acls" };
+
         public static bool IsView(string name) => Views.Any(v => string.Equals(v.Key, name, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>The views, then the cascades.</summary>
         public static IEnumerable<string> Statements() => Views.Select(v => "CREATE VIEW IF NOT EXISTS [" + v.Key + "] AS " + v.Value)
-            .Concat(new[] { "CREATE TRIGGER IF NOT EXISTS [Endpoints_Cascade] AFTER DELETE ON [Endpoints] BEGIN "
-                + string.Concat(EndpointRows.Select(t => "DELETE FROM [" + t + "] WHERE [EndpointId] = OLD.[Id]; ")) + "END" });
+            .Concat(new[] { Cascade("Endpoints", "EndpointId", EndpointRows), Cascade("MatchLocations", "MatchLocationId", LocationRows) });
+
+        static string Cascade(string table, string key, IEnumerable<string> rows) => "CREATE TRIGGER IF NOT EXISTS [" + table + "_Cascade] AFTER DELETE ON [" + table + "] BEGIN "
+            + string.Concat(rows.Select(t => "DELETE FROM [" + t + "] WHERE [" + key + "] = OLD.[Id]; ")) + "END";
 
         static KeyValuePair<string, string> View(string name, string select) => new KeyValuePair<string, string>(name, select);
     }

@@ -111,6 +111,29 @@ public class EndpointsTests
     }
 
     [Fact]
+    public void RemovingAnEndpointLeavesNoMatchWithoutItsLocation()
+    {
+        using (var db = DbHelper.Create())
+        {
+            var id = AddEndpoint(db, "pc-matches");
+            var location = new SqlInsert(DbSchema.MatchLocations);
+            location.AddField(DbSchema.MatchLocations.EndpointId, id);
+            location.AddField(DbSchema.MatchLocations.SourceEndpointId, id);
+            location.AddField(DbSchema.MatchLocations.Location, "C:\\removed.txt");
+            db.ExecuteNonQuery(location);
+            var locationId = db.ExecuteIntScalar(new SqlSimpleClause("SELECT last_insert_rowid()"));
+            var match = new SqlInsert(DbSchema.Matches);
+            match.AddField(DbSchema.Matches.MatchLocationId, locationId);
+            match.AddField(DbSchema.Matches.MatchTypeId, 10001);
+            db.ExecuteNonQuery(match);
+
+            EndpointsDataHandler.RemoveEndpoints(db, new List<int> { id }, () => false);
+            Assert.Equal(0, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [MatchLocations] WHERE [Id] = {0}", locationId)));
+            Assert.Equal(0, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [Matches] WHERE [MatchLocationId] = {0}", locationId)));
+        }
+    }
+
+    [Fact]
     public void PolicyDatabasesAreListedAndRemoved()
     {
         SystemUser.CurrentUserId = Guid.NewGuid();
@@ -346,6 +369,42 @@ public class EndpointsTests
         }
         finally
         {
+            SystemUser.CurrentUserId = null;
+        }
+    }
+
+    [Fact]
+    public void PolicyDataCloneKeepsTheTargetsNameAndOtherContainers()
+    {
+        SystemUser.CurrentUserId = Guid.NewGuid();
+        Guid source = Guid.Empty, target = Guid.Empty;
+        try
+        {
+            using (var db = DbHelper.Create())
+            {
+                source = PoliciesDataHandler.CreatePolicy(db, Policy.CreateHelperPolicy(0, "Clone source"), false);
+                var targetPolicy = Policy.CreateHelperPolicy(0, "Clone target");
+                targetPolicy.AddContainer(new PolicyContainer { ContainerType = ContainerTypes.Tasks });
+                target = PoliciesDataHandler.CreatePolicy(db, targetPolicy, false);
+                PoliciesDataHandler.AddPolicyAssociation(db, source, -1, DataAssociationType.Endpoint);
+            }
+            var data = new SaveSettingData { Path = new List<string> { "Search", "Locations" }, Name = "Folders", IsMulti = true, Type = SettingType.Text, Value = "E:\\y" };
+            Assert.True(PoliciesDataHandler.SaveSetting(source, false, data));
+            using (var db = DbHelper.Create())
+            {
+                PoliciesDataHandler.ClonePolicyData(db, source, target, ContainerTypes.Settings, null, PolicyCloneDataScope.SkipAssociations);
+                var policy = PoliciesDataHandler.LoadPolicy(db, target);
+                Assert.Equal("Clone target", policy.Name);
+                Assert.Equal(new[] { "E:\\y" }, policy.FindCategory(data.Path).Settings.Find("Folders").Values);
+                Assert.Contains(policy.Containers, c => c.ContainerType == ContainerTypes.Tasks);
+                Assert.Equal(0, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [PolicyAssociations] WHERE [PolicyId] = {0}", target)));
+            }
+        }
+        finally
+        {
+            using (var db = DbHelper.Create())
+                foreach (var id in new[] { source, target })
+                    PoliciesDataHandler.RemovePolicy(db, id, false);
             SystemUser.CurrentUserId = null;
         }
     }
