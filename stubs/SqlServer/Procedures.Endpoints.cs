@@ -45,8 +45,9 @@ namespace SqlServer
                 var source = PoliciesDataHandler.LoadPolicy(db, (Guid)a[0]);
                 var target = PoliciesDataHandler.LoadPolicy(db, (Guid)a[1]);
                 var type = (ContainerTypes)Convert.ToInt32(a[2]);
+                var index = target.Containers.FindIndex(c => c.ContainerType == type);
                 target.Containers.RemoveAll(c => c.ContainerType == type);
-                target.Containers.AddRange(source.Containers.Where(c => c.ContainerType == type));
+                target.Containers.InsertRange(index < 0 ? target.Containers.Count : index, source.Containers.Where(c => c.ContainerType == type));
                 target.Version = (long?)a[3] ?? EvneNo.Client.Common.VersionHelper.GetNewVersion();
                 if ((PolicyCloneDataScope)Convert.ToInt32(a[4]) != PolicyCloneDataScope.SkipAssociations)
                     db.ExecuteNonQuery(new SqlText("INSERT INTO [PolicyAssociations] ([PolicyId], [ElementId], [Type]) SELECT {1}, s.[ElementId], s.[Type] FROM [PolicyAssociations] s WHERE s.[PolicyId] = {0}"
