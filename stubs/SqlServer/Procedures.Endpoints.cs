@@ -375,14 +375,15 @@ namespace SqlServer
 
         /// <summary>
         /// Data_EnsureEndpointInTag(tagId, name, ownerId, email, updateEmail, directoryId, directoryPath, autoNameUpdate): the endpoint of
-        /// the directory id (else of the name, else a new one) with its directory data, owner and e-mail, put into the tag; its id.
+        /// the directory id (else of the name, else a new one, keeping the name in OriginalName) with its directory data, owner and e-mail,
+        /// put into the tag; its id.
         /// </summary>
         static object EnsureEndpointInTag(IDb db, object[] a)
         {
             var e = DbSchema.Endpoints;
             var id = db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [ActiveDirectoryId] = {0}", a[5]?.ToString()))
                 ?? db.ExecuteNIntScalar(new SqlText("SELECT [Id] FROM [Endpoints] WHERE [Name] = {0} COLLATE NOCASE", (string)a[1]))
-                ?? Insert(db, e, e.Name, a[1], e.State, 0);
+                ?? Insert(db, e, e.Name, a[1], e.OriginalName, a[1], e.State, 0);
             var update = new SqlUpdate(e);
             update.AddField(e.ActiveDirectoryId, a[5]?.ToString());
             update.AddField(e.ActiveDirectoryPath, a[6]);

@@ -279,6 +279,28 @@ public class EndpointsTests
     }
 
     [Fact]
+    public void LdapTagWhosePathMovesLosesWhatLeftAndKeepsOtherTags()
+    {
+        using (new Slapd())
+        using (var db = DbHelper.Create())
+        {
+            var kept = AddTag(db, "Kept", TagType.Simple);
+            var tag = new TagNodeItem(AddTag(db, "Moving", TagType.LdapQuery), "Moving", TagType.LdapQuery);
+            var members = new List<string>();
+            foreach (var path in new[] { "OU=Staff,DC=corp,DC=test", "OU=Laptops,OU=Staff,DC=corp,DC=test" })
+            {
+                tag.Query = ConversionHelper.GetStringFromObject(new List<NameStringValuePair> { new NameStringValuePair("Corp", path) });
+                new TagProcessor(db).ProcessTag(tag);
+                members.Add(db.ExecuteNStringScalar(TestHost.Sql("SELECT (SELECT group_concat(e.[Name]) FROM [Endpoints] e JOIN [TagsEndpoints] t ON t.[EndpointId] = e.[Id]"
+                    + " WHERE t.[TagId] = {0}) || '/' || IFNULL((SELECT group_concat([Name]) FROM [Tags] WHERE [ParentId] = {0}), '')", tag.Id)));
+            }
+
+            Assert.Equal(new[] { "ws-1/Laptops", "lt-1/" }, members);
+            Assert.Equal(2, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [Tags] WHERE [Id] IN ({0}, {1})", kept, tag.Id)));
+        }
+    }
+
+    [Fact]
     public void TagTreeGivesThePermittedSubtreesAndEditsStopAtTheLicence()
     {
         using (var db = DbHelper.Create())

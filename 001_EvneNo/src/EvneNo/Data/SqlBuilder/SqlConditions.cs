@@ -38,7 +38,15 @@ namespace EvneNo.Data.SqlBuilder
         /// <summary>The ESCAPE character of a LIKE condition; none when null.</summary>
         public char? EscapeChar { get; set; }
 
-        public void SetValues(object value) => Values = SqlRender.Flatten(value);
+        /// <summary>Gives the condition its values; a null test so given them becomes a test for those values (IN).</summary>
+        public void SetValues(object value)
+        {
+            Values = SqlRender.Flatten(value);
+            if (ComparisonOperator == SqlComparisonOperator.IsNull || ComparisonOperator == SqlComparisonOperator.IsNotNull)
+            {
+                ComparisonOperator = SqlComparisonOperator.In;
+            }
+        }
 
         /// <summary>True for the characters LIKE treats as wildcards.</summary>
         public static bool IsSpecialLikeCharacter(char c) => c == '%' || c == '_' || c == '[' || c == ']';
