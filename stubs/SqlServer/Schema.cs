@@ -1,6 +1,6 @@
 // Stands in for the views and foreign keys of the library's SQL Server database: the DbSchema
 // views the library reads, as SQLite views over the stand-in's tables with the columns DbSchema
-// names, and the cascades that remove an endpoint's own rows with it.
+// names, and the cascades that remove an endpoint's own rows, and a tag's endpoint links, with it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +47,8 @@ namespace SqlServer
         /// <summary>The views, then the cascades.</summary>
         public static IEnumerable<string> Statements() => Views.Select(v => "CREATE VIEW IF NOT EXISTS [" + v.Key + "] AS " + v.Value)
             .Concat(new[] { "CREATE TRIGGER IF NOT EXISTS [Endpoints_Cascade] AFTER DELETE ON [Endpoints] BEGIN "
-                + string.Concat(EndpointRows.Select(t => "DELETE FROM [" + t + "] WHERE [EndpointId] = OLD.[Id]; ")) + "END" });
+                + string.Concat(EndpointRows.Select(t => "DELETE FROM [" + t + "] WHERE [EndpointId] = OLD.[Id]; ")) + "END",
+                "CREATE TRIGGER IF NOT EXISTS [Tags_Cascade] AFTER DELETE ON [Tags] BEGIN DELETE FROM [TagsEndpoints] WHERE [TagId] = OLD.[Id]; END" });
 
         static KeyValuePair<string, string> View(string name, string select) => new KeyValuePair<string, string>(name, select);
     }

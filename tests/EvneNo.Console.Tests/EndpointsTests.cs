@@ -286,16 +286,18 @@ public class EndpointsTests
         {
             var kept = AddTag(db, "Kept", TagType.Simple);
             var tag = new TagNodeItem(AddTag(db, "Moving", TagType.LdapQuery), "Moving", TagType.LdapQuery);
-            var members = new List<string>();
-            foreach (var path in new[] { "OU=Staff,DC=corp,DC=test", "OU=Laptops,OU=Staff,DC=corp,DC=test" })
+            Func<string, string> sync = path =>
             {
                 tag.Query = ConversionHelper.GetStringFromObject(new List<NameStringValuePair> { new NameStringValuePair("Corp", path) });
                 new TagProcessor(db).ProcessTag(tag);
-                members.Add(db.ExecuteNStringScalar(TestHost.Sql("SELECT (SELECT group_concat(e.[Name]) FROM [Endpoints] e JOIN [TagsEndpoints] t ON t.[EndpointId] = e.[Id]"
-                    + " WHERE t.[TagId] = {0}) || '/' || IFNULL((SELECT group_concat([Name]) FROM [Tags] WHERE [ParentId] = {0}), '')", tag.Id)));
-            }
+                return db.ExecuteNStringScalar(TestHost.Sql("SELECT (SELECT group_concat(e.[Name]) FROM [Endpoints] e JOIN [TagsEndpoints] t ON t.[EndpointId] = e.[Id]"
+                    + " WHERE t.[TagId] = {0}) || '/' || IFNULL((SELECT group_concat([Name]) FROM [Tags] WHERE [ParentId] = {0}), '')", tag.Id));
+            };
 
-            Assert.Equal(new[] { "ws-1/Laptops", "lt-1/" }, members);
+            Assert.Equal("ws-1/Laptops", sync("OU=Staff,DC=corp,DC=test"));
+            var laptops = db.ExecuteIntScalar(TestHost.Sql("SELECT [Id] FROM [Tags] WHERE [ParentId] = {0}", tag.Id));
+            Assert.Equal("lt-1/", sync("OU=Laptops,OU=Staff,DC=corp,DC=test"));
+            Assert.Empty(Tagged(db, laptops));
             Assert.Equal(2, db.ExecuteIntScalar(TestHost.Sql("SELECT COUNT(*) FROM [Tags] WHERE [Id] IN ({0}, {1})", kept, tag.Id)));
         }
     }
