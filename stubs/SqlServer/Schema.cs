@@ -1,6 +1,6 @@
 // Stands in for the views and foreign keys of the library's SQL Server database: the DbSchema
 // views the library reads, as SQLite views over the stand-in's tables with the columns DbSchema
-// names, and the cascades that remove an endpoint's and a match location's own rows with them.
+// names, and the cascades that remove an endpoint's and a match location's own rows, and a tag's endpoint links, with them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +49,8 @@ namespace SqlServer
 
         /// <summary>The views, then the cascades.</summary>
         public static IEnumerable<string> Statements() => Views.Select(v => "CREATE VIEW IF NOT EXISTS [" + v.Key + "] AS " + v.Value)
-            .Concat(new[] { Cascade("Endpoints", "EndpointId", EndpointRows), Cascade("MatchLocations", "MatchLocationId", LocationRows) });
+            .Concat(new[] { Cascade("Endpoints", "EndpointId", EndpointRows), Cascade("MatchLocations", "MatchLocationId", LocationRows),
+                Cascade("Tags", "TagId", new[] { "TagsEndpoints" }) });
 
         static string Cascade(string table, string key, IEnumerable<string> rows) => "CREATE TRIGGER IF NOT EXISTS [" + table + "_Cascade] AFTER DELETE ON [" + table + "] BEGIN "
             + string.Concat(rows.Select(t => "DELETE FROM [" + t + "] WHERE [" + key + "] = OLD.[Id]; ")) + "END";
