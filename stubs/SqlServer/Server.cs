@@ -38,6 +38,7 @@ namespace SqlServer
             ServicesProcedures.Register(DbHelper.Procedures);
             SetupProcedures.Register(DbHelper.Procedures);
             ReportsProcedures.Register(DbHelper.Procedures);
+            ResultsProcedures.Register(DbHelper.Procedures);
             WorkflowProcedures.Register(DbHelper.Procedures);
             ReplicationProcedures.Register(DbHelper.Procedures);
             EndpointsProcedures.RegisterPolicyLists(DbHelper.Procedures);

@@ -93,12 +93,46 @@ public class GridTests
         }
     }
 
-    /// <summary>Schedules a purge of the event log's rows that the filter finds, then runs its job as the service does.</summary>
-    internal static void SchedulePurgeAndRun(FilterGroup filter)
+    [Fact]
+    public void AScheduledPurgeOfResultsByEndpointRemovesThatEndpointsResultsAndKeepsTheOthers()
+    {
+        var tables = new DbTableWithId[] { DbSchema.MatchLocations, DbSchema.Matches, DbSchema.MatchDataHistory };
+        var endpoints = new List<long>();
+        var results = new List<long>();
+        using (var db = DbHelper.Create())
+        {
+            foreach (var name in new[] { "pc-purged", "pc-kept" })
+            {
+                var endpoint = Add(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, name);
+                var location = Add(db, DbSchema.MatchLocations, DbSchema.MatchLocations.EndpointId, endpoint, DbSchema.MatchLocations.SourceEndpointId, endpoint);
+                var match = Add(db, DbSchema.Matches, DbSchema.Matches.MatchLocationId, location);
+                endpoints.Add(endpoint);
+                results.AddRange(new[] { location, match, Add(db, DbSchema.MatchDataHistory, DbSchema.MatchDataHistory.MatchId, match) });
+            }
+        }
+        var filter = new FilterGroup();
+        filter.Add(new IntListFilterCondition(MatchesFilterId.Endpoints.ToString()) { Operator = ListConditionOperator.Contains, Value = new List<int> { (int)endpoints[0] } });
+        SchedulePurgeAndRun(filter, new ResultsGridState(DataDestination.Datagrid));
+
+        using (var db = DbHelper.Create())
+        {
+            Func<int, ISqlClause> rows = i => new SqlSelect(tables[i % 3]) { Fields = { new SqlSelectField("COUNT(*)") }, Where = { { tables[i % 3].Id, SqlComparisonOperator.Equal, results[i] } } };
+            Assert.Equal(new[] { 0, 0, 0, 1, 1, 1 }, results.Select((id, i) => db.ExecuteIntScalar(rows(i))));
+            for (var i = 3; i < 6; i++)
+                db.ExecuteNonQuery(new SqlDelete(tables[i % 3]) { Where = { { tables[i % 3].Id, SqlComparisonOperator.Equal, results[i] } } });
+            foreach (var endpoint in endpoints)
+                db.ExecuteNonQuery(new SqlDelete(DbSchema.Endpoints) { Where = { { DbSchema.Endpoints.Id, SqlComparisonOperator.Equal, endpoint } } });
+        }
+    }
+
+    /// <summary>Schedules a purge of the grid's rows (the event log's by default) that the filter finds, then runs its job as the service does.</summary>
+    internal static void SchedulePurgeAndRun(FilterGroup filter, DataGridState grid = null)
     {
         var schedule = new ServiceSchedule { ScheduleByDay = new ScheduleByDay { DaysInterval = 1 }, StartBoundary = new DateTime(2030, 1, 1) };
         var all = new NodesState(new List<int>(), NodeType.AllEndpoints);
-        new LogGridState(DataDestination.Datagrid) { Nodes = all }.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
+        grid = grid ?? new LogGridState(DataDestination.Datagrid);
+        grid.Nodes = all;
+        grid.ScheduleDataPurge(schedule, filter, new GlobalFilter { Nodes = all });
 
         var task = new SqlSelect(DbSchema.ServiceTasks);
         task.AddField(DbSchema.ServiceTasks.Definition);

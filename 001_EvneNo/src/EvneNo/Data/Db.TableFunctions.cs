@@ -86,7 +86,7 @@ namespace EvneNo.Data
         }
 
         /// <summary>An argument as its value: a parameter's value, a literal, or SQL text (a table or field name) as it stands.</summary>
-        static object Argument(string arg, SqlRender render)
+        internal static object Argument(string arg, SqlRender render)
         {
             if (arg.StartsWith("@", StringComparison.Ordinal) && render.Parameters != null)
             {

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EvneNo.Data.SqlBuilder;
 
 namespace EvneNo.Data
@@ -185,13 +186,18 @@ namespace EvneNo.Data
 
         public IDbCommand CreateCommand(ISqlClause clause) => CreateCommand(clause, out _);
 
-        SQLiteCommand CreateCommand(ISqlClause clause, out string text)
+        /// <summary>A procedure called as one of the statements: <c>EXEC name @parameter = value, ...</c> up to the statement's end.</summary>
+        static readonly Regex ProcedureCall = new Regex(@"(?<=^\s*|;\s*)EXEC\s+(\w+)((?:'[^']*'|[^;'])*)", RegexOptions.IgnoreCase);
+
+        static readonly Regex ProcedureArgument = new Regex(@"@\w+\s*=\s*((?:'[^']*'|[^,'])+)");
+
+        SQLiteCommand CreateCommand(ISqlClause clause, out SqlRender render)
         {
             OpenConnection();
-            var render = new SqlRender(true);
+            render = new SqlRender(true);
             // The server's scalar functions stand as functions of the connection, named without dbo.;
             // its table-valued ones that the database carries become subqueries.
-            text = TableFunctions.Expand(this, render, render.Text(clause), procedures).Replace("dbo.", string.Empty);
+            var text = TableFunctions.Expand(this, render, render.Text(clause), procedures).Replace("dbo.", string.Empty);
             var command = new SQLiteCommand(text, connection);
             var settings = DbSettingsProvider.Current;
             if (settings != null)
@@ -226,10 +232,29 @@ namespace EvneNo.Data
 
         public int ExecuteNonQuery(ISqlClause clause)
         {
-            using (var command = CreateCommand(clause, out _))
+            SqlRender render;
+            using (var command = CreateCommand(clause, out render))
             {
-                return command.ExecuteNonQuery();
+                // A procedure the database carries, called among the statements, runs as ExecuteStoredProcedure runs it,
+                // after the statements before it and before those after it.
+                var text = command.CommandText;
+                var rows = 0;
+                var start = 0;
+                foreach (Match call in ProcedureCall.Matches(text))
+                {
+                    rows += ExecuteText(command, text.Substring(start, call.Index - start));
+                    ExecuteStoredProcedure("dbo." + call.Groups[1].Value, ProcedureArgument.Matches(call.Groups[2].Value).Cast<Match>()
+                        .Select(argument => TableFunctions.Argument(argument.Groups[1].Value.Trim(), render)).ToArray());
+                    start = call.Index + call.Length;
+                }
+                return rows + ExecuteText(command, text.Substring(start));
             }
+        }
+
+        static int ExecuteText(SQLiteCommand command, string text)
+        {
+            command.CommandText = text.TrimStart(';', ' ', '\t', '\r', '\n');
+            return command.CommandText.Length > 0 ? command.ExecuteNonQuery() : 0;
         }
 
         public T ExecuteScalar<T>(ISqlClause clause)
