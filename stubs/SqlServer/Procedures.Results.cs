@@ -24,17 +24,18 @@ namespace SqlServer
         static object PurgeResultsFinalize(IDb db, int batchSize, bool purgeSearches, PurgeFilterType filterType)
         {
             object searches = null;
-            ISqlWhereClause affectedMatches = null;
             if (filterType == PurgeFilterType.History)
             {
-                affectedMatches = new SqlCondition(DbSchema.Matches.Id, SqlComparisonOperator.In, new SqlSimpleClause("SELECT [MatchId] FROM [#PurgeResultsAffectedData]"));
+                // A match whose last action was removed takes its latest remaining one; a match with none left goes.
+                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Matches] SET [LastActionId] = (SELECT MAX(h.[Id]) FROM [MatchDataHistory] h WHERE h.[MatchId] = [Matches].[Id])"
+                    + " WHERE [Id] IN (SELECT [MatchId] FROM [#PurgeResultsAffectedData]) AND [LastActionId] NOT IN (SELECT [Id] FROM [MatchDataHistory])"));
+                var empty = Without(DbSchema.Matches, DbSchema.MatchDataHistory, DbSchema.MatchDataHistory.MatchId, DbSchema.Matches.Id);
+                empty.Where.Add(DbSchema.Matches.Id, SqlComparisonOperator.In, new SqlSimpleClause("SELECT [MatchId] FROM [#PurgeResultsAffectedData]"));
+                Delete(db, batchSize, empty);
                 if (purgeSearches)
                 {
                     searches = new SqlSimpleClause("SELECT [SearchId] FROM [#PurgeResultsAffectedData]");
                 }
-                // A match whose last action was removed takes its latest remaining one.
-                db.ExecuteNonQuery(new SqlSimpleClause("UPDATE [Matches] SET [LastActionId] = (SELECT MAX(h.[Id]) FROM [MatchDataHistory] h WHERE h.[MatchId] = [Matches].[Id])"
-                    + " WHERE [Id] IN (SELECT [MatchId] FROM [#PurgeResultsAffectedData]) AND [LastActionId] NOT IN (SELECT [Id] FROM [MatchDataHistory])"));
             }
             else if (purgeSearches)
             {
@@ -60,12 +61,6 @@ namespace SqlServer
 
             Delete(db, batchSize, Without(DbSchema.Matches, DbSchema.MatchLocations, DbSchema.MatchLocations.Id, DbSchema.Matches.MatchLocationId));
             Delete(db, batchSize, Without(DbSchema.MatchDataHistory, DbSchema.Matches, DbSchema.Matches.Id, DbSchema.MatchDataHistory.MatchId));
-            if (affectedMatches != null)
-            {
-                var empty = Without(DbSchema.Matches, DbSchema.MatchDataHistory, DbSchema.MatchDataHistory.MatchId, DbSchema.Matches.Id);
-                empty.Where.Add(affectedMatches);
-                Delete(db, batchSize, empty);
-            }
             Delete(db, batchSize, ResultsGridState.GetDeleteAbandonedLocationsSql());
             if (searches != null)
             {
