@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,6 +17,7 @@ using Console.Core.WinCE;
 using Console.Model;
 using MediaDevices;
 using NPOI.HSSF.UserModel;
+using SerialDevice;
 using Xunit;
 using FieldInfo = Console.Model.FieldInfo;
 
@@ -240,6 +242,29 @@ public class UsbTests : IDisposable
         Assert.True(File.Exists(lnk));
         new UsbOps(device, new UsbOpsResult()).ChangeToRapiMode();
         Assert.False(File.Exists(lnk));
+    }
+
+    // The serial handheld's stand-in answers on a pseudo-terminal linked as its COM port in the
+    // working folder; the suite goes over ComPortDevice's file transfer.
+    [Fact]
+    public void SerialDeviceIsSentSuiteByteForByte()
+    {
+        string port = "COM" + Process.GetCurrentProcess().Id;
+        File.WriteAllLines(Path.Combine(m_dev, MediaDevice.IDENTITY_FILE), new[] { "kind=Serial", "manufacturer=VALBERIO", "description=VALBERIO Serial USB", @"id=USB\VID_0B8B&PID_7300\1", "name=VALBERIO Serial USB (" + port + ")" });
+        Reg(@"System\GDI\Drivers", "Display", 1, Encoding.Unicode.GetBytes("display.dll\0"));
+        string bin = Directory.CreateDirectory(Path.Combine(m_dev, "Program Files", "DCSuite", "Bin")).FullName;
+        FileHelp.ClearDirFiles(Const.APP_STORAGE_DIR);
+        SaveSuite(Const.APP_STORAGE_DIR, App(DataFileType.Csv));
+        File.WriteAllBytes(Const.APP_STORAGE_DIR + "Inventory_Lookup.db", Enumerable.Range(0, 256).Select(i => (byte)i).ToArray());
+
+        using (new SerialHandheld(port, m_dev))
+        using (UsbDevice device = Device())
+            new UsbOps(device, new UsbOpsResult()).SendSuiteToDeviceThread(false, false);
+
+        string[] sent = Directory.GetFiles(Const.APP_STORAGE_DIR).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray();
+        Assert.Equal(sent, Directory.GetFiles(bin).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal));
+        foreach (string f in sent)
+            Assert.Equal(File.ReadAllBytes(Const.APP_STORAGE_DIR + f), File.ReadAllBytes(Path.Combine(bin, f)));
     }
 
     // Detection runs on a worker thread. It asks whether to update a device with an older suite
