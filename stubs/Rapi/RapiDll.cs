@@ -69,7 +69,7 @@ namespace Console.Core.Sync.RAPI
         }
 
         /// <summary>The entry of dir named name in any case, or that name in dir when there is none.</summary>
-        private static string Find(string dir, string name)
+        public static string Find(string dir, string name)
         {
             string exact = Path.Combine(dir, name);
             if (File.Exists(exact) || Directory.Exists(exact) || !Directory.Exists(dir))

@@ -18,6 +18,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Console.Core.Sync.ComPort;
+using Console.Core.Sync.RAPI;
 using Console.Core.USB;
 
 namespace SerialDevice
@@ -157,21 +158,11 @@ namespace SerialDevice
             _line.Flush();
         }
 
-        /// <summary>The entry of dir named name in any case, or that name in dir when there is none.</summary>
-        private static string Find(string dir, string name)
-        {
-            string exact = Path.Combine(dir, name);
-            if (File.Exists(exact) || Directory.Exists(exact) || !Directory.Exists(dir))
-                return exact;
-            return Directory.EnumerateFileSystemEntries(dir)
-                            .FirstOrDefault(e => string.Equals(Path.GetFileName(e), name, StringComparison.OrdinalIgnoreCase)) ?? exact;
-        }
-
         private string Local(string devicePath)
         {
             string path = _root;
             foreach (string part in devicePath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
-                path = Find(path, part);
+                path = RapiDll.Find(path, part);
             return path;
         }
 
@@ -183,7 +174,7 @@ namespace SerialDevice
         /// <summary>A value as text (a number in decimal), or null when there is none.</summary>
         private string RegistryValue(string key, string name)
         {
-            string f = Find(RegistryPath(key), name);
+            string f = RapiDll.Find(RegistryPath(key), name);
             if (!File.Exists(f))
                 return null;
             byte[] all = File.ReadAllBytes(f);
@@ -195,7 +186,7 @@ namespace SerialDevice
         /// <summary>Stores the value as text, or as a number where a number is stored.</summary>
         private bool SetRegistryValue(string key, string name, string value)
         {
-            string dir = RegistryPath(key), f = Find(dir, name);
+            string dir = RegistryPath(key), f = RapiDll.Find(dir, name);
             uint number;
             try
             {
