@@ -30,9 +30,9 @@ namespace Console.Common
 
             int w = ClientSize.Width;
             int h = ClientSize.Height;
-            // LinearGradientBrush cannot be built from an empty rectangle, so a control with no
-            // size skips the fill.
-            if ((w > 0) && (h > 0))
+            // LinearGradientBrush cannot be built from an empty rectangle, so a control whose
+            // gradient area would be empty skips the fill.
+            if ((w > 0) && (h > 1))
             {
                 // Starts at y = 1, so the top pixel row keeps the BackColor painted by the base
                 // call.
