@@ -299,11 +299,11 @@ namespace Console.Common.DashUI
             {
                 // LargeChange moves one page sideways. HScrollBar throws if Value goes outside
                 // Minimum..Maximum.
-                m_hScrollBar.Value -= m_hScrollBar.LargeChange;
+                m_hScrollBar.Value = Math.Max(m_hScrollBar.Minimum, m_hScrollBar.Value - m_hScrollBar.LargeChange);
             }
             else if (m_hGridBar.RightPressed(x, y))
             {
-                m_hScrollBar.Value += m_hScrollBar.LargeChange;
+                m_hScrollBar.Value = Math.Min(m_hScrollBar.Maximum, m_hScrollBar.Value + m_hScrollBar.LargeChange);
             }
         }
 
@@ -351,11 +351,11 @@ namespace Console.Common.DashUI
             {
                 case 38: // 'UP ARROW'
                     // The previous release was also on row 0, so this is a second up-arrow at the
-                    // top: load the previous page and go to its last row. ReloadDataTable must not
-                    // be null here.
+                    // top: load the previous page and go to its last row. Nothing happens when
+                    // ReloadDataTable is null.
                     if (m_prevKeyDownIndex == CurrentRowIndex && CurrentRowIndex == 0)
                     {
-                        if (ReloadDataTable.Invoke('U'))
+                        if (ReloadDataTable != null && ReloadDataTable.Invoke('U'))
                         {
                             MoveToAndSelectLastRow();
                         }
@@ -367,7 +367,7 @@ namespace Console.Common.DashUI
                     // its first row.
                     if (m_prevKeyDownIndex == CurrentRowIndex && CurrentRowIndex == MAX_ROWS - 1)
                     {
-                        if (ReloadDataTable.Invoke('D'))
+                        if (ReloadDataTable != null && ReloadDataTable.Invoke('D'))
                         {
                             MoveToAndSelectFirstRow();
                         }
