@@ -5,6 +5,30 @@ using Xunit;
 
 public class ControlLogicTests
 {
+    static void WaitForPage(IPanelEx page)
+    {
+        var end = System.DateTime.Now.AddSeconds(3);
+        while (page.Location.Y != 20 && System.DateTime.Now < end)
+            System.Windows.Forms.Application.DoEvents();
+    }
+
+    [Fact]
+    public void PagesCanBeVisitedAgainAfterTheyAreReset()
+    {
+        var pm = new PanelManager(12, 216);
+        var parent = new PanelEx();
+        pm.GetPanel(parent, 1);
+        var second = pm.GetPanel(parent, 1);
+        pm.MoveToPage(1);
+        WaitForPage(second);
+
+        pm.EnablePages(true);
+        Assert.NotEqual(20, second.Location.Y);
+        pm.MoveToPage(1);
+        WaitForPage(second);
+        Assert.Equal(20, second.Location.Y);
+    }
+
     static FieldInfo Field(byte order, AllowedCharType chars, AllowedInputType input, byte min, byte max)
     {
         return new FieldInfo

@@ -207,13 +207,14 @@ namespace Console.Common.DashUI
             }
         }
         /// <summary>
-        /// Puts every page back in its starting position. Does not reset m_currentPanelIndex.
+        /// Puts every page back in its starting position and makes the first page current.
         /// </summary>
         private void ResetFields()
         {
             // Has no effect with fewer than two pages.
             if (m_panelPages.Count < 2)
                 return;
+            m_currentPanelIndex = 0;
             if (_animate)
             {
                 for (int j = 1; j < m_panelPages.Count; ++j)
