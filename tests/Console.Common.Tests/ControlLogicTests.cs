@@ -61,4 +61,21 @@ public class ControlLogicTests
             Assert.False(logic.SetBarcodeToFocusField("ab", true));
         }
     }
+
+    [Fact]
+    public void BackKeyOnTheFirstFieldKeepsTheFirstField()
+    {
+        var app = new AppInfo();
+        app.Fields7.Add(Field(1, AllowedCharType.Digit, AllowedInputType.KeyboardAndScanner, 0, 4));
+        app.Fields7.Add(Field(2, AllowedCharType.Digit, AllowedInputType.KeyboardAndScanner, 0, 4));
+        using (var view = new VALBERIOApp())
+        {
+            view.CreateNewControls(app);
+            var logic = new ControlLogic { AppInfo = app };
+            Assert.True(logic.Start(view));
+
+            Assert.False(logic.KeyPressed_ReturnTrueIfReady((char)24));
+            Assert.Equal("F1", logic.LastFocusedFieldInfo.DisplayName);
+        }
+    }
 }

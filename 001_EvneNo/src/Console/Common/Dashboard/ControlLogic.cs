@@ -562,13 +562,14 @@ namespace Console.Common.Dashboard
                 Thread.Sleep(10);
                 VALBERIOBtn2Up();
             }
-            else if (key == (char)24 && m_mode == AppState.Standard) // AscII = 24
+            else if (key == (char)24 && m_mode == AppState.Standard && m_lastFocusedIndex >= 0) // AscII = 24
             {
                 // Key 24 moves focus back: the index is set two back so FocusOnNextField starts at
                 // the previous field. E.g. index 3 becomes 1, candidates start at 2, then the
-                // index ends at 2. If the previous field is locked, the search goes forward from
-                // there.
-                m_lastFocusedIndex -= 2;
+                // index ends at 2; index 0 becomes -1 and ends at 0. If the previous field is
+                // locked, the search goes forward from there. With no focused field (-1) the key
+                // does nothing.
+                m_lastFocusedIndex = Math.Max(m_lastFocusedIndex - 2, -1);
                 FocusOnNextField();
                 m_lastFocusedIndex += 1;
             }
