@@ -10,7 +10,7 @@ public class CacheAndPasswordTests
     }
 
     [Fact]
-    public void CacheKeepsAnEntryUntilItExpiresAndRecreatesAnEntryWithoutExpiry()
+    public void CacheKeepsAnEntryUntilItExpiresAndKeepsAnEntryWithoutExpiry()
     {
         IDataCache cache = new SimpleDataCache();
         var calls = 0;
@@ -21,7 +21,7 @@ public class CacheAndPasswordTests
         Assert.Equal("v2", cache.GetGlobal("cache-test", creator));
         Assert.Null(cache.GetGlobal<string>("cache-missing", null));
         Assert.Equal("u1", cache.GetUser("cache-user", () => "u1"));
-        Assert.Equal("u2", cache.GetUser("cache-user", () => "u2"));
+        Assert.Equal("u1", cache.GetUser("cache-user", () => "u2"));
         Assert.Throws<ArgumentException>(() => cache.SetGlobal("cache-test", "x", DateTime.Now, TimeSpan.FromMinutes(1)));
         Assert.Equal("v2", cache.GetGlobal<string>("cache-test", null));
     }

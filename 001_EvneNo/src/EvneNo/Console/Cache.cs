@@ -33,7 +33,7 @@ namespace EvneNo.Console
     {
         /// <summary>
         /// One cached value with its expiry. An entry built with neither expiry has no Expiration
-        /// object and counts as expired at once, so it is served only on the call that created it.
+        /// object and never expires, so it is served until removed or replaced.
         /// </summary>
         class CacheInfo
         {
@@ -74,7 +74,7 @@ namespace EvneNo.Console
 
             public bool Expired
             {
-                get { return expiration == null || !expiration.IsValid; }
+                get { return expiration != null && !expiration.IsValid; }
             }
         }
 
@@ -134,8 +134,8 @@ namespace EvneNo.Console
 
         public T GetUser<T> (string key, Func<T> creator) where T : class
         {
-            // Entries made here have no expiry, so they count as expired and the creator runs on
-            // every call.
+            // Entries made here have no expiry, so they stay until removed or replaced and the
+            // creator runs only when the key is missing.
             return this.GetGlobal(key, () => new CacheCreationResult<T>(creator()));
         }
 
