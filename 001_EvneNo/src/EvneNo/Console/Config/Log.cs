@@ -72,7 +72,7 @@ namespace EvneNo.Console.Config
 
         public static void CleanUp()
         {
-            var logWriter = new LogWriterFactory().Create();
+            var logWriter = Logger.Writer;
 
             logWriter.Configure(config =>
             {
