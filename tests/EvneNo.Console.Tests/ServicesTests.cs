@@ -8,6 +8,7 @@ using EvneNo.Console;
 using EvneNo.Console.CustomTypes;
 using EvneNo.Console.Data;
 using EvneNo.Console.Files;
+using EvneNo.Console.Policies;
 using EvneNo.Console.Replication;
 using EvneNo.Console.Remoting;
 using EvneNo.Console.ServiceTasks;
@@ -93,6 +94,19 @@ public class ServicesTests
         Assert.Equal(2, visited);
         outer.Remove(inner);
         Assert.False(outer.IsSet);
+    }
+
+    [Fact]
+    public void AKeywordTypeTurnedIntoALogicStatementStoresItsStatement()
+    {
+        var item = new CustomTypeItem { DataType = CustomTypeDataType.Keyword };
+        item.UpdateType();
+        item.DataType = CustomTypeDataType.LogicStatement;
+        item.LogicStatement = new LogicStatementGroup();
+        item.LogicStatement.Values.Add(new LogicStatementItem { TypesIds = new System.Collections.Generic.List<Guid> { Guid.NewGuid() } });
+        item.UpdateType();
+        item.SerializeLogicStatement();
+        Assert.NotNull(item.Value);
     }
 
     [Fact]

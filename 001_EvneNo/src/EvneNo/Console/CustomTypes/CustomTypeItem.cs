@@ -136,9 +136,9 @@ namespace EvneNo.Console.CustomTypes
                     break;
 
                 case CustomTypeDataType.LogicStatement:
-                    // An existing nonzero logic statement code is kept; only an unset code of zero
-                    // is replaced.
-                    if (Type == 0)
+                    // An existing logic statement code is kept; any other code, including an unset
+                    // code of zero, is replaced.
+                    if (!IsLogicStatementType)
                     {
                         Type = 20000;
                     }
