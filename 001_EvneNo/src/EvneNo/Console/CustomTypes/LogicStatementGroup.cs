@@ -145,7 +145,7 @@ namespace EvneNo.Console.CustomTypes
         public override void ToString(StringBuilder builder, Dictionary<Guid, NameValuePair<bool>> typesMap)
         {
             // An empty group writes nothing, so a parent that brackets it emits "()".
-            if (Values.Count == 0)
+            if (Values == null || Values.Count == 0)
                 return;
 
             var firstActionSkipper = new FirstActionSkipper();
