@@ -68,6 +68,17 @@ public class DataTests
     }
 
     [Fact]
+    public void ACancellableScopeRunsOneQueryAfterAnother()
+    {
+        using (var db = DbHelper.Create())
+        using (var scope = new CancellableDbScope(db, new DummyThreadedProcessor()))
+        {
+            Assert.True(scope.Execute(() => db.CreateReader(new SqlSimpleClause("SELECT 1"))));
+            Assert.True(scope.Execute(() => db.CreateReader(new SqlSimpleClause("SELECT 2"))));
+        }
+    }
+
+    [Fact]
     public void BuilderStatementsSelectInsertUpdateAndDeleteThroughTheDatabase()
     {
         var table = DbSchema.LocationFileTypes;

@@ -62,7 +62,10 @@ namespace EvneNo.Console.Data
             {
                 // The watcher starts only after the reader exists, so a stop seen from here on
                 // cancels a command that is really running.
-                this.worker.RunWorkerAsync();
+                if (!this.worker.IsBusy)
+                {
+                    this.worker.RunWorkerAsync();
+                }
 
                 try
                 {
