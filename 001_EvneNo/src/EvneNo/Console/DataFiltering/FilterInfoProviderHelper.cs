@@ -307,9 +307,12 @@ namespace EvneNo.Console.DataFiltering
 
             }
 
-            // Throws KeyNotFoundException if the condition's name was not among the mapped
-            // columns.
-            var clause = condition.CreateCondition(columnsDefinitions[condition.Name]);
+            // A condition whose name was not among the mapped columns yields no clause.
+            if (!columnsDefinitions.TryGetValue(condition.Name, out var columnDefinition))
+            {
+                return null;
+            }
+            var clause = condition.CreateCondition(columnDefinition);
             // The constructor already rejects a null processor, so in practice it is always
             // applied.
             return processor == null ? clause : processor(condition, clause);
