@@ -151,6 +151,16 @@ public class GridTests
     }
 
     [Fact]
+    public void AnExportMapsTheColumnOrderOntoTheColumnsItShows()
+    {
+        // Without column rights a user sees only the results grid's unguarded columns: 15, 16, 17, 19, 22 and 24.
+        var state = new ResultsGridState(DataDestination.Datagrid) { Nodes = new NodesState(new List<int>(), NodeType.AllEndpoints), Filter = new FilterGroup() };
+        var request = new ExportRequestParams { Start = 0, Limit = 1, ColumnsOrder = new List<int> { 24, 15, 22 } };
+        Assert.Null(state.Export(new SqlExportConfig(), new ExportInfo { Range = DataRange.Visible }, request, g => { }));
+        Assert.Equal(new[] { 5, 0, 4 }, request.ColumnsOrder);
+    }
+
+    [Fact]
     public void SearchResultsArePagedSortedFilteredAndMaskedUpToTheLicence()
     {
         var ids = new Dictionary<string, long>();

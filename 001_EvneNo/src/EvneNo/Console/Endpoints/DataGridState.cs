@@ -866,9 +866,9 @@ namespace EvneNo.Console.Endpoints
 
 							foreach (var o in summary.Values)
 							{
-								for (int j = 0; j < activeGroups.Count; ++j)
+								for (int j = 0; j < o.GroupsValues.Count(); ++j)
 								{
-									values[activeGroups[j].Name] = o.GroupsValues[j];
+									values[summary.GroupBy[j]] = o.GroupsValues[j];
 								}
 
 								foreach (var p in processors)
@@ -876,9 +876,9 @@ namespace EvneNo.Console.Endpoints
 									p.Process(values);
 								}
 
-								for (int j = 0; j < activeGroups.Count; ++j)
+								for (int j = 0; j < o.GroupsValues.Count(); ++j)
 								{
-									o.GroupsValues[j] = values[activeGroups[j].Name];
+									o.GroupsValues[j] = values[summary.GroupBy[j]];
 								}
 							}
 
@@ -1328,7 +1328,7 @@ namespace EvneNo.Console.Endpoints
 						{
 							foreach (var item in toRemove)
 							{
-								if (index > item)
+								if (requestParams.ColumnsOrder[i] > item)
 									--index;
 							}
 
