@@ -244,6 +244,23 @@ public class EndpointsTests
     }
 
     [Fact]
+    public void SeveralSearchesKeepOnlyTheRowsOfTheListedEndpointAndSearchPairs()
+    {
+        var filter = new GlobalFilter { Nodes = new NodesState(new List<int> { 1, 2 }, NodeType.Endpoint), SearchFilterIds = { new SearchFilterPair(5, 1), new SearchFilterPair(6, 2) } };
+        var t = DbSchema.LastSearchesByEndpoint;
+        var select = new SqlSelect("(SELECT 1 AS [EndpointId], 5 AS [SearchId] UNION ALL SELECT 1, 6 UNION ALL SELECT 2, 5 UNION ALL SELECT 2, 6) AS " + t.TableName);
+        select.AddField(t.EndpointId);
+        select.AddField(t.SearchId);
+        filter.AddEndpointsOrSearchesFilter(select.Where, t.EndpointId, t.SearchId);
+        var rows = new List<string>();
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(select))
+            while (reader.Read())
+                rows.Add(reader.GetInt(0) + "/" + reader.GetInt(1));
+        Assert.Equal(new[] { "1/5", "2/6" }, rows.OrderBy(r => r));
+    }
+
+    [Fact]
     public void ImportExclusionsAreRead()
     {
         var t = DbSchema.MatchDataImportExclude;

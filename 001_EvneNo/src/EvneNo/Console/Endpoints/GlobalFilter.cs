@@ -158,7 +158,7 @@ namespace EvneNo.Console.Endpoints
         var searchesConditions = new SqlConditions(SqlLogicalOperator.Or);
         foreach (var pair in SearchFilterIds)
         {
-          var searchConditions = new SqlConditions(and: false)
+          var searchConditions = new SqlConditions(and: true)
           {
             {endpointIdField, SqlComparisonOperator.Equal, pair.EndpointId},
             {searchIdField, SqlComparisonOperator.Equal, pair.SearchId},
