@@ -244,6 +244,13 @@ public class EndpointsTests
     }
 
     [Fact]
+    public void AnIPRangeOf32BitsIsItsOneAddress()
+    {
+        var range = IPRange.Parse("10.9.0.5/32");
+        Assert.Equal(range.Start, range.End);
+    }
+
+    [Fact]
     public void SeveralSearchesKeepOnlyTheRowsOfTheListedEndpointAndSearchPairs()
     {
         var filter = new GlobalFilter { Nodes = new NodesState(new List<int> { 1, 2 }, NodeType.Endpoint), SearchFilterIds = { new SearchFilterPair(5, 1), new SearchFilterPair(6, 2) } };

@@ -41,7 +41,7 @@ namespace EvneNo.Console.Endpoints
         {
             if (bits == 32)
             {
-                return uint.MaxValue >> 1;
+                return uint.MaxValue;
             }
             else if (bits == 0)
             {
