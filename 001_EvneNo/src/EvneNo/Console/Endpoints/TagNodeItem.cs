@@ -65,6 +65,8 @@ namespace EvneNo.Console.Endpoints
 
 			Query = node.Query;
 			Type = node.Type;
+			Filter = node.Filter;
+			LdapPaths = node.LdapPaths;
 		}
 
 		public TagNodeItem(int id, string name, TagType type)
