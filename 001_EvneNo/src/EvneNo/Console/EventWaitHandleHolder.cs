@@ -1,5 +1,6 @@
 using System;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 
 namespace EvneNo.Console
@@ -18,7 +19,7 @@ namespace EvneNo.Console
                 var security = new EventWaitHandleSecurity();
                 // Full control for Everyone lets processes under other accounts, such as services,
                 // open the same event.
-                var ruleEveryone = new EventWaitHandleAccessRule("Everyone", EventWaitHandleRights.FullControl, AccessControlType.Allow);
+                var ruleEveryone = new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.FullControl, AccessControlType.Allow);
                 security.AddAccessRule(ruleEveryone);
                 return new EventWaitHandle(initialState, manual ? EventResetMode.ManualReset : EventResetMode.AutoReset, name, out createdNew, security);
             }

@@ -4,6 +4,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Services;
 using System.Security.AccessControl;
+using System.Security.Principal;
 
 namespace EvneNo.Console.Remoting
 {
@@ -18,7 +19,7 @@ namespace EvneNo.Console.Remoting
 	public class IpcServerChannelWrapper : IpcChannelWrapper<IpcServerChannel>
 	{
 		public IpcServerChannelWrapper(string portName) :
-			base(() => new IpcServerChannel(new Hashtable { { "portName", portName }, { "authorizedGroup", "Everyone" } },
+			base(() => new IpcServerChannel(new Hashtable { { "portName", portName }, { "authorizedGroup", new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)).Value } },
 	        sinkProvider: null))
 		{
 		}
