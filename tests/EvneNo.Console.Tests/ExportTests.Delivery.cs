@@ -14,6 +14,12 @@ using Xunit;
 public partial class ExportTests
 {
     [Fact]
+    public void ACopyToTheFileStorageThatFailsIsReported()
+    {
+        Assert.False(new DiskStorageExportDestination(Guid.NewGuid()).Export(new ExportedData(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv"), "report.csv", "text/plain")));
+    }
+
+    [Fact]
     public void ACancelledExportEndsAndLeavesNoFile()
     {
         UseUploadsFolder();

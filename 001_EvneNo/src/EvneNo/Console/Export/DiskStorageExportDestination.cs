@@ -53,10 +53,11 @@ namespace EvneNo.Console.Export
                 }
                 catch (Exception ex)
                 {
-                    // Failures are logged and cleaned up rather than rethrown. Export always
-                    // returns true, even when the copy failed.
+                    // Failures are logged and cleaned up rather than rethrown. Export
+                    // returns false when the copy failed.
                     ExceptionHelper.LogException(ex, "Failed to export to disk storage");
                     FilesStorageHelper.RemoveFileSafelyAndExtraData(db, storage, this.Id);
+                    return false;
                 }
             }
 
