@@ -29,10 +29,10 @@ public partial class ExportTests
     };
 
     /// <summary>Exports in the background and reads the file back in chunks, as a client does.</summary>
-    static byte[] Export(OutputFormat format)
+    static byte[] Export(OutputFormat format, List<int> order = null)
     {
         UseUploadsFolder();
-        var result = Exporter.Export(Config(format), new ExportInfo { Format = format, OutputName = "report", IgnoreTotal = true }, new ExportRequestParams { ColumnsOrder = new List<int> { 0, 1 } });
+        var result = Exporter.Export(Config(format), new ExportInfo { Format = format, OutputName = "report", IgnoreTotal = true }, new ExportRequestParams { ColumnsOrder = order ?? new List<int> { 0, 1 } });
         // The export runs in the background: its file appears once the worker starts.
         System.Threading.SpinWait.SpinUntil(() => File.Exists(new EvneNo.Console.Files.DiskFilesStorage().GetPath(result.Id)), 10000);
         var file = new MemoryStream();
@@ -47,6 +47,13 @@ public partial class ExportTests
     public void ExportsToCsv()
     {
         var lines = Encoding.UTF8.GetString(Export(OutputFormat.Csv)).TrimStart('\uFEFF').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(new[] { "sep=,", "Name,Hits", "alpha,1", "\"be,ta\",2" }, lines);
+    }
+
+    [Fact]
+    public void AnExportWithoutAColumnOrderHasAllColumnsInStoredOrder()
+    {
+        var lines = Encoding.UTF8.GetString(Export(OutputFormat.Csv, new List<int>())).TrimStart('\uFEFF').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal(new[] { "sep=,", "Name,Hits", "alpha,1", "\"be,ta\",2" }, lines);
     }
 

@@ -69,13 +69,13 @@ namespace EvneNo.Console.Export
 
         /// <summary>
         /// Orders columns by ColumnsOrder. If any index is out of range, the whole order is ignored
-        /// and columns come back in stored order. An empty order also gives an empty list, even
-        /// when columns exist.
+        /// and columns come back in stored order. An empty order also gives columns in stored
+        /// order.
         /// </summary>
         public List<ExportColumnConfig> GetOrderedColumnsConfig()
         {
             // Only upper bounds are checked; a negative index throws inside the Select below.
-            if (ColumnsOrder.Any(index => index >= ColumnsConfig.Count))
+            if (ColumnsOrder.Count == 0 || ColumnsOrder.Any(index => index >= ColumnsConfig.Count))
             {
                 return ColumnsConfig.ToList();
             }

@@ -187,14 +187,17 @@ namespace EvneNo.Console.Export
                             var columnNames = new List<string>();
                             var maskedColumnNames = new List<string>();
 
-                            foreach (int ordinal in Config.ColumnsOrder)
+                            // An empty order exports the columns in stored order, as GetOrderedColumnsConfig does.
+                            var columnsOrder = Config.ColumnsOrder.Count == 0 ? Enumerable.Range(0, Config.ColumnsConfig.Count).ToList() : Config.ColumnsOrder;
+
+                            foreach (int ordinal in columnsOrder)
                             {
                                 string columnName = reader.Reader.GetName(ordinal);
                                 columnNames.Add(columnName); // names as in db
                                 maskedColumnNames.Add(Config.MapField(columnName));
                             }
 
-                            int totalCount = Math.Min(columnNames.Count, Config.ColumnsOrder.Count); // optimization - calculate only once
+                            int totalCount = Math.Min(columnNames.Count, columnsOrder.Count); // optimization - calculate only once
                             var values = new object[totalCount];
 
                             UpdateLastAccess();
@@ -206,7 +209,7 @@ namespace EvneNo.Console.Export
                                 var data = new RowNamedValues();
                                 for (int i = 0; i < totalCount; i++)
                                 {
-                                    int ordinal = Config.ColumnsOrder[i];
+                                    int ordinal = columnsOrder[i];
                                     var columnProcessors = Config.ColumnsConfig[i].Processors;
                                     object value = reader.GetNValue(ordinal);
 
