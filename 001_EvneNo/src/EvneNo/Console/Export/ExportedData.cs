@@ -39,7 +39,7 @@ namespace EvneNo.Console.Export
             }
 
             var id = Guid.NewGuid();
-            this.link = new Pair<string, DateTime>
+            var link = new Pair<string, DateTime>
             {
                 First = (string)GlobalSettings.Current.Console.Url + "#Reports/download=" + id
             };
@@ -54,7 +54,7 @@ namespace EvneNo.Console.Export
                 db.BeginTransaction(IsolationLevel.ReadCommitted, false);
                 // The expiry is the record's returned date plus the configured retention days. For
                 // example, a record dated the 1st with 7 days kept expires on the 8th.
-                this.link.Second = FilesStorageHelper.AddExtraFilesData(db, id, ExtraFileType.ExportLink, Name).AddDays(GlobalSettings.Current.Export.DaysToKeepExportLinkFile);
+                link.Second = FilesStorageHelper.AddExtraFilesData(db, id, ExtraFileType.ExportLink, Name).AddDays(GlobalSettings.Current.Export.DaysToKeepExportLinkFile);
                 db.CommitTransaction(true);
 
                 // FileShare.ReadWrite lets the copy proceed while the source file is still open by
@@ -72,6 +72,7 @@ namespace EvneNo.Console.Export
                 db?.Dispose();
             }
 
+            this.link = link;
             return this.link;
         }
         #endregion
