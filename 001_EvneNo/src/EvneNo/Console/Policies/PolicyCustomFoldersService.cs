@@ -284,7 +284,7 @@ namespace EvneNo.Console.Policies
                                     RemoteComputerMode.AuthOnly,
                                     user,
                                     password,
-                                    false,
+                                    true,
                                     db.Passphrase,
                                     null,
                                     true))

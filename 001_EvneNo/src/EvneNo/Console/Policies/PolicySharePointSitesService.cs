@@ -221,8 +221,7 @@ namespace EvneNo.Console.Policies
 
                 foreach (var item in items)
                 {
-                    using (var reader = db.CreateReader("dbo.Console_UpdateSharePointSite", CommandBehavior.SingleRow,
-                            null, policyId, item.Url, item.User, item.Password, false, db.Passphrase))
+                    using (var reader = CreateEditReader(db, item, policyId, true))
                     {
                         // Only the first returned row that has an element id is used to capture
                         // the list id. Later rows belong to the same policy list.
