@@ -178,7 +178,7 @@ namespace EvneNo.Console.Replication
         {
             List<Pair<Guid, bool?>> result = DetectElementsLocations(db, table, new[] { id });
 
-            return result.Count == 0 ? null : result.Single().Second;
+            return result.Count == 0 ? null : (result.Any(p => p.Second == true) ? true : result.First().Second);
         }
 
         /// <summary>
