@@ -12,7 +12,9 @@ using EvneNo.Console.Export;
 using EvneNo.Console.Policies;
 using EvneNo.Console.Reports;
 using EvneNo.Console.Reports.Design;
+using EvneNo.Console.Reports.Entities;
 using EvneNo.Console.Reports.Filtering;
+using EvneNo.Console.Reports.Serialization;
 using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
@@ -91,6 +93,70 @@ public class ReportsPermissionsTests
         var owner = User(tag);
         Assert.Equal(new[] { "rights seen" }, Rows("Endpoints.Name", owner));
         Assert.Equal(new[] { "rights tag" }, Rows("Tags.Name", owner));
+    }
+
+    [Fact]
+    public void AColumnFilterKeepsTheRightsOfTheUser()
+    {
+        int tag;
+        using (var db = DbHelper.Create())
+        {
+            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "column filter tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "colfilter seen");
+            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "colfilter unseen");
+            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
+        }
+
+        var engine = ReportsHelper.CreateEngine();
+        var report = new ReportDefinition(engine);
+        var column = report.AddColumn(engine.FindField("Endpoints.Name"));
+        report.FilterPolicy = FilterPolicy.Greedy;
+        var value = new FilterItemValue { Id = column.Id.ToString(), Operator = (int)StringConditionOperator.Contains, Value = "colfilter" };
+        report.ColumnFilter.Values.Add(new ColumnFilterItemValue(column, value));
+        using (var db = DbHelper.Create())
+            Assert.Equal(new[] { "colfilter seen" }, ReportsHelper.LoadReportData(db, report, new RuntimeConfig(DataDestination.View, User(tag)), false).Data.Select(r => (string)r[0]));
+    }
+
+    [Fact]
+    public void AReportOfAnotherReportCountsOnlyTheEndpointsTheUserMaySee()
+    {
+        int tag;
+        using (var db = DbHelper.Create())
+        {
+            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "linked count tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "linked seen", DbSchema.Endpoints.Platform, 7301);
+            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "linked unseen", DbSchema.Endpoints.Platform, 7301);
+            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
+        }
+
+        // The used report counts the endpoints of each platform; the main report shows each endpoint with that count.
+        Guid used = Guid.NewGuid(), main = Guid.NewGuid(), usedPlatform = Guid.NewGuid(), count = Guid.NewGuid(), platform = Guid.NewGuid();
+        Func<Guid, string, string, bool, StoredColumnConfig> column = (id, entity, field, custom) =>
+            new StoredColumnConfig { Id = id, Reference = new ColumnReference { Entity = entity, Field = field, IsCustom = custom } };
+        var usedReport = new StoredReport();
+        usedReport.Columns.Add(column(usedPlatform, "Endpoints", "Platform", false));
+        usedReport.Columns.Add(column(count, "Endpoints", "Name", false));
+        usedReport.Columns.Last().Aggregate = new Aggregation(AggregationType.Count);
+        var report = new StoredReport();
+        report.Columns.Add(column(Guid.NewGuid(), "Endpoints", "Name", false));
+        report.Columns.Add(column(platform, "Endpoints", "Platform", false));
+        report.Columns.Add(column(Guid.NewGuid(), used.ToString(), count.ToString(), true));
+        report.Links.Add(new ColumnsLink { From = new LinkedColumn { ColumnId = platform }, To = new LinkedColumn { ReportId = used, ColumnId = usedPlatform } });
+        using (var db = DbHelper.Create())
+        {
+            foreach (var stored in new[] { Tuple.Create(used, usedReport), Tuple.Create(main, report) })
+            {
+                var insert = new SqlInsert(DbSchema.Reports);
+                insert.AddField(DbSchema.Reports.Id, stored.Item1);
+                insert.AddField(DbSchema.Reports.Title, "Report " + stored.Item1);
+                insert.AddField(DbSchema.Reports.Definition, stored.Item2.SerializeToXml());
+                insert.AddField(DbSchema.Reports.UsedReports, stored.Item2.GetUsedReportsAsXml());
+                db.ExecuteNonQuery(insert);
+            }
+            var definition = ReportsHelper.CreateEngine().LoadReport(db, main, out _);
+            var rows = ReportsHelper.LoadReportData(db, definition, new RuntimeConfig(DataDestination.View, User(tag)), false).Data;
+            Assert.Equal(new[] { "linked seen 7301 1" }, rows.Select(r => string.Join(" ", r.Select(Convert.ToString))));
+        }
     }
 
     [Fact]

@@ -541,8 +541,8 @@ namespace EvneNo.Console.Reports.Design
 			}
 
 			// Non-greedy reports keep only conditions on their own filters, or on a filter of the
-			// same group, which is substituted. Every other condition is moved to extractedFilter
-			// and passed down to linked reports.
+			// same group, which is substituted. Every condition but a substituted one is passed
+			// down to linked reports in extractedFilter, so permission conditions reach them too.
 			if( this.FilterPolicy != FilterPolicy.Greedy )
 			{
 				if( this.Filter.Groups.Count > 0 || this.Filter.LogicalOperator != SqlLogicalOperator.And )
@@ -592,14 +592,17 @@ namespace EvneNo.Console.Reports.Design
 
 				var columnFilter = this.ColumnFilter.GetFilter( itemValue => ( (ColumnFilterItemValue)itemValue ).CreateCondition() );
 				// The column filter is nested when no plain conditions exist; otherwise it
-				// replaces the whole filter, and the existing conditions are dropped.
+				// is combined with the existing filter into a new group.
 				if( this.Filter.Conditions.Count == 0 )
 				{
 					this.Filter.Groups.Add( columnFilter );
 				}
 				else
 				{
-					this.Filter = columnFilter;
+					var combinedFilter = new FilterGroup();
+					combinedFilter.Add( this.Filter );
+					combinedFilter.Add( columnFilter );
+					this.Filter = combinedFilter;
 				}
 			}
 			
@@ -1286,7 +1289,14 @@ namespace EvneNo.Console.Reports.Design
 			// Move to CTE to execute post-SQL filtering
 			else if( !this.ColumnFilter.IsEmpty() )
 			{
-				this.MoveToCte();
+				var cteReport = this.MoveToCte();
+				// A greedy filter applies to the source columns, which are now in the CTE.
+				if( this.FilterPolicy == FilterPolicy.Greedy )
+				{
+					cteReport.FilterPolicy = FilterPolicy.Greedy;
+					cteReport.Filter = this.Filter;
+					this.Filter = new FilterGroup();
+				}
 				
 				foreach( var column in this.Columns )
 				{
