@@ -69,6 +69,7 @@ namespace EvneNo.Console.Reports.Entities
 
             Type = aggregation.Type;
             Distinct = aggregation.Distinct;
+            SimpleTimeSeries = aggregation.SimpleTimeSeries;
         }
 
         public Aggregation(AggregationType type, bool distinct)
