@@ -94,7 +94,7 @@ namespace EvneNo.Console.Reports.Entities
 		{
 			var parts = NamedElement.SplitName(name, 3);
 
-			return Entities.Find(parts[0]).Fields.Find(parts[1]).Filters.First(f => f.Name.EqualsIgnoreCase(name));
+			return Entities.Find(parts[0]).Fields.Find(parts[1]).Filters.FirstOrDefault(f => f.Name.EqualsIgnoreCase(name));
 		}
 
 		/// <summary>
