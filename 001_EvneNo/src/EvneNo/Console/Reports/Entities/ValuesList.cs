@@ -15,7 +15,7 @@ namespace EvneNo.Console.Reports.Entities
     /// Definition as a query, Enum and Code treat Definition as a type name.
     /// </summary>
     [XmlType("List")]
-    [DataContract(Namespace = "http://www.vendor.example")]
+    [DataContract(Namespace = "http://www.vendor.example", IsReference = true)]
     public class ValuesList : NamedElement, IEquatable<ValuesList>
     {
         private const string UserIdToken = "USER_ID";
