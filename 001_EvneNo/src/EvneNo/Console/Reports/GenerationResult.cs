@@ -46,13 +46,13 @@ namespace EvneNo.Console.Reports
 			// treats both as one group.
 			statement.Placement = statements[index].Placement;
 
-			// AsProvided replaces the reference statement; Before and After keep it and insert
+			// AsProvided replaces the reference statement; Begin and End keep it and insert
 			// next to it.
 			if (placement == StatementPlacement.AsProvided)
 				statements[index] = statement;
 
 			else {
-				statements.Insert(placement == StatementPlacement.Before ? index : index + 1, statement);
+				statements.Insert(placement == StatementPlacement.Begin ? index : index + 1, statement);
 			}
 		}
 

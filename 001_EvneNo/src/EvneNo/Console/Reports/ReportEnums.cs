@@ -65,11 +65,7 @@ namespace EvneNo.Console.Reports
         /// <summary>
         /// Placement order is end.
         /// </summary>
-        End,
-
-        Before = Begin,
-
-        After = End
+        End
     }
 
     /// <summary>
