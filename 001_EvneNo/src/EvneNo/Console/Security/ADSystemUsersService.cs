@@ -164,11 +164,16 @@ namespace EvneNo.Console.Security
 				}
 			}
 
+			if (isFiltered)
+			{
+				totalRecords = result.Count;
+			}
+
 			// The in-memory page is cut only when no user got a group. For example, Start 20 and
 			// Limit 10 on 35 results leaves items 20 to 29.
 			if (isFiltered && result.Select(u => u.Group).All(g => g.IsNullOrEmpty()))
 			{
-				result.RemoveRange(0, info.Start);
+				result.RemoveRange(0, Math.Min(info.Start, result.Count));
 				if (result.Count > info.Limit)
 				{
 					result.RemoveRange(info.Limit, result.Count - info.Limit);
