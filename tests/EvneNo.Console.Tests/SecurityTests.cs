@@ -112,6 +112,15 @@ public partial class SecurityTests
     }
 
     [Fact]
+    public void AnEditOfTheDisplayNameAloneIsSaved()
+    {
+        var service = ServicesRegistry.SystemUsersService;
+        var dora = CreateUser("dora", "dora's pw", "User");
+        Assert.True(service.EditUser(new SystemUser(dora.Id, "dora", false) { DisplayName = "Dora" }, null, null));
+        Assert.Equal("Dora", service.GetUser(dora.Id).DisplayName);
+    }
+
+    [Fact]
     public void WithoutAValidLicenceTheRightsOfTheRolesGiveNoPermissions()
     {
         var user = CreateUser("carol", "carol's pw", "User");

@@ -498,7 +498,7 @@ namespace EvneNo.Console.Security
 
 			public void EditUser(IDb db, string newPassword, string displayName, string email)
 			{
-				if (newPassword.IsNullOrEmpty() && email == null)
+				if (newPassword.IsNullOrEmpty() && email == null && displayName == DisplayName)
 					return; // Save time
 
 				db.ExecuteStoredProcedure("dbo.Sec_EditUser", Id, newPassword.IsNullOrEmpty() ? null : HashPassword(newPassword), displayName, email);
