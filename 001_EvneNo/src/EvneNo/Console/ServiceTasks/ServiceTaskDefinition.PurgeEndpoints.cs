@@ -49,13 +49,14 @@ namespace EvneNo.Console.ServiceTasks
         }
 
         /// <summary>
-        /// This relies on endpointNames, which the parameterless constructor leaves unset.
+        /// This relies on endpointNames, which the parameterless constructor and deserialization
+        /// leave unset, so such a task has an empty Info.
         /// </summary>
         public override string Info
         {
             get
             {
-                return endpointNames.Join(", ");
+                return endpointNames == null ? string.Empty : endpointNames.Join(", ");
             }
         }
 
