@@ -1,4 +1,4 @@
-// Stands in for System.ServiceProcess's ServiceController and its enums over the Windows service control
+// Stands in for System.ServiceProcess's ServiceController, its enums and TimeoutException over the Windows service control
 // manager, which Mono does not have: the installed services are files NAME.service in a folder
 // (ServiceManager.Folder, appSettings "ServiceProcess.Folder"), holding the start mode and the status.
 using System.Configuration;
@@ -106,7 +106,28 @@ namespace System.ServiceProcess
             }
         }
 
+        /// <summary>Waits as the overload above, but throws TimeoutException once the time is up.</summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            for (Refresh(); Status != desiredStatus; Refresh())
+            {
+                if (DateTime.UtcNow >= end)
+                {
+                    throw new TimeoutException("The service did not reach " + desiredStatus + " in time.");
+                }
+                Thread.Sleep(250);
+            }
+        }
+
         public void Dispose()
+        {
+        }
+    }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
         {
         }
     }

@@ -135,9 +135,15 @@ namespace EvneNo.Console.Services
                     case ServiceControllerStatus.Paused:
                         onMessage( String.Format( "Starting: {0} on '{1}' - {2}...", controller.ServiceName, controller.MachineName, controller.Status ) );
                         controller.Start();
-                        // WaitForStatus has no timeout here, so this call blocks until the service
-                        // reports Running.
-                        controller.WaitForStatus( ServiceControllerStatus.Running );
+                        // WaitForStatus is bounded by MillisecondsToWait, so a start that does not
+                        // reach Running is retried or reported by the loop below.
+                        try
+                        {
+                            controller.WaitForStatus( ServiceControllerStatus.Running, TimeSpan.FromMilliseconds( MillisecondsToWait ) );
+                        }
+                        catch( System.ServiceProcess.TimeoutException )
+                        {
+                        }
                         i++;
                         break;
                     case ServiceControllerStatus.Running:
