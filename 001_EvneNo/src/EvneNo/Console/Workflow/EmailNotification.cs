@@ -98,6 +98,7 @@ namespace EvneNo.Console.Workflow
                 SendAsPlainText = SendAsPlainText,
                 ReportId = ReportId,
                 Reports = this.Reports,
+                ReportData = ReportData,
             };
         }
 
