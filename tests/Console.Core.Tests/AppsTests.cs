@@ -190,6 +190,28 @@ public class AppsTests : IDisposable
     }
 
     [Fact]
+    public void ALookupDefaultWithoutLookupColumnsLoadsAndApplies()
+    {
+        OpenNewSuiteFile("i.suite");
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        var screen = View<CntrlScreenView>();
+        Click(screen, "Label");
+        foreach (var f in Manager.CurrentAppInfo.Fields7)
+        {
+            f.DefaultValType = DefaultValType.Lookup;
+            f.DefaultValue = "Gone";
+        }
+        var list = Descendants(screen).OfType<ListBox>().Single();
+        for (int i = 0; i < 2; i++)
+        {
+            list.SelectedIndex = i;
+            Click(screen, "Apply");
+        }
+        Assert.All(Manager.CurrentAppInfo.Fields7, f => Assert.Equal("", f.DefaultValue));
+    }
+
+    [Fact]
     public void RefusedFieldValuesAndTakenNamesAreNotSaved()
     {
         OpenNewSuiteFile("e.suite");

@@ -95,7 +95,7 @@ namespace Console.Core.Apps.AppView.DisplayField {
                // Index 0 is the SELECT_LOOKUP_COLUMN placeholder, so a column name no longer in
                // the list falls back to "no column chosen".
                int indx = cmbLookupColumn.Items.IndexOf(field.DefaultValue);
-               if(indx == -1)
+               if(indx == -1 && cmbLookupColumn.Items.Count > 0)
                   indx = 0;               // Choose Lookup - off
                cmbLookupColumn.SelectedIndex = indx;
             }
@@ -178,7 +178,7 @@ namespace Console.Core.Apps.AppView.DisplayField {
             } else if(field.DefaultValType == DefaultValType.Lookup) {   // Default is a lookup col.
                cbxLookupColumn.Checked = true;
                int indx = cmbLookupColumn.Items.IndexOf(field.DefaultValue);
-               if(indx == -1)
+               if(indx == -1 && cmbLookupColumn.Items.Count > 0)
                   indx = 0;               // Choose Lookup - off
                cmbLookupColumn.SelectedIndex = indx;
             }
@@ -236,7 +236,7 @@ namespace Console.Core.Apps.AppView.DisplayField {
             if(cbxLookupColumn.Checked) {  // Default Value is a Lookup Column.
                field.DefaultValType = DefaultValType.Lookup;
                // The placeholder item is stored as an empty default value.
-               string str = (string)(cmbLookupColumn.Items[cmbLookupColumn.SelectedIndex]);
+               string str = (string)cmbLookupColumn.SelectedItem ?? "";
                if(str == SELECT_LOOKUP_COLUMN)
                   str = "";
                field.DefaultValue = str;
@@ -328,7 +328,7 @@ namespace Console.Core.Apps.AppView.DisplayField {
                field.DefaultValue = tbxUseValue.Text.Trim();
             } else if(cbxLookupColumn.Checked) {  // Default Value is a Lookup Column.
                field.DefaultValType = DefaultValType.Lookup;
-               string str = (string)(cmbLookupColumn.Items[cmbLookupColumn.SelectedIndex]);
+               string str = (string)cmbLookupColumn.SelectedItem ?? "";
                if(str == SELECT_LOOKUP_COLUMN)
                   str = "";
                field.DefaultValue = str;
