@@ -111,7 +111,7 @@ namespace Console.Core.Apps.AppView.DisplayField
                 // Check for appropriate lookup part name.
                 cmbIndx = cmbLookup.Items.IndexOf(field.DefaultValue);
                 // An unknown column name falls back to index 0, the "Select Column" placeholder.
-                if (cmbIndx == -1)
+                if (cmbIndx == -1 && this.cmbLookup.Items.Count > 0)
                 {
                     cmbIndx = 0;
                 }
@@ -155,7 +155,7 @@ namespace Console.Core.Apps.AppView.DisplayField
             {
                 field.DefaultValType = DefaultValType.Lookup;
 
-                string lookupPartName = (string)cmbLookup.Items[cmbLookup.SelectedIndex];
+                string lookupPartName = (string)cmbLookup.SelectedItem ?? "";
                 // The placeholder is stored as an empty column name.
                 if (lookupPartName == SELECT_LOOKUP_COLUMN)
                 {
