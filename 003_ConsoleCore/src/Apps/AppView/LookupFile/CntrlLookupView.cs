@@ -367,17 +367,19 @@ namespace Console.Core.Apps.AppView.LookupFile
       {
         if (null != this.m_currentLookupFile)
         {
-          SQLiteHandler sqlite = new SQLiteHandler()
+          using (SQLiteHandler sqlite = new SQLiteHandler()
           {
             DataSource = Const.APP_STORAGE_DIR + this.m_currentLookupFile.RealFileName,
-          };
-          sqlite.Open();
+          })
+          {
+            sqlite.Open();
 
-          // Destroy the pre-existing/old index prior to setting another new one
-          // so we don't keep dragging around a bunch of useless and bloated indexes.
-          sqlite.DropAllIndexes();
-          // The index name is always "index_0", so each rebuild replaces the single index.
-          sqlite.CreateIndex(CntrlLookupView.TAB_NAME, "index_0", colName);
+            // Destroy the pre-existing/old index prior to setting another new one
+            // so we don't keep dragging around a bunch of useless and bloated indexes.
+            sqlite.DropAllIndexes();
+            // The index name is always "index_0", so each rebuild replaces the single index.
+            sqlite.CreateIndex(CntrlLookupView.TAB_NAME, "index_0", colName);
+          }
         }
       }
       catch (Exception ex)
