@@ -151,6 +151,22 @@ public class AppsTests : IDisposable
     }
 
     [Fact]
+    public void AFastDragPastTheNeighbourIsNoSwap()
+    {
+        OpenNewSuiteFile("j.suite");
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        Manager.NewApp(AppHelp.CreateNewApp());
+        Pump();
+        var btn = Descendants(View<CntrlLeftFrame>()).OfType<Console.Core.DashUI.CntrlAppButton>().Single(b => b.AppInfo.AppOrder == 1);
+        // Tops are 6, 84 and 162: one move takes the first button onto the third.
+        foreach (string ev in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
+            typeof(Control).GetMethod(ev, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(btn, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, ev == "OnMouseDown" ? 10 : 166, 0) });
+        Assert.Equal(6, btn.Top);
+        Assert.Equal(1, btn.AppInfo.AppOrder);
+    }
+
+    [Fact]
     public void AnEmptySuiteHasNoAppToDeleteOrCopy()
     {
         OpenNewSuiteFile("f.suite");

@@ -264,7 +264,7 @@ namespace Console.Core.Apps
         /// <summary>
         /// The dragged button swaps with another when their tops are less than half a button height
         /// apart (68 / 2 = 34 px). Only a neighbour in AppOrder may swap. A non-neighbour inside
-        /// that range throws. After a swap, the list is re-sorted so that m_appButtons[k] always
+        /// that range is skipped. After a swap, the list is re-sorted so that m_appButtons[k] always
         /// holds AppOrder k + 1.
         /// </summary>
         private void AppBtnSwap(CntrlAppButton appBtn)
@@ -293,7 +293,7 @@ namespace Console.Core.Apps
                         }
                         else
                         {
-                            throw new Exception(@"AppBtnSwap Failure.");
+                            continue;
                         }
                         m_appButtons = (m_appButtons.OrderBy(x => x.AppInfo.AppOrder)).ToList();
                         break;
