@@ -185,6 +185,40 @@ public class AppsTests : IDisposable
     }
 
     [Fact]
+    public void AFailedOpenLeavesTheCurrentSuiteFiles()
+    {
+        OpenNewSuiteFile("g.suite");
+        string xml = File.ReadAllText(Const.APP_SUITE_CACHE_FILE_PATH);
+        File.WriteAllText(m_dir + "bad.suite", "not a zip");
+        Assert.False(Manager.OpenSuite(m_dir + "bad.suite"));
+        Assert.Equal(xml, File.ReadAllText(Const.APP_SUITE_CACHE_FILE_PATH));
+    }
+
+    [Fact]
+    public void SaveAsKeepsTheSuiteSettings()
+    {
+        OpenNewSuiteFile("h.suite");
+        string file = m_dir + "h2.suite";
+        Manager.CurrentSuiteInfo.AppsPerPage = 4;
+        Answer.Stop();
+        var saveAs = new Timer { Interval = 50 };
+        saveAs.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+            {
+                if (f.Text != "Save Suite As") { f.DialogResult = DialogResult.OK; continue; }
+                Descendants(f).OfType<ComboBox>().First(c => c.Text == "h.suite").Text = file;
+                Descendants(f).OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            }
+        };
+        saveAs.Start();
+        Assert.True(Manager.SaveSuiteAs());
+        saveAs.Stop();
+        Assert.True(Manager.OpenSuite(file));
+        Assert.Equal(4, Manager.CurrentSuiteInfo.AppsPerPage);
+    }
+
+    [Fact]
     public void SuiteSettingsAndTheUplinkAppAreSavedAndReadBack()
     {
         string file = OpenNewSuiteFile("d.suite");

@@ -349,12 +349,17 @@ namespace Console.Core.Apps
             if (fileAndPath != "")
             {
                 string info = "Could not open file: " + fileAndPath;
+                string backup = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+                bool restore = false;
 
                 #region OPEN SUITE XML
 
                 try
                 {
                     string tempdir = Const.APP_STORAGE_DIR;
+                    Directory.CreateDirectory(backup);
+                    FileHelp.CopyAllFiles(tempdir, backup);
+                    restore = true;
                     FileHelp.ClearDirFiles(tempdir);
 
                     string ext = Path.GetExtension(fileAndPath).ToLowerInvariant();
@@ -383,12 +388,26 @@ namespace Console.Core.Apps
                 }
                 catch (Exception e)
                 {
+                    // The current suite stays loaded, so its storage files are put back.
+                    if (restore)
+                    {
+                        FileHelp.ClearDirFiles(Const.APP_STORAGE_DIR);
+                        FileHelp.CopyAllFiles(backup, Const.APP_STORAGE_DIR);
+                    }
+
                     if (fileAndPath != null)
                     {
                         MessageForm.MessageForm.ShowError(e, "Suite Open Error", info, false);
                     }
 
                     return false;
+                }
+                finally
+                {
+                    if (Directory.Exists(backup))
+                    {
+                        Directory.Delete(backup, true);
+                    }
                 }
 
                 #endregion
@@ -666,7 +685,7 @@ namespace Console.Core.Apps
                                 // Defaults to the first app when SaveApp is not run, as in admin
                                 // mode.
                                 byte appOrder = 1;
-                                CurrentSuiteInfo.DeepCopyTo(_prevSuiteInfo);
+                                CurrentSuiteInfo.DeepCopyTo(ambientsDC.SuiteInfo);
 
                                 if (DC._MainMode == "APPS")
                                 {
