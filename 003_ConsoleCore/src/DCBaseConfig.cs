@@ -67,7 +67,7 @@ namespace Console.Core
             Type[] types = Assembly.GetEntryAssembly().GetTypes();
             foreach (var type in types)
             {
-                if (type.BaseType.FullName == "VALBERIO.Sync.ThirdPartyConfig")
+                if (type.BaseType != null && type.BaseType.FullName == "VALBERIO.Sync.ThirdPartyConfig")
                 {
                     var tpc = Activator.CreateInstance(type);
                     _thirdConfig = tpc as ThirdPartyConfig;
