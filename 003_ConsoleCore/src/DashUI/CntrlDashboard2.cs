@@ -168,7 +168,9 @@ namespace Console.Core.DashUI
         /// </summary>
         private void SetupAppTiles(List<IAppTile> btns, int maxAppsPerPage)
         {
-            foreach (var c1 in Controls)
+            var oldControls = new Control[Controls.Count];
+            Controls.CopyTo(oldControls, 0);
+            foreach (var c1 in oldControls)
             {
                 var p = c1 as Panel;
                 if (p != null)
