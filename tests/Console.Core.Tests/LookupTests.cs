@@ -108,6 +108,16 @@ public class LookupTests
     }
 
     [Fact]
+    public void QuotedLineBreaksAreKeptInTheValue()
+    {
+        // Both the first row, which sets the columns, and a later row may go on over lines.
+        File.WriteAllText(m_dir + "nl.csv", "\"Apple\nred\",1\n2,\"Pear\n\ngreen\"\n");
+        Import(NewApp(), "nl.csv", LookupType.CSV, ",", LookupFlags.IllegalLeftQuote);
+        string nl = Environment.NewLine;
+        Assert.Equal(new[] { new[] { "Apple" + nl + "red", "1" }, new[] { "2", "Pear" + nl + nl + "green" } }, ReadBack("t_Lookup.db"));
+    }
+
+    [Fact]
     public void EmptyFileAndMissingMatchColumnAreRefused()
     {
         File.WriteAllText(m_dir + "empty.csv", "");

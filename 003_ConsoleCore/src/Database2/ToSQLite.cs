@@ -275,6 +275,11 @@ namespace Console.Core.Database2
 						}
 					}
 
+					if (embeddedCRLF)
+					{
+						sb.Append(Environment.NewLine);
+					}
+
 					// An open quoted field means the row goes on into the next line. The row is
 					// stored only once every quote is closed.
 					if (!embeddedCRLF)
@@ -433,6 +438,11 @@ namespace Console.Core.Database2
 					{
 						sb.Append(thischar);
 					}
+				}
+
+				if (embeddedCRLF)
+				{
+					sb.Append(Environment.NewLine);
 				}
 
 				// The first row ends on the first line that closes every quote. For example "a,b,"
