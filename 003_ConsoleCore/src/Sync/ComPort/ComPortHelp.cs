@@ -70,7 +70,7 @@ namespace Console.Core.Sync.ComPort
                             //look for end of reply...
                             eor = FindEndOfReply(buff, totalLength);
 
-                            if (eor > 0)
+                            if (eor >= 0)
                             {
                                 eot = true;
                             }
@@ -90,7 +90,7 @@ namespace Console.Core.Sync.ComPort
 
                 }
 
-                if (eor > 0)
+                if (eor >= 0)
                 {
                     _timer.Reset();
 
