@@ -271,6 +271,9 @@ namespace Console.Core.Sync.ComPort
       catch (SystemException e)
       {
         var msg = e.Message;
+        CntrlStatus._Connected(false);
+        DC.EnableButtons(true);
+        throw;
       }
       catch
       {
