@@ -251,12 +251,14 @@ namespace Console.Core.Sync.Network
 
 		public void Open(bool create)
 		{
+			bool locked = false;
 			try
 			{
 				// InitViewControl takes and releases the lock itself, so it runs before this
 				// method takes it.
 				InitViewControl(true);
 				ThreadLock.NetDB(true);
+				locked = true;
 				// Reopens the handler closed by the load and keeps it open for later writes. The
 				// commit only closes the schema transaction.
 				__Open__(true);
@@ -280,7 +282,8 @@ namespace Console.Core.Sync.Network
 			}
 			finally
 			{
-				ThreadLock.NetDB(false);
+				if (locked)
+					ThreadLock.NetDB(false);
 			}
 		}
 
