@@ -50,6 +50,7 @@ namespace Console.Core.Sync.Network
 				if (this._acceptClientStoppedEvent != null)
 				{
 					_Stop_();
+					OnDispose();
 					_listener = null;
 					this._acceptClientStoppedEvent.Close();
 					this._acceptClientStoppedEvent = null;
