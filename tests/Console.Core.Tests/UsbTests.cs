@@ -267,6 +267,21 @@ public class UsbTests : IDisposable
             Assert.Equal(File.ReadAllBytes(Const.APP_STORAGE_DIR + f), File.ReadAllBytes(Path.Combine(bin, f)));
     }
 
+    // The task report's queue runs its actions one at a time and in order, also when the second
+    // is queued before the first has started.
+    [Fact]
+    public void QueuedActionsRunOneAtATimeInOrder()
+    {
+        var queue = new ThreadSafeQueue();
+        var done = new List<string>();
+        var second = new ManualResetEvent(false);
+        queue.QueueWork(() => { Thread.Sleep(300); lock (done) done.Add("first"); });
+        queue.QueueWork(() => { lock (done) done.Add("second"); second.Set(); });
+
+        Assert.True(second.WaitOne(5000));
+        Assert.Equal(new[] { "first", "second" }, done);
+    }
+
     // Detection runs on a worker thread. It asks whether to update a device with an older suite
     // on the window's thread, where the user can answer (a box on another thread takes no
     // clicks); on Yes the suite's installer goes to the device.

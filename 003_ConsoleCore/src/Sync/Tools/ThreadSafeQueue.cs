@@ -12,6 +12,7 @@ namespace Console.Core.Sync.Tools
     {
         private Queue m_queue;
         private bool m_working;
+        private readonly object m_lock = new object();
 
         public ThreadSafeQueue() { m_queue = Queue.Synchronized(new Queue()); }
 
@@ -19,11 +20,15 @@ namespace Console.Core.Sync.Tools
         {
             if (action != null)
             {
-                m_queue.Enqueue(action);
-
-                if (!m_working)
+                lock (m_lock)
                 {
-                    ThreadPool.QueueUserWorkItem(Work);
+                    m_queue.Enqueue(action);
+
+                    if (!m_working)
+                    {
+                        m_working = true;
+                        ThreadPool.QueueUserWorkItem(Work);
+                    }
                 }
             }
         }
@@ -53,7 +58,17 @@ namespace Console.Core.Sync.Tools
                 dequeueTarget = Dequeue();
             }
 
-            m_working = false;
+            lock (m_lock)
+            {
+                if (m_queue.Count > 0)
+                {
+                    ThreadPool.QueueUserWorkItem(Work);
+                }
+                else
+                {
+                    m_working = false;
+                }
+            }
         }
     }
 }
