@@ -236,4 +236,21 @@ public class NetworkTests : IDisposable
         }
         Assert.False(box.Checked);
     }
+
+    // A failed server test (here a save folder that does not exist) turns auto-start on nowhere,
+    // and the box goes back off. The box's handler is hooked up as Construct does, without
+    // Construct's read of the registry, whose folder Mono fixes at the first read.
+    [Fact]
+    public void AutoStartBoxGoesBackOffWhenTheServerTestFails()
+    {
+        DC.Instance.Controls.Find("tbx_SaveFolderPath", true).Single().Text = m_dir + "missing";
+        var logic = new Console.Core.Sync.View.NetworkPaletteLogic_DCSync();
+        var box = new CheckBox();
+        box.CheckedChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), logic, logic.GetType().GetMethod("cbx_AutoStartServer_CheckedChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance));
+
+        using (AnswerBoxes())
+            box.Checked = true;
+
+        Assert.False(box.Checked);
+    }
 }

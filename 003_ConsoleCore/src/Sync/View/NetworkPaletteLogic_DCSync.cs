@@ -39,6 +39,9 @@ namespace Console.Core.Sync.View
             if (toAutoStart
                 && !CntrlNetworkPalette._TestServer())
             {
+                cbx.CheckedChanged -= cbx_AutoStartServer_CheckedChanged;
+                cbx.Checked = false;
+                cbx.CheckedChanged += cbx_AutoStartServer_CheckedChanged;
                 return;
             }
 
