@@ -267,6 +267,22 @@ public class UsbTests : IDisposable
             Assert.Equal(File.ReadAllBytes(Const.APP_STORAGE_DIR + f), File.ReadAllBytes(Path.Combine(bin, f)));
     }
 
+    // A file the serial device could not store fails the copy, so an installer does not go on
+    // as if it had been sent.
+    [Fact]
+    public void SerialCopyThatTheDeviceCouldNotStoreThrows()
+    {
+        string port = "COM" + Process.GetCurrentProcess().Id;
+        File.WriteAllLines(Path.Combine(m_dev, MediaDevice.IDENTITY_FILE), new[] { "kind=Serial", "manufacturer=VALBERIO", "description=VALBERIO Serial USB", @"id=USB\VID_0B8B&PID_7300\1", "name=VALBERIO Serial USB (" + port + ")" });
+        Reg(@"System\GDI\Drivers", "Display", 1, Encoding.Unicode.GetBytes("display.dll\0"));
+        string local = Path.Combine(m_out, "Inventory_Lookup.db");
+        File.WriteAllText(local, "lookup");
+
+        using (new SerialHandheld(port, m_dev))
+        using (UsbDevice device = Device())
+            Assert.Throws<ApplicationException>(() => device.CopyFileToDevice(local, @"\Missing\Inventory_Lookup.db"));
+    }
+
     // The task report's queue runs its actions one at a time and in order, also when the second
     // is queued before the first has started.
     [Fact]

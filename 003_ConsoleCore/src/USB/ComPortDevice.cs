@@ -974,6 +974,10 @@ namespace Console.Core.USB
 
 				// After a timeout, readBuffer still holds the last read. Without the ready byte no
 				// file data is sent.
+				if (readBuffer[0] != COM_CMD_READY_FOR_FILE)
+				{
+					throw new ApplicationException("Device was not ready to receive the file.");
+				}
 				if (readBuffer[0] == COM_CMD_READY_FOR_FILE)
 				{
 					Const.LogMessage(System.DateTime.Now.ToString() + " ComPortDevice OnCopyFileToDevice() received ready for file reply " + "\n");
@@ -1069,6 +1073,10 @@ namespace Console.Core.USB
 					{
 						_timer.Reset();
 					}
+					if (readBuffer[0] != COM_CMD_SUCCESS_BYTE)
+					{
+						throw new ApplicationException("File was not transfered to device.");
+					}
 				}
 			}
 			catch (ConnectException ex)
@@ -1083,6 +1091,7 @@ namespace Console.Core.USB
 				{
 					s = s + ex.Message;
 				}
+				throw new ApplicationException(s);
 			}
 			finally
 			{
@@ -1256,7 +1265,7 @@ namespace Console.Core.USB
 				Const.LogMessage(System.DateTime.Now.ToString() + " ComPortDevice SetSuiteCommunicationRegVal() exception " + ex.Message + "\n");
 			}
 
-			return (val.Equals(COM_CMD_TRUE));
+			return (val != null && val.Equals(COM_CMD_TRUE));
 		}
 
 		private bool SetDCSuiteRegVal(string regName, string regValue)
@@ -1278,7 +1287,7 @@ namespace Console.Core.USB
 				Const.LogMessage(System.DateTime.Now.ToString() + " ComPortDevice SetDCSuiteRegVal() exception " + ex.Message + "\n");
 			}
 
-			return (val.Equals(COM_CMD_TRUE));
+			return (val != null && val.Equals(COM_CMD_TRUE));
 		}
 
 		private bool SetRegVal(string reg, string regName, string regValue)
@@ -1299,7 +1308,7 @@ namespace Console.Core.USB
 				Const.LogMessage(System.DateTime.Now.ToString() + " ComPortDevice SetRegVal() exception " + ex.Message + "\n");
 			}
 
-			return (val.Equals(COM_CMD_TRUE));
+			return (val != null && val.Equals(COM_CMD_TRUE));
 		}
 
 		public override void SwitchToSerialThread(bool allow)
