@@ -33,8 +33,7 @@ namespace Console.Core.USB
         #region Connection Methods
         /// <summary>
         /// Static, so one flag serves every MTP device instance. It is set true after a connect and
-        /// false only when a connect fails, and IsConnected reports it instead of asking the
-        /// device.
+        /// false only when a connect fails; IsConnected asks the device instead of reporting it.
         /// </summary>
         public static bool _connected = false;
 
@@ -121,7 +120,7 @@ namespace Console.Core.USB
         #region Misc.
         public override bool IsConnected()
         {
-            return _connected;
+            return MD != null && MD.IsConnected;
         }
 
         protected override bool CloseDCSuite() // returns true on success, false otherwise
