@@ -244,6 +244,24 @@ public class UsbTests : IDisposable
         Assert.False(File.Exists(lnk));
     }
 
+    // A file sent to a WinCE device is whole and free on the device once the copy returns.
+    [Fact]
+    public void WinCECopyLeavesTheDeviceFileWholeAndClosed()
+    {
+        File.WriteAllLines(Path.Combine(m_dev, MediaDevice.IDENTITY_FILE), new[] { "kind=WinCE", "manufacturer=" + UsbDevice.WINCE_MANU, "description=" + UsbDevice.WINCE_DESC, @"id=\\?\usb#vid_045e&pid_00ce#amltdx20#1" });
+        Reg(VALBERIOVerify.BARCODE_REG_KEY);
+        Reg(@"System\GDI\Drivers", "Display", 1, Encoding.Unicode.GetBytes("ddraw_mx28.dll\0"));
+        Reg(@"System\GDI\Drivers", "LCDType", 4, BitConverter.GetBytes(2));
+        string local = Path.Combine(m_out, "Inventory_Lookup.db");
+        File.WriteAllText(local, "lookup");
+
+        using (UsbDevice device = Device())
+        {
+            device.CopyFileToDevice(local, @"\Inventory_Lookup.db");
+            Assert.Equal("lookup", File.ReadAllText(Path.Combine(m_dev, "Inventory_Lookup.db")));
+        }
+    }
+
     // The serial handheld's stand-in answers on a pseudo-terminal linked as its COM port in the
     // working folder; the suite goes over ComPortDevice's file transfer.
     [Fact]

@@ -655,6 +655,7 @@ namespace Console.Core.USB
                     {
                         RapiDll.CeCloseHandle(device);
                         writer.Close();
+                        writer = null;
                         throw new ApplicationException("Failed to read data file.");
                     }
 
@@ -705,6 +706,8 @@ namespace Console.Core.USB
             if (device == new IntPtr(-1))
                 throw new Exception("Could not create remote file.");
 
+            try
+            {
             using (FileStream fileStreamRd = new FileStream(localFile, FileMode.Open, FileAccess.Read))
             {
                 int os_bytes = 0;
@@ -729,6 +732,11 @@ namespace Console.Core.USB
                         byteRead = 0;
                     }
                 }
+            }
+            }
+            finally
+            {
+                RapiDll.CeCloseHandle(device);
             }
 
 
@@ -922,16 +930,16 @@ namespace Console.Core.USB
                 if (RapiDll.CeRegOpenKeyEx(CEConstants.HKEY_LOCAL_MACHINE, Const.DCSUITE_REG_KEY, 0, 1, out key) == 0)
                 {
 
-                    // UTF-16 bytes plus one zero byte. For "Inst" that is 8 bytes, so buffer2 is 9
-                    // bytes and the size argument is 10.
-                    buffer2 = new byte[System.Text.Encoding.Unicode.GetByteCount(regValue) + 1];
+                    // UTF-16 bytes plus a two-byte wide null. For "Inst" that is 8 bytes, so buffer2
+                    // is 10 bytes and the size argument is 10.
+                    buffer2 = new byte[System.Text.Encoding.Unicode.GetByteCount(regValue) + 2];
                     byte[] tbuff = Encoding.Unicode.GetBytes(regValue);
                     for (int i = 0; i < tbuff.Length; i++)
                     {
                         buffer2[i] = tbuff[i];
                     }
                     buffer2[buffer2.Length - 1] = Convert.ToByte('\0');
-                    code = RapiDll.CeRegSetValueEx(key, regName, 0, CEConstants.REG_SZ, buffer2, buffer2.Length + 1); ;
+                    code = RapiDll.CeRegSetValueEx(key, regName, 0, CEConstants.REG_SZ, buffer2, buffer2.Length); ;
                     success = code == 0;
                 }
             }
@@ -960,14 +968,14 @@ namespace Console.Core.USB
                 {
 
                     // Same layout as SetDCSuiteRegVal, but under any HKEY_LOCAL_MACHINE subkey.
-                    buffer2 = new byte[System.Text.Encoding.Unicode.GetByteCount(regValue) + 1];
+                    buffer2 = new byte[System.Text.Encoding.Unicode.GetByteCount(regValue) + 2];
                     byte[] tbuff = Encoding.Unicode.GetBytes(regValue);
                     for (int i = 0; i < tbuff.Length; i++)
                     {
                         buffer2[i] = tbuff[i];
                     }
                     buffer2[buffer2.Length - 1] = Convert.ToByte('\0');
-                    code = RapiDll.CeRegSetValueEx(key, regName, 0, CEConstants.REG_SZ, buffer2, buffer2.Length + 1); ;
+                    code = RapiDll.CeRegSetValueEx(key, regName, 0, CEConstants.REG_SZ, buffer2, buffer2.Length); ;
                     success = code == 0;
                 }
             }
