@@ -252,6 +252,7 @@ namespace Console.MessageForm {
 			b.Text = "OK";
 			b.UseVisualStyleBackColor = true;
 			b.Click += (s, e) => {
+				form.DialogResult = DialogResult.OK;
 				form.Close();
 			};
 
