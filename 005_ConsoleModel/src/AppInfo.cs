@@ -878,7 +878,7 @@ namespace Console.Model
 
 			// Counts capture names that occur more than once; null and empty names are excluded
 			// from the check.
-			int vcCount = l.Where(x => x.CaptureName != "").GroupBy(x => x.CaptureName).Where(x => x.Count() > 1).Count();
+			int vcCount = l.Where(x => !String.IsNullOrEmpty(x.CaptureName)).GroupBy(x => x.CaptureName).Where(x => x.Count() > 1).Count();
 			if (vcCount > 0)
 				ThrowMessage("has duplicate capture column names.");
 
