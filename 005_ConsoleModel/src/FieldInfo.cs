@@ -632,17 +632,16 @@ namespace Console.Model {
 			if (this.CntrlType == ControlType.RadioButtons) {
 				// For radio buttons, MaxLength is the number of buttons, from 2 to 6. DefaultValue
 				// must have two '|' separated parts per button, so 3 buttons need 6 parts. A null
-				// DefaultValue throws here.
+				// DefaultValue counts as missing values.
 				if (this.MaxLength > 6 || this.MaxLength < 2)
 					this.ThrowFieldMessage("has illegal number of radio buttons.");
 
-				if (this.MaxLength * 2 != this.DefaultValue.Split('|').Length)
+				if (this.MaxLength * 2 != (this.DefaultValue ?? "").Split('|').Length)
 					this.ThrowFieldMessage("is missing radio button values.");
 			}
 			else if (this.CntrlType == ControlType.TextOnly) {
-				// A null CaptureName compares unequal to "", so a text-only field with a null name
-				// still fails here.
-				if (this.CaptureName != "" || this.CaptureOrder != 0)
+				// A null CaptureName is treated the same as an empty one.
+				if (!string.IsNullOrEmpty(this.CaptureName) || this.CaptureOrder != 0)
 					this.ThrowFieldMessage("cannot be captured.");
 			}
 			else if (this.CntrlType == ControlType.EditText) {
@@ -669,9 +668,9 @@ namespace Console.Model {
 				this.ThrowFieldMessage("has Default Value that does not match Allowable Characters Format.");
 
 			if (this.DefaultValType == DefaultValType.LookupMatch || this.DefaultValType == DefaultValType.LookupField) {
-				// Lookup defaults name a column and must not be blank. A null DefaultValue throws
-				// here.
-				if (DefaultValue.Trim() == "") {
+				// Lookup defaults name a column and must not be blank. A null DefaultValue counts
+				// as blank.
+				if (string.IsNullOrWhiteSpace(DefaultValue)) {
 					//@AL03a Don't allow empty lookup table column
 					this.ThrowFieldMessage("has no column set for lookup.");
 				}

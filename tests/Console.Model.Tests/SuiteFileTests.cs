@@ -75,6 +75,16 @@ namespace Console.Model.Tests
 		}
 
 		[Fact]
+		public void LabelsWithoutAColumnValidate()
+		{
+			var app = NewApp("Labels");
+			app.Fields7.Add(new FieldInfo { DisplayName = "Note", DisplayOrder = 3, CntrlType = ControlType.TextOnly, DefaultValType = DefaultValType.Text, DefaultValue = "Count all" });
+			app.Fields7.Add(new FieldInfo { DisplayName = "Tip", DisplayOrder = 4, CntrlType = ControlType.TextOnly, DefaultValType = DefaultValType.Text, DefaultValue = "Scan first" });
+
+			app.Validate();
+		}
+
+		[Fact]
 		public void CustomFormatTakesDigitsWhereItHasHashes()
 		{
 			Assert.True(FieldInfo.IsAllowableFormat("##-##", "12-34"));
