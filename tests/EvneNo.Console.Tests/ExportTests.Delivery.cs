@@ -10,7 +10,7 @@ using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using Xunit;
 
-/// <summary>Issue 14's rest: a cancelled export, delivery to the file storage and as a link to the users a notification names.</summary>
+/// <summary>A cancelled export, delivery to the file storage and as a link to the users a notification names.</summary>
 public partial class ExportTests
 {
     [Fact]

@@ -13,7 +13,7 @@ using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using Xunit;
 
-/// <summary>The grids of issue 15: the endpoint event log and search results, their export and purge.</summary>
+/// <summary>The grids of the endpoint event log and search results, their export and purge.</summary>
 public class GridTests
 {
     static GridTests()
