@@ -483,7 +483,7 @@ namespace Console.Core
                     cntrl.ShowControls(false);
                     foreach (var subView in cntrl.SubViews)
                     {
-                        (subView.Value.Palette as Control).SendToBack();
+                        subView.Value.Palette.SendToBack();
                         subView.Value.Palette.Init(false);
                     }
                 }

@@ -92,7 +92,7 @@ namespace Console.Model {
 			// Any load failure, such as a missing file or malformed XML, returns null instead of
 			// throwing. Callers must check for null.
 			try {
-				return (DeviceInfoXML)SerializeHelp.Deserialize<DeviceInfoXML>(Path.Combine(pathOnly, FILENAME));
+				return SerializeHelp.Deserialize<DeviceInfoXML>(Path.Combine(pathOnly, FILENAME));
 			}
 			catch { return null; }
 		}
@@ -105,7 +105,7 @@ namespace Console.Model {
 		public static DeviceInfoXML LoadFromFile(string fullPath) {
 			// Returns null on any failure, the same as LoadFromPath.
 			try {
-				return (DeviceInfoXML)SerializeHelp.Deserialize<DeviceInfoXML>(fullPath);
+				return SerializeHelp.Deserialize<DeviceInfoXML>(fullPath);
 
 			}
 			catch { return null; }

@@ -89,22 +89,22 @@ namespace Console.Core.Sync.View
       // Reading Handle forces the window handle to exist before the deferred action is queued
       // against this control.
       IntPtr handle = this.Handle;
-      GHelp.DoUIActionLater((Control) this, (Action) (() =>
+      GHelp.DoUIActionLater(this, () =>
       {
         this.tbx_IpAddr.Visible = init;
         this.tbx_Port.Visible = init;
         this.tbx_SaveFolderPath.Visible = init;
-      }), 0);
+      }, 0);
     }
 
     private void btn_ModifyIpAndPort_Click(object sender, EventArgs e)
     {
-      CntrlIpAndPortProps2._Show("Server Settings", true, DC.Cfg.GetStrValue("ListenerIP"), DC.Cfg.GetStrValue("ListenerPort"), (Action<string, string>) ((ip, port) =>
+      CntrlIpAndPortProps2._Show("Server Settings", true, DC.Cfg.GetStrValue("ListenerIP"), DC.Cfg.GetStrValue("ListenerPort"), (ip, port) =>
       {
         DC.Cfg.SetValue("ListenerIP", ip);
         DC.Cfg.SetValue("ListenerPort", port);
         this.IpAndPortToForm(ip, port);
-      }));
+      });
     }
 
     private void btn_PathBrowse_Click(object sender, EventArgs e)
@@ -197,7 +197,7 @@ namespace Console.Core.Sync.View
         }
         catch (Exception ex)
         {
-          MessageForm.MessageForm.ShowError(ex, "Delete History Error", (string) null, false);
+          MessageForm.MessageForm.ShowError(ex, "Delete History Error", null, false);
         }
       }
     }
@@ -526,20 +526,20 @@ namespace Console.Core.Sync.View
       this.cbx_AutoStartServer.UseVisualStyleBackColor = false;
       this.AutoScaleMode = AutoScaleMode.Inherit;
       this.BackColor = Color.Black;
-      this.Controls.Add((Control) this.cbx_AutoStartServer);
-      this.Controls.Add((Control) this.tbx_Port);
-      this.Controls.Add((Control) this.btn_ClearHistory);
-      this.Controls.Add((Control) this.btn_InactiveDevices);
-      this.Controls.Add((Control) this.cbx_OverridePath);
-      this.Controls.Add((Control) this.label2);
-      this.Controls.Add((Control) this.cbx_AllowOverwrite);
-      this.Controls.Add((Control) this.cbx_DeleteAfterCopy);
-      this.Controls.Add((Control) this.btn_PathBrowse);
-      this.Controls.Add((Control) this.tbx_SaveFolderPath);
-      this.Controls.Add((Control) this.btn_ModifyIpAndPort);
-      this.Controls.Add((Control) this.tbx_IpAddr);
-      this.Controls.Add((Control) this.label4);
-      this.Controls.Add((Control) this.btn_ListenerStart);
+      this.Controls.Add(this.cbx_AutoStartServer);
+      this.Controls.Add(this.tbx_Port);
+      this.Controls.Add(this.btn_ClearHistory);
+      this.Controls.Add(this.btn_InactiveDevices);
+      this.Controls.Add(this.cbx_OverridePath);
+      this.Controls.Add(this.label2);
+      this.Controls.Add(this.cbx_AllowOverwrite);
+      this.Controls.Add(this.cbx_DeleteAfterCopy);
+      this.Controls.Add(this.btn_PathBrowse);
+      this.Controls.Add(this.tbx_SaveFolderPath);
+      this.Controls.Add(this.btn_ModifyIpAndPort);
+      this.Controls.Add(this.tbx_IpAddr);
+      this.Controls.Add(this.label4);
+      this.Controls.Add(this.btn_ListenerStart);
       this.DoubleBuffered = true;
       this.ForeColor = Color.Black;
       this.Name = nameof (CntrlNetworkPalette);

@@ -81,7 +81,7 @@ namespace EvneNo.Console.Auditing
         if ( this.db == null )
         {
           this.db = DbHelper.Create();
-          ( (IBaseDb)this.db ).OpenConnection();
+          this.db.OpenConnection();
           this.disposeDb = true;
         }
 

@@ -27,7 +27,7 @@ namespace EvneNo.Console.Data
         /// <summary>
         /// The database settings suspender
         /// </summary>
-        private static readonly Suspender dbTimeoutSuspender = new Suspender((Action)null);
+        private static readonly Suspender dbTimeoutSuspender = new Suspender(null);
 
         /// <summary>
         /// Regenerates the specified database.
