@@ -10,8 +10,7 @@ namespace Console.Core.Dashboard
 		/// </summary>
 		public static String Get(string name)
 		{
-			string s = name;
-			return s;
+			return name;
 		}
 	}
 }

@@ -81,8 +81,7 @@ namespace EvneNo.Console.Logging {
 			}
 			ApplyFilters(sql, info);
 			// SQLite "LIMIT offset, count" form: offset first, then page size.
-			var sb = new SqlSimpleClause(String.Format("{0} LIMIT {1}, {2}", sql, info.OffSet, info.PageSize));
-			return sb;
+			return new SqlSimpleClause(String.Format("{0} LIMIT {1}, {2}", sql, info.OffSet, info.PageSize));
 		}
 		internal static void ApplyFilters(SqlSelect sql, LogDbPagingInfo info) {
 			if (sql == null) {

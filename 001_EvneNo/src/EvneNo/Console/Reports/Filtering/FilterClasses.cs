@@ -536,8 +536,7 @@ namespace EvneNo.Console.Reports.Filtering {
             if(diff < 0) {
                 diff += 7;
             }
-            var result = date.AddDays(-diff);
-            return result;
+            return date.AddDays(-diff);
         }
 
         public override ISqlWhereClause CreateCondition(string columnDefinition) {
