@@ -1,5 +1,6 @@
 using Console.Core.Sync.SubControls;
 using Console.Core.Sync.Tools;
+using Console.Model;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -148,7 +149,7 @@ namespace Console.Core.Sync.View
         this.lbl_IpAddrDescription.Text = "";
       }
       if (string.IsNullOrEmpty(port) == true)
-        port = Port.GetAvailable(10021).ToString();
+        port = Port.GetAvailable(Const.DEFAULT_PORT).ToString();
       this.tbx_Port.Text = port;
       this.CommitProps = commitProps;
       m_ignoreEvents = false;

@@ -1,6 +1,7 @@
 using Console.Common;
 using Console.Core.Sync.Network;
 using Console.Core.Sync.Tools;
+using Console.Model;
 using Console.MessageForm;
 using System;
 using System.ComponentModel;
@@ -318,7 +319,7 @@ namespace Console.Core.Sync.View
       if (strValue2 == "")
       {
         // The port found for 10021 is saved so the next read returns the same port.
-        strValue2 = Port.GetAvailable(10021).ToString();
+        strValue2 = Port.GetAvailable(Const.DEFAULT_PORT).ToString();
         DC.Cfg.SetValue("ListenerPort", strValue2);
       }
       this.IpAndPortToForm(strValue1, strValue2);
