@@ -410,8 +410,8 @@ namespace Console.Core
                 lf.Dock = DockStyle.Fill;
 
                 //add the app selector pane
-                var slslf = new CntrlSelector(leftPanel.Width, new Point(0, leftPanel.Top));
-                frm.Controls.Add(slslf);
+                var selector = new CntrlSelector(leftPanel.Width, new Point(0, leftPanel.Top));
+                frm.Controls.Add(selector);
 
                 //add form click event to show/hide app selector.
                 frm.Click += (s, e) =>
