@@ -233,20 +233,20 @@ namespace Console.Core.Sync.View
         return false;
       // The save path is saved only after it has been checked to exist.
       DC.Cfg.SetValue("NetFetchSaveDir", path);
-      string str1 = IpAddress.Validate(context, DC.Cfg.GetStrValue("ListenerIP"));
-      if (string.IsNullOrEmpty(str1))
+      string ip = IpAddress.Validate(context, DC.Cfg.GetStrValue("ListenerIP"));
+      if (string.IsNullOrEmpty(ip))
         return false;
-      string str2 = Port.Validate(context, DC.Cfg.GetStrValue("ListenerPort"));
-      if (string.IsNullOrEmpty(str2))
+      string port = Port.Validate(context, DC.Cfg.GetStrValue("ListenerPort"));
+      if (string.IsNullOrEmpty(port))
         return false;
       // The validated IP and port replace the stored ones before the server starts.
-      this.IpAndPortToForm(str1, str2);
-      DC.Cfg.SetValue("ListenerIP", str1);
-      DC.Cfg.SetValue("ListenerPort", str2);
+      this.IpAndPortToForm(ip, port);
+      DC.Cfg.SetValue("ListenerIP", ip);
+      DC.Cfg.SetValue("ListenerPort", port);
       // Controls stay disabled during the start. Both callers re-enable them afterwards, including
       // when the start fails.
       DC.EnableControls(false, null);
-      return DeviceListenerHelp.Start(str1, str2);
+      return DeviceListenerHelp.Start(ip, port);
     }
 
     private bool TestListener()
@@ -262,18 +262,18 @@ namespace Console.Core.Sync.View
 
     private void StartListener(bool start)
     {
-      bool flag = false;
+      bool running = false;
       if (start)
       {
-        flag = this.StartListener("Start Server");
+        running = this.StartListener("Start Server");
       }
       else
       {
         DC.EnableControls(false, null);
-        // The flag means "server running". A failed stop leaves the button showing Stop Server.
-        flag = !DeviceListenerHelp.Stop();
+        // A failed stop leaves the button showing Stop Server.
+        running = !DeviceListenerHelp.Stop();
       }
-      if (flag)
+      if (running)
       {
         this.btn_ListenerStart.BackgroundImage = Images.SVR_ON_UP;
         this.btn_ListenerStart.Text = BTN_TXT_SVR_STOP;
@@ -285,7 +285,7 @@ namespace Console.Core.Sync.View
       }
       // While the server runs, every other child control is disabled so settings cannot change
       // under it. The start button stays enabled.
-      this.EnableServerConfigControls(!flag);
+      this.EnableServerConfigControls(!running);
       DC.EnableControls(true, null);
     }
 
@@ -309,20 +309,20 @@ namespace Console.Core.Sync.View
 
     private void IpAndPortToForm()
     {
-      string strValue1 = DC.Cfg.GetStrValue("ListenerIP");
-      if (strValue1 == "")
+      string ip = DC.Cfg.GetStrValue("ListenerIP");
+      if (ip == "")
       {
-        strValue1 = IPAddress.Any.ToString();
-        DC.Cfg.SetValue("ListenerIP", strValue1);
+        ip = IPAddress.Any.ToString();
+        DC.Cfg.SetValue("ListenerIP", ip);
       }
-      string strValue2 = DC.Cfg.GetStrValue("ListenerPort");
-      if (strValue2 == "")
+      string port = DC.Cfg.GetStrValue("ListenerPort");
+      if (port == "")
       {
         // The port found for 10021 is saved so the next read returns the same port.
-        strValue2 = Port.GetAvailable(Const.DEFAULT_PORT).ToString();
-        DC.Cfg.SetValue("ListenerPort", strValue2);
+        port = Port.GetAvailable(Const.DEFAULT_PORT).ToString();
+        DC.Cfg.SetValue("ListenerPort", port);
       }
-      this.IpAndPortToForm(strValue1, strValue2);
+      this.IpAndPortToForm(ip, port);
     }
 
     private void IpAndPortToForm(string ip, string port)
