@@ -346,20 +346,20 @@ namespace EvneNo.Console.Reports
 			if (list.Count == 0)
 				return null;
 
-			var info = list[0];
-			int num = RateJoins(info);
+			var best = list[0];
+			int bestRating = RateJoins(best);
 
 			for (int i = 1; i < list.Count; i++) {
-				var info2 = list[i];
-				int num2 = RateJoins(info2);
+				var candidate = list[i];
+				int rating = RateJoins(candidate);
 				// Strict comparison keeps the first found path on ties.
-				if (num2 < num) {
-					info = info2;
-					num = num2;
+				if (rating < bestRating) {
+					best = candidate;
+					bestRating = rating;
 				}
 			}
 
-			return info;
+			return best;
 		}
 
 		internal static IStatement GenerateLocalTimeInitStatement()
