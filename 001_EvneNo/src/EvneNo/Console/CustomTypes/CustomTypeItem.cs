@@ -140,7 +140,7 @@ namespace EvneNo.Console.CustomTypes
                     // code of zero, is replaced.
                     if (!IsLogicStatementType)
                     {
-                        Type = 20000;
+                        Type = IdentityTypeHelper.FirstLogicStatementType;
                     }
 
                     break;
