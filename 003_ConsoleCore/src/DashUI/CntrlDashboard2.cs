@@ -132,7 +132,7 @@ namespace Console.Core.DashUI
         {
             if (File.Exists(path))
             {
-                SetSettingsImage((Image)new Bitmap(path));
+                SetSettingsImage(new Bitmap(path));
             }
             else if (multipage)
             {

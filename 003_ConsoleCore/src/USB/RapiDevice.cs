@@ -701,7 +701,7 @@ namespace Console.Core.USB
             const int BUFFER_LENGTH = 1024 * 5;
 
             // CreateAlways replaces any existing remote file.
-            IntPtr device = RapiDll.CeCreateFile(remoteFile, (uint)FileMgmt.FileAccess.GenericWrite, (uint)FileMgmt.ShareMode.None, (int)0, (uint)FileMgmt.CreationDisposition.CreateAlways, (uint)FileMgmt.Attributes.Normal, 0);
+            IntPtr device = RapiDll.CeCreateFile(remoteFile, (uint)FileMgmt.FileAccess.GenericWrite, (uint)FileMgmt.ShareMode.None, 0, (uint)FileMgmt.CreationDisposition.CreateAlways, (uint)FileMgmt.Attributes.Normal, 0);
 
             if (device == new IntPtr(-1))
                 throw new Exception("Could not create remote file.");

@@ -444,7 +444,7 @@ namespace Console.Common.DashUI
                     int rowCount = 0;
                     for (int j = 0; j < dt.Rows.Count; ++j)
                     {
-                        string currCol = (string)dt.Rows[j].ItemArray[i].ToString();
+                        string currCol = dt.Rows[j].ItemArray[i].ToString();
                         // Skips measuring values that are clearly too short, to save MeasureString
                         // calls.
                         if (ValueCannotBeLongest(currCol, longestLen))

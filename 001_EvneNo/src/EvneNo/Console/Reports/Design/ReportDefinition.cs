@@ -382,7 +382,7 @@ namespace EvneNo.Console.Reports.Design
 						collection.Add( statements.Finalizing );
 					}
 
-					return new SqlSimpleClause( (string)collection.ToString().Trim() );
+					return new SqlSimpleClause( collection.ToString().Trim() );
 				} );
 
 			switch( countSqlPlacement )
