@@ -270,7 +270,7 @@ namespace Console.Common.Dashboard
 
             char c = keyChar;
             // Enter and Esc are passed on so the form-level key handling still sees them.
-            if (c == '\r' || c == (char)27) // Enter or Esc
+            if (c == '\r' || c == (char)Key.Escape) // Enter or Esc
             {
                 return false;
             }
@@ -283,7 +283,7 @@ namespace Console.Common.Dashboard
                 return true;
             }
 
-            if (c == 8) { return false; } // Except backspace
+            if (c == (char)Key.Back) { return false; } // Except backspace
 
             if (!Helper.IsLegalString(f.AllowedChars, c.ToString())) { return true; } // Pressed key not valid.
 
@@ -319,7 +319,7 @@ namespace Console.Common.Dashboard
         {
             if (format == null) { return; }
             int s = tbx.SelectionStart;
-            if (charPressed == 8)
+            if (charPressed == (char)Key.Back)
             {
                 // Backspace over a fixed character only moves the caret left; over a digit slot it
                 // puts a space in that slot, e.g. mask "##-##" with text "12-34" and caret 5 gives
@@ -556,13 +556,13 @@ namespace Console.Common.Dashboard
                     throw new Exception("Mode not set!");
                 }
             }
-            else if (key == (char)27 || (key == '\b' && m_mode == AppState.View))
+            else if (key == (char)Key.Escape || (key == '\b' && m_mode == AppState.View))
             {
                 VALBERIOBtn2Down();
                 Thread.Sleep(10);
                 VALBERIOBtn2Up();
             }
-            else if (key == (char)24 && m_mode == AppState.Standard && m_lastFocusedIndex >= 0) // AscII = 24
+            else if (key == (char)Key.Cancel && m_mode == AppState.Standard && m_lastFocusedIndex >= 0) // AscII = 24
             {
                 // Key 24 moves focus back: the index is set two back so FocusOnNextField starts at
                 // the previous field. E.g. index 3 becomes 1, candidates start at 2, then the
