@@ -783,7 +783,7 @@ namespace Console.Core.USB
 					if (msg.Contains(COM_FILE_INUSE))
 					{
 						fileSize = 0;
-						throw new VALBERIOException(VALBERIOException.C.INVALID_HANDLE);
+						throw new VALBERIOException(VALBERIOException.Code.INVALID_HANDLE);
 					}
 					else if (msg.Contains(";"))
 					{

@@ -637,7 +637,7 @@ namespace Console.Core.USB
                 // -1 is INVALID_HANDLE_VALUE from the Win32 file API.
                 if (device.ToInt32() == -1)
                 {
-                    throw new VALBERIOException(VALBERIOException.C.INVALID_HANDLE);
+                    throw new VALBERIOException(VALBERIOException.Code.INVALID_HANDLE);
                 }
 
                 int actuallyRead = 0;

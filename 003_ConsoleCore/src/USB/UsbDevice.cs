@@ -159,7 +159,7 @@ namespace Console.Core.USB
             {
                 // Only an invalid-handle error is reworded, naming the suite when the file is
                 // VALBERIO_App.xml. Every other VALBERIO code is rethrown unchanged.
-                if (ae.VALBERIOCode == VALBERIOException.C.INVALID_HANDLE)
+                if (ae.VALBERIOCode == VALBERIOException.Code.INVALID_HANDLE)
                 {
                     string filename = Path.GetFileName(remoteFile);
 

@@ -727,7 +727,7 @@ namespace Console.Core.Sync.ComPort
       }
         catch
         {
-          throw new VALBERIOException(VALBERIOException.C.WARNING,
+          throw new VALBERIOException(VALBERIOException.Code.WARNING,
                                          "Could not retrieve device suite.  Verify that DC Suite is installed on the device.",
                                          "Missing File");
         }
@@ -937,7 +937,7 @@ namespace Console.Core.Sync.ComPort
       {
         // INVALID_HANDLE is read as the file being open or missing on the device. The message
         // names the app when one is associated.
-        if ( ex.VALBERIOCode == VALBERIOException.C.INVALID_HANDLE )
+        if ( ex.VALBERIOCode == VALBERIOException.Code.INVALID_HANDLE )
         {
           if ( dataFile.AssociatedApp != "" )
           {
@@ -980,7 +980,7 @@ namespace Console.Core.Sync.ComPort
       string appDir = _device.AppDataPath;
       if ( !_device.FolderExists( appDir ) )
       {
-        throw new VALBERIOException( VALBERIOException.C.WARNING,
+        throw new VALBERIOException( VALBERIOException.Code.WARNING,
                                         "Device app data path does not exist.  Verify that DC Suite is installed on the connected device.",
                                         "Missing folder" );
       }

@@ -10,35 +10,35 @@ namespace Console.Core.Sync.Tools
     /// </summary>
     internal class VALBERIOException : Exception
     {
-        internal enum C
+        internal enum Code
         {
             ERROR,
             WARNING,
             INVALID_HANDLE
         }
 
-        public C VALBERIOCode { get; private set; }
+        public Code VALBERIOCode { get; private set; }
         private readonly string _caption;
 
-        public VALBERIOException(string message) : this(C.ERROR, message, null) { }
+        public VALBERIOException(string message) : this(Code.ERROR, message, null) { }
 
         public VALBERIOException(string message, string context)
             : base(message + Environment.NewLine + "(" + context + ")") { }
 
-        public VALBERIOException(C code) : this(code, code == C.INVALID_HANDLE ? "Invalid handle." : code.ToString(), null) { }
+        public VALBERIOException(Code code) : this(code, code == Code.INVALID_HANDLE ? "Invalid handle." : code.ToString(), null) { }
 
-        public VALBERIOException(C code, string message, string caption) : base(message)
+        public VALBERIOException(Code code, string message, string caption) : base(message)
         {
             VALBERIOCode = code;
             _caption = caption;
         }
 
         /// <summary>
-        /// Shows the message as a warning for C.WARNING, else as an error.
+        /// Shows the message as a warning for Code.WARNING, else as an error.
         /// </summary>
         public void Display()
         {
-            if (VALBERIOCode == C.WARNING)
+            if (VALBERIOCode == Code.WARNING)
                 VALBERIOMsgBox.ShowWarning(Message, _caption);
             else
                 VALBERIOMsgBox.ShowError(Message, _caption);
