@@ -1,6 +1,7 @@
-// Stands in for System.ServiceProcess's ServiceController, its enums and TimeoutException over the Windows service control
-// manager, which Mono does not have: the installed services are files NAME.service in a folder
-// (ServiceManager.Folder, appSettings "ServiceProcess.Folder"), holding the start mode and the status.
+// Stands in for System.ServiceProcess's ServiceController, its enums and TimeoutException over the
+// Windows service control manager, which Mono does not have: the installed services are files
+// NAME.service in a folder (ServiceManager.Folder, appSettings "ServiceProcess.Folder"), holding the
+// start mode and the status.
 using System.Configuration;
 using System.IO;
 using System.Runtime.InteropServices;

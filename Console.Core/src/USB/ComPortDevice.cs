@@ -973,11 +973,7 @@ namespace Console.Core.USB
 				}
 
 				// After a timeout, readBuffer still holds the last read. Without the ready byte no
-				// file data is sent.
-				if (readBuffer[0] != COM_CMD_READY_FOR_FILE)
-				{
-					throw new ApplicationException("Device was not ready to receive the file.");
-				}
+				// file data is sent and the copy fails.
 				if (readBuffer[0] == COM_CMD_READY_FOR_FILE)
 				{
 					Const.LogMessage(System.DateTime.Now.ToString() + " ComPortDevice OnCopyFileToDevice() received ready for file reply " + "\n");
@@ -1077,6 +1073,10 @@ namespace Console.Core.USB
 					{
 						throw new ApplicationException("File was not transfered to device.");
 					}
+				}
+				else
+				{
+					throw new ApplicationException("Device was not ready to receive the file.");
 				}
 			}
 			catch (ConnectException ex)

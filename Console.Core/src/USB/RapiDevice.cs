@@ -708,31 +708,31 @@ namespace Console.Core.USB
 
             try
             {
-            using (FileStream fileStreamRd = new FileStream(localFile, FileMode.Open, FileAccess.Read))
-            {
-                int os_bytes = 0;
-                int bytesRead = 0;
-                byte[] buffer = new byte[MY_BUFFER_SIZE];
-                int byteRead = fileStreamRd.Read(buffer, bytesRead, BUFFER_LENGTH);
-
-
-                while (byteRead > 0)
+                using (FileStream fileStreamRd = new FileStream(localFile, FileMode.Open, FileAccess.Read))
                 {
-                    bytesRead += byteRead;
+                    int os_bytes = 0;
+                    int bytesRead = 0;
+                    byte[] buffer = new byte[MY_BUFFER_SIZE];
+                    int byteRead = fileStreamRd.Read(buffer, bytesRead, BUFFER_LENGTH);
 
-                    if (RapiDll.CeWriteFile(device, buffer, byteRead, ref os_bytes, 0) == 0)
-                        throw new Exception("Could not write to remote file.");
 
-                    try
+                    while (byteRead > 0)
                     {
-                        byteRead = fileStreamRd.Read(buffer, 0, BUFFER_LENGTH);
-                    }
-                    catch
-                    {
-                        byteRead = 0;
+                        bytesRead += byteRead;
+
+                        if (RapiDll.CeWriteFile(device, buffer, byteRead, ref os_bytes, 0) == 0)
+                            throw new Exception("Could not write to remote file.");
+
+                        try
+                        {
+                            byteRead = fileStreamRd.Read(buffer, 0, BUFFER_LENGTH);
+                        }
+                        catch
+                        {
+                            byteRead = 0;
+                        }
                     }
                 }
-            }
             }
             finally
             {

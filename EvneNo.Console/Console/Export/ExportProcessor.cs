@@ -187,7 +187,8 @@ namespace EvneNo.Console.Export
                             var columnNames = new List<string>();
                             var maskedColumnNames = new List<string>();
 
-                            // An empty order exports the columns in stored order, as GetOrderedColumnsConfig does.
+                            // An empty order exports the columns in stored order, as
+                            // GetOrderedColumnsConfig does.
                             var columnsOrder = Config.ColumnsOrder.Count == 0 ? Enumerable.Range(0, Config.ColumnsConfig.Count).ToList() : Config.ColumnsOrder;
 
                             foreach (int ordinal in columnsOrder)
