@@ -190,7 +190,6 @@ namespace Console.Core
 
                 if (sf != null)
                 {
-                    sf = Path.GetFullPath(sf);
                     try
                     {
                         sf = System.IO.Path.GetFullPath(sf);
@@ -211,7 +210,13 @@ namespace Console.Core
                     // The selector is switched to File before the suite opens, so it matches the
                     // loaded source.
                     CntrlSelector._SetButtons(SuiteType.File);
-                    Manager.OpenSuite(sf);
+                    // No suite is loaded yet, so one that fails to open gives way to the neutral
+                    // suite.
+                    if (!Manager.OpenSuite(sf))
+                    {
+                        CntrlSelector._SetButtons(SuiteType.Factory);
+                        Manager.OpenFactorySuite();
+                    }
                 }
                 else
                     Manager.OpenFactorySuite(); //Just open neutral suite

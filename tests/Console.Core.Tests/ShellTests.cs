@@ -53,6 +53,45 @@ namespace Console.Core.Tests
             AppDomain.Unload(domain);
         }
 
+        [Fact]
+        public void AStartWithAFileThatIsNoPathShowsTheErrorAndTheBuiltInSuite()
+        {
+            var domain = NewDomain("DCConsole", "<NoPreCheck>1</NoPreCheck><NoAskRegister>1</NoAskRegister><NoAskUpdate>1</NoAskUpdate>");
+            domain.DoCallBack(AnswerErrors);
+            domain.DoCallBack(WatchStart);
+            domain.ExecuteAssembly(Path.Combine(Bin, "DCConsole.exe"), new[] { " " });
+
+            Assert.Equal("Suite Open Error", domain.GetData("error"));
+            Assert.Equal("Stock Count", domain.GetData("suite"));
+            Assert.Equal(true, domain.GetData("switched"));
+            AppDomain.Unload(domain);
+        }
+
+        /// <summary>
+        /// Once the window exists, answers each modal box with OK and records its title.
+        /// </summary>
+        private static void AnswerErrors()
+        {
+            new Thread(() =>
+            {
+                while (DC.Instance == null || !DC.Instance.IsHandleCreated)
+                    Thread.Sleep(50);
+                DC.Instance.Invoke(new Action(() =>
+                {
+                    var answer = new System.Windows.Forms.Timer { Interval = 100 };
+                    answer.Tick += (s, e) =>
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+                        {
+                            AppDomain.CurrentDomain.SetData("error", f.Text);
+                            f.DialogResult = DialogResult.OK;
+                        }
+                    };
+                    answer.Start();
+                }));
+            }) { IsBackground = true }.Start();
+        }
+
         /// <summary>
         /// Once the window is up and enabled, records what it shows, switches to SYNC and closes
         /// it the way the user does.
@@ -68,7 +107,10 @@ namespace Console.Core.Tests
                     var d = AppDomain.CurrentDomain;
                     d.SetData("views", string.Join(",", Descendants(DC.Instance).OfType<CntrlTabHandler>().Select(v => v.MODE)));
                     d.SetData("suite", Manager.DCSX?.Apps.FirstOrDefault()?.FriendlyName);
-                    d.SetData("switched", DC.SetMainMode("SYNC") && DC._MainMode == "SYNC");
+                    // A start that never finished (still disabled, or without a suite) is recorded and closed.
+                    d.SetData("switched", DC.Instance.Enabled && Manager.DCSX != null && DC.SetMainMode("SYNC") && DC._MainMode == "SYNC");
+                    // A form left disabled ignores Close under Mono.
+                    DC.Instance.Enabled = true;
                     DC.Instance.Close();
                 }));
             }) { IsBackground = true }.Start();

@@ -96,6 +96,30 @@ public class ReportsPermissionsTests
     }
 
     [Fact]
+    public void ACountCoversOnlyTheRowsTheUserMaySee()
+    {
+        int tag;
+        using (var db = DbHelper.Create())
+        {
+            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "total tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "total seen");
+            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "total unseen");
+            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
+        }
+
+        var engine = ReportsHelper.CreateEngine();
+        var report = new ReportDefinition(engine);
+        report.AddColumn(engine.FindField("Endpoints.Name"));
+        var sql = report.GenerateSql(new RuntimeConfig(DataDestination.View, User(tag)), CountSqlPlacement.Prepend);
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(sql.Select))
+        {
+            Assert.True(reader.Read());
+            Assert.Equal(1, reader.GetNInt(0));
+        }
+    }
+
+    [Fact]
     public void AColumnFilterKeepsTheRightsOfTheUser()
     {
         int tag;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using EvneNo;
 using EvneNo.Console;
 using EvneNo.Console.Config;
@@ -15,6 +16,7 @@ using EvneNo.Console.Reports.Serialization;
 using EvneNo.Console.Security;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
+using EvneNo.Serialization;
 using Xunit;
 
 public class ReportsTests
@@ -39,6 +41,28 @@ public class ReportsTests
             + " INNER JOIN [MatchLocations] ON [Endpoints].[Id] = [MatchLocations].[EndpointId]"
             + " INNER JOIN [Matches] ON [MatchLocations].[Id] = [Matches].[MatchLocationId]"
             + " WHERE (EXISTS (SELECT * FROM [#AllowedEndpointsIds1] [#AllowedEndpointsIds1] WHERE [#AllowedEndpointsIds1].[Id] = [Endpoints].[Id])) GROUP BY [Endpoints].[Name]", sql.Select.ToString());
+    }
+
+    [Fact]
+    public void ATableOfItsOwnSqlJoinedOnItsOwnConditionRunsUnderItsName()
+    {
+        var definition = Serializer.Deserialize<Definition>("<Definition><Entities><Entity Name=\"Endpoints\"><Fields>"
+            + "<Field Name=\"Name\" Type=\"String\" Table=\"Endpoints\" Column=\"Name\" />"
+            + "<Field Name=\"Matches\" Type=\"Int\" Table=\"Counts\" Column=\"Total\" /></Fields></Entity></Entities>"
+            + "<Tables><Table Name=\"Endpoints\" /><Table Name=\"Counts\" Definition=\"(SELECT [EndpointId], COUNT(*) AS [Total] FROM [MatchLocations] GROUP BY [EndpointId])\" /></Tables>"
+            + "<Joins><Join Name=\"EndpointsCounts\" PrimaryTable=\"Endpoints\" ForeignTable=\"Counts\" Definition=\"[Counts].[EndpointId] = [Endpoints].[Id]\" /></Joins>"
+            + "<SharedFilters><Filter Name=\"Endpoints\" Type=\"Int\" List=\"Endpoints\" /></SharedFilters>"
+            + "<ValuesLists><List Name=\"Endpoints\" Type=\"Data\" Definition=\"Endpoints\" KeyColumn=\"Id\" DisplayColumn=\"Name\" /></ValuesLists></Definition>");
+        // As Engine.LoadDefinition readies the definition that the settings hold.
+        typeof(Definition).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(definition, null);
+        var engine = new Engine(definition);
+        var report = new ReportDefinition(engine);
+        report.AddColumn(engine.FindField("Endpoints.Name"));
+        report.AddColumn(engine.FindField("Endpoints.Matches"));
+        var sql = report.GenerateSql(new RuntimeConfig(DataDestination.View, ReportsPermissionsTests.User(null)), CountSqlPlacement.Separate);
+        using (var db = DbHelper.Create())
+        using (var reader = db.CreateReader(sql.Select))
+            while (reader.Read()) { }
     }
 
     [Fact]

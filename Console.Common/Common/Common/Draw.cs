@@ -34,9 +34,9 @@ namespace Console.Common.Common
 
         public static Color GetColorFromHex(string hexValue)
         {
-            // The value is taken as ARGB, so a six-digit code gives alpha 0 and a fully
-            // transparent colour.
-            return Color.FromArgb(int.Parse(hexValue.Replace("#", ""), NumberStyles.HexNumber));
+            // The value is taken as ARGB; a six-digit code has no alpha digits and is opaque.
+            string hex = hexValue.Replace("#", "");
+            return Color.FromArgb(int.Parse(hex.Length == 6 ? "FF" + hex : hex, NumberStyles.HexNumber));
         }
         /// <summary>
         /// Only the last six hex digits are read, so "#FF102030" gives R 0x10, G 0x20, B 0x30. Null

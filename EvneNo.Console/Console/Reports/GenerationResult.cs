@@ -171,10 +171,11 @@ namespace EvneNo.Console.Reports
 
 			public SqlStatementCollection Finalizing { get; }
 
-			public void GenerateCountStatement()
+			public void GenerateCountStatement(bool paged)
 			{
-				// Rewrites the main query in place into SELECT COUNT(*); INTO, fields, filters and
-				// ordering are dropped.
+				// Rewrites the main query in place into SELECT COUNT(*); INTO, fields and ordering
+				// are dropped. A paged query's WHERE holds only its page and is dropped too; any
+				// other WHERE holds the report's filters and stays, so the count is of those rows.
 				if (!(Main.Last() is SqlSelectStatement s))
 					throw new ApplicationException();
 
@@ -184,7 +185,8 @@ namespace EvneNo.Console.Reports
 					statement.IntoTable = null;
 
 				statement.Fields.Clear();
-				statement.Where.Clear();
+				if (paged)
+					statement.Where.Clear();
 				statement.Order.Clear();
 
 				statement.Fields.Add(new SqlAggregateField("*", SqlAggregationType.Count));

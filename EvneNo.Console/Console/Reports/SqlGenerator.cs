@@ -453,7 +453,7 @@ namespace EvneNo.Console.Reports
 
 				return StringUtility.IsNullOrEmpty(Join.Definition) ?
 					new SqlJoin(Join.Type, definition, SqlHelper.GetFieldName(Join.PrimaryTable, Join.PrimaryKey), SqlHelper.GetFieldName(Join.ForeignTable, Join.ForeignKey)) { TableAlias = alias } :
-					(ISqlJoin)new DefinedJoin(definition, Join);
+					(ISqlJoin)new DefinedJoin(alias == null ? definition : definition + " " + alias, Join);
 			}
 
 			/// <summary>

@@ -338,7 +338,7 @@ namespace EvneNo.Console.Reports.Design
 
 			if( needCount )
 			{
-				statements.GenerateCountStatement();
+				statements.GenerateCountStatement( config.HasPaging );
 				countSql = statements.Main;
 			}
 			else
