@@ -95,17 +95,23 @@ public class ReportsPermissionsTests
         Assert.Equal(new[] { "rights tag" }, Rows("Tags.Name", owner));
     }
 
+    /// <summary>A tag on the endpoint "NAME seen", beside an endpoint "NAME unseen" that has no tag.</summary>
+    static int TagOfOneOfTwoEndpoints(string name)
+    {
+        using (var db = DbHelper.Create())
+        {
+            var tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, name + " tag", DbSchema.Tags.Type, (int)TagType.Simple);
+            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, name + " seen");
+            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, name + " unseen");
+            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
+            return tag;
+        }
+    }
+
     [Fact]
     public void ACountCoversOnlyTheRowsTheUserMaySee()
     {
-        int tag;
-        using (var db = DbHelper.Create())
-        {
-            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "total tag", DbSchema.Tags.Type, (int)TagType.Simple);
-            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "total seen");
-            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "total unseen");
-            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
-        }
+        int tag = TagOfOneOfTwoEndpoints("total");
 
         var engine = ReportsHelper.CreateEngine();
         var report = new ReportDefinition(engine);
@@ -122,14 +128,7 @@ public class ReportsPermissionsTests
     [Fact]
     public void AColumnFilterKeepsTheRightsOfTheUser()
     {
-        int tag;
-        using (var db = DbHelper.Create())
-        {
-            tag = Insert(db, DbSchema.Tags, DbSchema.Tags.Name, "column filter tag", DbSchema.Tags.Type, (int)TagType.Simple);
-            var seen = Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "colfilter seen");
-            Insert(db, DbSchema.Endpoints, DbSchema.Endpoints.Name, "colfilter unseen");
-            Insert(db, DbSchema.TagsEndpoints, DbSchema.TagsEndpoints.TagId, tag, DbSchema.TagsEndpoints.EndpointId, seen);
-        }
+        int tag = TagOfOneOfTwoEndpoints("colfilter");
 
         var engine = ReportsHelper.CreateEngine();
         var report = new ReportDefinition(engine);
